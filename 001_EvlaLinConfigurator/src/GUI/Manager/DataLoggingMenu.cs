@@ -1,0 +1,49 @@
+using ZenteVel.GUI;
+using IxriLix;
+using ZenteVel;
+using EvlaLinConfigurator.UiCore.Transaction;
+using EvlaLinConfigurator.Main;
+using EvlaLinConfigurator.FileSupport;
+using IxriLix.Settings;
+using SystemDrawing = System.Drawing;
+using ZenteVel.Devices;
+
+namespace EvlaLinConfigurator.GUI.Manager
+{
+    public class DataLoggingMenu : ViewBase
+    {
+
+        readonly Command _cViewDataFromDevice;
+
+        public DataLoggingMenu()
+        {
+            // The command is created enabled and is never disabled here, so it can run with no
+            // devices checked.
+            _cViewDataFromDevice = new Command(CmdViewDataFromDevice, true);
+        }
+
+        /**
+         * Command properties
+         * 
+         */
+
+        public Command CViewDataFromDevice
+        {
+            get { return _cViewDataFromDevice; }
+        }
+
+
+
+
+        private void CmdViewDataFromDevice()
+        {
+            // GetCheckedDevices2 returns null, not an empty list, when nothing is checked, so the
+            // loop throws in that case; a data logger view opens per checked device.
+            foreach (var id in GuiMng.Get.DeviceViews.GetCheckedDevices2())
+            {
+                ConfiguratorTasks.CreateAndOpenDataLoggerView(id);
+            }
+
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace IxriLix.Main
+{
+    class Delay
+    {
+        /// <summary>
+        /// Keeps pending delays referenced until they finish or are cancelled. Access to this
+        /// static list is not locked.
+        /// </summary>
+        static List<Delay> _CurrentDelays = new List<Delay>();
+        Timer _Timer;
+        int _Delay;
+        TaskCompletionSource<Boolean> _Tcs;
+
+        internal static Task<Boolean> Start(int DelayMs)
+        {
+            Delay newDelay = new Delay(DelayMs);
+            _CurrentDelays.Add(newDelay);
+            return newDelay.Start() ;
+        }
+        public Delay(int Delay)
+        {
+            _Timer = new Timer(DelayFinished, null, Timeout.Infinite, Timeout.Infinite);
+            _Delay = Delay;
+        }
+
+        public Task<Boolean> Start()
+        {
+            _Tcs = new TaskCompletionSource<Boolean>();
+            _Timer.Change(_Delay, Timeout.Infinite);
+            return _Tcs.Task;
+        }
+
+        /// <summary>
+        /// Cancels delay.
+        /// </summary>
+        public void Cancel()
+        { 
+            _Timer.Change(Timeout.Infinite, Timeout.Infinite);
+            _CurrentDelays.Remove(this);
+            // _Tcs is never reset to null, so this check only skips a delay that was never
+            // started. TrySetResult does nothing on a task that is already completed.
+            if (_Tcs != null)  //Task is still not completed.
+            {
+                _Tcs.TrySetResult(false); //Return false to indicate no delay was successful.
+            }
+              _CurrentDelays.Remove(this);
+        }
+
+        //Completes task after delay is finished.
+        private void DelayFinished(object state)
+        {
+            _Timer.Change(Timeout.Infinite, Timeout.Infinite);
+            // SetResult throws when the task is already complete, for example after a cancel that
+            // raced with the timer.
+            _Tcs.SetResult(true);
+            _CurrentDelays.Remove(this);
+
+        }
+    }
+}

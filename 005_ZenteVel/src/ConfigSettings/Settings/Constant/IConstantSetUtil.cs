@@ -1,0 +1,7 @@
+namespace ZenteVel.ConfigSettings.Settings.Constant
+{
+    public interface IConstantSetUtil
+    {
+        byte[] GetDataToStore();
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenteVel.ConfigSettings.Settings.Number.Errors
+{
+    public interface ISettingError
+    {
+        SettingErrorType Error { get; }
+    }
+}

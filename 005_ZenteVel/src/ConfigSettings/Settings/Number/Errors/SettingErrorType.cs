@@ -1,0 +1,10 @@
+namespace ZenteVel.ConfigSettings.Settings.Number.Errors
+{
+    public enum SettingErrorType
+    {
+        Unknown,
+        Info,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenteVel.ConfigSettings.Settings.Repeat
+{
+    public interface ISetRepeatParent
+    {
+        void Remove(SettingRepeatGroupItem Item);
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZenteVel.ConfigSettings.Settings.Scheduler
+{
+    public interface ISchedulerParent
+    {
+        void ItemUpdate(SettingSchedulerItem Item);
+
+        void Remove(SettingSchedulerItem Scheduler);
+    }
+}

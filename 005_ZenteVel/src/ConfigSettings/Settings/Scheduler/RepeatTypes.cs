@@ -1,0 +1,10 @@
+namespace ZenteVel.ConfigSettings.Settings.Scheduler
+{
+    public enum RepeatTypes
+    {
+        Daily,
+        Hybrid,
+        Weekly,
+        Interval
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZenteVel.ConfigSettings.Settings.Scheduler
+{
+    public enum StartDateTypes
+    {
+        DateOnly,
+        DateAndMonth
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenteVel.ConfigSettings.Settings.Text
+{
+    public interface ITextCharMaxWidth
+    {
+        string Truncate(string Chars);
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenteVel.ConfigSettings.Settings.TextVisual
+{
+    public interface ITextVisualSetUtil
+    {
+        string DescriptionKey();
+    }
+}

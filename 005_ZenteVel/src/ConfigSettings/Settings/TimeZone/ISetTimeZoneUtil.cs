@@ -1,0 +1,9 @@
+using ZenteVel.GUI;
+
+namespace ZenteVel.ConfigSettings.Settings.TimeZone
+{
+    public interface ISetTimeZoneUtil
+    {
+        UiCulture Culture { get; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace ZenteVel.DataHandlers
+{
+    public enum UnitType
+    {
+        None,
+        Temperature,
+        Pressure,
+        Level,
+        Voltage,
+        Current,
+        Length,
+        Speed
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZenteVel.DataHandlers
+{
+    public enum Visibility
+    {
+        Visible,
+        Hidden
+    }
+}

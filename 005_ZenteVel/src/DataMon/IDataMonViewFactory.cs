@@ -1,0 +1,7 @@
+namespace ZenteVel.DataMon
+{
+    public interface IDataMonViewFactory
+    {
+        IDataMonView CreateDataMonView(IDataMonGrp frame);
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZenteVel.FileAccess
+{
+    public enum ViewType
+    {
+        AppData,
+        AddonsInstallPath,
+        SystemCultures
+    }
+}

@@ -1,0 +1,4 @@
+namespace ZenteVel.GUI
+{
+    public delegate void CancelCommandEventHandler(object sender, CancelCommandEventArgs args);
+}

@@ -1,0 +1,4 @@
+namespace ZenteVel.GUI
+{
+    public delegate void CommandEventHandler(object sender, CommandEventArgs args);
+}

@@ -1,0 +1,9 @@
+namespace ZenteVel.GUI
+{
+    public interface IUiPrompt
+    {
+        void ShowPrompt(object Prompt);
+
+        void ClosePrompt();
+    }
+}

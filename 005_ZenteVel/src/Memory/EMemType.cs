@@ -1,0 +1,9 @@
+namespace ZenteVel.Memory
+{
+    public enum EMemType
+    {
+        Mem,
+        Keyval,
+        TestCmd
+    }
+}

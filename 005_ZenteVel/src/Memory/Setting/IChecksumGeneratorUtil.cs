@@ -1,0 +1,9 @@
+using ZenteVel.Memory.Checksum;
+
+namespace ZenteVel.Memory.Setting
+{
+    public interface IChecksumGeneratorUtil
+    {
+        IMemChecksum GetChecksumInfo();
+    }
+}

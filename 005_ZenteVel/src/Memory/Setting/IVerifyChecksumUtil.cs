@@ -1,0 +1,7 @@
+namespace ZenteVel.Memory.Setting
+{
+    public interface IVerifyChecksumUtil
+    {
+        string GetChecksumGeneratorKey();
+    }
+}

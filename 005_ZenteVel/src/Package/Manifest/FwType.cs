@@ -1,0 +1,8 @@
+namespace ZenteVel.Package.Manifest
+{
+    public enum FwType
+    {
+        Bootloader,
+        App
+    }
+}

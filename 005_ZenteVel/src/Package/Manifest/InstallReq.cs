@@ -1,0 +1,20 @@
+namespace ZenteVel.Package.Manifest
+{
+    /// <summary>
+    /// Pairs an install level with the rule that decides whether firmware applies at that level.
+    /// </summary>
+    public class InstallReq
+    {
+        private InstallType _InstallReq;
+        private IFwInstallCompare _Comparison;
+
+        public InstallReq(InstallType Type, IFwInstallCompare Comparison)
+        {
+            this._InstallReq = Type;
+            this._Comparison = Comparison;
+        }
+
+        public InstallType Type => _InstallReq;
+        public IFwInstallCompare Comparer => _Comparison;
+    }
+}

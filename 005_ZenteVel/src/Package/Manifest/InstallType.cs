@@ -1,0 +1,10 @@
+namespace ZenteVel.Package.Manifest
+{
+    public enum InstallType
+    {
+        Optional,
+        Recommended,
+        StronglyRecommended,
+        Required
+    }
+}

@@ -1,0 +1,11 @@
+namespace ZenteVel.Sender.InputType
+{
+    public enum SenderType
+    {
+        Resistance,
+        Voltage,
+        Current,
+        NotApplicable,
+        Invalid
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZenteVel.Tasks
+{
+    public interface ITaskProgress
+    {
+        bool HasProgress();
+
+        int GetProgress();
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZenteVel.Tasks
+{
+    public enum TaskHmiMode
+    {
+        Activate,
+        Dismiss
+    }
+}

@@ -1,0 +1,4 @@
+namespace ZenteVel.Tasks
+{
+    public delegate void TaskHmiUpdateEventHandler(object sender, TaskHmiUpdateEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace ZenteVel.Tasks
+{
+    public delegate void TaskUpdateEventHandler(object sender, TaskUpdateEventArgs e);
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace ZenteVel.Units
+{
+    public interface IUnitCoordinatorUtil
+    {
+        List<string> GetSettingKeys();
+    }
+}

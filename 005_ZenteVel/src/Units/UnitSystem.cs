@@ -1,0 +1,12 @@
+namespace ZenteVel.Units
+{
+    public enum UnitSystem
+    {
+        /// <summary>
+        /// Default means no unit system was chosen, as opposed to an explicit Metric or US.
+        /// </summary>
+        Default,
+        Metric,
+        US
+    }
+}
