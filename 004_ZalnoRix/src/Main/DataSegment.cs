@@ -35,6 +35,13 @@ namespace ZalnoRix.Main
         }
 
         /// <summary>
+        /// Contructor to create a DataSegment that holds only a range, with no data.
+        /// </summary>
+        public DataSegment(Int64 StartAddress, Int32 Length) : this(StartAddress, Length, null)
+        {
+        }
+
+        /// <summary>
         /// Contructor to create a DataSegment with data.
         /// </summary>
         /// <param name="StartAddress">Start Address.</param>

@@ -53,7 +53,7 @@ namespace ZenteVel.DataHandlers
             }
         }
 
-        public static byte[] ToByteArray(Val Val)
+        public static byte[] ToByteArray(this Val Val)
         {
             if (Val.ValueType == ValType.ByteArray)
             {

@@ -1,7 +1,4 @@
-using ZenteVel.Core;
-using ZenteVel.DataCore;
 using ZenteVel.DataHandlers;
-using ZenteVel.IoInterfaces;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using ZenteVel.ConfigSys;
 using ZenteVel.Culture;
 
 namespace ZenteVel.GUI

@@ -1,7 +1,6 @@
 using System.Threading;
 using ZenteVel.FileAccess;
 using ZenteVel.Logging;
-using ZenteVel.Package.Package;
 using ZenteVel.Tasks;
 using ZenteVel.Utility;
 

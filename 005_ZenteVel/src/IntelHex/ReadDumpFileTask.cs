@@ -2,7 +2,6 @@ using System.Threading;
 using ZenteVel.FileAccess;
 using ZenteVel.Logging;
 using ZenteVel.Memory;
-using ZenteVel.Package.Package;
 using ZenteVel.Setting;
 using ZenteVel.Tasks;
 

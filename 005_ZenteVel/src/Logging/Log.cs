@@ -1,5 +1,5 @@
 using System;
-using ZenteVel.FileAccess.FileSystemAccess;
+using static ZenteVel.FileAccess.FileSystemAccess;
 
 namespace ZenteVel.Logging
 {

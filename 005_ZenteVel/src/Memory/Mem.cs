@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using ZalnoRix;
 using ZalnoRix.Main;
 
-using ZenteVel.DataTypes;
 using ZenteVel.Utility;
 
 namespace ZenteVel.Memory {

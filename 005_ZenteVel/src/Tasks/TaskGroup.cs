@@ -641,7 +641,7 @@ namespace ZenteVel.Tasks
             }
 
             // Check if a task has reported progress
-            if (e.Reason == TaskUpdateType.Progress)
+            if (e.Reason == TaskUpdateType.ProgressUpdate)
             {
                 // It is not as such necessary that every task in the group reports progress.
                 // Therefore, we start the calculation and manual averaging from the index of the running task.

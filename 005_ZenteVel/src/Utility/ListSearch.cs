@@ -14,7 +14,7 @@ namespace ZenteVel.Utility
         /// <typeparam name="T">The list type to search.</typeparam>
         /// <param name="ListToSearch">The list of items to search within.</param>
         /// <param name="ItemsToSearch">The list of items to search for.</param>
-        public static bool ContainsAny<T>(ICollection<T> ListToSearch, ICollection<T> ItemsToSearch)
+        public static bool ContainsAny<T>(this ICollection<T> ListToSearch, ICollection<T> ItemsToSearch)
         {
             // An empty or null collection always returns false, even when both collections are
             // empty.

@@ -10,6 +10,11 @@ namespace ZalnoRix.Device.Dfu
         DownloadFailure,
         VerifyFailure,
         DeviceNotAvailable,
+        CommandFailed,
+        ErrorProtocol,
+        UserCancelled,
+        ErrorStorageOverflow,
+        ImageValidationFailed,
     }
 
     /// <summary>

@@ -231,7 +231,7 @@ namespace ZenteVel.ConfigSettings.Settings
             switch (Property)
             {
                 case PropertyId.Standard_Visibility:
-                    return new VisibilityVal(_IsVisible ? Visibility.Visible : Visibility.Invisible);
+                    return new VisibilityVal(_IsVisible ? Visibility.Visible : Visibility.Hidden);
                 case PropertyId.Standard_Value:
                     return new BoolVal(!_Option1Checked);
 

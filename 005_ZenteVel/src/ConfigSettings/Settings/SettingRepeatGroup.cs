@@ -530,7 +530,7 @@ namespace ZenteVel.ConfigSettings.Settings
         {
             if (Property == PropertyId.Standard_Visibility)
             {
-                return new VisibilityVal((this._IsVisible) ? Visibility.Visible : Visibility.Hiden);
+                return new VisibilityVal((this._IsVisible) ? Visibility.Visible : Visibility.Hidden);
             }
             else
             {

@@ -1,8 +1,6 @@
-using ZalnoRix.Init;
 
 using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings;
-using ZenteVel.Connector;
 using ZenteVel.ConfigSettings.Settings;
 using System;
 using System.Collections.Generic;

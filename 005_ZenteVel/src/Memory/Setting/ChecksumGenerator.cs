@@ -1,13 +1,9 @@
-using ZalnoRix.Init;
 
 using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings;
-using ZenteVel.Connector;
 using ZenteVel.ConfigSettings.Settings;
-using ZenteVel.ConfigSettings.Dictionary;
 using ZenteVel.Memory;
 using ZenteVel.Memory.Checksum;
-using ZenteVel.ConfigSettings.FileSystem;
 using ZenteVel.Utility;
 using System;
 
