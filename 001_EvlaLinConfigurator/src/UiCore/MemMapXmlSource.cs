@@ -156,7 +156,7 @@ namespace EvlaLinConfigurator.UiCore
 					case "TgChecksum":
                         return new TgChecksum(GetChecksumWordLength(ChecksumValue), GetCheckSumDiff(ChecksumValue), GetChecksumLocation(ChecksumValue), GetDataLocation(ChecksumValue));
 					case "GSC400Checksum":
-						return new GSC400Checksum(GetChecksumLocation(ChecksumValue));
+						return new GSC400Checksum(GetChecksumLocation(ChecksumValue), GetDataLocation(ChecksumValue));
                     default:
 						return new NoChecksum();
 				}

@@ -73,8 +73,8 @@ namespace ZenteVel.Utility
                                                 //Remove the old -'s.
                                                 latLonList.RemoveAt(0);
                                                 // After the first removal the list is "-a", "-",
-                                                // "-b", so index 2 now holds "-b".
-                                                latLonList.RemoveAt(2);
+                                                // "-b", so the stray "-" is now at index 1.
+                                                latLonList.RemoveAt(1);
                                             }
 
                                             //() If we have 3 number now, we must have 1 - sign.  If its in front we build the - along with the conditional the determines what else we should remove.

@@ -17,11 +17,12 @@ namespace ZenteVel.Memory.Checksum
         private List<sMem> _DataLocation;
 
         /// <summary>
-        /// The list passed in is kept as the checksum location.
+        /// The lists passed in are kept as the checksum and data locations.
         /// </summary>
-        public GSC400Checksum(List<sMem> ChecksumLoc)
+        public GSC400Checksum(List<sMem> ChecksumLoc, List<sMem> DataLoc)
         {
             _ChecksumLocation = ChecksumLoc;
+            _DataLocation = DataLoc;
         }
 
         /// <inheritdoc cref="IMemChecksum.HasChecksum"/>

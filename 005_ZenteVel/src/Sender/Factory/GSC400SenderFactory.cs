@@ -91,9 +91,8 @@ namespace ZenteVel.Sender.Factory
                 return true;
             }
 
-            AnalogInputType Type = null;
-
-            //Get the type
+            //Get the type from the input device key.
+            AnalogInputType Type = _IFactoryConfig.GetInputTypeForSender(SenderData[58]);
             if (Type == null)
             {
                 //couldn't find a matching input type.
@@ -108,10 +107,21 @@ namespace ZenteVel.Sender.Factory
                 Name[i] = SenderData[i + 3];
             }
             _Name = Name;
-            SenderType SenderType = SenderType.Resistance;
-            string YUnitType = null;
-            string XUnit = null;
-            string YUnit = null;
+            SenderType SenderType = Type.InputType;
+            string YUnitType;
+            string XUnit;
+            string YUnit;
+            try
+            {
+                XUnit = SenderFactoryLib.rGetXUnits(SenderType);
+                YUnitType = _IFactoryConfig.GetYaxisUnitTypeAsKey(SenderData[1]);
+                // Y values are stored in the unit that CreateData converts them to.
+                YUnit = TgSenderFactory.rGetEepromYUnit(YUnitType);
+            }
+            catch (ArgumentException)
+            {
+                return true; //unknown YUnitType or sender type.
+            }
             // 16-bit little-endian value in tenths. Example: bytes 0xE8 and 0x03 give 1000, which
             // is 100.0.
             double XSize = (Convert.ToDouble(SenderData[50]) + (Convert.ToDouble(SenderData[51]) * 256)) / 10;
@@ -151,7 +161,7 @@ namespace ZenteVel.Sender.Factory
                 return true;
             }
 
-            // Layout: 0 control id, 1 zero, 2 name checksum, 3-15 name, 16-49 Y values, 50-55
+            // Layout: 0 control id, 1 Y unit type, 2 name checksum, 3-15 name, 16-49 Y values, 50-55
             // three ADC values, 56 device key, 57 resistor ohms, 58 input device key.
             byte[] BytesToWrite = new byte[59];
 
@@ -162,7 +172,7 @@ namespace ZenteVel.Sender.Factory
             }
 
             BytesToWrite[0] = _Table.InputType.ControlId;
-            BytesToWrite[1] = 0x00;
+            BytesToWrite[1] = (byte)_IFactoryConfig.GetYaxisUnitTypeAsInt(_Table.YUnitType);
             BytesToWrite[2] = _NameChecksum;
             for (int i = 0; i < _Name.Length; i++)
             {
@@ -173,11 +183,11 @@ namespace ZenteVel.Sender.Factory
 
             for (int i = 0; i < _Table.MAX_TABLE_SIZE; i++)
             {
-                //Convert to the units stored in the device.
+                //Convert to the units stored in the device, in tenths.
                 double TempVal = SenderFactoryLib.ConvertUnits(
                                                     BaseData[i], 
                                                     _Table.YUnitType, 
-                                                    _Table.YUnit);
+                                                    _Table.YUnit) * 10;
                 BytesToWrite[16 + (i * 2)] = Numbers.GetLowByte(TempVal);
                 BytesToWrite[16 + (i * 2) + 1] = Numbers.GetHighByte(TempVal);
             }
@@ -204,7 +214,7 @@ namespace ZenteVel.Sender.Factory
 
         private bool gValidateWriteArray(byte[] ArrayRead)
         {
-            if (ArrayRead.Length != 0)
+            if (ArrayRead.Length != 59)
             {
                 return false;
             }

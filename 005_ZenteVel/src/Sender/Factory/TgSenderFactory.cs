@@ -273,7 +273,7 @@ namespace ZenteVel.Sender.Factory
 
             return true;
         }
-        private string rGetEepromYUnit(string YUnitType)
+        internal static string rGetEepromYUnit(string YUnitType)
         {
             switch(YUnitType)
             {

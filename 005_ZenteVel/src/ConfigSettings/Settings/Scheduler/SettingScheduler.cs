@@ -704,7 +704,7 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
             // the processor receives an empty list.
             if (!this.IsEnabled || this.ErrorsPresent())
             {
-                Data.Clear();
+                Data = new List<SettingSchedulerItem>();
             }
 
             return _Processor.GetLowLevelData(Data);
