@@ -37,6 +37,7 @@ namespace ZenteVel.IntelHex
             // Error 9000 is used when the previous task cannot supply data.
             if (prevTaskData == null)
             {
+                _Result = TaskResult.Error;
                 _Error = 9000;
                 Log.Logger.LogEvent(LogEventType.Warning, 0, "CreateDumpFileTask>Start. Settings not in previous task.");
                 OnUpdate(TaskUpdateType.Finished);
@@ -46,6 +47,7 @@ namespace ZenteVel.IntelHex
             // Error 9010 is used when the previous task produced no dump.
             if (!prevTaskData.IsDsAvailable())
             {
+                _Result = TaskResult.Error;
                 _Error = 9010;
                 OnUpdate(TaskUpdateType.Finished);
                 Log.Logger.LogEvent(LogEventType.Warning, 0, "CreateDumpFileTask>Start. DS Settings not available.");

@@ -1,0 +1,60 @@
+using System.Linq;
+using System.Threading;
+using ZalnoRix.Main;
+using ZenteVel.IntelHex;
+using ZenteVel.Memory;
+using ZenteVel.Tasks;
+using Xunit;
+
+namespace EvlaLinConfigurator.Tests.ZenteVelTests
+{
+    public class TaskGroupDumpTests
+    {
+        private static object RunGroup(TaskGroup Group)
+        {
+            object Result = null;
+            Group.Finished += (Sender, E) => Result = Sender;
+            Group.Start();
+            return Result;
+        }
+
+        [Fact]
+        public void GroupCopiesDumpAndTheWrittenIntelHexReadsBackToTheSameMemory()
+        {
+            var Dump = new Mem();
+            Dump.Add(new DataSegment(0x10, 20, new byte[20] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20 }));
+            Dump.Add(new DataSegment(0x40, 40, Enumerable.Repeat((byte)0xA5, 40).ToArray()));
+            byte[] Expected = Dump.ConvertToByteArray();
+            var Source = new HexPackage();
+            Source.AddDataDump(Dump);
+            var SourceFile = new MemFile();
+            SourceFile.SaveSync(Source.GetPackage());
+            var DumpFile = new MemFile();
+
+            var Group = new TaskGroup(null);
+            Group.AddTask(new ReadDumpFileTask(SourceFile, new HexPackage()), "Read");
+            Group.AddTask(new CreateDumpFileTask(DumpFile, new HexPackage()), "Create");
+
+            Assert.Equal(TaskResult.Finished, RunGroup(Group));
+            Assert.True(Group.IsFinished);
+            Assert.Equal(100, Group.Progress);
+            var ReadBack = new ReadDumpFileTask(DumpFile, new HexPackage());
+            ReadBack.Start(null, CancellationToken.None);
+            Assert.Equal(Expected, ReadBack.GetOutputDs().ConvertToByteArray());
+        }
+
+        [Fact]
+        public void GroupStopsWithTheErrorOfTheTaskThatFails()
+        {
+            var Group = new TaskGroup(null);
+            var Second = new ReadDumpFileTask(new MemFile(), new HexPackage());
+            // Without a previous task there is no dump to write.
+            Group.AddTask(new CreateDumpFileTask(new MemFile(), new HexPackage()), "Create");
+            Group.AddTask(Second, "Read");
+
+            Assert.Equal(TaskResult.Error, RunGroup(Group));
+            Assert.Equal(9000, Group.ErrorCode);
+            Assert.Equal(TaskResult.NotStarted, Second.TaskStatus());
+        }
+    }
+}
