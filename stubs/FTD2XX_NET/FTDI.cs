@@ -1,6 +1,5 @@
 // Stand-in for the FTDI vendor's managed D2XX wrapper (class FTD2XX_NET.FTDI): only the members the project calls, answering for the simulated GSC400 controllers of SimulatedGsc400.
 using System;
-using System.Threading;
 
 namespace FTD2XX_NET
 {
@@ -13,14 +12,12 @@ namespace FTD2XX_NET
         public enum FT_STATUS
         {
             FT_OK = 0,
-            FT_INVALID_HANDLE,
-            FT_DEVICE_NOT_FOUND,
-            FT_DEVICE_NOT_OPENED,
-            FT_IO_ERROR,
-            FT_INSUFFICIENT_RESOURCES,
-            FT_INVALID_PARAMETER,
-            FT_INVALID_BAUD_RATE,
-            FT_OTHER_ERROR = 18,
+            FT_INVALID_HANDLE = 1,
+            FT_DEVICE_NOT_FOUND = 2,
+            FT_DEVICE_NOT_OPENED = 3,
+            FT_IO_ERROR = 4,
+            FT_INVALID_PARAMETER = 6,
+            FT_INVALID_BAUD_RATE = 7,
         }
 
         /// <summary>
@@ -29,31 +26,21 @@ namespace FTD2XX_NET
         public class FT_DEVICE_INFO_NODE
         {
             public string SerialNumber;
-            public string Description;
         }
 
         public class FT_DATA_BITS
         {
             public const byte FT_BITS_8 = 8;
-            public const byte FT_BITS_7 = 7;
         }
 
         public class FT_STOP_BITS
         {
             public const byte FT_STOP_BITS_1 = 0;
-            public const byte FT_STOP_BITS_2 = 2;
         }
 
         public class FT_PARITY
         {
             public const byte FT_PARITY_NONE = 0;
-            public const byte FT_PARITY_ODD = 1;
-            public const byte FT_PARITY_EVEN = 2;
-        }
-
-        public class FT_FLOW_CONTROL
-        {
-            public const UInt16 FT_FLOW_NONE = 0x0000;
         }
 
         public class FT_PURGE
@@ -62,17 +49,7 @@ namespace FTD2XX_NET
             public const byte FT_PURGE_TX = 2;
         }
 
-        public class FT_EVENTS
-        {
-            public const UInt32 FT_EVENT_RXCHAR = 1;
-        }
-
         private SimulatedGsc400.Controller _Device;
-
-        public bool IsOpen
-        {
-            get { return _Device != null; }
-        }
 
         public FT_STATUS GetNumberOfDevices(ref UInt32 devcount)
         {
@@ -89,7 +66,7 @@ namespace FTD2XX_NET
             if (devicelist.Length < devices.Length) return FT_STATUS.FT_INVALID_PARAMETER;
             for (int i = 0; i < devices.Length; i++)
             {
-                devicelist[i] = new FT_DEVICE_INFO_NODE { SerialNumber = devices[i].SerialNumber, Description = SimulatedGsc400.Description };
+                devicelist[i] = new FT_DEVICE_INFO_NODE { SerialNumber = devices[i].SerialNumber };
             }
             return FT_STATUS.FT_OK;
         }
@@ -126,11 +103,6 @@ namespace FTD2XX_NET
             return Use(d => d.Framing = DataBits | StopBits << 8 | Parity << 16);
         }
 
-        public FT_STATUS SetFlowControl(UInt16 FlowControl, byte Xon, byte Xoff)
-        {
-            return Use(d => { });
-        }
-
         /// <summary>
         /// A read timeout of 0 makes Read wait until all requested bytes have come.
         /// </summary>
@@ -142,11 +114,6 @@ namespace FTD2XX_NET
         public FT_STATUS Purge(UInt32 purgemask)
         {
             return Use(d => { if ((purgemask & FT_PURGE.FT_PURGE_RX) != 0) d.PurgeRx(); });
-        }
-
-        public FT_STATUS SetEventNotification(UInt32 eventmask, EventWaitHandle eventhandle)
-        {
-            return Use(d => d.RxEvent = (eventmask & FT_EVENTS.FT_EVENT_RXCHAR) != 0 ? eventhandle : null);
         }
 
         public FT_STATUS GetRxBytesAvailable(ref UInt32 RxQueue)

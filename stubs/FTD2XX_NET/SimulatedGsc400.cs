@@ -13,7 +13,6 @@ namespace FTD2XX_NET
     /// </summary>
     public static class SimulatedGsc400
     {
-        public const string Description = "GSC400";
         public const int Vid = 0x0403;
         public const int Pid = 0x6001;
 
@@ -100,7 +99,6 @@ namespace FTD2XX_NET
             internal uint BaudRate = DEVICE_BAUD;
             internal int Framing = DEVICE_FRAMING;
             internal uint ReadTimeout;
-            internal EventWaitHandle RxEvent;
 
             private readonly object _Lock = new object();
             private readonly Queue<byte> _Rx = new Queue<byte>();
@@ -129,7 +127,6 @@ namespace FTD2XX_NET
                     BaudRate = DEVICE_BAUD;
                     Framing = DEVICE_FRAMING;
                     ReadTimeout = 0;
-                    RxEvent = null;
                     _Rx.Clear();
                     return true;
                 }
@@ -140,21 +137,17 @@ namespace FTD2XX_NET
                 lock (_Lock)
                 {
                     _Open = false;
-                    RxEvent = null;
                     Monitor.PulseAll(_Lock);
                 }
             }
 
             internal void Remove()
             {
-                EventWaitHandle rxEvent;
                 lock (_Lock)
                 {
                     _Present = false;
-                    rxEvent = RxEvent;
                     Monitor.PulseAll(_Lock);
                 }
-                if (rxEvent != null) rxEvent.Set();
             }
 
             internal int RxCount
@@ -290,15 +283,12 @@ namespace FTD2XX_NET
                 int delay = 2 + (int)(Bytes.Length * 10 * 1000 / DEVICE_BAUD);
                 Task.Delay(delay).ContinueWith(t =>
                 {
-                    EventWaitHandle rxEvent;
                     lock (_Lock)
                     {
                         if (!_Present || !_Open) return;
                         foreach (byte b in Bytes) _Rx.Enqueue(b);
-                        rxEvent = RxEvent;
                         Monitor.PulseAll(_Lock);
                     }
-                    if (rxEvent != null) rxEvent.Set();
                 });
             }
         }
