@@ -4,12 +4,10 @@ using IxriLix.Main;
 using IxriLix.Main.Entry_Point;
 using IxriLix.Main.Logging;
 using IxriLix.Main.Sch;
-using IxriLix.Properties;
 using IxriLix.Protocols;
 using IxriLix.Support;
 using ZalnoRix.Buffers;
 using ZenteVel;
-using ZenteVel.Comm;
 using ZenteVel.ConfigSettings.Evaluation;
 using ZenteVel.DataHandlers;
 using ZenteVel.DataMon;
@@ -25,7 +23,7 @@ namespace IxriLix.Device
     public class EvlaLinHidDevice : UsbDevice, IDataMonSource
     {
         Scheduler _Sch;
-        EvlaLinHidBuffer _Buffer = new EvlaLinHidBuffer();
+        EvlaLinHidBuffer _Buffer;
         readonly ReadyCom _ComLink;
         readonly DataMonProtocol _dataProtocol;
         readonly DataMonSource _dataMonSrc;
@@ -172,7 +170,7 @@ namespace IxriLix.Device
                 RcDLog.Logger.LogEvent(LogEventType.Information, "EvlaLinHidDevice>DriverCommLost. Device was removed.");
                  return;
             }
-            if (e.Error == BufPacketSendErr.BufferIOError)
+            if (e.Error == BufPacketSendErr.IoError)
             {
                 _Sch.DeviceNotAvailable();
                 RcDLog.Logger.LogEvent(LogEventType.Error, "EvlaLinHidDevice>DriverCommLost. IoError delay started. Device {0}", DeviceId);
@@ -266,7 +264,7 @@ namespace IxriLix.Device
                     Device.Pid == 0x602 ||
                     Device.Pid == 0x200)
                 {
-                    TgProIdData.Populate(Device, Dr.Data.GetSectionData(EMemType.Hex, 1));
+                    TgProIdData.Populate(Device, Dr.Data.GetSectionData(EMemType.Mem, 1));
                 }
                 else
                 {

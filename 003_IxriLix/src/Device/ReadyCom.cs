@@ -193,11 +193,11 @@ namespace IxriLix.Device
             req.Priority = PriorityEnum.Driver;
             req.Device = _rcHidDevice.DeviceId;
 
-            // Reads 84 bytes starting at address 16 of HidSoftware memory.
+            // Reads 84 bytes starting at address 16 of Mem memory, section 1 (backup domain).
             DataSegment ds = new DataSegment(16L, 84, null);
 
             Mem data = new Mem();
-            data.Add(ds, EMemType.HidSoftware, 1);
+            data.Add(ds, EMemType.Mem, 1);
             req.Data = data;
             _rcHidDevice.SendMsg(req, CancellationToken.None);
         }

@@ -4,6 +4,7 @@ using ZalnoRix.Buffers;
 using ZalnoRix.Main;
 using ZenteVel.Logging;
 using ZenteVel.Memory;
+using Entry_Point = IxriLix.Main.Entry_Point;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -330,7 +331,7 @@ namespace IxriLix.Protocols
 
             byte chosenCommand = 0;
 
-            if (MsToSend.Type == EMemType.eMemTypeEeprom)
+            if (MsToSend.Type == EMemType.Mem)
             {
                 if (MsToSend.Section == 0)
                 {
@@ -355,7 +356,7 @@ namespace IxriLix.Protocols
                     }
                 }
             }
-            else if (MsToSend.Type == EMemType.eMemTypeKeyVal)
+            else if (MsToSend.Type == EMemType.Keyval)
             {
                 if (MsToSend.Section == 0 || MsToSend.Section == 1)
                 {

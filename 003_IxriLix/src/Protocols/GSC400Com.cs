@@ -4,6 +4,7 @@ using ZalnoRix.Buffers;
 using ZalnoRix.Main;
 using ZenteVel.Logging;
 using ZenteVel.Memory;
+using Entry_Point = IxriLix.Main.Entry_Point;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -171,7 +172,7 @@ namespace IxriLix.Protocols
                         _PacketStatus = PacketStatusEnum.NoStartByte;
 
                     }
-                    else if (_RecieveHeadPointer == 57)  //To save buffer space paczket is this long is invalid.
+                    else if (_RecieveHeadPointer >= 62)  //Longer than a 56-byte data reply (62 bytes before the end byte) is invalid.
                     {
                         _PacketStatus = PacketStatusEnum.InvalidPacket;
                     }

@@ -18,6 +18,25 @@ namespace ZenteVel.Logging
         Stop = 0x200,
         Suspend = 0x400,
         Resume = 0x800,
-        Transfer = 0x1000
+        Transfer = 0x1000,
+        // The names callers use for the same grades.
+        Fatal = Critical,
+        Emergency = Critical,
+        ERROR = Error,
+        Assert = Error,
+        WARNING = Warning,
+        TerminationIssue = Warning,
+        Completed = Information,
+        System = Information,
+        Lifetime = Information,
+        Debug = Verbose,
+        DEBUG1 = Verbose,
+        Detail = Verbose,
+        Function = Verbose,
+        Comment = Verbose,
+        Test = Verbose,
+        API_PARAM = Verbose,
+        Conversion = Verbose,
+        Including = Verbose
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using IxriLix.Main.Logging;
+using IxriLix.Support;
 using ZalnoRix.Device.Dfu;
 using ZenteVel.DFU;
 using ZenteVel.Logging;
@@ -44,7 +45,7 @@ namespace IxriLix.Device.Dfu
             if (!_MaxBlockSize.HasValue)
             {
                 RcDLog.Logger.LogEvent(LogEventType.Information, 0, "DfuEraseDownloadUpload>DFU bootloader version is unsupported.");
-                return EFirmwareDownloadStatus.DfuVersionInvalid;
+                return EFirmwareDownloadStatus.BootloaderVersionUnsupported;
             }
 
             // Cancelling is disabled from erase through programming and re-enabled only once the
@@ -56,7 +57,7 @@ namespace IxriLix.Device.Dfu
             if (PartialErase_Image(_Handle, _DfuFile.ImageElements, _SectorList, 33))
             {
                 RcDLog.Logger.LogEvent(LogEventType.Error, 0, "DfuEraseDownloadUpload>DoWork: Erase Failed.");
-                return EFirmwareDownloadStatus.EraseFailed;
+                return EFirmwareDownloadStatus.EraseFailure;
             }
             
             _Updater.UpdateProgress(33);
@@ -64,7 +65,7 @@ namespace IxriLix.Device.Dfu
             if (Download_Image(_Handle, _DfuFile.ImageElements, (ushort)_MaxBlockSize.Value, 33))
             {
                 RcDLog.Logger.LogEvent(LogEventType.Error, 0, "DfuEraseDownloadUpload>DoWork: Program Failed.");
-                return EFirmwareDownloadStatus.DownloadFailed;
+                return EFirmwareDownloadStatus.DownloadFailure;
             }
 
             _Updater.UpdateProgress(66);
@@ -73,7 +74,7 @@ namespace IxriLix.Device.Dfu
             if (!Verify_Image(_Handle, _DfuFile.ImageElements, 33))
             {
                 RcDLog.Logger.LogEvent(LogEventType.Error, 0, "DfuEraseDownloadUpload>DoWork: Verified Failed.");
-                return EFirmwareDownloadStatus.VerifyFailed;
+                return EFirmwareDownloadStatus.VerifyFailure;
             }
             
             _Updater.UpdateProgress(99);
@@ -83,7 +84,7 @@ namespace IxriLix.Device.Dfu
             if (SetAddressPointer(_Handle, _DfuFile.ImageElements[0].Address))
             {
                 RcDLog.Logger.LogEvent(LogEventType.Error, 0, "DfuEraseDownloadUpload>DoWork: Failed to set jump address.");
-                return EFirmwareDownloadStatus.VerifyFailed;
+                return EFirmwareDownloadStatus.VerifyFailure;
             }
 
             _Updater.UpdateProgress(99);
@@ -211,9 +212,9 @@ namespace IxriLix.Device.Dfu
             if (fail)
                 return true;
 
-            // lastBlock is inclusive. A 2048-byte element with 1024-byte blocks gives lastBlock 2,
-            // so three blocks are sent, and the third is entirely padding.
-            var lastBlock = ImgElem.Size / _MaxBlockSize.Value;
+            // lastBlock is inclusive. A 2048-byte element with 1024-byte blocks gives lastBlock 1,
+            // so two blocks are sent; a 2049-byte element adds a third, padded block.
+            var lastBlock = (ImgElem.Size - 1) / _MaxBlockSize.Value;
 
             for (var BlockNum = 0; BlockNum <= lastBlock; BlockNum++)
             {
@@ -290,7 +291,7 @@ namespace IxriLix.Device.Dfu
 
             // Reads back the same number of blocks that were written, including any padded final
             // block.
-            var lastBlock = ImgElem.Size / _MaxBlockSize.Value;
+            var lastBlock = (ImgElem.Size - 1) / _MaxBlockSize.Value;
             var deviceData = Upload(hDevice, lastBlock, Progress100);
             if (deviceData == null)
                 return success;
