@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using FTD2XX_NET;
+using IxriLix.Device;
+using IxriLix.Device.Dfu;
+using IxriLix.Device.FtdiUsb;
+using IxriLix.Device_Factory;
+using IxriLix.Main.Entry_Point;
+using IxriLix.Support;
+using Xunit;
+using ZalnoRix.Device.Dfu;
+using ZalnoRix.Main;
+using ZenteVel.DFU;
+using ZenteVel.Memory;
+
+namespace EvlaLinConfigurator.Tests.IxriLix
+{
+    /// <summary>
+    /// Drives 003's devices as the program joins them (device, Scheduler, protocol, buffer) down
+    /// to the device-stack stand-in's simulated controllers.
+    /// </summary>
+    public class DeviceLayerTests
+    {
+        private const int TIMEOUT_MS = 20000;
+
+        /// <summary>
+        /// Collects the finished requests a device reports, as the factory would.
+        /// </summary>
+        private class Factory : IDeviceHasUpdate
+        {
+            public readonly BlockingCollection<Tuple<DataRequest, MessageUpdateType>> Done = new BlockingCollection<Tuple<DataRequest, MessageUpdateType>>();
+
+            public void MessageUpdate(int DeviceId, DataRequest Dr, MessageUpdateType UpdateType)
+            {
+                if (UpdateType == MessageUpdateType.Ok || UpdateType == MessageUpdateType.Fail) Done.Add(Tuple.Create(Dr, UpdateType));
+            }
+
+            public void ProgressUpdate(int DeviceId, DataRequest Dr, int Progress) { }
+
+            public void DeviceInfoUpdate(int DeviceId, DevEvtStatus Status) { }
+        }
+
+        /// <summary>
+        /// Finds one device through 003's discovery: setup class, install state, interface path.
+        /// </summary>
+        private static sDeviceInfo Discover(string Vid, string Pid, Guid SetupClass, Guid Interface)
+        {
+            var list = new List<sDeviceInfo>();
+            var ids = new List<DeviceSearchId> { new DeviceSearchId(Vid, Pid) };
+            DeviceInfo.GetUsbDeviceInfo(list, ids, SetupClass);
+            sDeviceInfo.SetInstallState(list);
+            DeviceInfo.AddDevicePath(list, ids, Interface);
+            sDeviceInfo info = list.Single(i => i.DevicePath != null);
+            info.DeviceId = 1;
+            return info;
+        }
+
+        private static void WaitFor(Func<bool> Condition)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(TIMEOUT_MS);
+            while (!Condition())
+            {
+                Assert.True(DateTime.UtcNow < end, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// Sends a request, checks how it ended and returns it with the data the device gave.
+        /// </summary>
+        private static DataRequest Send(Action<DataRequest, CancellationToken> SendMsg, Factory F, MessageUpdateType Expected, RequestTypeEnum Type,
+            DataSegment Ds, CancellationToken Token = default(CancellationToken))
+        {
+            var dr = new DataRequest { Type = Type, Priority = PriorityEnum.Low, Device = 1 };
+            if (Ds != null)
+            {
+                dr.Data = new Mem();
+                dr.Data.Add(Ds, EMemType.Mem, 0);
+            }
+            SendMsg(dr, Token);
+            Tuple<DataRequest, MessageUpdateType> done;
+            Assert.True(F.Done.TryTake(out done, TIMEOUT_MS), "no reply");
+            Assert.Same(dr, done.Item1);
+            Assert.Equal(Expected, done.Item2);
+            return dr;
+        }
+
+        private static byte[] Bytes(int Count, int Seed)
+        {
+            return Enumerable.Range(0, Count).Select(i => (byte)(i * 7 + Seed)).ToArray();
+        }
+
+        [Fact]
+        public void HidControllerReadsWritesTakesTestCommandsAndLiveData()
+        {
+            var c = SimulatedDevices.PlugHid(0x5751, 4711, 2, 5, 3, 1, 7);
+            var live = new byte[63];
+            live[27] = 0x98; live[28] = 0x3A;    // engine speed 1500.0 RPM
+            c.LiveData[0xC0] = live;
+            Bytes(8, 1).CopyTo(c.Eeprom, 0x100);
+            var f = new Factory();
+            var info = Discover("0483", "5751", DeviceSetupGuids.Hid, DeviceInterfaceGuids.Hid);
+            var dev = new EvlaLinHidDevice(info, f);
+            try
+            {
+                dev.UsbAdded();
+                WaitFor(() => info.DeviceState == sDeviceInfo.DeviceStateEnum.Ready);
+                Assert.Equal("2.05", info.DeviceHardwareVersion);
+                Assert.Equal("3.01.07", info.DeviceFirmwareVersion.ToString());
+                Assert.Equal("4711", info.DeviceSerialNumber);
+                Assert.Equal(4711, info.HidSerialNumber);
+
+                var read = Send(dev.SendMsg, f, MessageUpdateType.Ok, RequestTypeEnum.Read, new DataSegment(0x100, 8));
+                Assert.Equal(Bytes(8, 1), read.Data[0].Data.Bytes);
+
+                Send(dev.SendMsg, f, MessageUpdateType.Ok, RequestTypeEnum.Write, new DataSegment(0x120, 4, Bytes(4, 9)));
+                Assert.Equal(Bytes(4, 9), c.Eeprom.Skip(0x120).Take(4));
+
+                // Date bytes: year - 2000, month, day.
+                Send(dev.SendMsg, f, MessageUpdateType.Ok, RequestTypeEnum.ChangeDate, new DataSegment(0, 3, new byte[] { 30, 6, 24 }));
+                Assert.Equal(new DateTime(2030, 6, 24), c.Clock.Date);
+
+                WaitFor(() => (dev.GetViewAsString() ?? "").Contains("Engine Speed:          1500 RPM"));
+
+                Send(dev.SendMsg, f, MessageUpdateType.Ok, RequestTypeEnum.ResetDevice, null);
+                WaitFor(() => c.Resets == 1);
+            }
+            finally
+            {
+                dev.Terminate();
+                SimulatedDevices.Unplug(c);
+            }
+        }
+
+        [Fact]
+        public void UnpluggedHidControllerEndsReadInError()
+        {
+            var c = SimulatedDevices.PlugHid(0x5752, 4712, 2, 5, 3, 1, 7);
+            var f = new Factory();
+            var info = Discover("0483", "5752", DeviceSetupGuids.Hid, DeviceInterfaceGuids.Hid);
+            var dev = new EvlaLinHidDevice(info, f);
+            try
+            {
+                dev.UsbAdded();
+                WaitFor(() => info.DeviceState == sDeviceInfo.DeviceStateEnum.Ready);
+                SimulatedDevices.Unplug(c);
+                using (var cancel = new CancellationTokenSource(5000))
+                {
+                    Send(dev.SendMsg, f, MessageUpdateType.Fail, RequestTypeEnum.Read, new DataSegment(0, 8), cancel.Token);
+                }
+            }
+            finally
+            {
+                dev.Terminate();
+            }
+        }
+
+        [Fact]
+        public void Gsc400ReachesReadyReadsAFullSegmentAndWritesWithVerify()
+        {
+            var g = SimulatedGsc400.Plug("GSCT0001", 1, 2, 4, 3, 9, "7654321");
+            Bytes(56, 3).CopyTo(g.Memory, 0x200);
+            var f = new Factory();
+            var info = Discover("0403", "6001", DeviceSetupGuids.Usb, DeviceInterfaceGuids.FtdiD2xx);
+            var dev = new GSC400FtdiUsbDevice(info, f);
+            try
+            {
+                dev.UsbAdded();
+                WaitFor(() => info.DeviceState == sDeviceInfo.DeviceStateEnum.Ready);
+                Assert.Equal("1.02", info.DeviceHardwareVersion);
+                Assert.Equal("4.03.09", info.DeviceFirmwareVersion.ToString());
+                Assert.Equal("7654321", info.DeviceSerialNumber);
+
+                // 56 bytes is the longest read segment, answered in the longest frame.
+                var read = Send(dev.SendMsg, f, MessageUpdateType.Ok, RequestTypeEnum.Read, new DataSegment(0x200, 56));
+                Assert.Equal(Bytes(56, 3), read.Data[0].Data.Bytes);
+
+                // 0xC0 and 0xDB in the data travel escaped.
+                var data = new byte[] { 0xC0, 0xDB, 5, 6 };
+                Send(dev.SendMsg, f, MessageUpdateType.Ok, RequestTypeEnum.Write, new DataSegment(0x300, 4, data));
+                Assert.Equal(data, g.Memory.Skip(0x300).Take(4));
+            }
+            finally
+            {
+                dev.Terminate();
+                SimulatedGsc400.Unplug("GSCT0001");
+            }
+        }
+
+        /// <summary>
+        /// A DfuSe file with the given image elements, its CRC as DfuFile checks it.
+        /// </summary>
+        private static DfuFile DfuImage(params DfuImageElement[] Elements)
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            int targetSize = Elements.Sum(e => 8 + e.Size);
+            w.Write(Encoding.ASCII.GetBytes("DfuSe")); w.Write((byte)1); w.Write(11 + 274 + targetSize); w.Write((byte)1);
+            w.Write(Encoding.ASCII.GetBytes("Target")); w.Write((byte)0); w.Write(0); w.Write(new byte[255]); w.Write(targetSize); w.Write(Elements.Length);
+            foreach (var e in Elements) { w.Write(e.Address); w.Write(e.Size); w.Write(e.Data); }
+            w.Write((ushort)0x0100); w.Write((ushort)0xDF11); w.Write((ushort)0x0483); w.Write((ushort)0x011A);
+            w.Write(Encoding.ASCII.GetBytes("UFD")); w.Write((byte)16);
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in ms.ToArray())
+            {
+                crc ^= b;
+                for (int i = 0; i < 8; i++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            w.Write(crc);
+            var file = new DfuFile(ms);
+            file.Init();
+            return file;
+        }
+
+        [Fact]
+        public void EnterDfuThenProgramAndVerifyImage()
+        {
+            var c = SimulatedDevices.PlugHid(0x5753, 4713, 2, 5, 3, 1, 7);
+            var f = new Factory();
+            var info = Discover("0483", "5753", DeviceSetupGuids.Hid, DeviceInterfaceGuids.Hid);
+            var dev = new EvlaLinHidDevice(info, f);
+            try
+            {
+                dev.UsbAdded();
+                WaitFor(() => info.DeviceState == sDeviceInfo.DeviceStateEnum.Ready);
+                Send(dev.SendMsg, f, MessageUpdateType.Ok, RequestTypeEnum.Dfu, null);
+                WaitFor(() => c.InDfu);
+            }
+            finally
+            {
+                dev.Terminate();
+            }
+
+            const int start = 0x08000000;
+            const int lastSector = start + 0xE0000;
+            sDeviceInfo dfu = null;
+            WaitFor(() => { try { dfu = Discover("0483", "DF11", DeviceSetupGuids.Usb, DeviceInterfaceGuids.DFU); return true; } catch (InvalidOperationException) { return false; } });
+            SafeDfuHandle handle;
+            Assert.Equal((uint)DfuInterop.EFirmwareUpgradeError.UpgradeErrorNoError, DfuInterop.STDFU_Open(dfu.DevicePath, out handle));
+            var sectors = new List<MappingSector>
+            {
+                new MappingSector { Name = "Sector 0", dwSectorIndex = 0, dwStartAddress = start, dwSectorSize = 0x4000 },
+                new MappingSector { Name = "Sector 11", dwSectorIndex = 11, dwStartAddress = lastSector, dwSectorSize = 0x20000 },
+            };
+            // The second element ends where the flash ends, on a whole block.
+            var head = new DfuImageElement(start, 1500, Bytes(1500, 5));
+            var tail = new DfuImageElement(lastSector + 0x20000 - 2048, 2048, Bytes(2048, 11));
+            var updater = new TaskStatusAndControl(() => { }, new SynchronizationContext());
+            using (handle)
+            {
+                var status = new DfuEraseDownloadUpload(handle, DfuImage(head, tail), sectors, 1024, updater).Start().Result;
+                Assert.Equal(EFirmwareDownloadStatus.Success, status);
+            }
+            Assert.Equal(head.Data, c.Flash.Take(1500));
+            Assert.Equal(0xFF, c.Flash[1500]);
+            Assert.Equal(tail.Data, c.Flash.Skip(c.Flash.Length - 2048));
+            SimulatedDevices.Unplug(c);
+        }
+    }
+}
