@@ -1,5 +1,6 @@
 using System.Xml.Linq;
 using EvlaLinConfigurator.Library.Xml.ConfigManifest;
+using EvlaLinConfigurator.UiCore;
 using EvlaLinConfigurator.UiCore.ConfigMng;
 using EvlaLinConfigurator.UiCore.Conversion;
 using EvlaLinConfigurator.UiCore.Culture;
@@ -13,8 +14,7 @@ using ZenteVel.Package.Culture;
 using System.Collections.Generic;
 using System.IO;
 using ZenteVel.FileAccess;
-using ZenteVel.FileAccess.FileSystemAccess;
-using ZenteVel.FileAccess.ZipSystemAccess;
+using static ZenteVel.FileAccess.FileSystemAccess;
 namespace EvlaLinConfigurator.Main
 {
     /// <summary>

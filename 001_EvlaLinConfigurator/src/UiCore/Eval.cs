@@ -1,3 +1,4 @@
+using System.Globalization;
 using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings.Evaluation;
 using ZenteVel.ConfigSettings.Settings;
@@ -190,15 +191,15 @@ namespace EvlaLinConfigurator.UiCore
             switch (PropertyStr)
             {
                 case "Visibility":
-                    return PropertyId.Visibility;
+                    return PropertyId.Standard_Visibility;
                 case "Value":
-                    return PropertyId.Value;
+                    return PropertyId.Standard_Value;
                 case "IsDefaulted":
-                    return PropertyId.IsDefaulted;
+                    return PropertyId.Standard_IsDefaulted;
                 case "ActivePermissionCodes":
-                    return PropertyId.ActivePermissionCodes;
+                    return PropertyId.Standard_ActivePermissionCodes;
                 case "ThemeId":
-                    return PropertyId.ThemeId;
+                    return PropertyId.Standard_ThemeId;
                 default:
                     return GetDefaultProperty(Setting);
             }
@@ -211,13 +212,13 @@ namespace EvlaLinConfigurator.UiCore
         private static PropertyId GetDefaultProperty(object Setting)
         {
             if (Setting is SettingList || Setting is SettingBool)
-                return PropertyId.Value;
+                return PropertyId.Standard_Value;
 
             if (Setting is SettingSender)
-                return PropertyId.View;
+                return PropertyId.Sender_YUnitType;
 
             if (Setting is SettingGroupUiItem)
-                return PropertyId.GroupVisibility;
+                return PropertyId.Standard_Visibility;
 
             return PropertyId.None;
         }
@@ -315,12 +316,12 @@ namespace EvlaLinConfigurator.UiCore
 
             double aDouble;
             // The "." check keeps whole numbers as IntVal; "2.5" becomes DoubleVal, while "2"
-            // becomes IntVal. The parse uses the current culture.
-            if (val == null && AttrStr.Contains(".") && double.TryParse(AttrStr, out aDouble))
+            // becomes IntVal. The parse uses the invariant culture, as the XML is written.
+            if (val == null && AttrStr.Contains(".") && double.TryParse(AttrStr, NumberStyles.Float, CultureInfo.InvariantCulture, out aDouble))
                 val = new DoubleVal(aDouble);
 
             int aInt;
-            if (val == null && int.TryParse(AttrStr, out aInt))
+            if (val == null && int.TryParse(AttrStr, NumberStyles.Integer, CultureInfo.InvariantCulture, out aInt))
                 val = new IntVal(aInt);
 
             if (val == null)

@@ -112,7 +112,7 @@ namespace EvlaLinConfigurator.UiCore
                 // The cast result is used without a null check, so every controlling setting key
                 // must resolve to a control that implements IGetVal.
                 IGetVal getter = _Host.GetIFindControl().FindControl(setting) as IGetVal;
-                Val result = getter.GetVal(PropertyId.ValNow);
+                Val result = getter.GetVal(PropertyId.Standard_Value);
 
                 if ((result == null) || (result == new BoolVal(false))) //setting has no currently selected for or the selected option is one of Off values
                 {
@@ -136,7 +136,7 @@ namespace EvlaLinConfigurator.UiCore
             foreach (string setting in disableGroupSettings)
             {
                 ISetVal setter = _Host.GetIFindControl().FindControl(setting) as ISetVal;
-                setter.SetVal(PropertyId.Unspecified, null);
+                setter.SetVal(PropertyId.Command_Standard_Disable, null);
             }
         }
 

@@ -63,7 +63,7 @@ namespace EvlaLinConfigurator.UiCore
 					// same applies to MSB with "First".
 					if (msb.Equals("bit0", StringComparison.OrdinalIgnoreCase))
 					{
-						tmp.msb = MSbEnum.Bit0;
+						tmp.msb = MSbEnum.bit0;
 					}
 				}
 
@@ -94,7 +94,7 @@ namespace EvlaLinConfigurator.UiCore
 					}
 					else
 					{
-						tmp.Type = EMemType.ER; ;
+						tmp.Type = EMemType.Keyval; ;
 					}
 				}
 

@@ -10,7 +10,6 @@ using EvlaLinConfigurator.UiCore.ConfigMng;
 using ZenteVel.Sender.InputType;
 using ZenteVel.Utility;
 using ZenteVel.Sender.YvalSpec;
-using WheelIncludes;
 
 namespace EvlaLinConfigurator.UiCore
 {

@@ -9,7 +9,6 @@ using EvlaLinConfigurator.UiCore;
 using ZenteVel.Sender.InputType;
 using ZenteVel.Units;
 using EvlaLinConfigurator.UiCore.ConfigMng;
-using EvlaLinConfigurator.UiCore.Units;
 using EvlaLinConfigurator.Main;
 
 namespace EvlaLinConfigurator.UiCore

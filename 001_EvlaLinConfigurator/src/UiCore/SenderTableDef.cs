@@ -8,7 +8,6 @@ using ZenteVel.Sender.YvalSpec;
 using ZenteVel.Sender.Table;
 using EvlaLinConfigurator.UiCore.ConfigMng;
 using System.Globalization;
-using WheelIncludes;
 
 namespace EvlaLinConfigurator.UiCore
 {

@@ -277,7 +277,7 @@ namespace EvlaLinConfigurator.UiCore
             // The view model is both DataContext and Content, so the "EditSenderWindow" style's
             // template must present this object.
             _Win.Content = _Win.DataContext;
-            _Win.Owner = GuiMng.GetMainWindow();
+            _Win.Owner = Application.Current.MainWindow;
             _Win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             UpdateXaxisUnits(_SupportedTypes[0].InputType);
             // Runs after LoadUserState and writes the Y unit field directly, so restoring the
@@ -457,7 +457,7 @@ namespace EvlaLinConfigurator.UiCore
             {
                 Int32 CurRes;
                 ValidationError ResVErr = SenderTable.CurResistorValidate(_CurrentRes, out CurRes);
-                if (ResVErr != ValidationError.NONE)
+                if (ResVErr != ValidationError.NoError)
                 {
                     MsgText = ErrMsg(ResVErr);
                     return true;
@@ -485,24 +485,24 @@ namespace EvlaLinConfigurator.UiCore
         {
             switch (vErr)
             {
-                case ValidationError.EMPTY:
+                case ValidationError.TableEmpty:
                     return "The table is empty.";
-                case ValidationError.ONE_PAIR:
+                case ValidationError.SinglePair:
                     return "The table only has one data pair. Need to enter two or more pairs to create a valid table.";
-                case ValidationError.NEG_VALUES:
+                case ValidationError.XNegative:
                     return "One or more values on input side of table are negative.";
-                case ValidationError.NON_UNIQUE_VALUES:
+                case ValidationError.DuplicateXVal:
                     return "There are two input values that are the same.  Each input value must be unique.";
-                case ValidationError.INVALID_RESISTOR_VALUE_FORMAT:
+                case ValidationError.ResOhmsInvalidNum:
                     return "Entered invalid number for the 4-20mA resister resistance.";
-                case ValidationError.RESISTOR_VALUE_TOO_LOW:
-                case ValidationError.RESISTOR_VALUE_TOO_HIGH:
+                case ValidationError.ResOhmsLow:
+                case ValidationError.ResOhmsHigh:
                     return "4-20mA resister value must be between 1 and 1000 Ohms.";
-                case ValidationError.NOT_ENOUGH_IN_RANGE:
+                case ValidationError.XvalSaturated:
                     return "At least two input values need to be within the range of what the sender input can measure.";
-                case ValidationError.OUTPUT_SPEC_MIN_FAIL:
+                case ValidationError.YUnder:
                     return "One or more values on the output side of the table are below the minimum allowed value.";
-                case ValidationError.OUTPUT_SPEC_MAX_FAIL:
+                case ValidationError.YOver:
                     return "One or more values on the output side of the table are above the maximum allowed value.";
                 default:
                     return ERROR_MSG;
@@ -588,7 +588,7 @@ namespace EvlaLinConfigurator.UiCore
             // row left.
             Int32 Index = _Pairs.IndexOf(DataPairToRemove);
             if (Index < 0)
-                Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.API_PARAM, 0, "SenderUtilityView>RemoveRequest: pair not found.");
+                Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Error, 0, "SenderUtilityView>RemoveRequest: pair not found.");
 
             // If the pair was not found, Index is -1 and the loop below starts at -1, indexing
             // _Pairs[-1].
@@ -597,7 +597,7 @@ namespace EvlaLinConfigurator.UiCore
             for (Int32 i = Index; i < _Pairs.Count; i++)
             {
                 if (_Pairs[i] == null)
-                    Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.API_PARAM, 0, "SenderUtilityView>RemoveRequest: pair at {0} is null.", i);
+                    Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Error, 0, "SenderUtilityView>RemoveRequest: pair at {0} is null.", i);
                 _Pairs[i].Position = i + 1;
             }
             if (_Pairs.Count < MAX_TABLE_SIZE)

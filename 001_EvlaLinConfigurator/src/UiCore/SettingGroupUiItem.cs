@@ -167,15 +167,15 @@ namespace EvlaLinConfigurator.UiCore
         {
             switch (Property)
             {
-                case PropertyId.Visibility:
+                case PropertyId.Standard_Visibility:
                     // Hidden groups report Collapsed rather than Hidden, so they take no layout
                     // space.
-                    return new VisibilityVal(_IsVisible ? Visibility.Default : Visibility.Collapsed);
-                case PropertyId.IsAdvancedActive:
+                    return new VisibilityVal(_IsVisible ? Visibility.Visible : Visibility.Hidden);
+                case PropertyId.Standard_IsOemMode:
                     return new BoolVal(Host.IsAdvancedModeActive);
-                case PropertyId.ActivePermissionCodes:
+                case PropertyId.Standard_ActivePermissionCodes:
                     return new PermissionCodesVal(Host.ActivePermissionCodes);
-                case PropertyId.ThemeId:
+                case PropertyId.Standard_ThemeId:
                     return new KeyVal(Host.ThemeId);
             }
 

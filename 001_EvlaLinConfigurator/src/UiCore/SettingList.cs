@@ -128,7 +128,7 @@ namespace EvlaLinConfigurator.UiCore
       {
         if (isSelected.Value)
         {
-          if (_SelLst.GetSelListType() == SelectionListGroup.SelectionListType.SingleSelOnly)
+          if (_SelLst.GetSelListType() == System.Windows.Controls.SelectionMode.Single)
           {
             // The clear is important. Otherwise two things can get put into the
             // current selections.
@@ -422,7 +422,7 @@ namespace EvlaLinConfigurator.UiCore
 
     private void EmptySelections(ICollection<string> CurrentSelections)
     {
-      string[] DefSelList = _SelLst.GetEmptySelection();
+      List<string> DefSelList = _SelLst.GetEmptySelection();
       foreach (string DefSel in DefSelList)
       {
         CurrentSelections.Add(DefSel);
@@ -659,10 +659,10 @@ namespace EvlaLinConfigurator.UiCore
     {
       switch (Property)
       {
-        case PropertyId.IsVisible:
-          return new VisibilityVal(_IsVisible ? Visibility.Visible : Visibility.Collapsed);
+        case PropertyId.Standard_Visibility:
+          return new VisibilityVal(_IsVisible ? Visibility.Visible : Visibility.Hidden);
 
-        case PropertyId.IsDefault:
+        case PropertyId.Standard_IsDefaulted:
         {
           List<string> defSel = _ListUtil.GetEnabledDefaultSel();
           // Compares as sets of equal size, so the order of the selected items does not matter.
@@ -674,10 +674,10 @@ namespace EvlaLinConfigurator.UiCore
           return new BoolVal(false);
         }
 
-        case PropertyId.Key:
+        case PropertyId.Standard_Value:
           return new KeyVal(_SelectedItems);
 
-        case PropertyId.IsDisabled:
+        case PropertyId.Standard_IsDisabled:
         {
           string disItem = _ListUtil.GetDisabledListItem();
           // The list counts as disabled only when the disabled item is the only one selected.
@@ -701,7 +701,7 @@ namespace EvlaLinConfigurator.UiCore
     {
       switch (prop)
       {
-        case PropertyId.Key:
+        case PropertyId.Standard_Value:
         {
           if (value != null)
           {
@@ -718,7 +718,7 @@ namespace EvlaLinConfigurator.UiCore
           return false;
         }
 
-        case PropertyId.Disable:
+        case PropertyId.Command_Standard_Disable:
         {
           string disItem = _ListUtil.GetDisabledListItem();
           if (disItem == null)
@@ -739,7 +739,7 @@ namespace EvlaLinConfigurator.UiCore
           return true;
         }
 
-        case PropertyId.ModifySetList:
+        case PropertyId.SettingList_ModifyList:
         {
           ModifySetListVal val = value as ModifySetListVal;
           if (val != null)

@@ -9,7 +9,6 @@ using ZenteVel.Units;
 
 using ZenteVel.ConfigSettings;
 using ZenteVel.ConfigSettings.Settings;
-using ZenteVel.ConfigSettings.ConfigUi;
 using ZenteVel.ConfigSettings.Action;
 using ZenteVel.ConfigMng;
 using Setting = ZenteVel.Setting;
@@ -152,7 +151,7 @@ namespace EvlaLinConfigurator.UiCore
             Checked = SetSrc.GetDefaultIsChecked();
         }
 
-        public override void Update(SetInfo Data, Settings FullSettingsData)
+        public override void Update(SetInfo Data, Setting.Settings FullSettingsData)
         {
             if (Data.IsEmpty)
             {
@@ -190,7 +189,7 @@ namespace EvlaLinConfigurator.UiCore
         {
             switch (Property)
             {
-                case Evaluation.PropertyId.SpecialValueChecked:
+                case Evaluation.PropertyId.Standard_IsDefaulted:
                     // Reported from the checkbox only when the box is shown and checked by
                     // default; otherwise the base compares the value with the default.
                     if (SetSrc.ShowCheckbox() && SetSrc.GetDefaultIsChecked())
@@ -202,7 +201,7 @@ namespace EvlaLinConfigurator.UiCore
                         return base.GetVal(Property);
                     }
 
-                case Evaluation.PropertyId.PIDValSend:
+                case Evaluation.PropertyId.Standard_Value:
                     // A checked box reports true without the number; an unchecked one reports the
                     // value as a double from the base.
                     if (_Checked == true)
@@ -214,7 +213,7 @@ namespace EvlaLinConfigurator.UiCore
                         return base.GetVal(Property);
                     }
 
-                case Evaluation.PropertyId.SpecialValueEnabled:
+                case Evaluation.PropertyId.Standard_IsDisabled:
                     decimal? disabled_value = SetSrc.GetDisabledValue();
                     // A disabled value of -1 marks a checkbox-driven setting; any other value is
                     // compared with the current value in the base.
@@ -236,10 +235,10 @@ namespace EvlaLinConfigurator.UiCore
         {
             switch (prop)
             {
-                case Evaluation.PropertyId.PIDValSend:
+                case Evaluation.PropertyId.Standard_Value:
                     return ((value != null) && (value.ValueType == ValType.String) && ChangeValue((string)value.ValueObj));
 
-                case Evaluation.PropertyId.SpecialValueSelected: //Check Enable checkbox
+                case Evaluation.PropertyId.Command_Standard_Disable: //Check Enable checkbox
                     decimal? disabled_value = SetSrc.GetDisabledValue();
                     bool datachanged = false;
 

@@ -12,7 +12,6 @@ using ZenteVel.ConfigSettings;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings.Settings.Number;
 using ZenteVel.ConfigSettings.Settings.Number.Errors;
-using ZenteVel.ConfigSettings.ConfigUi;
 using ZenteVel.ConfigSettings.Action;
 using ZenteVel.ConfigMng;
 using EvlaLinConfigurator.Utility;
@@ -519,7 +518,7 @@ namespace EvlaLinConfigurator.UiCore
             IDataHandler DataHandler = SetSrc.GetDataHandler();
             if (DataHandler != null)
             {
-                NewData = DataHandler.ConvertBack(null, _Host.GetIFindControl(), new DoubleVal(num)).ToByteArray();
+                NewData = ValConvert.ToByteArray(DataHandler.ConvertBack(null, _Host.GetIFindControl(), new DoubleVal(num)));
             }
             else
             {
@@ -562,7 +561,7 @@ namespace EvlaLinConfigurator.UiCore
             IDataHandler DataHandler = SetSrc.GetDataHandler();
             if (DataHandler != null)
             {
-                num = DataHandler.Convert(null, _Host.GetIFindControl(), new ByteArrayVal(Data)).ToDouble();
+                num = ValConvert.ToDouble(DataHandler.Convert(null, _Host.GetIFindControl(), new ByteArrayVal(Data)));
             }
             else
             {
@@ -597,7 +596,7 @@ namespace EvlaLinConfigurator.UiCore
             Value = SetSrc.GetSettingNumberDefaultValue();
         }
 
-        public virtual void Update(SetInfo Data, Settings FullSettingsData)
+        public virtual void Update(SetInfo Data, Setting.Settings FullSettingsData)
         {
             if (Data.IsEmpty)
             {
@@ -669,16 +668,16 @@ namespace EvlaLinConfigurator.UiCore
         {
             switch (Property)
             {
-                case Evaluation.PropertyId.Units:
+                case Evaluation.PropertyId.Standard_Visibility:
                     if (this.IsVisible)
                     {
                         return new VisibilityVal(ZenteVel.DataHandlers.Visibility.Visible);
                     }
                     else
                     {
-                        return new VisibilityVal(ZenteVel.DataHandlers.Visibility.Collapsed);
+                        return new VisibilityVal(ZenteVel.DataHandlers.Visibility.Hidden);
                     }
-                case Evaluation.PropertyId.SpecialValueChecked:
+                case Evaluation.PropertyId.Standard_IsDefaulted:
                     // Without a checkbox, the special value counts as selected when the value
                     // equals the default.
                     if (_Value == this.SetSrc.GetSettingNumberDefaultValue())
@@ -689,10 +688,10 @@ namespace EvlaLinConfigurator.UiCore
                     {
                         return new BoolVal(false);
                     }
-                case Evaluation.PropertyId.PIDValSend:
+                case Evaluation.PropertyId.Standard_Value:
                     //otherwise, return value
                     return new DoubleVal((Convert.ToDouble(_Value)));
-                case Evaluation.PropertyId.SpecialValueEnabled:
+                case Evaluation.PropertyId.Standard_IsDisabled:
                     decimal? disabled_value = SetSrc.GetDisabledValue();
                     if (disabled_value != null && _Value == disabled_value)
                     {
@@ -713,7 +712,7 @@ namespace EvlaLinConfigurator.UiCore
             bool changed = false;
             switch (prop)
             {
-                case Evaluation.PropertyId.PIDValSend:
+                case Evaluation.PropertyId.Standard_Value:
                     if ((value != null) && (value.ValueType == ValType.String))
                     {
                         changed = ChangeValue((string)value.ValueObj);

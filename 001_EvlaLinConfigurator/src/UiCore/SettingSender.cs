@@ -74,7 +74,7 @@ namespace EvlaLinConfigurator.UiCore
             {
                 if (!EnableCheckbox)
                 {
-                    return Visibility.Collapsed;
+                    return Visibility.Hidden;
                 }
                 return _NoInputSelErrorView;
             }
@@ -107,13 +107,13 @@ namespace EvlaLinConfigurator.UiCore
             {
                 if (!EnableCheckbox)
                 {
-                    return Visibility.Collapsed;
+                    return Visibility.Hidden;
                 }
                 // The table editor is hidden while the no-input error is shown, so only one of
                 // them is visible at a time.
                 if (_NoInputSelErrorView == Visibility.Visible)
                 {
-                    return Visibility.Collapsed;
+                    return Visibility.Hidden;
                 }
                 return Visibility.Visible;
             }
@@ -314,7 +314,7 @@ namespace EvlaLinConfigurator.UiCore
             base.Init(Host, Parent, DataSource);
             // The factory always starts in the EU unit system. Later system changes come through
             // ChangeInternalUnitSystem, which only ever sets the factory's internal unit system.
-            _SenderFactory = SenderFactoryLib.Create(_SenderXmlUtil.GetSenderType(), _SenderXmlUtil.GetYValueSpecs(), UnitSystem.EU, _SenderXmlUtil, _SenderXmlUtil.GetTgProBigDataId());
+            _SenderFactory = SenderFactoryLib.Create(_SenderXmlUtil.GetSenderType(), _SenderXmlUtil.GetYValueSpecs(), UnitSystem.Metric, _SenderXmlUtil, _SenderXmlUtil.GetTgProBigDataId());
             UpdateUserView();
         }
 
@@ -632,7 +632,7 @@ namespace EvlaLinConfigurator.UiCore
                 NoInputSelErrorView = Visibility.Visible;
                 return;
             }
-            NoInputSelErrorView = Visibility.Collapsed;
+            NoInputSelErrorView = Visibility.Hidden;
             // The lists are built only while storing is enabled. A hidden editor keeps its old
             // lists.
             if (_StoreSender)
@@ -818,7 +818,7 @@ namespace EvlaLinConfigurator.UiCore
         /// </summary>
         /// <param name="Data">Data from settings</param>
         /// <param name="FullSettingsData">Entire set of settings to get cross-ref data.</param>
-        public void Update(SetInfo Data, Settings FullSettingsData)
+        public void Update(SetInfo Data, ZenteVel.Setting.Settings FullSettingsData)
         {
             if (Data.IsEmpty)
             {
@@ -905,9 +905,9 @@ namespace EvlaLinConfigurator.UiCore
         {
             switch (Property)
             {
-                case PropertyId.Is_Visible:
-                    return new VisibilityVal(_IsVisible ? ZenteVel.DataHandlers.Visibility.Visible : ZenteVel.DataHandlers.Visibility.Collapsed);
-                case PropertyId.Value:
+                case PropertyId.Standard_Visibility:
+                    return new VisibilityVal(_IsVisible ? ZenteVel.DataHandlers.Visibility.Visible : ZenteVel.DataHandlers.Visibility.Hidden);
+                case PropertyId.Standard_Value:
                     if (_SenderFactory != null)
                     {
                         if (_SenderFactory.SenderName == null)
@@ -917,7 +917,7 @@ namespace EvlaLinConfigurator.UiCore
                         return new CultureStringVal(Encoding.ASCII.GetString(_SenderFactory.SenderName));
                     }
                     return null; 
-                case PropertyId.Sender_Unit_Type:
+                case PropertyId.Sender_YUnitType:
                     // "None" is reported when no table is active.
                     return new UnitTypeVal(_SenderFactory.Table == null ? "None" : _SenderFactory.Table.YUnitType); 
             }

@@ -62,7 +62,11 @@ namespace ZenteVel.ConfigSettings
     {
         None=0,
         DoNotShowChildren=1,
-        DoNotShowSetting=2
+        DoNotShowSetting=2,
+        ChildrenShowDefaultOnly=4,
+        DisableToc=8,
+        ExcludeChildrenOnIndex=16,
+        kDisplayHeader=32
     }
 }
 

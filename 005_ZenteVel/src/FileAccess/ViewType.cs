@@ -4,6 +4,7 @@ namespace ZenteVel.FileAccess
     {
         AppData,
         AddonsInstallPath,
-        SystemCultures
+        SystemCultures,
+        CommonAppSettings
     }
 }

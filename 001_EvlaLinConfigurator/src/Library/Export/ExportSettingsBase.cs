@@ -69,7 +69,7 @@ namespace EvlaLinConfigurator.Library.Export
         public void Visit(ConfigUiItem Item)
         {
             string str = null;
-            if (Item.UserName != null && Item.RwType == RWType.Read)
+            if (Item.UserName != null && Item.RwType == RWType.ReadWrite)
             {
                 // Only read-type items with a user name are exported; with visibility filtering
                 // both the item and its parent must be visible.

@@ -147,7 +147,7 @@ namespace EvlaLinConfigurator.Library.Export
             
 
             // Only 4-20 mA sensors have a resistor value worth listing.
-            if( Item.SelectedTable.SensorType == ZenteVel.Sender.InputType.SenderType.current_4_20_mA )
+            if( Item.SelectedTable.SensorType == ZenteVel.Sender.InputType.SenderType.Current )
             {
                 Output += "\"" + CreateName( "4-20mA Resistor", Index ) + "\",\"" + Item.SelectedTable.CurrentResistorOhms.ToString() + " Ohms" + "\"" + Environment.NewLine;
             }

@@ -217,7 +217,7 @@ namespace EvlaLinConfigurator.Library.Export
             }
             
 
-            if( Item.SelectedTable.SensorType == ZenteVel.Sender.InputType.SenderType.current_4_20_mA )
+            if( Item.SelectedTable.SensorType == ZenteVel.Sender.InputType.SenderType.Current )
             {
                 Output += "<tr><td data-indent=\"" + Index.ToString() + "\">4-20mA Resistor</td><td>" + Item.SelectedTable.CurrentResistorOhms.ToString() + " Ohms</td></tr>";
             }

@@ -83,8 +83,8 @@ namespace EvlaLinConfigurator.Library.Export
                 return ReturnString = ReturnString + " ,Invalid Data.";
             }
 
-            // The current resistor is only listed for resistance-type sensors.
-            if (Item.SelectedTable.SensorType == ZenteVel.Sender.InputType.SenderType.Ohms)
+            // The resistor is only listed for 4-20 mA (current) sensors, as in the CSV and HTML exports.
+            if (Item.SelectedTable.SensorType == ZenteVel.Sender.InputType.SenderType.Current)
             {
                 ReturnString = ReturnString + ", Current Resistor = " + Item.SelectedTable.CurrentResistorOhms.ToString() + "Ohms";
             }

@@ -5,7 +5,6 @@ using ZenteVel.ConfigMng;
 using ZenteVel.IntelHex;
 using ZenteVel.Logging;
 using ZenteVel.Memory;
-using ZenteVel.Utilities;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -95,9 +95,8 @@ namespace EvlaLinConfigurator.Library.IO
             get
             {
                 var File = new FileInfo(_FilePath);
-                // Every occurrence of the extension text is removed, not only the trailing one, so
-                // "a.xml.xml" yields "a".
-                var FName = File.Name.Replace(File.Extension, "");
+                // Only the trailing extension is removed, so "a.xml.xml" yields "a.xml".
+                var FName = Path.GetFileNameWithoutExtension(File.Name);
                 return FName;
             }
         }
@@ -113,16 +112,16 @@ namespace EvlaLinConfigurator.Library.IO
 
         /// <summary>
         /// Returns the whole file in a MemoryStream, or null on failure with LastError set; a null
-        /// path also returns null but reports Success.
+        /// path also returns null but reports NoError.
         /// </summary>
         internal MemoryStream Load()
         {
-            // Unknown acts as the no-error marker here: the finally block treats any other value
-            // as a failure, so a successful load leaves LastError at Unknown.
-            _LastError = FileIoErrorEnum.Unknown;
+            // The finally block treats any value other than NoError as a failure, so a successful
+            // load leaves LastError at NoError.
+            _LastError = FileIoErrorEnum.NoError;
             if (FilePath == null)
             {
-                _LastError = FileIoErrorEnum.Success;
+                _LastError = FileIoErrorEnum.NoError;
                 return null;
             }
 
@@ -132,40 +131,39 @@ namespace EvlaLinConfigurator.Library.IO
             {
                 FileStr = File.OpenRead(FilePath);
                 MemStr = new MemoryStream();
-                // The buffer is sized to the file length before reading into GetBuffer, so the
-                // stream is positioned at zero and holds exactly the bytes read by this single
-                // Read call.
+                // The whole file is copied (a single Read may return fewer bytes), then the stream
+                // is rewound to zero.
                 MemStr.SetLength(FileStr.Length);
-                // The length is cast to int, so files of 2 GB or more cannot be held by this path.
-                FileStr.Read(MemStr.GetBuffer(), 0, (int) MemStr.Length);
+                FileStr.CopyTo(MemStr);
+                MemStr.Position = 0;
             }
             catch (ArgumentException)
             {
-                _LastError = FileIoErrorEnum.PathIsEmptyStringOrInvalidCharacter;
+                _LastError = FileIoErrorEnum.PathInvalidString;
             }
             catch (PathTooLongException)
             {
-                _LastError = FileIoErrorEnum.PathExceedsMaximumSystemDefinedLength;
+                _LastError = FileIoErrorEnum.PathTooLong;
             }
             catch (DirectoryNotFoundException)
             {
-                _LastError = FileIoErrorEnum.DirectoryNotFound;
+                _LastError = FileIoErrorEnum.DirectoryInvalid;
             }
             catch (UnauthorizedAccessException)
             {
-                _LastError = FileIoErrorEnum.Unauthorised;
+                _LastError = FileIoErrorEnum.NotAuthorized;
             }
             catch (FileNotFoundException)
             {
-                _LastError = FileIoErrorEnum.FileNoteFound;
+                _LastError = FileIoErrorEnum.FileNotFound;
             }
             catch (NotSupportedException)
             {
-                _LastError = FileIoErrorEnum.PathIsEmptyStringOrInvalidCharacter;
+                _LastError = FileIoErrorEnum.PathInvalidString;
             }
             catch (IOException Ex)
             {
-                _LastError = FileIoErrorEnum.IoError;
+                _LastError = FileIoErrorEnum.FileOpenInAnotherProcess;
                 Log.Logger.LogEvent(LogEventType.Error, 0, "FileIo>Load. Error opening file: " + Ex.Message);
             }
             finally
@@ -174,7 +172,7 @@ namespace EvlaLinConfigurator.Library.IO
                     FileStr.Close();
                 // On any recorded error the partly filled stream is dropped so callers see only
                 // null.
-                if (_LastError != FileIoErrorEnum.Unknown)
+                if (_LastError != FileIoErrorEnum.NoError)
                 {
                     MemStr = null;
                     Log.Logger.LogEvent(LogEventType.Error, 0, "FileIo>Load. Error opening file: " + _LastError);
@@ -191,11 +189,11 @@ namespace EvlaLinConfigurator.Library.IO
 
         /// <summary>
         /// Overwrites or creates the file at the given path, ignoring the stored path, and returns
-        /// the resulting error; Unknown again means no error.
+        /// the resulting error; NoError means no error.
         /// </summary>
         internal FileIoErrorEnum Save(Stream Str, String FilePath)
         {
-            _LastError = FileIoErrorEnum.Unknown;
+            _LastError = FileIoErrorEnum.NoError;
             FileStream FileStr = null;
             try
             {
@@ -207,38 +205,38 @@ namespace EvlaLinConfigurator.Library.IO
             }
             catch (ArgumentException)
             {
-                _LastError = FileIoErrorEnum.PathIsEmptyStringOrInvalidCharacter;
+                _LastError = FileIoErrorEnum.PathInvalidString;
             }
             catch (PathTooLongException)
             {
-                _LastError = FileIoErrorEnum.PathExceedsMaximumSystemDefinedLength;
+                _LastError = FileIoErrorEnum.PathTooLong;
             }
             catch (DirectoryNotFoundException)
             {
-                _LastError = FileIoErrorEnum.DirectoryNotFound;
+                _LastError = FileIoErrorEnum.DirectoryInvalid;
             }
             catch (UnauthorizedAccessException)
             {
-                _LastError = FileIoErrorEnum.Unauthorised;
+                _LastError = FileIoErrorEnum.NotAuthorized;
             }
             catch (FileNotFoundException)
             {
-                _LastError = FileIoErrorEnum.FileNoteFound;
+                _LastError = FileIoErrorEnum.FileNotFound;
             }
             catch (NotSupportedException)
             {
-                _LastError = FileIoErrorEnum.PathIsEmptyStringOrInvalidCharacter;
+                _LastError = FileIoErrorEnum.PathInvalidString;
             }
             catch (IOException Ex)
             {
-                _LastError = FileIoErrorEnum.IoError;
+                _LastError = FileIoErrorEnum.FileOpenInAnotherProcess;
                 Log.Logger.LogEvent(LogEventType.Error, 0, "FileIo>Save. Error opening file: " + Ex.Message);
             }
             finally
             {
                 if (FileStr != null)
                     FileStr.Close();
-                if (_LastError != FileIoErrorEnum.Unknown)
+                if (_LastError != FileIoErrorEnum.NoError)
                     Log.Logger.LogEvent(LogEventType.Error, 0, "FileIo>Save. Error saving to file: " + _LastError);
             }
 
@@ -289,83 +287,83 @@ namespace EvlaLinConfigurator.Library.IO
 
         /// <summary>
         /// File.Delete does not throw when the file is missing, so that case ends with LastError
-        /// still Unknown.
+        /// still NoError.
         /// </summary>
         public void Delete()
         {
-            _LastError = FileIoErrorEnum.Unknown;
+            _LastError = FileIoErrorEnum.NoError;
             try
             {
                 File.Delete(_FilePath);
             }
             catch (ArgumentException)
             {
-                _LastError = FileIoErrorEnum.PathIsEmptyStringOrInvalidCharacter;
+                _LastError = FileIoErrorEnum.PathInvalidString;
             }
             catch (PathTooLongException)
             {
-                _LastError = FileIoErrorEnum.PathExceedsMaximumSystemDefinedLength;
+                _LastError = FileIoErrorEnum.PathTooLong;
             }
             catch (DirectoryNotFoundException)
             {
-                _LastError = FileIoErrorEnum.DirectoryNotFound;
+                _LastError = FileIoErrorEnum.DirectoryInvalid;
             }
             catch (UnauthorizedAccessException)
             {
-                _LastError = FileIoErrorEnum.Unauthorised;
+                _LastError = FileIoErrorEnum.NotAuthorized;
             }
             catch (NotSupportedException)
             {
-                _LastError = FileIoErrorEnum.PathIsEmptyStringOrInvalidCharacter;
+                _LastError = FileIoErrorEnum.PathInvalidString;
             }
             catch (IOException ex)
             {
-                _LastError = FileIoErrorEnum.IoError;
+                _LastError = FileIoErrorEnum.FileOpenInAnotherProcess;
                 Log.Logger.LogEvent(LogEventType.Error, 0, "FileIo>Delete Error opening file: " + ex.Message);
             }
 
 
             // Logs the stored path's property rather than the local, which here point to the same
             // value.
-            if (_LastError != FileIoErrorEnum.Unknown)
+            if (_LastError != FileIoErrorEnum.NoError)
                 Log.Logger.LogEvent(LogEventType.Error, 0, "FileIo>Delete. Error deleting file: " + _LastError+" FilePath: "+FilePath);
         }
 
         public void Delete(string FilePath)
         {
-            _LastError = FileIoErrorEnum.Unknown;
+            _LastError = FileIoErrorEnum.NoError;
             try
             {
                 File.Delete(FilePath);
             }
             catch (ArgumentException)
             {
-                _LastError = FileIoErrorEnum.PathIsEmptyStringOrInvalidCharacter;
+                _LastError = FileIoErrorEnum.PathInvalidString;
             }
             catch (PathTooLongException)
             {
-                _LastError = FileIoErrorEnum.PathExceedsMaximumSystemDefinedLength;
+                _LastError = FileIoErrorEnum.PathTooLong;
             }
             catch (DirectoryNotFoundException)
             {
-                _LastError = FileIoErrorEnum.DirectoryNotFound;
+                _LastError = FileIoErrorEnum.DirectoryInvalid;
             }
             catch (UnauthorizedAccessException)
             {
-                _LastError = FileIoErrorEnum.Unauthorised;
+                _LastError = FileIoErrorEnum.NotAuthorized;
             }
             catch (NotSupportedException)
             {
-                _LastError = FileIoErrorEnum.PathIsEmptyStringOrInvalidCharacter;
+                _LastError = FileIoErrorEnum.PathInvalidString;
             }
             catch (IOException ex)
             {
-                _LastError = FileIoErrorEnum.IoError;
+                _LastError = FileIoErrorEnum.FileOpenInAnotherProcess;
                 Log.Logger.LogEvent(LogEventType.Error, 0, "FileIo>Delete-FilePath. Error opening file: " + ex.Message);
             }
 
 
-            if (_LastError != FileIoErrorEnum.Unknown)
+            if (_LastError != FileIoErrorEnum.NoError)
                 Log.Logger.LogEvent(LogEventType.Error, 0, "FileIo>Delete-FilePath. Error deleting file: " + _LastError+" FilePath: "+FilePath);
         }
 

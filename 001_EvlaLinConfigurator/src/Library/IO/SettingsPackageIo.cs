@@ -226,10 +226,10 @@ namespace EvlaLinConfigurator.Library.IO
                                 break;
 
                             dfuData = new MemoryStream();
-                            // Sizes the buffer first so GetBuffer exposes exactly the part length;
-                            // a single Read is trusted to fill it.
-                            dfuData.SetLength(mainPart.GetStream().Length);
-                            mainPart.GetStream().Read(dfuData.GetBuffer(), 0, (int)dfuData.Length);
+                            // The whole part is copied (a single Read may return fewer bytes),
+                            // then the stream is rewound to zero.
+                            mainPart.GetStream().CopyTo(dfuData);
+                            dfuData.Position = 0;
                             break;
 
                         }

@@ -8,7 +8,6 @@ using System.Resources;
 using System.Xml.Linq;
 
 using EvlaLinConfigurator.Library.Export;
-using EvlaLinConfigurator.Library.FileAccess;
 using EvlaLinConfigurator.Library.IO;
 using EvlaLinConfigurator.Library.Properties;
 using EvlaLinConfigurator.UiCore;
@@ -24,7 +23,6 @@ using ZenteVel.Package.Device;
 using ZenteVel.Package.Manifest;
 using ZenteVel.Setting;
 using ZenteVel.Tasks;
-using ZenteVel.Utilities;
 using ZenteVel.Versioning;
 
 namespace EvlaLinConfigurator.Library.SettingsFile

@@ -129,7 +129,7 @@ namespace EvlaLinConfigurator.Library.SettingsFile
             // Cancellation is checked only before saving starts; error 10 marks a user cancel.
             if (Token.IsCancellationRequested)
             {
-                _Result = TaskResult.Failed;
+                _Result = TaskResult.Error;
                 _Error = 10;
                 Log.Logger.LogEvent(LogEventType.Information, 0, "SaveSettingsTasks>Start: User cancelled.");
             }
@@ -138,16 +138,16 @@ namespace EvlaLinConfigurator.Library.SettingsFile
                 _Error = DoSave(Source);
                 if (_Error == -1)
                 {
-                    _Result = TaskResult.Done;
+                    _Result = TaskResult.Finished;
                     Log.Logger.LogEvent(LogEventType.Information, 0, "SaveSettingsTasks>Start: Success.");
                 }
                 else
                 {
-                    _Result = TaskResult.Failed;
+                    _Result = TaskResult.Error;
                     Log.Logger.LogEvent(LogEventType.Information, 0, "SaveSettingsTasks>Error: {0}.", _Error);
                 }
             }
-            OnUpdate(TaskUpdateType.Final);
+            OnUpdate(TaskUpdateType.Finished);
         }
 
         /// <summary>

@@ -1,10 +1,8 @@
 using System.Xml.Linq;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings;
-using EvlaLinConfigurator.UiCore.Settings.UiSetting;
 using EvlaLinConfigurator.UiCore.Variables;
 using EvlaLinConfigurator.UiCore.Settings;
-using EvlaLinConfigurator.UiCore.Settings.Properties;
 using ZenteVel.GUI;
 
 namespace EvlaLinConfigurator.UiCore.ConfigMng

@@ -14,7 +14,7 @@ using ZenteVel.Utility;
 using ZenteVel.Logging;
 using EvlaLinConfigurator.UiCore.Conversion;
 using ZenteVel.Versioning;
-using EvlaLinConfigurator.UiCore.Evaluation;
+using EvlaLinConfigurator.UiCore.Triggers;
 using ZenteVel.GUI;
 using EvlaLinConfigurator.GUI.Manager;
 using EvlaLinConfigurator.Utility;
@@ -22,6 +22,7 @@ using ZenteVel.ConfigMng;
 
 namespace EvlaLinConfigurator.UiCore.ConfigMng
 {
+using Settings = ZenteVel.Setting.Settings;
 /// <summary>
 /// This does all requires to present and update settings
 /// </summary>
@@ -72,10 +73,10 @@ public class ConfigUiHost : IConfigUiHostH, IConfigUiHost, IFindControl, ICfgUiH
 
             if (_Cancel.IsCancellationRequested)
             {
-                _Result = TaskResult.Cancelled;
+                _Result = TaskResult.Error;
                 _Error = (int)EvlaLinConfigurator.Errors.CancelledByUser;
                 Log.Logger.LogEvent(LogEventType.Verbose, 0, $"ConfigUiHost>OpenNewTask>Start: Cancelled.");
-                OnUpdate(TaskUpdateType.Completed);
+                OnUpdate(TaskUpdateType.Finished);
                 return;
             }
 
@@ -104,22 +105,20 @@ public class ConfigUiHost : IConfigUiHostH, IConfigUiHost, IFindControl, ICfgUiH
             // Previous settings are applied only when the earlier task exposes both its data and
             // its config info, both refer to the same memory map, and it reports settings;
             // otherwise the host starts from its own defaults.
-            if (_UpdateWithPreviousTaskSettings && PreviousTaskData != null && PreviousTaskSource != null && PreviousTaskSource.GetConfigInfo().MemoryMap == _Host.ConfigInfo.MemoryMap && PreviousTaskData.IsSettingsAvailable())
+            if (_Host != null && _UpdateWithPreviousTaskSettings && PreviousTaskData != null && PreviousTaskSource != null && PreviousTaskSource.GetConfigInfo().MemoryMap == _Host.ConfigInfo.MemoryMap && PreviousTaskData.IsSettingsAvailable())
             {
                 _Host.Update(PreviousTaskData.GetSettings());
             }
 
-            // The null check comes after the host has already been dereferenced in the condition
-            // above, so a null host from the factory surfaces as an exception in
-            // RunWorkerCompleted rather than reaching this branch.
+            // A null host from the factory (unknown configuration) ends as ConfigurationObtainError.
             if (_Host == null)
             {
-                _Result = TaskResult.Cancelled;
+                _Result = TaskResult.Error;
                 _Error = (int)Errors.ConfigurationObtainError;
                 Log.Logger.LogEvent(LogEventType.Error, 0, "ConfigUiHost>OpenNewTask>bw_DoWork: Host is null.");
                 return;
             }
-            _Result = TaskResult.Success;
+            _Result = TaskResult.Finished;
             Log.Logger.LogEvent(LogEventType.Error, 0, "ConfigUiHost>OpenNewTask>bw_DoWork: Finished.");
         }
 
@@ -130,11 +129,11 @@ public class ConfigUiHost : IConfigUiHostH, IConfigUiHost, IFindControl, ICfgUiH
             // advances.
             if(e.Error != null)
             {
-                _Result = TaskResult.Cancelled;
+                _Result = TaskResult.Error;
                 _Error = (int)Errors.Exception;
                 Log.Logger.LogEvent(LogEventType.Error, 0, "ConfigUiHost>OpenNewTask>bw_RunWorkerCompleted: Error: {0}.",e.Error);
             }
-            OnUpdate(TaskUpdateType.Completed);
+            OnUpdate(TaskUpdateType.Finished);
         }
         /// <summary>
         /// Returns true if the Ds is available. Since this is the source task for ConfigUiHost and the data is stored 
@@ -206,7 +205,7 @@ public class ConfigUiHost : IConfigUiHostH, IConfigUiHost, IFindControl, ICfgUiH
 
             if (Token.IsCancellationRequested)
             {
-                _Result =  TaskResult.Cancelled;
+                _Result =  TaskResult.Error;
                 _Error = (int)EvlaLinConfigurator.Errors.CancelledByUser;
                 Log.Logger.LogEvent(LogEventType.Verbose, 0, $"ConfigUiHost>WriteTask>Start: Cancelled.");
             }
@@ -215,10 +214,10 @@ public class ConfigUiHost : IConfigUiHostH, IConfigUiHost, IFindControl, ICfgUiH
                 // The settings are captured at start, so later edits in the host are not part of
                 // this task's output.
                 _SettingsToWrite = _Host.GetSettings();
-                _Result = TaskResult.Success;
+                _Result = TaskResult.Finished;
                 Log.Logger.LogEvent(LogEventType.Verbose, 0, $"ConfigUiHost>WriteTask>Start: Success.");
             }
-            OnUpdate(TaskUpdateType.Completed);
+            OnUpdate(TaskUpdateType.Finished);
         }
 
         public ConfigXmlInfo GetConfigInfo()
@@ -351,9 +350,8 @@ public class ConfigUiHost : IConfigUiHostH, IConfigUiHost, IFindControl, ICfgUiH
     {
         get
         {
-            // Only the case where both are null returns null; a null _UiSrc with a non-null
-            // _CfgSrc still dereferences _UiSrc below.
-            if(_UiSrc == null && _CfgSrc == null)
+            // Without a culture or a configuration there is no name.
+            if(_UiSrc == null || _CfgSrc == null)
                 return null;
             return _UiSrc.CultureSource.GetMemMapUserName();
         }
@@ -694,12 +692,13 @@ public class ConfigUiHost : IConfigUiHostH, IConfigUiHost, IFindControl, ICfgUiH
 
             if (TriggerTextChanged)
             {
+                Changed = true;
                 // This recursion spreads changes through chains of dependents; the only guard
                 // against cycles is the single-item marker above.
                 ChangeNotification(DependentItem);
             }
         }
-        // Changed starts false and is never set, so this always returns false.
+        // True when a trigger changed any dependent.
         return Changed;
     }
 

@@ -3,10 +3,7 @@ using EvlaLinConfigurator.UiCore.ConfigMng.Abilities;
 using EvlaLinConfigurator.UiCore.Culture;
 using ZenteVel;
 using ZenteVel.ConfigMng;
-using ZenteVel.ConfigSettings.Copy;
-using ZenteVel.ConfigSettings.Set;
 using ZenteVel.GUI;
-using ZenteVel.ProductData.ConfigPrintOut;
 namespace EvlaLinConfigurator.UiCore.ConfigMng
 {
     /// <summary>

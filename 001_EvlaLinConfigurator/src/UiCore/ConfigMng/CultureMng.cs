@@ -5,7 +5,7 @@ using EvlaLinConfigurator.Library.IO;
 using EvlaLinConfigurator.Main;
 using EvlaLinConfigurator.UiCore.Culture;
 using ZenteVel.FileAccess;
-using ZenteVel.FileAccess.FileSystemAccess;
+using static ZenteVel.FileAccess.FileSystemAccess;
 namespace EvlaLinConfigurator.UiCore.ConfigMng
 {
     /// <summary>
@@ -24,7 +24,7 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
         {
             if (_singleton == null)
             {
-                _singleton = new CultureMng(FileAccessor.GetDirectory(ViewType.Common, string.Empty));
+                _singleton = new CultureMng(FileAccessor.GetDirectory(ViewType.SystemCultures, string.Empty));
             }
             return _singleton;
         }

@@ -84,16 +84,16 @@ namespace EvlaLinConfigurator.UiCore.Conversion
                     TMMverCond = ToMemMapVersionCondition.NotEqual;
                     break;
                 case "GreaterOrEqual":
-                    TMMverCond = ToMemMapVersionCondition.GreaterThenOrEqual;
+                    TMMverCond = ToMemMapVersionCondition.GreaterOrEqual;
                     break;
                 case "Greater":
-                    TMMverCond = ToMemMapVersionCondition.GreaterThen;
+                    TMMverCond = ToMemMapVersionCondition.Greater;
                     break;
                 case "Less":
-                    TMMverCond = ToMemMapVersionCondition.LessThen;
+                    TMMverCond = ToMemMapVersionCondition.Less;
                     break;
                 case "LessOrEqual":
-                    TMMverCond = ToMemMapVersionCondition.LessThenOrEqual;
+                    TMMverCond = ToMemMapVersionCondition.LessOrEqual;
                     break;
                 default:
                     throw new FileFormatException("Invalid ToMemMapVerCond.");

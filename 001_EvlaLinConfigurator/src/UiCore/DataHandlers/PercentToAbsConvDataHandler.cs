@@ -1,6 +1,5 @@
 using System;
 using ZenteVel.Memory;
-using ZenteVel.Values;
 using ZenteVel.DataHandlers;
 using ZenteVel.ConfigMng;
 

@@ -1,10 +1,11 @@
+using System.Globalization;
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using ZenteVel.Memory;
 using ZenteVel.DataHandlers;
 using ZenteVel.ConfigMng;
-using EvlaLinConfigurator.UiCore.Evaluation;
+using EvlaLinConfigurator.UiCore.Triggers;
 
 namespace EvlaLinConfigurator.UiCore.DataHandlers
 {
@@ -86,8 +87,8 @@ namespace EvlaLinConfigurator.UiCore.DataHandlers
             {
                 double actionValue;
                 // A first action that is not a number is ignored here and gives 0.0, parsed with
-                // the current culture; any later actions are dropped.
-                double.TryParse(result[0], out actionValue);
+                // the invariant culture; any later actions are dropped.
+                double.TryParse(result[0], NumberStyles.Float, CultureInfo.InvariantCulture, out actionValue);
                 newVal = new DoubleVal(actionValue);
             }
             // Convert the result to a actions val.

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 
-namespace EvlaLinConfigurator.UiCore.Evaluation
+namespace EvlaLinConfigurator.UiCore.Triggers
 {
     public static class TriggerGroups
     {

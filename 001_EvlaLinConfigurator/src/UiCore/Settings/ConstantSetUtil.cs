@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using EvlaLinConfigurator.UiCore.ConfigMng;
 using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings.Settings.Constant;
-using ZenteVel.HandleData;
 using ZenteVel;
 
 

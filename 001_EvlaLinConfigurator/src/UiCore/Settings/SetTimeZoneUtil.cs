@@ -2,7 +2,6 @@ using ZenteVel.ConfigSettings;
 using ZenteVel.ConfigSettings.Settings.TimeZone;
 using ZenteVel.DataHandlers;
 using ZenteVel.GUI;
-using ZenteVel.Values;
 
 namespace EvlaLinConfigurator.UiCore.Settings
 {

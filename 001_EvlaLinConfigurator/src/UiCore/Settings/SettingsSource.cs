@@ -5,11 +5,7 @@ using System.Linq;
 using ZenteVel.DataHandlers;
 using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings;
-using ZenteVel.ConfigSettings.Commands;
-using ZenteVel.Commands;
-using ZenteVel.Values;
-using EvlaLinConfigurator.UiCore.Evaluation;
-using EvlaLinConfigurator.UiCore.Settings.Gui;
+using EvlaLinConfigurator.UiCore.Triggers;
 
 namespace EvlaLinConfigurator.UiCore.Settings
 {

@@ -5,7 +5,6 @@ using System.Xml.Linq;
 using EvlaLinConfigurator.UiCore.ConfigMng;
 using ZenteVel.ConfigMng;
 using ZenteVel.Units;
-using ZenteVel.HandleData;
 using ZenteVel;
 
 namespace EvlaLinConfigurator.UiCore.Settings

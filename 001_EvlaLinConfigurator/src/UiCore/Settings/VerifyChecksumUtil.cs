@@ -5,7 +5,6 @@ using EvlaLinConfigurator.UiCore.ConfigMng;
 using ZenteVel.ConfigMng;
 using ZenteVel.Memory.Checksum;
 using ZenteVel.Memory.Setting;
-using ZenteVel.HandleData;
 using ZenteVel;
 using ZenteVel.Memory;
 
