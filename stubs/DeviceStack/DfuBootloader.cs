@@ -19,7 +19,7 @@ namespace IxriLix.Support
         /// <summary>
         /// Sector sizes of the flash, from its start.
         /// </summary>
-        private static readonly uint[] SectorSizes = { 0x4000, 0x4000, 0x4000, 0x4000, 0x10000, 0x20000, 0x20000, 0x20000, 0x20000, 0x20000, 0x20000, 0x20000 };
+        internal static readonly uint[] SectorSizes = { 0x4000, 0x4000, 0x4000, 0x4000, 0x10000, 0x20000, 0x20000, 0x20000, 0x20000, 0x20000, 0x20000, 0x20000 };
 
         private readonly SimulatedDevices.HidController _Controller;
         private DfuInterop.EDfuStatus _State = DfuInterop.EDfuStatus.DfuIdleState;

@@ -9,7 +9,7 @@ namespace IxriLix.Support
     /// Every call returns EFirmwareUpgradeError.UpgradeErrorNoError on success; a handle whose
     /// bootloader has left the bus fails every call.
     /// </summary>
-    public static class DfuInterop
+    public static partial class DfuInterop
     {
         private const uint UpgradeErrorFailed = (uint)EFirmwareUpgradeError.UpgradeErrorNoError + 1;
 

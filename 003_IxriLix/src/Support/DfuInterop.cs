@@ -7,7 +7,7 @@ namespace IxriLix.Support
     /// The DFU driver DLL calls used to program a device in its DFU bootloader. Every call returns
     /// EFirmwareUpgradeError.UpgradeErrorNoError on success.
     /// </summary>
-    public static class DfuInterop
+    public static partial class DfuInterop
     {
         private const string DfuDll = "STDFU.dll";
 

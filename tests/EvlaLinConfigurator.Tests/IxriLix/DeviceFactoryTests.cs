@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using IxriLix.Device_Factory;
+using IxriLix.Main.Entry_Point;
+using IxriLix.Support;
+using Xunit;
+using ZalnoRix.Device.Dfu;
+using ZalnoRix.Main;
+using ZenteVel.DFU;
+using ZenteVel.Memory;
+using Factory = IxriLix.Device_Factory.EvlaLinUsbDeviceFactory;
+
+// The simulated cable is one stack for the whole process: a controller in DFU mode plugged by one
+// test would be counted by another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EvlaLinConfigurator.Tests.IxriLix
+{
+    /// <summary>
+    /// Drives the factory as DeviceEntity does (search ids, events, SendMessage, GetDeviceId, DFU
+    /// count, LoadFirmware) over the device-stack stand-in.
+    /// </summary>
+    public class DeviceFactoryTests
+    {
+        private const int TIMEOUT_MS = 20000;
+
+        private readonly BlockingCollection<Factory.DeviceInfoEventArgs> _Info = new BlockingCollection<Factory.DeviceInfoEventArgs>();
+        private readonly BlockingCollection<Factory.MessageUpdateEventArgs> _Msg = new BlockingCollection<Factory.MessageUpdateEventArgs>();
+
+        private Factory Start(string Pid)
+        {
+            var f = new Factory(new List<DeviceSearchId> { DeviceSearchId.Create("0483", null, Pid, null) });
+            f.DeviceInfoUpdateEvent += (s, e) => _Info.Add(e);
+            f.MessageUpdateEvent += (s, e) => _Msg.Add(e);
+            f.Start();
+            return f;
+        }
+
+        private static T Next<T>(BlockingCollection<T> Events, Func<T, bool> Match)
+        {
+            T e;
+            do Assert.True(Events.TryTake(out e, TIMEOUT_MS), "no event"); while (!Match(e));
+            return e;
+        }
+
+        private static void WaitFor(Func<bool> Condition)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(TIMEOUT_MS);
+            while (!Condition())
+            {
+                Assert.True(DateTime.UtcNow < end, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        private DataRequest Send(Factory F, int DeviceId, RequestTypeEnum Type, Mem Data)
+        {
+            var dr = new DataRequest { Type = Type, Priority = PriorityEnum.Low, Device = DeviceId, Data = Data };
+            Assert.False(F.SendMessage(dr, CancellationToken.None));
+            Assert.Equal(MessageUpdateType.Ok, Next(_Msg, e => e.Dr == dr && e.DeviceId == DeviceId).UpdateType);
+            return dr;
+        }
+
+        [Fact]
+        public void ReportsPluggedControllerReadsItAndReportsItsRemoval()
+        {
+            var f = Start("5761");
+            SimulatedDevices.HidController c = null;
+            try
+            {
+                c = SimulatedDevices.PlugHid(0x5761, 4721, 2, 5, 3, 1, 7);
+                new byte[] { 9, 8, 7 }.CopyTo(c.Eeprom, 0x40);
+                var added = Next(_Info, e => true);
+                Assert.Equal(DevEvtStatus.Inserted, added.Status);
+                Assert.True(added.DeviceId >= 1);
+                Assert.Equal(4721, f.GetDeviceId(added.DeviceId).HidSerialNumber);
+                Next(_Info, e => e.DeviceId == added.DeviceId && e.Status == DevEvtStatus.Changed && f.GetDeviceId(e.DeviceId).DeviceSerialNumber == "4721");
+
+                var read = Send(f, added.DeviceId, RequestTypeEnum.Read, new Mem(new DataSegment(0x40, 3)));
+                Assert.Equal(new byte[] { 9, 8, 7 }, read.Data[0].Data.Bytes);
+                Assert.True(f.SendMessage(new DataRequest { Device = added.DeviceId + 100 }, CancellationToken.None));
+
+                SimulatedDevices.Unplug(c);
+                c = null;
+                Next(_Info, e => e.DeviceId == added.DeviceId && e.Status == DevEvtStatus.Removed);
+            }
+            finally
+            {
+                f.Terminate();
+                if (c != null) SimulatedDevices.Unplug(c);
+            }
+        }
+
+        /// <summary>
+        /// A DfuSe file with one element, its CRC as DfuFile checks it.
+        /// </summary>
+        private static DfuFile DfuImage(DfuImageElement E)
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write(Encoding.ASCII.GetBytes("DfuSe")); w.Write((byte)1); w.Write(11 + 274 + 8 + E.Size); w.Write((byte)1);
+            w.Write(Encoding.ASCII.GetBytes("Target")); w.Write((byte)0); w.Write(0); w.Write(new byte[255]); w.Write(8 + E.Size); w.Write(1);
+            w.Write(E.Address); w.Write(E.Size); w.Write(E.Data);
+            w.Write((ushort)0x0100); w.Write((ushort)0xDF11); w.Write((ushort)0x0483); w.Write((ushort)0x011A);
+            w.Write(Encoding.ASCII.GetBytes("UFD")); w.Write((byte)16);
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in ms.ToArray())
+            {
+                crc ^= b;
+                for (int i = 0; i < 8; i++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            w.Write(crc);
+            var file = new DfuFile(ms);
+            file.Init();
+            return file;
+        }
+
+        /// <summary>
+        /// The element straddles the first two 16 KiB sectors, both holding old data, so it
+        /// programs only if the sector map read from the bootloader has both erased.
+        /// </summary>
+        [Fact]
+        public void EntersDfuAndProgramsImageThroughTheBootloader()
+        {
+            var f = Start("5762");
+            var c = SimulatedDevices.PlugHid(0x5762, 4722, 2, 5, 3, 1, 7);
+            var updater = new TaskStatusAndControl(() => { }, new SynchronizationContext());
+            var image = new DfuImageElement(0x08003800, 0x1000, Enumerable.Range(0, 0x1000).Select(i => (byte)(i * 13)).ToArray());
+            try
+            {
+                for (int i = 0x3000; i < 0x5000; i++) c.Flash[i] = 0;
+                int id = Next(_Info, e => e.Status == DevEvtStatus.Changed && f.GetDeviceId(e.DeviceId).DeviceSerialNumber == "4722").DeviceId;
+                Assert.Equal(0, f.GetNumOfDevicesInDfuMode());
+                Assert.False(f.IsDfuDeviceValid());
+                Assert.IsType<DfuProgrammerNotAvailable>(f.LoadFirmware(DfuImage(image), updater));
+
+                Send(f, id, RequestTypeEnum.Dfu, null);
+                WaitFor(() => f.GetNumOfDevicesInDfuMode() == 1);
+                Assert.True(f.IsDfuDeviceValid());
+                Assert.Equal(EFirmwareDownloadStatus.Success, f.LoadFirmware(DfuImage(image), updater).Start().Result);
+                Assert.Equal(image.Data, c.Flash.Skip(0x3800).Take(0x1000));
+                Assert.Equal(0xFF, c.Flash[0x3000]);
+            }
+            finally
+            {
+                f.Terminate();
+                SimulatedDevices.Unplug(c);
+            }
+        }
+    }
+}
