@@ -85,7 +85,8 @@ namespace IxriLix.Device_Factory
 
         private readonly List<DeviceSearchId> _SearchIds;
         /// <summary>
-        /// The same vendors with any product id: a bootloader enumerates under its own PID.
+        /// The same vendors with any product id: a bootloader enumerates under its own PID, but
+        /// under the controller's VID (a firmware file is checked against the controller's VID).
         /// </summary>
         private readonly List<DeviceSearchId> _DfuSearchIds;
         private readonly SynchronizationContext _Context;

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using IxriLix.Device;
 using IxriLix.Device_Factory;
 using IxriLix.Main.Entry_Point;
 using IxriLix.Support;
@@ -32,9 +33,9 @@ namespace EvlaLinConfigurator.Tests.IxriLix
         private readonly BlockingCollection<Factory.DeviceInfoEventArgs> _Info = new BlockingCollection<Factory.DeviceInfoEventArgs>();
         private readonly BlockingCollection<Factory.MessageUpdateEventArgs> _Msg = new BlockingCollection<Factory.MessageUpdateEventArgs>();
 
-        private Factory Start(string Pid)
+        private Factory Start(string Pid, string Vid = "0483")
         {
-            var f = new Factory(new List<DeviceSearchId> { DeviceSearchId.Create("0483", null, Pid, null) });
+            var f = new Factory(new List<DeviceSearchId> { DeviceSearchId.Create(Vid, null, Pid, null) });
             f.DeviceInfoUpdateEvent += (s, e) => _Info.Add(e);
             f.MessageUpdateEvent += (s, e) => _Msg.Add(e);
             f.Start();
@@ -67,7 +68,7 @@ namespace EvlaLinConfigurator.Tests.IxriLix
         }
 
         [Fact]
-        public void ReportsPluggedControllerReadsItAndReportsItsRemoval()
+        public void ReportsPluggedControllerReadsItAndReportsItsRemovalAndReturn()
         {
             var f = Start("5761");
             SimulatedDevices.HidController c = null;
@@ -86,13 +87,39 @@ namespace EvlaLinConfigurator.Tests.IxriLix
                 Assert.True(f.SendMessage(new DataRequest { Device = added.DeviceId + 100 }, CancellationToken.None));
 
                 SimulatedDevices.Unplug(c);
-                c = null;
                 Next(_Info, e => e.DeviceId == added.DeviceId && e.Status == DevEvtStatus.Removed);
+
+                // Plugged back, it is the same device; closed with RemoveDevice, it stays away
+                // while it stays plugged.
+                c = SimulatedDevices.PlugHid(0x5761, 4721, 2, 5, 3, 1, 7);
+                Next(_Info, e => e.DeviceId == added.DeviceId && e.Status == DevEvtStatus.Changed);
+                f.RemoveDevice(added.DeviceId);
+                Assert.Null(f.GetDeviceId(added.DeviceId));
+                Thread.Sleep(1000);
+                Assert.DoesNotContain(_Info, e => e.Status == DevEvtStatus.Inserted);
             }
             finally
             {
                 f.Terminate();
                 if (c != null) SimulatedDevices.Unplug(c);
+            }
+        }
+
+        [Fact]
+        public void ReportsGsc400BehindTheFtdiDriver()
+        {
+            var f = Start("6001", "0403");
+            try
+            {
+                FTD2XX_NET.SimulatedGsc400.Plug("GSCF0001", 1, 2, 4, 3, 9, "7654322");
+                int id = Next(_Info, e => e.Status == DevEvtStatus.Inserted).DeviceId;
+                Next(_Info, e => e.DeviceId == id && e.Status == DevEvtStatus.Changed && f.GetDeviceId(id).DeviceSerialNumber == "7654322");
+                Assert.Equal(sDeviceInfo.DeviceTypeEnum.FTDI_GSC400, f.GetDeviceId(id).DeviceType);
+            }
+            finally
+            {
+                f.Terminate();
+                FTD2XX_NET.SimulatedGsc400.Unplug("GSCF0001");
             }
         }
 
