@@ -1,0 +1,118 @@
+using System.IO;
+using System.Linq;
+using System.Threading;
+using EvlaLinConfigurator.Library.IO;
+using EvlaLinConfigurator.UiCore;
+using EvlaLinConfigurator.UiCore.ConfigMng;
+using Xunit;
+using ZenteVel.ConfigSettings.Settings;
+using ZenteVel.ConfigSettings.Settings.Number.Errors;
+using ZenteVel.Package.Manifest;
+using ZenteVel.FileAccess;
+using ZenteVel.Setting;
+using ZenteVel.Tasks;
+using static EvlaLinConfigurator.Tests.EvlaLinConfigurator.SamplePackage;
+
+namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
+{
+    public class SettingsJobsTests
+    {
+        [Fact]
+        public void SamplePackageGivesBothConfigurationsAndDevices()
+        {
+            Load();
+            ConfigManifestMng Mng = ConfigManifestMng.Get();
+            Assert.Equal(new[] { "CFG_EVLALIN", "CFG_GSC400" }, Mng.Configs.Select(c => c.Key).OrderBy(k => k));
+            Assert.Equal(new[] { "EVLALIN", "GSC400" }, Mng.GetAllDeviceKeys().OrderBy(k => k));
+            Assert.NotNull(Mng.GetConfigIo("CFG_GSC400"));
+        }
+
+        /// <summary>
+        /// Writes the host's settings into a .settings package file as SaveSettingsTask does (its
+        /// HTML preview exporter checks for SettingSender, a type Mono cannot load, so the task
+        /// itself runs only on Windows) and reads the file back through ReadSettingsTask.
+        /// </summary>
+        private static Settings SaveAndRead(ConfigUiHost Host, string FilePath)
+        {
+            ITask Write = ConfigUiHost.CreateWriteTask(Host);
+            Write.Start(null, CancellationToken.None);
+            var Pack = new SettingsPackageIo();
+            Pack.AddMainSettings(SettingsFactory.SerializeSettingsToXmlStream(((ITaskData)Write).GetSettings()));
+            Assert.Equal(FileIoErrorEnum.NoError, new FileIO(FilePath).SaveSync(Pack.GetPackage()));
+            var Read = new ReadSettingsTask(new FileIO(FilePath));
+            Read.Start(null, CancellationToken.None);
+            Assert.Equal(TaskResult.Finished, Read.TaskStatus());
+            return Read.GetSettings();
+        }
+
+        [Fact]
+        public void DefaultSetSavedToSettingsFileReadsBackEqual()
+        {
+            ConfigUiHost Host = SamplePackage.Host("CFG_EVLALIN");
+            Item<SettingNumber>(Host, "NUM1").UserValue = "42";
+            Item<SettingBool>(Host, "BOOL1").Option1Checked = true;
+            Item<SettingText>(Host, "TEXT1").UserText = "PUMP 7";
+            string FilePath = Path.Combine(Root, "saved.settings");
+
+            ConfigUiHost Back = SamplePackage.Host("CFG_EVLALIN");
+            Back.Update(SaveAndRead(Host, FilePath));
+
+            Assert.Equal(42m, Item<SettingNumber>(Back, "NUM1").Value);
+            Assert.True(Item<SettingBool>(Back, "BOOL1").Option1Checked);
+            Assert.Equal("PUMP 7", Item<SettingText>(Back, "TEXT1").UserText);
+            Assert.Equal("CFG_EVLALIN", Back.GetSettings().GetConfigInfo.Key);
+        }
+
+        [Fact]
+        public void NumberOutOfRangeIsRefusedWithItsError()
+        {
+            SettingNumber Num = Item<SettingNumber>(SamplePackage.Host("CFG_EVLALIN"), "NUM1");
+            Num.UserValue = "150";
+            Assert.IsType<SetNumOutOfRangeHighError>(Num.Error);
+            Assert.Equal(20m, Num.Value);
+            Num.UserValue = "-1";
+            Assert.IsType<SetNumOutOfRangeLowError>(Num.Error);
+        }
+
+        [Fact]
+        public void TriggerHidesSettingWhileConditionHolds()
+        {
+            ConfigUiHost Host = SamplePackage.Host("CFG_EVLALIN");
+            Assert.True(Item<SettingNumber>(Host, "NUM1").IsVisible);
+            Item<SettingBool>(Host, "BOOL1").Option1Checked = true;
+            Assert.False(Item<SettingNumber>(Host, "NUM1").IsVisible);
+            Item<SettingBool>(Host, "BOOL1").Option2Checked = true;
+            Assert.True(Item<SettingNumber>(Host, "NUM1").IsVisible);
+        }
+
+        [Fact]
+        public void SetConvertedToOtherConfigurationKeepsConvertedValue()
+        {
+            ConfigUiHost Old = SamplePackage.Host("CFG_EVLALIN");
+            Item<SettingNumber>(Old, "NUM1").UserValue = "42";
+            Item<SettingText>(Old, "TEXT1").UserText = "PUMP 7";
+            ConfigUiHost New = SamplePackage.Host("CFG_GSC400");
+            New.Update(Old.GetSettings());
+            Assert.Equal(42m, Item<SettingNumber>(New, "NUM2").Value);
+            Assert.Equal("PUMP 7", Item<SettingText>(New, "TEXT1").UserText);
+        }
+
+        [Fact]
+        public void PlainZipWithSettingsXmlOpensAndBecomesPackage()
+        {
+            ConfigUiHost Host = SamplePackage.Host("CFG_EVLALIN");
+            Item<SettingNumber>(Host, "NUM1").UserValue = "42";
+            var Zip = new MemoryStream();
+            using (var Z = new Ionic.Zip.ZipFile())
+            {
+                Z.AddEntry("Settings.xml", SettingsFactory.SerializeSettingsToXmlStream(Host.GetSettings()));
+                Z.Save(Zip);
+            }
+            var Pack = new SettingsPackageIo(Zip);
+            Settings Main = Pack.GetMainSettings();
+            Assert.Equal("42", Main["NUM1"]["Value"]);
+            using (var Z = Ionic.Zip.ZipFile.Read(new MemoryStream(Pack.GetPackage().ToArray())))
+                Assert.True(Z.ContainsEntry("[Content_Types].xml"));
+        }
+    }
+}
