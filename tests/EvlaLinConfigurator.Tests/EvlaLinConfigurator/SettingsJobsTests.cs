@@ -5,6 +5,7 @@ using EvlaLinConfigurator.Library.IO;
 using EvlaLinConfigurator.UiCore;
 using EvlaLinConfigurator.UiCore.ConfigMng;
 using Xunit;
+using ZenteVel.ConfigSettings.Evaluation;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings.Settings.Number.Errors;
 using ZenteVel.Package.Manifest;
@@ -83,6 +84,9 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Assert.False(Item<SettingNumber>(Host, "NUM1").IsVisible);
             Item<SettingBool>(Host, "BOOL1").Option2Checked = true;
             Assert.True(Item<SettingNumber>(Host, "NUM1").IsVisible);
+            // the group picker's removal disables the switch of the group, which turns it off
+            Item<SettingBool>(Host, "BOOL1").SetVal(PropertyId.Command_Standard_Disable, null);
+            Assert.False(Item<SettingNumber>(Host, "NUM1").IsVisible);
         }
 
         [Fact]

@@ -405,7 +405,7 @@ namespace EvlaLinConfigurator.Library.SettingsFile
 
         /// <summary>
         /// Reads parts and firmware info from the package and resets all pending state. When no
-        /// valid firmware is found the firmware fields keep their previous values.
+        /// valid firmware is found the firmware fields are cleared.
         /// </summary>
         private void Init()
         {
@@ -424,11 +424,8 @@ namespace EvlaLinConfigurator.Library.SettingsFile
             }
             // firmware version
             PackFirmwareInfo FwInfo = _PackIo.GetFirmwareInfo();
-            if(FwInfo._IsValid)
-            {
-                _OriginalFirmwareUrl = FwInfo._PartUri;
-                _FirmwareUrl = _OriginalFirmwareUrl;
-            }
+            _OriginalFirmwareUrl = FwInfo._IsValid ? FwInfo._PartUri : null;
+            _FirmwareUrl = _OriginalFirmwareUrl;
         }
 
         /// <summary>

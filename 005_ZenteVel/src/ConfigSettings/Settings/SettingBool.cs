@@ -248,6 +248,10 @@ namespace ZenteVel.ConfigSettings.Settings
                 if (value != null && value.ValueType == ValType.String)
                     changed = ChangeValue((string)value.ValueObj);
             }
+            // Disabling a switch turns it off (Option1), as a group picker does when it removes
+            // the group that the switch enables.
+            else if (prop == PropertyId.Command_Standard_Disable)
+                changed = ChangeValue("False");
             return changed;
         }
 
