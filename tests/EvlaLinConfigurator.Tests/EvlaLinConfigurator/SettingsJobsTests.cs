@@ -8,6 +8,7 @@ using Xunit;
 using ZenteVel.ConfigSettings.Evaluation;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings.Settings.Number.Errors;
+using ZenteVel.ConfigSettings.Settings.TimeZone;
 using ZenteVel.Package.Manifest;
 using ZenteVel.FileAccess;
 using ZenteVel.Setting;
@@ -53,6 +54,8 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Item<SettingNumber>(Host, "NUM1").UserValue = "42";
             Item<SettingBool>(Host, "BOOL1").Option1Checked = true;
             Item<SettingText>(Host, "TEXT1").UserText = "PUMP 7";
+            SettingTimeZone Zone = Item<SettingTimeZone>(Host, "TZ1");
+            Zone.SelectedTimeZone = Zone.TimeZones.First(z => z.BaseUtcOffset.TotalMinutes == 330);
             string FilePath = Path.Combine(Root, "saved.settings");
 
             ConfigUiHost Back = SamplePackage.Host("CFG_EVLALIN");
@@ -61,6 +64,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Assert.Equal(42m, Item<SettingNumber>(Back, "NUM1").Value);
             Assert.True(Item<SettingBool>(Back, "BOOL1").Option1Checked);
             Assert.Equal("PUMP 7", Item<SettingText>(Back, "TEXT1").UserText);
+            Assert.Equal(Zone.SelectedTimeZone.Id, Item<SettingTimeZone>(Back, "TZ1").SelectedTimeZone.Id);
             Assert.Equal("CFG_EVLALIN", Back.GetSettings().GetConfigInfo.Key);
         }
 
