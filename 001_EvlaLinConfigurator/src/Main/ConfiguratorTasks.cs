@@ -463,13 +463,13 @@ namespace EvlaLinConfigurator.Main
 
 				// Every device is read from EEPROM bank 0, starting at offset 0 for a length of
 				// 0x2000, which is 8192 bytes.
-				Mem.Add(new DataSegment(0L, 0x2000), EMemType.Eeprom, 0);
+				Mem.Add(new DataSegment(0L, 0x2000), EMemType.Mem, 0);
 
 				// Only these two device keys also have a second EEPROM bank, bank 1, of 0x1000
 				// bytes (4096). Their dump is therefore 12288 bytes in total.
 				if (DeviceId.Key == "ca.pririlio.tgpro" || DeviceId.Key == "ca.pririlio.te600a")
 				{
-					Mem.Add(new DataSegment(0L, 0x1000), EMemType.Eeprom, 1);
+					Mem.Add(new DataSegment(0L, 0x1000), EMemType.Mem, 1);
 				}
 
 				// The layout built above limits the read to exactly those segments.

@@ -5,6 +5,8 @@ namespace ZenteVel.FileAccess
         AppData,
         AddonsInstallPath,
         SystemCultures,
-        CommonAppSettings
+        CommonAppSettings,
+        Host,
+        File
     }
 }

@@ -20,6 +20,27 @@ namespace ZenteVel.Tasks
         DisplayEventLog,
         SetTime,
         SetDate,
-        Reset
+        Reset,
+        ReadEeprom,
+        ReadAllBlocks,
+        WriteBlocks,
+        GetRawData,
+        EraseEeprom,
+        EraseBlocks,
+        DeviceTest,
+        SetOnboardingKey,
+        // The names the program's tasks use for the same jobs: raw reads of the given memory,
+        // settings writes, raw writes of the preceding task's data.
+        Read = ReadAllBlocks,
+        ReadReport = ReadAllBlocks,
+        Write = WriteEeprom,
+        WriteDevice = WriteEeprom,
+        EepromWrite = WriteBlocks,
+        EnterDfuMode = EnterProgramMode,
+        UpgradeFirmware = Program,
+        PrimaryLogRead = ReadEventLog,
+        StoreClockTime = SetTime,
+        StoreClockDate = SetDate,
+        ResetDevice = Reset
     }
 }

@@ -3,6 +3,9 @@ namespace ZenteVel.Tasks
     public enum TaskHmiGuiType
     {
         Custom,
-        DeviceUnavailable
+        DeviceUnavailable,
+        TopLine,
+        // A task's own prompt (TaskBase tags it Custom).
+        Progress = Custom
     }
 }

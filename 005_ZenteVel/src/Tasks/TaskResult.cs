@@ -12,6 +12,16 @@ namespace ZenteVel.Tasks
         NotStarted = 1,
         InProgress = 2,
         Finished = 3,
-        Error = 4
+        Error = 4,
+        // The names the program's tasks use for the same states.
+        InProcess = InProgress,
+        Active = InProgress,
+        Pending = InProgress,
+        Working = InProgress,
+        Success = Finished,
+        Done = Finished,
+        Fail = Error,
+        Complete = Error,
+        Canceled = Error
     }
 }

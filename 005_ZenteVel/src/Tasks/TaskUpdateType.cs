@@ -6,6 +6,12 @@ namespace ZenteVel.Tasks
         /// Finished is sent once, at the end, after any number of progress updates.
         /// </summary>
         ProgressUpdate,
-        Finished
+        Finished,
+        // The names the program's tasks use for the same updates.
+        ProgressChange = ProgressUpdate,
+        Done = Finished,
+        TaskEnding = Finished,
+        Result = Finished,
+        Detail = Finished
     }
 }

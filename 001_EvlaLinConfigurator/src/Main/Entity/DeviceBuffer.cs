@@ -157,7 +157,7 @@ namespace EvlaLinConfigurator.Main.Entity
 
 				Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. User Canceled.");
 
-				OnUpdate(TaskUpdateType.ProgressChanged);
+				OnUpdate(TaskUpdateType.Finished);
 				return;
 			}
 
@@ -172,7 +172,7 @@ namespace EvlaLinConfigurator.Main.Entity
 				_Error = TaskError.ObjectIsNull; 
 
 				Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. Error: {0}.", _Error);
-				OnUpdate(TaskUpdateType.ProgressChanged);
+				OnUpdate(TaskUpdateType.Finished);
 				return;
             }
 
@@ -186,7 +186,7 @@ namespace EvlaLinConfigurator.Main.Entity
 			_Result = TaskResult.Success;
 
 			Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. Success.");
-			OnUpdate(TaskUpdateType.ProgressChanged);
+			OnUpdate(TaskUpdateType.Finished);
 		}
 
 		#endregion

@@ -206,7 +206,7 @@ namespace EvlaLinConfigurator.Main.EventLog
 
 				Logger.LogEvent(LogEventType.Information, 0, "EventLogHandler>Start: Canceled.");
 
-				OnUpdate(TaskUpdateType.ProgressChanged);
+				OnUpdate(TaskUpdateType.Finished);
 				return;
             }
 
@@ -221,7 +221,7 @@ namespace EvlaLinConfigurator.Main.EventLog
 
 			Logger.LogEvent(LogEventType.Information, 0, "EventLogHandler>Start: Finished.");
 
-			OnUpdate(TaskUpdateType.ProgressChanged);
+			OnUpdate(TaskUpdateType.Finished);
 
         }
 

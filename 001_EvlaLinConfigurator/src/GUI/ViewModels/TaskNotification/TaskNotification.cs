@@ -191,20 +191,20 @@ namespace EvlaLinConfigurator.GUI.ViewModels.TaskNotification
         {
             NotifyPropertyChanged("Progress");
 
-            if (e.Reason == TaskGroupUpdate.ProgressHung)
+            if (e.Reason == TaskGroupUpdate.TaskHang)
             {
                 NotifyPropertyChanged("IsTaskHung");
             }
-            else if (e.Reason == TaskGroupUpdate.ProgressHungClear)
+            else if (e.Reason == TaskGroupUpdate.TaskHangReset)
             {
                 NotifyPropertyChanged("IsTaskHung");
             }
 
-            if (e.Reason == TaskGroupUpdate.OperationUpdated)
+            if (e.Reason == TaskGroupUpdate.NewTask)
             {
                 NotifyPropertyChanged("TaskDescription");
             }
-            else if (e.Reason == TaskGroupUpdate.GroupSuccess || e.Reason == TaskGroupUpdate.GroupFailed)
+            else if (e.Reason == TaskGroupUpdate.Success || e.Reason == TaskGroupUpdate.Error)
             {
                 // The group is finished, so no further updates are expected.
                 _TaskGrp.UpdateEvent -= TaskGroupUpdateEvent;
@@ -214,7 +214,7 @@ namespace EvlaLinConfigurator.GUI.ViewModels.TaskNotification
 
                 // _IsError must be set before TaskDescription is read again, otherwise a failed
                 // group would show "Finished".
-                if (e.Reason == TaskGroupUpdate.GroupFailed)
+                if (e.Reason == TaskGroupUpdate.Error)
                 {
                     _IsError = true;
                     NotifyPropertyChanged("IsError");

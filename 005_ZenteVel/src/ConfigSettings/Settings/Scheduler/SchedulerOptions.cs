@@ -14,6 +14,8 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
         /// </summary>
         None = 0x00,
         Resume = 0x01,
-        AutoStart = 0x02
+        AutoStart = 0x02,
+        APIControlled = 0x04,
+        SingleCore = 0x08
     }
 }

@@ -5,6 +5,7 @@ namespace ZenteVel.ConfigSettings.Settings.Number.Errors
         Unknown,
         Info,
         Warning,
-        Error
+        Error,
+        CopyError
     }
 }
