@@ -1,10 +1,7 @@
 using ZenteVel.GUI;
 using IxriLix;
 using ZenteVel;
-using EvlaLinConfigurator.UiCore.Transaction;
 using EvlaLinConfigurator.Main;
-using EvlaLinConfigurator.FileSupport;
-using IxriLix.Settings;
 using SystemDrawing = System.Drawing;
 using ZenteVel.Devices;
 

@@ -100,7 +100,7 @@ namespace EvlaLinConfigurator.GUI.Manager
             int count = 0;
             foreach (DeviceView view in _DeviceViewList)
             {
-                if (view.CheckboxVisibility == DeviceView.CheckBoxVisibility.Visible)
+                if (view.CheckboxVisibility == Visibility.Visible)
                     count++;
             }
             return count;
@@ -115,7 +115,7 @@ namespace EvlaLinConfigurator.GUI.Manager
             List<DeviceEntity> newDev = new List<DeviceEntity>();
             foreach (DeviceView view in _DeviceViewList)
             {
-                if (view.ShowGreen == DeviceView.GreenShow.Visible)
+                if (view.ShowGreen == Visibility.Visible)
                     newDev.Add(view.DriverObj);
             }
             return newDev;
@@ -128,7 +128,7 @@ namespace EvlaLinConfigurator.GUI.Manager
             {
                 // A checked box only counts while visible, so devices hidden by the current
                 // selection state are ignored even if they stay checked.
-                if (view.CheckBoxChecked == true && view.CheckboxVisibility == DeviceView.CheckBoxVisibility.Visible)
+                if (view.CheckBoxChecked == true && view.CheckboxVisibility == Visibility.Visible)
                     count++;
             }
             return count;
@@ -143,7 +143,7 @@ namespace EvlaLinConfigurator.GUI.Manager
             List<int> DeviceIds = new List<int>(1);
             foreach (DeviceView view in _DeviceViewList)
             {
-                if (view.CheckBoxChecked == true && view.CheckboxVisibility == DeviceView.CheckBoxVisibility.Visible)
+                if (view.CheckBoxChecked == true && view.CheckboxVisibility == Visibility.Visible)
                     DeviceIds.Add(view.DriverObj.DeviceId);
             }
             if (DeviceIds.Count > 0)
@@ -156,7 +156,7 @@ namespace EvlaLinConfigurator.GUI.Manager
             List<DeviceIdent> DeviceIds = new List<DeviceIdent>(1);
             foreach (DeviceView view in _DeviceViewList)
             {
-                if (view.CheckBoxChecked == true && view.CheckboxVisibility == DeviceView.CheckBoxVisibility.Visible)
+                if (view.CheckBoxChecked == true && view.CheckboxVisibility == Visibility.Visible)
                     DeviceIds.Add(view.DriverObj.DeviceIdent);
             }
             if (DeviceIds.Count > 0)
@@ -285,7 +285,7 @@ namespace EvlaLinConfigurator.GUI.Manager
         {
             if (e.Status == DeviceEntity.DeviceListStatus.Updated)
                 return;
-            if (e.Status == DeviceEntity.DeviceListStatus.Added)
+            if (e.Status == DeviceEntity.DeviceListStatus.New)
             {
                 DeviceView v = CreateDeviceView(e.DeviceEnt, _Filter);
                 if (v != null)

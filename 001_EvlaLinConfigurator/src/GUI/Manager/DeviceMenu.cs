@@ -1,20 +1,12 @@
 using System;
 using IxriLix;
-using Thor.Units;
 using ZenteVel.GUI;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Forms;
 using System.IO;
 using ZenteVel.Logging;
-using EvlaLinConfigurator.FileSupport;
-using EvlaLinConfigurator.Exceptions;
-using EvlaLinConfigurator.GUI.FlashNavigatorWindow;
-using EvlaLinConfigurator.GUI.Manager.Flash;
 using EvlaLinConfigurator.UiCore;
-using EvlaLinConfigurator.GUI.AdvancedTests;
-using EvlaLinConfigurator.GUI.EventLog;
-using EvlaLinConfigurator.GUI.Nav;
 using EvlaLinConfigurator.Main;
 using System.Windows.Controls;
 using SystemDrawing = System.Drawing;
@@ -25,7 +17,7 @@ namespace EvlaLinConfigurator.GUI.Manager
 {
     // Class that handles devices like adding/removing, selecting, and connection navigation
 
-    class DeviceMenu : ViewBase
+    class DeviceMenu : ZenteVel.GUI.ViewBase
     {
         /// <summary>
         /// One shared instance is kept; each Create call rebinds it to the given Border, so the

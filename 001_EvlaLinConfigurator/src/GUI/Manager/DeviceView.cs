@@ -385,7 +385,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                 else
                 {
                     // The DeviceInfo value is read and discarded; only DisplayName is returned.
-                    DeviceInfo tmp = _DeviceEntityObj.DeviceInfo;
+                    DeviceXmlInfo tmp = _DeviceEntityObj.DeviceInfo;
                     return _DeviceEntityObj.DisplayName;
                 };
             }

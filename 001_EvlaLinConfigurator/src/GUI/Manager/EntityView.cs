@@ -640,7 +640,7 @@ namespace EvlaLinConfigurator.GUI.Manager
         private void MsgBoxCallback(MessagePopup Popup,
                                     MsgCreateAction Action)
         {
-            if(Action == MsgCreateAction.Create)
+            if(Action == MsgCreateAction.Show)
             {
                 ToolWindow = Popup;
             }

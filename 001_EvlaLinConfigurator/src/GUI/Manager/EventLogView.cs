@@ -4,20 +4,17 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 using EvlaLinConfigurator.GUI;
-using EvlaLinConfigurator.GUI.Configure;
 using EvlaLinConfigurator.Main.EventLog;
 using EvlaLinConfigurator.Main.Entity;
 using EvlaLinConfigurator.UiCore.ConfigMng;
 using ZenteVel;
 using ZenteVel.Culture;
 using ZenteVel.Devices;
-using ZenteVel.Error;
 using ZenteVel.EventLog;
 using ZenteVel.GUI;
 using ZenteVel.Logging;
 using ZenteVel.Tasks;
 using ZenteVel.Versioning;
-using GuiMng = EvlaLinConfigurator.GUI.Manager.GuiManager;
 
 namespace EvlaLinConfigurator.GUI.Manager
 {
@@ -99,7 +96,7 @@ namespace EvlaLinConfigurator.GUI.Manager
 
             // The culture source is resolved once here and then reused by every item view for user
             // names.
-            _View._CultureSrc = ConfigMng.CultureMng.Get().Factory().GetCulture(Handler.ConfigSource.ConfigInfo.MemoryMap, Handler.ConfigSource.GetCultureSrc(ConfigMng.CultureMng.Get().Factory().CultureType));
+            _View._CultureSrc = UiCore.ConfigMng.CultureMng.Get().Factory().GetCulture(Handler.ConfigSource.ConfigInfo.MemoryMap, Handler.ConfigSource.GetCultureSrc(UiCore.ConfigMng.CultureMng.Get().Factory().CultureType));
 
             foreach (EventLogListItem _EventLogData in _View._Handler.EventLog)
             {

@@ -5,7 +5,6 @@ using EvlaLinConfigurator.UiCore;
 using ZenteVel.GUI;
 using ZenteVel.Culture;
 using ZenteVel.FileAccess;
-using ZenteVel.FileAccess.FileSystemAccess;
 using WF = System.Windows.Forms;
 
 namespace EvlaLinConfigurator.GUI.Manager
@@ -109,7 +108,7 @@ namespace EvlaLinConfigurator.GUI.Manager
         internal FileSavePickerView()
         {
             _Browse = new Command(CmdBrowse, true);
-            ICultureSource Culture = ConfigMng.CultureMng.Get().Factory().GetCulture();
+            ICultureSource Culture = UiCore.ConfigMng.CultureMng.Get().Factory().GetCulture();
             _FileName = Culture.GetUserName("com.ralsanix.evlalin.shell.gui.DefaultFileName");
         }
         

@@ -1,4 +1,3 @@
-using EvlaLinConfigurator.GUI.Main.ManagerWindow;
 using EvlaLinConfigurator.GUI.ViewModels.Common;
 using EvlaLinConfigurator.GUI.ViewModels.TaskGroupGui;
 using EvlaLinConfigurator.Library;

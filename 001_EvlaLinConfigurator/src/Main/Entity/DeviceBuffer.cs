@@ -7,11 +7,10 @@ using ZenteVel;
 using ZenteVel.ConfigMng;
 using ZenteVel.Devices;
 using ZenteVel.Logging;
-using ZenteVel.Logging.Log;
+using static ZenteVel.Logging.Log;
 using ZenteVel.Memory;
 using ZenteVel.Setting;
 using ZenteVel.Tasks;
-using ZenteVel.ValidSetting;
 using ZenteVel.Versioning;
 
 using EvlaLinConfigurator.UiCore.ConfigMng;

@@ -19,6 +19,7 @@ using ZenteVel.Package.Manifest;
 using ZenteVel.ConfigMng;
 using EvlaLinConfigurator.UiCore.ConfigMng;
 using DevFactory = IxriLix.Device_Factory;
+using Entry_Point = IxriLix.Main.Entry_Point;
 using Packages = ZenteVel.Package;
 using EvlaLinConfigurator.Main.Entity;
 using System.Threading;
@@ -711,7 +712,7 @@ namespace EvlaLinConfigurator.Main.Entity
             return CreateReadTask(GetDeviceEntity(DeviceId).DeviceIdent, ConfigInfo);
         }
 
-        static internal ITask CreateReadTask(DeviceIdent DeviceId, ConfigXmlInfo ConfigInfo)
+        static internal ITask CreateReadTask(DeviceIdent DeviceId, ConfigXmlInfo ConfigInfo = null)
         {
             Task MyTask = new Task();
 

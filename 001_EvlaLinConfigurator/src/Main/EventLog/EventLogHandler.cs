@@ -10,7 +10,7 @@ using ZenteVel.Culture;
 using ZenteVel.DataHandlers;
 using ZenteVel.EventLog;
 using ZenteVel.Logging;
-using ZenteVel.Logging.Log;
+using static ZenteVel.Logging.Log;
 using ZenteVel.Memory;
 using ZenteVel.Tasks;
 

@@ -2,10 +2,8 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 
-using Thor.Drawing;
 
 using ZenteVel;
-using ZenteVel.Blob;
 using ZenteVel.ConfigMng;
 using ZenteVel.Culture;
 using ZenteVel.DataHandlers;
@@ -13,14 +11,11 @@ using ZenteVel.EventLog;
 using ZenteVel.Logging;
 using ZenteVel.Memory;
 using ZenteVel.Setting;
-using ZenteVel.ValidSetting;
 
 using EvlaLinConfigurator;
 using EvlaLinConfigurator.UiCore;
 using EvlaLinConfigurator.UiCore.ConfigMng;
 using EvlaLinConfigurator.UiCore.DataHandlers;
-using EvlaLinConfigurator.UiCore.DataHandlers.SettingHandlers;
-using EvlaLinConfigurator.UiCore.SettingComponentMng;
 
 
 namespace EvlaLinConfigurator.Main.EventLog

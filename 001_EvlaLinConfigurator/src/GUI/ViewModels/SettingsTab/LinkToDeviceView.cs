@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using EvlaLinConfigurator.Main.Entity;
 using EvlaLinConfigurator.GUI.Manager;
 using ZenteVel.ConfigMng;
-using ZenteVel.DataTypes;
 using ZenteVel.GUI;
-using ZenteVel.Message;
 using ZenteVel.Setting;
 
 namespace EvlaLinConfigurator.GUI.ViewModels.SettingsTab

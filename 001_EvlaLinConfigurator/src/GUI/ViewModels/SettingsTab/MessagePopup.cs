@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Threading;
 
 using ZenteVel.GUI;
-using ZenteVel.DataTypes;
 
 using EvlaLinConfigurator.UiCore.ConfigMng;
 
