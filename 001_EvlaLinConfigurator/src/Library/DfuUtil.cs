@@ -1,35 +1,24 @@
 using System.IO;
 using ZenteVel.DFU;
-using ZenteVel.Logging;
 
 namespace EvlaLinConfigurator.Library
 {
     /// <summary>
-    /// Firmware (.dfu) helpers shared by the package editor, the firmware menu and the DFU tasks.
+    /// Helpers for DFU firmware files.
     /// </summary>
-    public static partial class DfuUtil
+    public static class DfuUtil
     {
         /// <summary>
-        /// Reads the file into memory and parses it; null when the file cannot be read or is not
-        /// a valid DFU file. The caller disposes the returned file.
+        /// Reads and checks a DFU file; null when it is missing, unreadable or not a valid DFU file.
+        /// The caller disposes the result.
         /// </summary>
         public static DfuFile OpenDfu(string Path)
         {
-            MemoryStream Stream = new MemoryStream();
-            try
+            if (!File.Exists(Path))
             {
-                using (FileStream File = System.IO.File.OpenRead(Path))
-                {
-                    File.CopyTo(Stream);
-                }
-            }
-            catch (IOException Ex)
-            {
-                Log.Logger.LogEvent(LogEventType.Error, 0, "DfuUtil>OpenDfu: Cannot read {0}: {1}", Path, Ex.Message);
-                Stream.Dispose();
                 return null;
             }
-            DfuFile Dfu = new DfuFile(Stream);
+            DfuFile Dfu = new DfuFile(new MemoryStream(File.ReadAllBytes(Path)));
             Dfu.Init();
             if (!Dfu.IsDfuFileValid())
             {
