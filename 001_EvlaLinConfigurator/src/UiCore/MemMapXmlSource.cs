@@ -63,7 +63,7 @@ namespace EvlaLinConfigurator.UiCore
 					// same applies to MSB with "First".
 					if (msb.Equals("bit0", StringComparison.OrdinalIgnoreCase))
 					{
-						tmp.msb = MSbEnum.Bit0;
+						tmp.msb = MSbEnum.bit0;
 					}
 				}
 
@@ -94,7 +94,7 @@ namespace EvlaLinConfigurator.UiCore
 					}
 					else
 					{
-						tmp.Type = EMemType.ER; ;
+						tmp.Type = EMemType.Keyval; ;
 					}
 				}
 
@@ -156,7 +156,7 @@ namespace EvlaLinConfigurator.UiCore
 					case "TgChecksum":
                         return new TgChecksum(GetChecksumWordLength(ChecksumValue), GetCheckSumDiff(ChecksumValue), GetChecksumLocation(ChecksumValue), GetDataLocation(ChecksumValue));
 					case "GSC400Checksum":
-						return new GSC400Checksum(GetChecksumLocation(ChecksumValue));
+						return new GSC400Checksum(GetChecksumLocation(ChecksumValue), GetDataLocation(ChecksumValue));
                     default:
 						return new NoChecksum();
 				}

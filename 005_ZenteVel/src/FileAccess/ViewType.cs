@@ -4,6 +4,9 @@ namespace ZenteVel.FileAccess
     {
         AppData,
         AddonsInstallPath,
-        SystemCultures
+        SystemCultures,
+        CommonAppSettings,
+        Host,
+        File
     }
 }

@@ -7,11 +7,10 @@ using ZenteVel;
 using ZenteVel.ConfigMng;
 using ZenteVel.Devices;
 using ZenteVel.Logging;
-using ZenteVel.Logging.Log;
+using static ZenteVel.Logging.Log;
 using ZenteVel.Memory;
 using ZenteVel.Setting;
 using ZenteVel.Tasks;
-using ZenteVel.ValidSetting;
 using ZenteVel.Versioning;
 
 using EvlaLinConfigurator.UiCore.ConfigMng;
@@ -157,7 +156,7 @@ namespace EvlaLinConfigurator.Main.Entity
 
 				Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. User Canceled.");
 
-				OnUpdate(TaskUpdateType.ProgressChanged);
+				OnUpdate(TaskUpdateType.Finished);
 				return;
 			}
 
@@ -172,7 +171,7 @@ namespace EvlaLinConfigurator.Main.Entity
 				_Error = TaskError.ObjectIsNull; 
 
 				Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. Error: {0}.", _Error);
-				OnUpdate(TaskUpdateType.ProgressChanged);
+				OnUpdate(TaskUpdateType.Finished);
 				return;
             }
 
@@ -186,7 +185,7 @@ namespace EvlaLinConfigurator.Main.Entity
 			_Result = TaskResult.Success;
 
 			Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. Success.");
-			OnUpdate(TaskUpdateType.ProgressChanged);
+			OnUpdate(TaskUpdateType.Finished);
 		}
 
 		#endregion
