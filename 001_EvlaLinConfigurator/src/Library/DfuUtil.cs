@@ -4,9 +4,9 @@ using ZenteVel.DFU;
 namespace EvlaLinConfigurator.Library
 {
     /// <summary>
-    /// Helpers for DFU firmware files.
+    /// Helpers for DFU firmware files and the controllers in DFU (program) mode (DfuUtil.Device.cs).
     /// </summary>
-    public static class DfuUtil
+    public static partial class DfuUtil
     {
         /// <summary>
         /// Reads and checks a DFU file; null when it is missing, unreadable or not a valid DFU file.

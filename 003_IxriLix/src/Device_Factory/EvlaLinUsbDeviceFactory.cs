@@ -373,6 +373,36 @@ namespace IxriLix.Device_Factory
         }
 
         /// <summary>
+        /// Sends the DfuSe leave request (a download without data, then GETSTATUS) to every device
+        /// in DFU mode, which then starts its firmware at the address pointer; false when no device
+        /// took it.
+        /// </summary>
+        public bool LeaveDfuMode()
+        {
+            bool Left = false;
+            foreach (var Dfu in FindDfuDevices())
+            {
+                try
+                {
+                    SafeDfuHandle Handle;
+                    if (DfuInterop.STDFU_Open(Dfu.DevicePath, out Handle) != (uint)DfuInterop.EFirmwareUpgradeError.UpgradeErrorNoError)
+                    {
+                        continue;
+                    }
+                    DfuInterop.DFU_Status Status;
+                    Left |= DfuInterop.STDFU_Dnload(ref Handle, new byte[0], 0, 0) == (uint)DfuInterop.EFirmwareUpgradeError.UpgradeErrorNoError
+                        && DfuInterop.STDFU_GetStatus(ref Handle, out Status) == (uint)DfuInterop.EFirmwareUpgradeError.UpgradeErrorNoError;
+                    Handle.Dispose();
+                }
+                catch (TypeLoadException Ex)
+                {
+                    RcDLog.Logger.LogEvent(LogEventType.Error, "EvlaLinUsbDeviceFactory>LeaveDfuMode: DFU driver missing: {0}", Ex.Message);
+                }
+            }
+            return Left;
+        }
+
+        /// <summary>
         /// The programmer of the first device in DFU mode, or one that reports DeviceNotAvailable
         /// when there is no such device or it cannot be opened.
         /// </summary>

@@ -47,7 +47,7 @@ namespace ZalnoRix.Main
         /// <param name="StartAddress">Start Address.</param>
         /// <param name="Length">Length of array.</param>
         /// <param name="Bytes">Array of bytes to use for data.</param>
-        public DataSegment(Int64 StartAddress, Int32 Length, Byte[] Bytes)
+        public DataSegment(Int64 StartAddress, Int32 Length, params Byte[] Bytes)
         {
             if (StartAddress < 0)
                 throw new ArgumentOutOfRangeException("StartAddress");

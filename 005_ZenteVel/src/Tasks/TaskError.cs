@@ -67,6 +67,13 @@ namespace ZenteVel.Tasks
 
         public const int DEVICEBUFFER_NO_BUFFER_EXISTS = 2000;
 
+        /// <summary>
+        /// The names the device buffer tasks use for USER_CANCELED and DEVICEBUFFER_NO_BUFFER_EXISTS.
+        /// </summary>
+        public const int TaskCanceled = USER_CANCELED;
+
+        public const int ObjectIsNull = DEVICEBUFFER_NO_BUFFER_EXISTS;
+
         public const int DFU_COMMAND_FAILED = 3005;
 
         public const int DFU_DEVICE_FAILED_TO_ENTER_DFU_MODE = 3008;

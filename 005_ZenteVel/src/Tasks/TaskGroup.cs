@@ -440,7 +440,7 @@ namespace ZenteVel.Tasks
         ///     <para>Must be called from the main UI thread!</para>
         /// </summary>
         /// <param name="task">The task to add.</param>
-        public void AddTask(ITask task, string TaskName)
+        public void AddTask(ITask task, string TaskName = null)
         {
             // Tasks and names share an index, so both lists must always be added to together.
             _TaskGroupTasks.Add(task);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Windows;
 using ZenteVel.Devices;
 using ZenteVel.Logging;
 using EvlaLinConfigurator.Main.Entity;

@@ -385,7 +385,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                 else
                 {
                     // The DeviceInfo value is read and discarded; only DisplayName is returned.
-                    DeviceXmlInfo tmp = _DeviceEntityObj.DeviceInfo;
+                    var tmp = _DeviceEntityObj.DeviceInfo;
                     return _DeviceEntityObj.DisplayName;
                 };
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ZenteVel.ConfigMng;
 using ZenteVel.Devices;
 using ZenteVel.DFU;
 using ZenteVel.GUI;

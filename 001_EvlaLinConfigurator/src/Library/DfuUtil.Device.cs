@@ -1,0 +1,31 @@
+using EvlaLinConfigurator.Main.Entity;
+using ZenteVel.Logging;
+
+namespace EvlaLinConfigurator.Library
+{
+    /// <summary>
+    /// The controllers in DFU mode, through the device factory.
+    /// </summary>
+    public static partial class DfuUtil
+    {
+        /// <summary>
+        /// Number of controllers in DFU mode; 0 before the device search has started.
+        /// </summary>
+        public static int DevicesVisible2()
+        {
+            return DeviceEntity.Factory == null ? 0 : DeviceEntity.Factory.GetNumOfDevicesInDfuMode();
+        }
+
+        /// <summary>
+        /// Tells the controllers in DFU mode to leave it and start their firmware, so that they
+        /// come back as HID devices.
+        /// </summary>
+        public static void BackToHid2()
+        {
+            if (DeviceEntity.Factory == null || !DeviceEntity.Factory.LeaveDfuMode())
+            {
+                Log.Logger.LogEvent(LogEventType.Error, 0, "DfuUtil>BackToHid2: No controller left DFU mode.");
+            }
+        }
+    }
+}
