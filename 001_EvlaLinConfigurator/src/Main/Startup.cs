@@ -7,6 +7,7 @@ namespace EvlaLinConfigurator.Main
     using GUI.Manager;
     using Library;
     using WindowsRecipes.TaskbarSingleInstance;
+    using WindowsRecipes.TaskbarSingleInstance.Wpf;
     using Main.AppEntry;
     using Main.AppEntry.CmdArgs;
     using Main.Entity;
