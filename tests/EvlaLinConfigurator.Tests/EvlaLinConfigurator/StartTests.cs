@@ -8,9 +8,6 @@ using ZenteVel.FileAccess;
 using ZenteVel.Package.Manifest;
 using static EvlaLinConfigurator.Main.AppEntry.CmdArgs.CmdLineArgsHandler;
 
-// The start's package loading replaces process-wide singletons (the manifest) that other tests read.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
 {
     public class StartTests
