@@ -879,7 +879,7 @@ namespace EvlaLinConfigurator.Main.Entity
 
                 if (CurDevice != null)
                 {
-                    if (CurDevice._InDfuMode == true && CurDevice._DriverDevice.DeviceState == sDeviceInfo.DeviceStateEnum.Ok)
+                    if (CurDevice._InDfuMode == true && CurDevice._DriverDevice.DeviceState == sDeviceInfo.DeviceStateEnum.Ready)
                     {
                         CurDevice._InDfuMode = false;
                         InitDeviceEntity(CurDevice);
@@ -939,12 +939,12 @@ namespace EvlaLinConfigurator.Main.Entity
         #region STATIC PRIVATE Creation Methods
 
         /// <summary>
-        /// Only EEPROM and flash device types get an entity. Any other driver device is ignored and
+        /// Only the HID and FTDI (GSC400) controllers get an entity. Any other driver device is ignored and
         /// never raises a New event.
         /// </summary>
         static private DeviceEntity CreateDeviceEntity(sDeviceInfo DeviceInfoObj)
         {
-            if (DeviceInfoObj.DeviceType != sDeviceInfo.DeviceTypeEnum.Eeprom && DeviceInfoObj.DeviceType != sDeviceInfo.DeviceTypeEnum.Flash)
+            if (DeviceInfoObj.DeviceType != sDeviceInfo.DeviceTypeEnum.HID && DeviceInfoObj.DeviceType != sDeviceInfo.DeviceTypeEnum.FTDI_GSC400)
                 return null;
 
             DeviceEntity Device = new DeviceEntity();
@@ -1135,21 +1135,21 @@ namespace EvlaLinConfigurator.Main.Entity
                 {
                     case sDeviceInfo.DeviceStateEnum.Removed:
                         return DeviceStatus.Removed;
-                    case sDeviceInfo.DeviceStateEnum.NoDriver:
+                    case sDeviceInfo.DeviceStateEnum.DriverNotInstalled:
                         return DeviceStatus.NoDriver;
-                    case sDeviceInfo.DeviceStateEnum.DriverPnPFail:
-                    case sDeviceInfo.DeviceStateEnum.DriverEPNonExist:
-                    case sDeviceInfo.DeviceStateEnum.DriverPropCheckFail:
-                    case sDeviceInfo.DeviceStateEnum.DriverSettingCheckFail:
-                    case sDeviceInfo.DeviceStateEnum.DriverHandleError:
-                    case sDeviceInfo.DeviceStateEnum.DriverUpgradeComplete:
-                    case sDeviceInfo.DeviceStateEnum.DriverUninitialized:
+                    case sDeviceInfo.DeviceStateEnum.FailedInstall:
+                    case sDeviceInfo.DeviceStateEnum.NoDevicePath:
+                    case sDeviceInfo.DeviceStateEnum.FtdiDriverNotWorking:
+                    case sDeviceInfo.DeviceStateEnum.NeedsReinstall:
+                    case sDeviceInfo.DeviceStateEnum.FileOpenFail:
+                    case sDeviceInfo.DeviceStateEnum.DriverInstalling:
+                    case sDeviceInfo.DeviceStateEnum.NotInit:
                         return DeviceStatus.DriverProblem;
-                    case sDeviceInfo.DeviceStateEnum.DeviceUnkownState:
+                    case sDeviceInfo.DeviceStateEnum.PossibleFTDI:
                         return DeviceStatus.DeviceProblem;
-                    case sDeviceInfo.DeviceStateEnum.Inboot:
+                    case sDeviceInfo.DeviceStateEnum.NoComms:
                         return DeviceStatus.NoComms;
-                    case sDeviceInfo.DeviceStateEnum.Ok:
+                    case sDeviceInfo.DeviceStateEnum.Ready:
                         if (_ConfigSrc == null || (_Culture == null && _ConfigSrc.GetCultureSrc(Configurator.GetCommonAppSettingKeyValue("CultureSelection")) == null))
                             return DeviceStatus.NoConfig;
                         else
