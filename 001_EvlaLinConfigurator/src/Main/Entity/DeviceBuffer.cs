@@ -112,9 +112,9 @@ namespace EvlaLinConfigurator.Main.Entity
                 _BufferList.Add(Deb);
 			}
 
-			// Device memory is only stored from these task types; other messages just make sure
+			// Device memory is only stored from settings reads; other messages just make sure
 			// the buffer exists.
-			if ((DeTask.TaskType == ITaskType.DeviceTest) || (DeTask.TaskType == ITaskType.SetOnboardingKey))
+			if (DeTask.TaskType == ITaskType.ReadEeprom)
 			{
 				Deb._DsData = DeTask.GetOutputDs();
 			}

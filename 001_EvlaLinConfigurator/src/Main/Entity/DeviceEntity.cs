@@ -202,12 +202,20 @@ namespace EvlaLinConfigurator.Main.Entity
                 {
                     case ITaskType.ReadEeprom:
                     case ITaskType.ReadAllBlocks:
+                    case ITaskType.PrimaryLogRead:
                         return Entry_Point.RequestTypeEnum.Read;
                     case ITaskType.WriteEeprom:
                     case ITaskType.WriteBlocks:
                         return Entry_Point.RequestTypeEnum.Write;
                     case ITaskType.UpgradeFirmware:
+                    case ITaskType.EnterDfuMode:
                         return Entry_Point.RequestTypeEnum.Dfu;
+                    case ITaskType.ResetDevice:
+                        return Entry_Point.RequestTypeEnum.ResetDevice;
+                    case ITaskType.StoreClockTime:
+                        return Entry_Point.RequestTypeEnum.ChangeTime;
+                    case ITaskType.StoreClockDate:
+                        return Entry_Point.RequestTypeEnum.ChangeDate;
                     case ITaskType.GetRawData:
                         return Entry_Point.RequestTypeEnum.FetchDeviceData;
                     case ITaskType.EraseEeprom:

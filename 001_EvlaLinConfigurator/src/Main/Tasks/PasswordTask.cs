@@ -144,7 +144,7 @@ namespace EvlaLinConfigurator.Main.Tasks
 				_Error = (int) Err.CanceledByUiUser;
 				Log.Logger.LogEvent(LogEventType.Information, 0,
 					"PasswordTask>Start: cancelled.");
-				// This early exit sets a failure but raises no Finished update.
+				OnUpdate(TaskUpdateType.Finished);
 				return;
 			}
 
