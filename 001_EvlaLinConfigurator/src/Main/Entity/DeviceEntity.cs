@@ -19,6 +19,7 @@ using ZenteVel.Package.Manifest;
 using ZenteVel.ConfigMng;
 using EvlaLinConfigurator.UiCore.ConfigMng;
 using DevFactory = IxriLix.Device_Factory;
+using Entry_Point = IxriLix.Main.Entry_Point;
 using Packages = ZenteVel.Package;
 using EvlaLinConfigurator.Main.Entity;
 using System.Threading;
@@ -201,12 +202,20 @@ namespace EvlaLinConfigurator.Main.Entity
                 {
                     case ITaskType.ReadEeprom:
                     case ITaskType.ReadAllBlocks:
+                    case ITaskType.PrimaryLogRead:
                         return Entry_Point.RequestTypeEnum.Read;
                     case ITaskType.WriteEeprom:
                     case ITaskType.WriteBlocks:
                         return Entry_Point.RequestTypeEnum.Write;
                     case ITaskType.UpgradeFirmware:
+                    case ITaskType.EnterDfuMode:
                         return Entry_Point.RequestTypeEnum.Dfu;
+                    case ITaskType.ResetDevice:
+                        return Entry_Point.RequestTypeEnum.ResetDevice;
+                    case ITaskType.StoreClockTime:
+                        return Entry_Point.RequestTypeEnum.ChangeTime;
+                    case ITaskType.StoreClockDate:
+                        return Entry_Point.RequestTypeEnum.ChangeDate;
                     case ITaskType.GetRawData:
                         return Entry_Point.RequestTypeEnum.FetchDeviceData;
                     case ITaskType.EraseEeprom:
@@ -711,7 +720,7 @@ namespace EvlaLinConfigurator.Main.Entity
             return CreateReadTask(GetDeviceEntity(DeviceId).DeviceIdent, ConfigInfo);
         }
 
-        static internal ITask CreateReadTask(DeviceIdent DeviceId, ConfigXmlInfo ConfigInfo)
+        static internal ITask CreateReadTask(DeviceIdent DeviceId, ConfigXmlInfo ConfigInfo = null)
         {
             Task MyTask = new Task();
 
@@ -878,7 +887,7 @@ namespace EvlaLinConfigurator.Main.Entity
 
                 if (CurDevice != null)
                 {
-                    if (CurDevice._InDfuMode == true && CurDevice._DriverDevice.DeviceState == sDeviceInfo.DeviceStateEnum.Ok)
+                    if (CurDevice._InDfuMode == true && CurDevice._DriverDevice.DeviceState == sDeviceInfo.DeviceStateEnum.Ready)
                     {
                         CurDevice._InDfuMode = false;
                         InitDeviceEntity(CurDevice);
@@ -938,12 +947,12 @@ namespace EvlaLinConfigurator.Main.Entity
         #region STATIC PRIVATE Creation Methods
 
         /// <summary>
-        /// Only EEPROM and flash device types get an entity. Any other driver device is ignored and
+        /// Only the HID and FTDI (GSC400) controllers get an entity. Any other driver device is ignored and
         /// never raises a New event.
         /// </summary>
         static private DeviceEntity CreateDeviceEntity(sDeviceInfo DeviceInfoObj)
         {
-            if (DeviceInfoObj.DeviceType != sDeviceInfo.DeviceTypeEnum.Eeprom && DeviceInfoObj.DeviceType != sDeviceInfo.DeviceTypeEnum.Flash)
+            if (DeviceInfoObj.DeviceType != sDeviceInfo.DeviceTypeEnum.HID && DeviceInfoObj.DeviceType != sDeviceInfo.DeviceTypeEnum.FTDI_GSC400)
                 return null;
 
             DeviceEntity Device = new DeviceEntity();
@@ -1134,21 +1143,21 @@ namespace EvlaLinConfigurator.Main.Entity
                 {
                     case sDeviceInfo.DeviceStateEnum.Removed:
                         return DeviceStatus.Removed;
-                    case sDeviceInfo.DeviceStateEnum.NoDriver:
+                    case sDeviceInfo.DeviceStateEnum.DriverNotInstalled:
                         return DeviceStatus.NoDriver;
-                    case sDeviceInfo.DeviceStateEnum.DriverPnPFail:
-                    case sDeviceInfo.DeviceStateEnum.DriverEPNonExist:
-                    case sDeviceInfo.DeviceStateEnum.DriverPropCheckFail:
-                    case sDeviceInfo.DeviceStateEnum.DriverSettingCheckFail:
-                    case sDeviceInfo.DeviceStateEnum.DriverHandleError:
-                    case sDeviceInfo.DeviceStateEnum.DriverUpgradeComplete:
-                    case sDeviceInfo.DeviceStateEnum.DriverUninitialized:
+                    case sDeviceInfo.DeviceStateEnum.FailedInstall:
+                    case sDeviceInfo.DeviceStateEnum.NoDevicePath:
+                    case sDeviceInfo.DeviceStateEnum.FtdiDriverNotWorking:
+                    case sDeviceInfo.DeviceStateEnum.NeedsReinstall:
+                    case sDeviceInfo.DeviceStateEnum.FileOpenFail:
+                    case sDeviceInfo.DeviceStateEnum.DriverInstalling:
+                    case sDeviceInfo.DeviceStateEnum.NotInit:
                         return DeviceStatus.DriverProblem;
-                    case sDeviceInfo.DeviceStateEnum.DeviceUnkownState:
+                    case sDeviceInfo.DeviceStateEnum.PossibleFTDI:
                         return DeviceStatus.DeviceProblem;
-                    case sDeviceInfo.DeviceStateEnum.Inboot:
+                    case sDeviceInfo.DeviceStateEnum.NoComms:
                         return DeviceStatus.NoComms;
-                    case sDeviceInfo.DeviceStateEnum.Ok:
+                    case sDeviceInfo.DeviceStateEnum.Ready:
                         if (_ConfigSrc == null || (_Culture == null && _ConfigSrc.GetCultureSrc(Configurator.GetCommonAppSettingKeyValue("CultureSelection")) == null))
                             return DeviceStatus.NoConfig;
                         else

@@ -10,7 +10,7 @@ using ZenteVel.Culture;
 using ZenteVel.DataHandlers;
 using ZenteVel.EventLog;
 using ZenteVel.Logging;
-using ZenteVel.Logging.Log;
+using static ZenteVel.Logging.Log;
 using ZenteVel.Memory;
 using ZenteVel.Tasks;
 
@@ -202,11 +202,11 @@ namespace EvlaLinConfigurator.Main.EventLog
             if (Token.IsCancellationRequested == true)
 			{
 				_Result = TaskResult.Fail;
-				_Error = TaskError.TaskCanceled; 
+				_Error = TaskError.USER_CANCELED; 
 
 				Logger.LogEvent(LogEventType.Information, 0, "EventLogHandler>Start: Canceled.");
 
-				OnUpdate(TaskUpdateType.ProgressChanged);
+				OnUpdate(TaskUpdateType.Finished);
 				return;
             }
 
@@ -221,7 +221,7 @@ namespace EvlaLinConfigurator.Main.EventLog
 
 			Logger.LogEvent(LogEventType.Information, 0, "EventLogHandler>Start: Finished.");
 
-			OnUpdate(TaskUpdateType.ProgressChanged);
+			OnUpdate(TaskUpdateType.Finished);
 
         }
 
