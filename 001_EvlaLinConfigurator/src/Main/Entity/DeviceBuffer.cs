@@ -152,7 +152,7 @@ namespace EvlaLinConfigurator.Main.Entity
 			if (Token.IsCancellationRequested == true)
 			{
 				_Result = TaskResult.Fail;
-				_Error = TaskError.USER_CANCELED; 
+				_Error = TaskError.TaskCanceled; 
 
 				Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. User Canceled.");
 
@@ -168,7 +168,7 @@ namespace EvlaLinConfigurator.Main.Entity
 			if (Deb == null)
 			{
 				_Result = TaskResult.Fail;
-				_Error = TaskError.DEVICEBUFFER_NO_BUFFER_EXISTS; 
+				_Error = TaskError.ObjectIsNull; 
 
 				Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. Error: {0}.", _Error);
 				OnUpdate(TaskUpdateType.Finished);

@@ -202,7 +202,7 @@ namespace EvlaLinConfigurator.Main.EventLog
             if (Token.IsCancellationRequested == true)
 			{
 				_Result = TaskResult.Fail;
-				_Error = TaskError.USER_CANCELED; 
+				_Error = TaskError.TaskCanceled; 
 
 				Logger.LogEvent(LogEventType.Information, 0, "EventLogHandler>Start: Canceled.");
 
