@@ -1,0 +1,282 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Xml.Linq;
+using EvlaLinConfigurator.GUI.Manager;
+using EvlaLinConfigurator.Library.IO;
+using EvlaLinConfigurator.Main;
+using EvlaLinConfigurator.Main.Entity;
+using EvlaLinConfigurator.UiCore;
+using EvlaLinConfigurator.UiCore.ConfigMng;
+using IxriLix.Support;
+using Xunit;
+using ZenteVel;
+using ZenteVel.ConfigSettings.Settings;
+using ZenteVel.Devices;
+using ZenteVel.Package.Manifest;
+using ZenteVel.Setting;
+using ZenteVel.Tasks;
+
+namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
+{
+    /// <summary>
+    /// The device jobs run as the program runs them: started on one UI thread (the factory's
+    /// events and the task groups come back to it) through ConfiguratorTasks, TaskGroup,
+    /// DeviceEntity and the device factory, down to the simulated controllers of the
+    /// device-stack stand-in. Where a job's view-model needs GuiMng (WPF, which Mono lacks), the
+    /// test starts from the ConfiguratorTasks call that its command makes.
+    /// </summary>
+    public class DeviceJobsTests : IClassFixture<DeviceJobsTests.Fixture>
+    {
+        private const int TIMEOUT_MS = 30000;
+
+        /// <summary>
+        /// The UI thread: runs posted work in order and keeps what it throws for the test.
+        /// </summary>
+        private class UiThread : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> _Work = new BlockingCollection<Action>();
+            public readonly ConcurrentQueue<Exception> Errors = new ConcurrentQueue<Exception>();
+
+            public UiThread()
+            {
+                new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (Action Work in _Work.GetConsumingEnumerable())
+                    {
+                        try { Work(); }
+                        catch (Exception e) { Errors.Enqueue(e); }
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public override void Post(SendOrPostCallback d, object state) { _Work.Add(() => d(state)); }
+
+            public override void Send(SendOrPostCallback d, object state) { Run(() => d(state)); }
+
+            public void Run(Action Work)
+            {
+                var Done = new ManualResetEventSlim();
+                _Work.Add(() => { try { Work(); } finally { Done.Set(); } });
+                Assert.True(Done.Wait(TIMEOUT_MS), "UI thread busy");
+            }
+
+            public T Get<T>(Func<T> Work)
+            {
+                T Result = default(T);
+                Run(() => Result = Work());
+                return Result;
+            }
+        }
+
+        /// <summary>
+        /// Starts the device side as App_Startup does, over the sample configuration without its
+        /// list and sender settings (their code needs WPF types, which Mono lacks) and the
+        /// checksum over the list: while this fixture holds that configuration, every host of
+        /// CFG_EVLALIN is built from it.
+        /// </summary>
+        public class Fixture : IDisposable
+        {
+            private ConfigSource _Config;
+
+            public Fixture()
+            {
+                SamplePackage.Load();
+                XElement Xml = XElement.Load(ConfigManifestMng.Get().GetConfigIo("CFG_EVLALIN"));
+                Xml.Element("Groups").Descendants().Where(e => new[] { "SettingList", "SettingSender", "ChecksumGenerator", "VerifyChecksum" }.Contains(e.Name.LocalName)).Remove();
+                _Config = new ConfigSource(Xml);
+                Ui.Run(() =>
+                {
+                    UiContext.Initialize();
+                    DeviceBuffer.Init();
+                    DeviceEntity.FindDevices();
+                });
+            }
+
+            public void Dispose()
+            {
+                _Config = null;
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+        }
+
+        private static readonly UiThread Ui = new UiThread();
+        private static int _NextSerial = 80100;
+
+        public DeviceJobsTests(Fixture F)
+        {
+            Exception Left;
+            while (Ui.Errors.TryDequeue(out Left)) { }
+        }
+
+        private static void WaitFor(Func<bool> Condition)
+        {
+            var End = DateTime.UtcNow.AddMilliseconds(TIMEOUT_MS);
+            while (!Ui.Get(Condition))
+            {
+                Assert.True(Ui.Errors.IsEmpty, string.Join("\n", Ui.Errors));
+                Assert.True(DateTime.UtcNow < End, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// Plugs an EvlaLin controller (firmware 1.00, so the sample package's configuration) and
+        /// waits until DeviceEntity lists it ready.
+        /// </summary>
+        private static SimulatedDevices.HidController Plug(out DeviceEntity Entity)
+        {
+            int Serial = Interlocked.Increment(ref _NextSerial);
+            var Controller = SimulatedDevices.PlugHid(0x0001, Serial, 1, 0, 1, 0, 0);
+            DeviceEntity Found = null;
+            WaitFor(() => (Found = DeviceEntity.DeviceList.FirstOrDefault(d => d.SerialNumber == Serial.ToString())) != null
+                && Found.Status == DeviceStatus.Ready);
+            Entity = Found;
+            return Controller;
+        }
+
+        /// <summary>
+        /// Runs Start on the UI thread and waits for every task group it starts (cancelled as it
+        /// starts, as by the progress popup's Cancel, when Cancel is set); gives each group with
+        /// the result it finished with.
+        /// </summary>
+        private static List<Tuple<TaskGroup, TaskResult>> RunGroups(Action Start, bool Cancel = false)
+        {
+            var Groups = new List<TaskGroup>();
+            var Results = new ConcurrentDictionary<TaskGroup, TaskResult>();
+            EventHandler Started = (Sender, e) =>
+            {
+                var Group = (TaskGroup)Sender;
+                Groups.Add(Group);
+                Group.Finished += (Result, a) => Results[Group] = (TaskResult)Result;
+                if (Cancel) Group.Cancel();
+            };
+            Ui.Run(() =>
+            {
+                TaskGroup.Started += Started;
+                try { Start(); }
+                finally { TaskGroup.Started -= Started; }
+            });
+            WaitFor(() => Groups.All(g => Results.ContainsKey(g)));
+            return Groups.Select(g => Tuple.Create(g, Results[g])).ToList();
+        }
+
+        [Fact]
+        public void WatchControllersListsRemovesAndClosesThem()
+        {
+            DeviceEntity Entity;
+            var Controller = Plug(out Entity);
+            Assert.Equal("1.00.00", Entity.FirmwareVersion);
+            Assert.False(string.IsNullOrEmpty(Entity.DisplayName));
+            Assert.NotNull(Entity.ConfigSrc);
+
+            DeviceView View = Ui.Get(() => new DeviceView(Entity));
+            SimulatedDevices.Unplug(Controller);
+            WaitFor(() => Entity.Status == DeviceStatus.Removed);
+
+            Ui.Run(() => ((System.Windows.Input.ICommand)View.CmdRemoveController).Execute(null));
+            Assert.DoesNotContain(Entity, Ui.Get(() => DeviceEntity.DeviceList.ToList()));
+        }
+
+        /// <summary>
+        /// The values of the sample configuration that the controller holds: NUM1 at 32, BOOL1 at
+        /// 33, LIST1 at 34.
+        /// </summary>
+        private static void AssertSet(Settings Set, decimal Num, bool Bool)
+        {
+            ConfigUiHost Host = SamplePackage.Host("CFG_EVLALIN");
+            Host.Update(Set);
+            Assert.Equal(Num, SamplePackage.Item<SettingNumber>(Host, "NUM1").Value);
+            Assert.Equal(Bool, SamplePackage.Item<SettingBool>(Host, "BOOL1").Option2Checked);
+        }
+
+        [Fact]
+        public void ReadSettingsFromReadMenusConfiguratorTasksCallsIntoSetAndFile()
+        {
+            DeviceEntity Entity;
+            var Controller = Plug(out Entity);
+            Controller.Eeprom[32] = 42;
+            Controller.Eeprom[33] = 1;
+            Controller.Eeprom[34] = 2;
+            var Devices = new List<DeviceIdent> { Entity.DeviceIdent };
+
+            var Shown = RunGroups(() => ConfiguratorTasks.ReadSettingsAndView(null, Devices)).Single();
+            AssertSet(((ITaskData)Shown.Item1.GetTask(1)).GetSettings(), 42, true);
+            // Password and read passed; the tab (EntityView's display step) is WPF.
+            Assert.Equal(2, Shown.Item1.CurrentTaskIndex);
+
+        }
+
+        /// <summary>
+        /// A host of the sample configuration with NUM1 set, and the controller's memory holding
+        /// that host's image with NUM1 at Stored, so that a store writes only what differs.
+        /// </summary>
+        private static ConfigUiHost Image(SimulatedDevices.HidController Controller, decimal Num, byte Stored)
+        {
+            ConfigUiHost Host = SamplePackage.Host("CFG_EVLALIN");
+            SamplePackage.Item<SettingNumber>(Host, "NUM1").UserValue = Num.ToString();
+            foreach (var Ds in Host.GetInfoForWrite().GetSectionData()) Ds.Bytes.CopyTo(Controller.Eeprom, Ds.StartAddress);
+            Controller.Eeprom[32] = Stored;
+            // The password block's attempt count (219): 255, no password.
+            Controller.Eeprom[219] = 0xFF;
+            return Host;
+        }
+
+        [Fact]
+        public void StoreSettingsFileFromStoreMenusConfiguratorTasksCallResetsAndSetsClock()
+        {
+            DeviceEntity Entity;
+            var Controller = Plug(out Entity);
+            ConfigUiHost Host = Image(Controller, 77, 5);
+            ITask Write = ConfigUiHost.CreateWriteTask(Host);
+            Write.Start(null, CancellationToken.None);
+            var Sets = new List<Settings> { ((ITaskData)Write).GetSettings() };
+            OptionsMenu.Create().ResetAfterStore = true;
+            OptionsMenu.Create().StoreDateTime = true;
+            Controller.Eeprom[33] = 0;
+
+            var Stored = RunGroups(() => ConfiguratorTasks.ProgramAndWriteSettings(Entity.DeviceIdent, Entity.FirmwareVersion2,
+                Entity.DeviceIdent, null, Sets, null).Start()).Single();
+            Assert.Equal(TaskResult.Finished, Stored.Item2);
+            Assert.Equal(77, Controller.Eeprom[32]);
+            Assert.Equal(1, Controller.Eeprom[33]);
+            Assert.Equal(1, Controller.Resets);
+            Assert.InRange((Controller.Clock - DateTime.Now).TotalSeconds, -60, 60);
+
+            // Cancelled as it starts, the store ends at its password step and writes nothing.
+            Controller.Eeprom[32] = 5;
+            var Cancelled = RunGroups(() => ConfiguratorTasks.ProgramAndWriteSettings(Entity.DeviceIdent, Entity.FirmwareVersion2,
+                Entity.DeviceIdent, null, Sets, null).Start(), true).Single();
+            Assert.Equal(TaskResult.Error, Cancelled.Item2);
+            Assert.Equal((int)Err.CanceledByUiUser, Cancelled.Item1.ErrorCode);
+            Assert.Equal(5, Controller.Eeprom[32]);
+        }
+
+        [Fact]
+        public void StoreOneSettingAndFactoryDefaultsOfTabsControllerFromEntityViewsConfiguratorTasksCalls()
+        {
+            DeviceEntity Entity;
+            var Controller = Plug(out Entity);
+            ConfigUiHost Host = Image(Controller, 55, 20);
+            Controller.Eeprom[33] = 0;
+            OptionsMenu.Create().ResetAfterStore = false;
+            OptionsMenu.Create().StoreDateTime = false;
+            var Devices = new List<DeviceIdent> { Entity.DeviceIdent };
+
+            Assert.Equal(TaskResult.Finished, RunGroups(() => ConfiguratorTasks.StoreSettings(Host, Devices, "NUM1")).Single().Item2);
+            Assert.Equal(55, Controller.Eeprom[32]);
+            Assert.Equal(0, Controller.Eeprom[33]);
+
+            Assert.Equal(TaskResult.Finished, RunGroups(() => ConfiguratorTasks.LoadFactoryDefaults(Host.ConfigInfo, Entity.DeviceIdent)).Single().Item2);
+            Assert.Equal(20, Controller.Eeprom[32]);
+            Assert.Equal(1, Controller.Eeprom[33]);
+            Assert.Equal(0, Controller.Resets);
+        }
+    }
+}
