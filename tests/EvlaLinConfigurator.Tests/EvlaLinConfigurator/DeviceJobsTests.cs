@@ -10,8 +10,11 @@ using EvlaLinConfigurator.GUI.Manager;
 using EvlaLinConfigurator.Library.IO;
 using EvlaLinConfigurator.Main;
 using EvlaLinConfigurator.Main.Entity;
+using EvlaLinConfigurator.Main.EventLog;
+using EvlaLinConfigurator.Main.Tasks;
 using EvlaLinConfigurator.UiCore;
 using EvlaLinConfigurator.UiCore.ConfigMng;
+using EvlaLinConfigurator.UiCore.Settings.Password;
 using IxriLix.Support;
 using Xunit;
 using ZenteVel;
@@ -115,12 +118,12 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             while (Ui.Errors.TryDequeue(out Left)) { }
         }
 
-        private static void WaitFor(Func<bool> Condition)
+        private static void WaitFor(Func<bool> Condition, bool UiMayFail = false)
         {
             var End = DateTime.UtcNow.AddMilliseconds(TIMEOUT_MS);
             while (!Ui.Get(Condition))
             {
-                Assert.True(Ui.Errors.IsEmpty, string.Join("\n", Ui.Errors));
+                Assert.True(UiMayFail || Ui.Errors.IsEmpty, string.Join("\n", Ui.Errors));
                 Assert.True(DateTime.UtcNow < End, "timed out");
                 Thread.Sleep(50);
             }
@@ -173,7 +176,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             DeviceEntity Entity;
             var Controller = Plug(out Entity);
             Assert.Equal("1.00.00", Entity.FirmwareVersion);
-            Assert.False(string.IsNullOrEmpty(Entity.DisplayName));
+            Assert.Equal("EvlaLin controller", Entity.DisplayName);
             Assert.NotNull(Entity.ConfigSrc);
 
             DeviceView View = Ui.Get(() => new DeviceView(Entity));
@@ -277,6 +280,77 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Assert.Equal(20, Controller.Eeprom[32]);
             Assert.Equal(1, Controller.Eeprom[33]);
             Assert.Equal(0, Controller.Resets);
+        }
+
+        /// <summary>
+        /// The password window: gives the queued answers in turn, then cancels.
+        /// </summary>
+        private class Prompt : PasswordAuthenticator.IPrompt
+        {
+            public readonly Queue<string> Answers;
+            public int Errors;
+
+            public Prompt(params string[] Typed) { Answers = new Queue<string>(Typed); }
+
+            public void Open(string ControllerModel, string SerialNumber, Action<bool, string> Callback)
+            {
+                string Typed = Answers.Count > 0 ? Answers.Dequeue() : null;
+                Callback(Typed == null, Typed);
+            }
+
+            public void ShowPasswordError() { Errors++; }
+
+            public void Close() { }
+        }
+
+        [Fact]
+        public void PasswordGoesOnWithRightPasswordAndResetsToDefaultsAfterWrongOnes()
+        {
+            DeviceEntity Entity;
+            var Controller = Plug(out Entity);
+            ConfigUiHost Defaults = Image(Controller, 20, 42);
+            PasswordHash.CreateHash("1234").CopyTo(Controller.Eeprom, 184);
+            Controller.Eeprom[219] = 2;
+
+            var Right = new Prompt("0000", "1234");
+            var Read = RunGroups(() => ConfiguratorTasks.ReadSettingsAndView(null, Entity.DeviceIdent, new PasswordAuthenticator(Right))).Single();
+            Assert.Equal(1, Right.Errors);
+            // Past the password and the read; the tab (EntityView's display step) is WPF.
+            Assert.Equal(2, Read.Item1.CurrentTaskIndex);
+            AssertSet(((ITaskData)Read.Item1.GetTask(1)).GetSettings(), 42, true);
+
+            var Wrong = RunGroups(() => ConfiguratorTasks.ReadSettingsAndView(null, Entity.DeviceIdent, new PasswordAuthenticator(new Prompt("0000", "9999")))).Single();
+            Assert.Equal(TaskResult.Error, Wrong.Item2);
+            Assert.Equal((int)Err.ActionForcedByAuthentication, Wrong.Item1.ErrorCode);
+            Assert.Equal(0, Wrong.Item1.CurrentTaskIndex);
+            Assert.Equal(20, Controller.Eeprom[32]);
+        }
+
+        [Fact]
+        public void EventLogFromEventLogMenusConfiguratorTasksCallReadsTheEntries()
+        {
+            DeviceEntity Entity;
+            var Controller = Plug(out Entity);
+            // First event 0, two events, 0 links to 1; Start 3 May 14:05, Stop 4 May 9:30.
+            new byte[] { 0, 2, 0xFF, 1, 0xFF, 0xFF, 1, 5, 3, 14, 5, 2, 5, 4, 9, 30 }.CopyTo(Controller.Eeprom, 240);
+            TaskGroup Group = null;
+            EventHandler Started = (Sender, e) => Group = (TaskGroup)Sender;
+            Ui.Run(() =>
+            {
+                TaskGroup.Started += Started;
+                ConfiguratorTasks.ReadEventLog(new List<DeviceIdent> { Entity.DeviceIdent });
+                TaskGroup.Started -= Started;
+            });
+            var Handler = (EventLogHandler)Group.GetTask(1);
+            // The tab (EventLogView, the group's last step) is WPF: its start is the one failure.
+            WaitFor(() => Handler.IsComplete(), true);
+            WaitFor(() => Ui.Errors.Count == 1, true);
+            Assert.Contains("Presentation", Ui.Errors.Single().ToString());
+
+            Assert.Equal(TaskResult.Finished, Handler.TaskStatus());
+            Assert.Equal(new[] { "Start", "Stop" }, Handler.EventLog.Select(e => e.GetData("Title")));
+            Assert.Equal(new[] { "14", "9" }, Handler.EventLog.Select(e => e.GetData("Hour")));
+            Assert.Equal(new[] { "5", "30" }, Handler.EventLog.Select(e => e.GetData("Minute")));
         }
     }
 }
