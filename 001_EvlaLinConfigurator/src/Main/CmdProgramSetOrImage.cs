@@ -124,9 +124,8 @@ namespace EvlaLinConfigurator.Main
         private static void Group_Finished(object sender, System.EventArgs e)
         {
             Log.Logger.LogEvent(LogEventType.Debug, 0, "CmdProgramSetOrImage>Group_Finished: Start.");
-            // The group's error code is the exit code only when the result is Finished; any other
-            // result exits with 0.
-            int ReturnCode = (TaskResult)sender == TaskResult.Finished ? _TaskGroup.ErrorCode : 0;
+            // A failed group exits with its error code; a finished one exits with 0.
+            int ReturnCode = (TaskResult)sender == TaskResult.Error ? _TaskGroup.ErrorCode : 0;
 
             // The close request is set before Shutdown so the main window allows itself to be
             // closed.

@@ -186,7 +186,8 @@ namespace IxriLix.Device_Factory
                     if (Owner != null)
                     {
                         RcDLog.Logger.LogEvent(LogEventType.Information, "EvlaLinUsbDeviceFactory>Poll: device {0} back.", Owner.DeviceId);
-                        Owner.UsbAddedExisted();
+                        // Back after its removal (as from DFU mode): added again under its own id.
+                        Owner.UsbAdded();
                         continue;
                     }
                     Info.DeviceId = _NextDeviceId++;

@@ -108,6 +108,21 @@ namespace ZenteVel.DFU
                         case EFirmwareDownloadStatus.UserCancelled:
                             _Error = (int)DfuError.UserCancel;
                             break;
+                        case EFirmwareDownloadStatus.BootloaderVersionUnsupported:
+                            _Error = TaskError.DFU_BOOTLOADER_VERSION_UNSUPPORTED;
+                            break;
+                        case EFirmwareDownloadStatus.EraseFailure:
+                            _Error = TaskError.DFU_ERASE_FAILED;
+                            break;
+                        case EFirmwareDownloadStatus.DownloadFailure:
+                            _Error = TaskError.DFU_PROGRAM_FAILED;
+                            break;
+                        case EFirmwareDownloadStatus.VerifyFailure:
+                            _Error = TaskError.DFU_VERIFY_FAILED;
+                            break;
+                        case EFirmwareDownloadStatus.DeviceNotAvailable:
+                            _Error = TaskError.DFU_DEVICE_FAILED_TO_ENTER_DFU_MODE;
+                            break;
                         case EFirmwareDownloadStatus.Success:
                         default:
                             break;
