@@ -33,7 +33,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
     /// device-stack stand-in. Where a job's view-model needs GuiMng (WPF, which Mono lacks), the
     /// test starts from the ConfiguratorTasks call that its command makes.
     /// </summary>
-    public class DeviceJobsTests : IClassFixture<DeviceJobsTests.Fixture>
+    public partial class DeviceJobsTests : IClassFixture<DeviceJobsTests.Fixture>
     {
         private const int TIMEOUT_MS = 30000;
 
@@ -103,6 +103,8 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
 
             public void Dispose()
             {
+                // The search ends, so that the factory tests' own factories alone open the controllers.
+                DeviceEntity.TerminateDevices();
                 _Config = null;
                 GC.Collect();
                 GC.WaitForPendingFinalizers();

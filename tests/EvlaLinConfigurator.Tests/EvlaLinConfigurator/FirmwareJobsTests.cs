@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using EvlaLinConfigurator.GUI.Manager;
+using EvlaLinConfigurator.GUI.ViewModels.TaskGroupGui;
+using EvlaLinConfigurator.Library;
+using EvlaLinConfigurator.Library.IO;
+using EvlaLinConfigurator.Main;
+using EvlaLinConfigurator.Main.Entity;
+using EvlaLinConfigurator.UiCore.ConfigMng;
+using IxriLix.Support;
+using Xunit;
+using ZenteVel.Devices;
+using ZenteVel.Package.Manifest;
+using ZenteVel.DFU;
+using ZenteVel.Setting;
+using ZenteVel.Tasks;
+
+namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
+{
+    /// <summary>
+    /// The firmware jobs, on the device jobs' UI thread and simulated controllers: the image goes
+    /// through PlaceDeviceInDfuModeTask, LoadBootloaderTask, Dfu and LeaveDfuModeTask into the
+    /// simulated bootloader's flash.
+    /// </summary>
+    public partial class DeviceJobsTests
+    {
+        private static readonly byte[] Firmware = Enumerable.Range(0, 40).Select(i => (byte)(i * 7 + 1)).ToArray();
+
+        /// <summary>
+        /// A .dfu file (DfuSe, one element at the flash start) for the given VID and PID, firmware
+        /// 1.00.
+        /// </summary>
+        private static byte[] DfuBytes(ushort Vid = 0x0483, ushort Pid = 0xDF11)
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write(Encoding.ASCII.GetBytes("DfuSe")); w.Write((byte)1); w.Write(11 + 274 + 8 + Firmware.Length); w.Write((byte)1);
+            w.Write(Encoding.ASCII.GetBytes("Target")); w.Write((byte)0); w.Write(0); w.Write(new byte[255]); w.Write(8 + Firmware.Length); w.Write(1);
+            w.Write(0x08000000); w.Write(Firmware.Length); w.Write(Firmware);
+            w.Write((ushort)0x0100); w.Write(Pid); w.Write(Vid); w.Write((ushort)0x011A);
+            w.Write(Encoding.ASCII.GetBytes("UFD")); w.Write((byte)16);
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in ms.ToArray())
+            {
+                crc ^= b;
+                for (int i = 0; i < 8; i++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            w.Write(crc);
+            return ms.ToArray();
+        }
+
+        /// <summary>
+        /// An image file as the image editor saves it: the controller's settings and the firmware.
+        /// </summary>
+        private static string ImageFile(SimulatedDevices.HidController Controller, decimal Num)
+        {
+            ITask Write = ConfigUiHost.CreateWriteTask(Image(Controller, Num, 0));
+            Write.Start(null, CancellationToken.None);
+            var Pack = new SettingsPackageIo();
+            Pack.AddMainSettings(SettingsFactory.SerializeSettingsToXmlStream(((ITaskData)Write).GetSettings()));
+            Pack.SaveFirmware("fw.dfu", new MemoryStream(DfuBytes()), "R_0483_DF11_1");
+            string Path = System.IO.Path.Combine(SamplePackage.Root, "fw" + Num + ".image");
+            File.WriteAllBytes(Path, Pack.GetPackage().ToArray());
+            return Path;
+        }
+
+        private static void AssertProgrammed(SimulatedDevices.HidController Controller, Tuple<TaskGroup, TaskResult> Group, decimal Num)
+        {
+            Assert.Equal(TaskResult.Finished, Group.Item2);
+            Assert.Equal(Firmware, Controller.Flash.Take(Firmware.Length));
+            Assert.Equal(Num, Controller.Eeprom[32]);
+            Assert.False(Controller.InDfu);
+        }
+
+        [Fact]
+        public void FirmwareUpdateFromProgramMenusConfiguratorTasksCallProgramsAndRestoresSettings()
+        {
+            DeviceEntity Entity;
+            var Controller = Plug(out Entity);
+            Image(Controller, 66, 66);
+            OptionsMenu.Create().ResetAfterStore = true;
+            OptionsMenu.Create().StoreDateTime = false;
+            string Path = System.IO.Path.Combine(SamplePackage.Root, "fw.dfu");
+            File.WriteAllBytes(Path, DfuBytes());
+            DfuFile Dfu = DfuUtil.OpenDfu(Path);
+
+            var Group = RunGroups(() => ConfiguratorTasks.ProgramDfu(Entity.DeviceIdent, Entity.FirmwareVersion2, Entity.DeviceIdent,
+                Dfu, true, true, new RebootDeviceInDfuView()).Start()).Single();
+            AssertProgrammed(Controller, Group, 66);
+            Assert.Equal(1, Controller.Resets);
+        }
+
+        [Fact]
+        public void StoreImageFileFromStoreMenusConfiguratorTasksCallProgramsFirmwareAndSettings()
+        {
+            DeviceEntity Entity;
+            var Controller = Plug(out Entity);
+            var Package = new SettingsPackageIo(ImageFile(Controller, 88));
+            OptionsMenu.Create().ResetAfterStore = false;
+            OptionsMenu.Create().StoreDateTime = false;
+            var Dfu = new DfuFile(Package.GetFirmware());
+            Dfu.Init();
+
+            var Group = RunGroups(() => ConfiguratorTasks.ProgramAndWriteSettings(Entity.DeviceIdent, Entity.FirmwareVersion2,
+                Entity.DeviceIdent, Dfu, Package.GetAllSettingsOc(), new RebootDeviceInDfuView()).Start()).Single();
+            AssertProgrammed(Controller, Group, 88);
+        }
+
+        /// <summary>
+        /// The unattended session as CmdProgramSetOrImage.Start builds it from the image file (the
+        /// start and its exit go through WPF's Application). It waits for the next controller; its
+        /// wait counts the ready ones by their check box's WPF Visibility, which Mono cannot load,
+        /// so here the session stops there, at its first step. (Started as a group: the groups that
+        /// other tests leave unfinished at their WPF step would make StartExclusive refuse it.)
+        /// </summary>
+        [Fact]
+        public void UnattendedProgrammingFromCmdProgramSetOrImagesConfiguratorTasksCallWaitsForNextControllerThroughWpf()
+        {
+            DeviceEntity Entity;
+            var Package = new SettingsPackageIo(ImageFile(Plug(out Entity), 99));
+            PackFirmwareInfo Info = Package.GetFirmwareInfo();
+            var Dfu = new DfuFile(Package.GetFirmware());
+            Dfu.Init();
+            string Key = ConfigManifestMng.Get().GetDevice(Info._Vid, Info._Pid).Key;
+            TaskGroup Group = null;
+            Ui.Run(() => (Group = ConfiguratorTasks.AutoProgramAndWriteSettings(new DeviceCollectionFilter(Key), Key, Dfu,
+                Package.GetAllSettingsOc(), new RebootDeviceInDfuView())).Start());
+            Assert.Equal("EVLALIN", Key);
+            Assert.Equal(Dfu.PID, Info._Pid);
+
+            SimulatedDevices.PlugHid(0x0001, Interlocked.Increment(ref _NextSerial), 1, 0, 1, 0, 0);
+            WaitFor(() => !Ui.Errors.IsEmpty, true);
+            Assert.All(Ui.Errors, e => Assert.Contains("WaitForDevicesToAppearTask.Callback", e.ToString()));
+            Assert.Equal(0, Group.CurrentTaskIndex);
+            Ui.Run(() => Group.Cancel());
+        }
+
+        /// <summary>
+        /// The program menu's checks on a picked .dfu file (ProgramMenu.ValidateFile, whose menu is
+        /// WPF): a file for the controller passes, one for another vendor's device or for a model
+        /// the package does not know is refused.
+        /// </summary>
+        [Fact]
+        public void ProgramMenusChecksRefuseDfuFileForAnotherDevice()
+        {
+            DeviceEntity Entity;
+            Plug(out Entity);
+            string Path = System.IO.Path.Combine(SamplePackage.Root, "other.dfu");
+            Func<ushort, ushort, DfuFile> Open = (Vid, Pid) =>
+            {
+                File.WriteAllBytes(Path, DfuBytes(Vid, Pid));
+                return DfuUtil.OpenDfu(Path);
+            };
+            DfuFile Own = Open(0x0483, 0xDF11), Foreign = Open(0x0403, 0x6001), Unknown = Open(0x0483, 0xBEEF);
+            Assert.True(Own.IsDfuFileValid(Entity.VID) && Entity.DeviceInfo.Contains(Own.VID, Own.PID));
+            Assert.True(Foreign.IsDfuFileValid());
+            Assert.False(Foreign.IsDfuFileValid(Entity.VID));
+            Assert.True(Unknown.IsDfuFileValid(Entity.VID));
+            Assert.False(Entity.DeviceInfo.Contains(Unknown.VID, Unknown.PID));
+            Assert.Null(ConfigManifestMng.Get().GetDevice(Unknown.VID, Unknown.PID));
+        }
+
+        /// <summary>
+        /// Programming with no controller in DFU mode fails with its own code, so that a bootloader
+        /// load (LoadBootloaderTask) or the unattended session does not take it for a success.
+        /// </summary>
+        [Fact]
+        public void DfuWithNoControllerInDfuModeEndsWithItsErrorCode()
+        {
+            File.WriteAllBytes(System.IO.Path.Combine(SamplePackage.Root, "fw.dfu"), DfuBytes());
+            var Failed = RunGroups(() =>
+            {
+                var Group = new TaskGroup(null);
+                Group.AddTask(new Dfu(DfuUtil.OpenDfu(System.IO.Path.Combine(SamplePackage.Root, "fw.dfu")), DeviceEntity.Factory), "Programming device.");
+                Group.Start();
+            }).Single();
+            Assert.Equal(TaskResult.Error, Failed.Item2);
+            Assert.Equal(TaskError.DFU_DEVICE_FAILED_TO_ENTER_DFU_MODE, Failed.Item1.ErrorCode);
+        }
+    }
+}
