@@ -20,6 +20,8 @@ using Xunit;
 using ZenteVel;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.Devices;
+using ZenteVel.Memory;
+using ZalnoRix.Main;
 using ZenteVel.Package.Manifest;
 using ZenteVel.Setting;
 using ZenteVel.Tasks;
@@ -351,6 +353,61 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Assert.Equal(new[] { "Start", "Stop" }, Handler.EventLog.Select(e => e.GetData("Title")));
             Assert.Equal(new[] { "14", "9" }, Handler.EventLog.Select(e => e.GetData("Hour")));
             Assert.Equal(new[] { "5", "30" }, Handler.EventLog.Select(e => e.GetData("Minute")));
+        }
+
+        [Fact]
+        public void LiveDataThroughDeviceEntityGetDataAsDataLoggingViewShowsIt()
+        {
+            DeviceEntity Entity;
+            var Controller = Plug(out Entity);
+            var Live = new byte[63];
+            Live[27] = 0x98; Live[28] = 0x3A;    // engine speed 1500.0 RPM
+            Controller.LiveData[0xC0] = Live;
+            DeviceIdent Ident = Entity.DeviceIdent;
+
+            WaitFor(() => (DeviceEntity.GetData(Ident) ?? "").Contains("Engine Speed:          1500 RPM"));
+
+            // A controller no longer listed has no data.
+            Ui.Run(() => Entity.Close());
+            Assert.Null(Ui.Get(() => DeviceEntity.GetData(Ident)));
+            SimulatedDevices.Unplug(Controller);
+        }
+
+        /// <summary>
+        /// The dump files go where the user browsed to in the picker (MemoryDumpMenuView's).
+        /// </summary>
+        private static string DumpPath(string Name)
+        {
+            FileSavePickerView Picker = FileSavePickerView.Create("dump", 1);
+            Picker.DesktopLocation = false;
+            Picker.MyDocumentsLocation = false;
+            typeof(FileSavePickerView).GetField("_BrowsePath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Picker, SamplePackage.Root);
+            Picker.FileName = Name;
+            return Path.Combine(SamplePackage.Root, Name + ".dump");
+        }
+
+        [Fact]
+        public void MemoryDumpAndWriteBackFromMemoryDumpMenusConfiguratorTasksCalls()
+        {
+            DeviceEntity Entity;
+            var Controller = Plug(out Entity);
+            for (int i = 32; i < 0x2000; i++) Controller.Eeprom[i] = (byte)(i * 7);
+            Controller.Eeprom[219] = 0xFF;
+            var Devices = new List<DeviceIdent> { Entity.DeviceIdent };
+
+            string DumpFile = DumpPath("dump" + Entity.SerialNumber);
+            Assert.Equal(TaskResult.Finished, RunGroups(() => ConfiguratorTasks.ReadAllEepromAndConvertToHex(Devices)).Single().Item2);
+            var Dump = new SettingsPackageIo(DumpFile).GetDataDump().GetSectionData(EMemType.Mem, 0);
+            Assert.Equal(Controller.Eeprom, DataSegment.GetBytes(Dump, 0, 0x2000));
+
+            // A small dump written back lands in the controller's memory.
+            var Small = new Mem();
+            Small.Add(new DataSegment(300, 4, 1, 2, 3, 4), EMemType.Mem, 0);
+            var Pack = new SettingsPackageIo();
+            Pack.AddDataDump(Small);
+            File.WriteAllBytes(DumpFile, Pack.GetPackage().ToArray());
+            Assert.Equal(TaskResult.Finished, RunGroups(() => ConfiguratorTasks.ReadHexFileAndStore(Devices, new FileIO(DumpFile))).Single().Item2);
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, Controller.Eeprom.Skip(300).Take(4));
         }
     }
 }
