@@ -17,11 +17,11 @@ using EvlaLinConfigurator.UiCore.ConfigMng;
 using EvlaLinConfigurator.UiCore.Settings.Password;
 using IxriLix.Support;
 using Xunit;
+using ZalnoRix.Main;
 using ZenteVel;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.Devices;
 using ZenteVel.Memory;
-using ZalnoRix.Main;
 using ZenteVel.Package.Manifest;
 using ZenteVel.Setting;
 using ZenteVel.Tasks;
@@ -103,8 +103,14 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
                 });
             }
 
+            /// <summary>
+            /// Stops the device side as GuiMng.Cleanup does and pulls the controllers, so that
+            /// other tests' factories find none of them.
+            /// </summary>
             public void Dispose()
             {
+                Ui.Run(DeviceEntity.TerminateDevices);
+                foreach (var Controller in _Plugged) SimulatedDevices.Unplug(Controller);
                 _Config = null;
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
@@ -113,6 +119,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
 
         private static readonly UiThread Ui = new UiThread();
         private static int _NextSerial = 80100;
+        private static readonly ConcurrentBag<SimulatedDevices.HidController> _Plugged = new ConcurrentBag<SimulatedDevices.HidController>();
 
         public DeviceJobsTests(Fixture F)
         {
@@ -139,6 +146,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         {
             int Serial = Interlocked.Increment(ref _NextSerial);
             var Controller = SimulatedDevices.PlugHid(0x0001, Serial, 1, 0, 1, 0, 0);
+            _Plugged.Add(Controller);
             DeviceEntity Found = null;
             WaitFor(() => (Found = DeviceEntity.DeviceList.FirstOrDefault(d => d.SerialNumber == Serial.ToString())) != null
                 && Found.Status == DeviceStatus.Ready);
@@ -190,8 +198,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         }
 
         /// <summary>
-        /// The values of the sample configuration that the controller holds: NUM1 at 32, BOOL1 at
-        /// 33, LIST1 at 34.
+        /// The values of the sample configuration that a set holds: NUM1 (EEPROM 32), BOOL1 (33).
         /// </summary>
         private static void AssertSet(Settings Set, decimal Num, bool Bool)
         {
@@ -202,20 +209,18 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         }
 
         [Fact]
-        public void ReadSettingsFromReadMenusConfiguratorTasksCallsIntoSetAndFile()
+        public void ReadSettingsFromReadMenusConfiguratorTasksCallIntoSet()
         {
             DeviceEntity Entity;
             var Controller = Plug(out Entity);
             Controller.Eeprom[32] = 42;
             Controller.Eeprom[33] = 1;
-            Controller.Eeprom[34] = 2;
             var Devices = new List<DeviceIdent> { Entity.DeviceIdent };
 
             var Shown = RunGroups(() => ConfiguratorTasks.ReadSettingsAndView(null, Devices)).Single();
             AssertSet(((ITaskData)Shown.Item1.GetTask(1)).GetSettings(), 42, true);
             // Password and read passed; the tab (EntityView's display step) is WPF.
             Assert.Equal(2, Shown.Item1.CurrentTaskIndex);
-
         }
 
         /// <summary>
@@ -272,9 +277,8 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Controller.Eeprom[33] = 0;
             OptionsMenu.Create().ResetAfterStore = false;
             OptionsMenu.Create().StoreDateTime = false;
-            var Devices = new List<DeviceIdent> { Entity.DeviceIdent };
 
-            Assert.Equal(TaskResult.Finished, RunGroups(() => ConfiguratorTasks.StoreSettings(Host, Devices, "NUM1")).Single().Item2);
+            Assert.Equal(TaskResult.Finished, RunGroups(() => ConfiguratorTasks.StoreSettings(Host, Entity.DeviceIdent, "NUM1").Start()).Single().Item2);
             Assert.Equal(55, Controller.Eeprom[32]);
             Assert.Equal(0, Controller.Eeprom[33]);
 
@@ -310,7 +314,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         {
             DeviceEntity Entity;
             var Controller = Plug(out Entity);
-            ConfigUiHost Defaults = Image(Controller, 20, 42);
+            Image(Controller, 20, 42);
             PasswordHash.CreateHash("1234").CopyTo(Controller.Eeprom, 184);
             Controller.Eeprom[219] = 2;
 
@@ -335,24 +339,33 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             var Controller = Plug(out Entity);
             // First event 0, two events, 0 links to 1; Start 3 May 14:05, Stop 4 May 9:30.
             new byte[] { 0, 2, 0xFF, 1, 0xFF, 0xFF, 1, 5, 3, 14, 5, 2, 5, 4, 9, 30 }.CopyTo(Controller.Eeprom, 240);
-            TaskGroup Group = null;
-            EventHandler Started = (Sender, e) => Group = (TaskGroup)Sender;
-            Ui.Run(() =>
+            Func<EventLogHandler> ReadLog = () =>
             {
-                TaskGroup.Started += Started;
-                ConfiguratorTasks.ReadEventLog(new List<DeviceIdent> { Entity.DeviceIdent });
-                TaskGroup.Started -= Started;
-            });
-            var Handler = (EventLogHandler)Group.GetTask(1);
-            // The tab (EventLogView, the group's last step) is WPF: its start is the one failure.
-            WaitFor(() => Handler.IsComplete(), true);
-            WaitFor(() => Ui.Errors.Count == 1, true);
-            Assert.Contains("Presentation", Ui.Errors.Single().ToString());
+                TaskGroup Group = null;
+                EventHandler Started = (Sender, e) => Group = (TaskGroup)Sender;
+                Ui.Run(() =>
+                {
+                    TaskGroup.Started += Started;
+                    ConfiguratorTasks.ReadEventLog(new List<DeviceIdent> { Entity.DeviceIdent });
+                    TaskGroup.Started -= Started;
+                });
+                var Handler = (EventLogHandler)Group.GetTask(1);
+                // The tab (EventLogView, the group's last step) is WPF: its start is the one failure.
+                WaitFor(() => Handler.IsComplete() && Ui.Errors.Count == 1, true);
+                Exception Tab;
+                Assert.True(Ui.Errors.TryDequeue(out Tab) && Tab.ToString().Contains("Presentation"));
+                Assert.Equal(TaskResult.Finished, Handler.TaskStatus());
+                return Handler;
+            };
 
-            Assert.Equal(TaskResult.Finished, Handler.TaskStatus());
-            Assert.Equal(new[] { "Start", "Stop" }, Handler.EventLog.Select(e => e.GetData("Title")));
-            Assert.Equal(new[] { "14", "9" }, Handler.EventLog.Select(e => e.GetData("Hour")));
-            Assert.Equal(new[] { "5", "30" }, Handler.EventLog.Select(e => e.GetData("Minute")));
+            var Log = ReadLog().EventLog;
+            Assert.Equal(new[] { "Start", "Stop" }, Log.Select(e => e.GetData("Title")));
+            Assert.Equal(new[] { "14", "9" }, Log.Select(e => e.GetData("Hour")));
+            Assert.Equal(new[] { "5", "30" }, Log.Select(e => e.GetData("Minute")));
+
+            // A count beyond the layout's two events shows no entries.
+            Controller.Eeprom[241] = 3;
+            Assert.Empty(ReadLog().EventLog);
         }
 
         [Fact]
@@ -370,7 +383,6 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             // A controller no longer listed has no data.
             Ui.Run(() => Entity.Close());
             Assert.Null(Ui.Get(() => DeviceEntity.GetData(Ident)));
-            SimulatedDevices.Unplug(Controller);
         }
 
         /// <summary>
