@@ -172,6 +172,10 @@ namespace EvlaLinConfigurator.Tests.IxriLix
                 Assert.Equal(EFirmwareDownloadStatus.Success, f.LoadFirmware(DfuImage(image), updater).Start().Result);
                 Assert.Equal(image.Data, c.Flash.Skip(0x3800).Take(0x1000));
                 Assert.Equal(0xFF, c.Flash[0x3000]);
+                // Leaving DFU mode (DfuUtil.BackToHid2) brings the controller back as HID.
+                Assert.True(f.LeaveDfuMode());
+                WaitFor(() => f.GetNumOfDevicesInDfuMode() == 0);
+                Next(_Info, e => e.Status == DevEvtStatus.Changed && f.GetDeviceId(e.DeviceId).DeviceSerialNumber == "4722");
             }
             finally
             {
