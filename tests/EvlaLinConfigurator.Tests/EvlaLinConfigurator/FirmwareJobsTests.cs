@@ -133,7 +133,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Assert.Equal("EVLALIN", Key);
             Assert.Equal(Dfu.PID, Info._Pid);
 
-            SimulatedDevices.PlugHid(0x0001, Interlocked.Increment(ref _NextSerial), 1, 0, 1, 0, 0);
+            _Plugged.Add(SimulatedDevices.PlugHid(0x0001, Interlocked.Increment(ref _NextSerial), 1, 0, 1, 0, 0));
             WaitFor(() => !Ui.Errors.IsEmpty, true);
             Assert.All(Ui.Errors, e => Assert.Contains("WaitForDevicesToAppearTask.Callback", e.ToString()));
             Assert.Equal(0, Group.CurrentTaskIndex);
