@@ -7,11 +7,10 @@ using ZenteVel;
 using ZenteVel.ConfigMng;
 using ZenteVel.Devices;
 using ZenteVel.Logging;
-using ZenteVel.Logging.Log;
+using static ZenteVel.Logging.Log;
 using ZenteVel.Memory;
 using ZenteVel.Setting;
 using ZenteVel.Tasks;
-using ZenteVel.ValidSetting;
 using ZenteVel.Versioning;
 
 using EvlaLinConfigurator.UiCore.ConfigMng;
@@ -113,9 +112,9 @@ namespace EvlaLinConfigurator.Main.Entity
                 _BufferList.Add(Deb);
 			}
 
-			// Device memory is only stored from these task types; other messages just make sure
+			// Device memory is only stored from settings reads; other messages just make sure
 			// the buffer exists.
-			if ((DeTask.TaskType == ITaskType.DeviceTest) || (DeTask.TaskType == ITaskType.SetOnboardingKey))
+			if (DeTask.TaskType == ITaskType.ReadEeprom)
 			{
 				Deb._DsData = DeTask.GetOutputDs();
 			}
@@ -153,11 +152,11 @@ namespace EvlaLinConfigurator.Main.Entity
 			if (Token.IsCancellationRequested == true)
 			{
 				_Result = TaskResult.Fail;
-				_Error = TaskError.TaskCanceled; 
+				_Error = TaskError.USER_CANCELED; 
 
 				Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. User Canceled.");
 
-				OnUpdate(TaskUpdateType.ProgressChanged);
+				OnUpdate(TaskUpdateType.Finished);
 				return;
 			}
 
@@ -169,10 +168,10 @@ namespace EvlaLinConfigurator.Main.Entity
 			if (Deb == null)
 			{
 				_Result = TaskResult.Fail;
-				_Error = TaskError.ObjectIsNull; 
+				_Error = TaskError.DEVICEBUFFER_NO_BUFFER_EXISTS; 
 
 				Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. Error: {0}.", _Error);
-				OnUpdate(TaskUpdateType.ProgressChanged);
+				OnUpdate(TaskUpdateType.Finished);
 				return;
             }
 
@@ -186,7 +185,7 @@ namespace EvlaLinConfigurator.Main.Entity
 			_Result = TaskResult.Success;
 
 			Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. Success.");
-			OnUpdate(TaskUpdateType.ProgressChanged);
+			OnUpdate(TaskUpdateType.Finished);
 		}
 
 		#endregion

@@ -19,6 +19,7 @@ using ZenteVel.Package.Manifest;
 using ZenteVel.ConfigMng;
 using EvlaLinConfigurator.UiCore.ConfigMng;
 using DevFactory = IxriLix.Device_Factory;
+using Entry_Point = IxriLix.Main.Entry_Point;
 using Packages = ZenteVel.Package;
 using EvlaLinConfigurator.Main.Entity;
 using System.Threading;
@@ -201,12 +202,20 @@ namespace EvlaLinConfigurator.Main.Entity
                 {
                     case ITaskType.ReadEeprom:
                     case ITaskType.ReadAllBlocks:
+                    case ITaskType.PrimaryLogRead:
                         return Entry_Point.RequestTypeEnum.Read;
                     case ITaskType.WriteEeprom:
                     case ITaskType.WriteBlocks:
                         return Entry_Point.RequestTypeEnum.Write;
                     case ITaskType.UpgradeFirmware:
+                    case ITaskType.EnterDfuMode:
                         return Entry_Point.RequestTypeEnum.Dfu;
+                    case ITaskType.ResetDevice:
+                        return Entry_Point.RequestTypeEnum.ResetDevice;
+                    case ITaskType.StoreClockTime:
+                        return Entry_Point.RequestTypeEnum.ChangeTime;
+                    case ITaskType.StoreClockDate:
+                        return Entry_Point.RequestTypeEnum.ChangeDate;
                     case ITaskType.GetRawData:
                         return Entry_Point.RequestTypeEnum.FetchDeviceData;
                     case ITaskType.EraseEeprom:
@@ -711,7 +720,7 @@ namespace EvlaLinConfigurator.Main.Entity
             return CreateReadTask(GetDeviceEntity(DeviceId).DeviceIdent, ConfigInfo);
         }
 
-        static internal ITask CreateReadTask(DeviceIdent DeviceId, ConfigXmlInfo ConfigInfo)
+        static internal ITask CreateReadTask(DeviceIdent DeviceId, ConfigXmlInfo ConfigInfo = null)
         {
             Task MyTask = new Task();
 
