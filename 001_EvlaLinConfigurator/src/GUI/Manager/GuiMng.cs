@@ -11,6 +11,7 @@ namespace EvlaLinConfigurator.GUI.Manager
     using Main;
     using Main.AppEntry;
     using Main.Entity;
+    using ViewModels.StartMenu.Open_Menu;
     using ViewModels.TaskNotification;
 
     using ZenteVel.GUI;
@@ -158,6 +159,8 @@ namespace EvlaLinConfigurator.GUI.Manager
             _MainWindow.WorkArea.Content = _WorkArea;
 
             DeviceMenu.Create(_MainWindow.DevicesMenu);
+            // the start menu: open, new, edit an image file, options, about, report
+            CreateTabView(StartMenuView.Create(), true);
 
             _MainWindow.PreviewKeyDown += (s, e) => KeyDown?.Invoke(s, e);
             _MainWindow.Activated += (s, e) => Activated?.Invoke(this, e);
