@@ -1,0 +1,174 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using EvlaLinConfigurator.GUI.Manager;
+using EvlaLinConfigurator.GUI.ViewModels.Common;
+using EvlaLinConfigurator.Library.IO;
+using EvlaLinConfigurator.Library.SettingsFile;
+using EvlaLinConfigurator.Main;
+using EvlaLinConfigurator.UiCore;
+using EvlaLinConfigurator.UiCore.ConfigMng;
+using Xunit;
+using ZenteVel.ConfigSettings.Settings;
+using ZenteVel.Devices;
+using ZenteVel.FileAccess;
+using ZenteVel.Setting;
+using ZenteVel.Tasks;
+using static EvlaLinConfigurator.Tests.EvlaLinConfigurator.SamplePackage;
+
+namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
+{
+    /// <summary>
+    /// The file jobs of the start menu and the settings tab, run through the tasks that their
+    /// commands chain (the views themselves are WPF, which Mono lacks).
+    /// </summary>
+    public class FileJobsTests
+    {
+        /// <summary>
+        /// Starts the task after its source and waits for it, as a TaskGroup step runs.
+        /// </summary>
+        private static T Run<T>(T Task, ITask Source = null) where T : ITask
+        {
+            var Done = new ManualResetEventSlim();
+            Task.Update += (s, e) => Done.Set();
+            Task.Start(Source, CancellationToken.None);
+            Assert.True(Done.Wait(10000));
+            return Task;
+        }
+
+        /// <summary>
+        /// A .settings package of the host's set, as SaveSettingsTask writes it (less its HTML
+        /// preview, whose exporter Mono cannot load).
+        /// </summary>
+        private static string WriteSettingsFile(ConfigUiHost Host, string Name)
+        {
+            string FilePath = Path.Combine(Root, Name + "." + Settings.GetExtension());
+            var Pack = new SettingsPackageIo();
+            Pack.AddMainSettings(SettingsFactory.SerializeSettingsToXmlStream(((ITaskData)Run(ConfigUiHost.CreateWriteTask(Host))).GetSettings()));
+            Assert.Equal(FileIoErrorEnum.NoError, new FileIO(FilePath).SaveSync(Pack.GetPackage()));
+            return FilePath;
+        }
+
+        private static ConfigUiHost HostWith(string Num)
+        {
+            ConfigUiHost Host = SamplePackage.Host("CFG_EVLALIN");
+            Item<SettingNumber>(Host, "NUM1").UserValue = Num;
+            return Host;
+        }
+
+        [Fact]
+        public void OpenReadsTheFileSetAndRefusesAFileThatIsNotAPackage()
+        {
+            var Read = Run(new ReadSettingsTask(new FileIO(WriteSettingsFile(HostWith("42"), "open"))));
+            Assert.Equal(TaskResult.Finished, Read.TaskStatus());
+            Assert.Equal("CFG_EVLALIN", Read.GetConfigInfo().Key);
+            Assert.Equal("42", Read.GetSettings()["NUM1"]["Value"]);
+
+            string Text = Path.Combine(Root, "notes.settings");
+            File.WriteAllText(Text, "not a package");
+            Read = Run(new ReadSettingsTask(new FileIO(Text)));
+            Assert.Equal(TaskResult.Error, Read.TaskStatus());
+            Assert.Equal(1000, Read.GetError);
+            Assert.False(Read.IsSettingsAvailable());
+        }
+
+        [Fact]
+        public void NewFromTheStartMenuTreeGivesTheDefaultSet()
+        {
+            Load();
+            var Picked = new List<string>();
+            var Picker = new NewConfigPicker((Key, Immediate) => { if (Immediate) Picked.Add(Key); }, new DeviceCollectionFilter());
+            Assert.Equal(new[] { "CFG_EVLALIN", "CFG_GSC400" }, Picker.Configs.Select(c => c.ConfigKey).OrderBy(k => k));
+            // selecting only marks; the node's "new" button opens
+            Picker.SelectedConfig = Picker.Configs.First(c => c.ConfigKey == "CFG_GSC400");
+            ((System.Windows.Input.ICommand)Picker.Configs.First(c => c.ConfigKey == "CFG_EVLALIN").CNewButton).Execute(null);
+            Assert.Equal(new[] { "CFG_EVLALIN" }, Picked);
+
+            var New = (ITaskData)Run(ConfigUiHost.CreateDefaultTask(Picked[0]));
+            Assert.Equal("20", New.GetSettings()["NUM1"]["Value"]);
+            Assert.Equal("CFG_EVLALIN", New.GetSettings().GetConfigInfo.Key);
+            // an unknown configuration gives no host
+            Assert.Equal(TaskResult.Error, Run(ConfigUiHost.CreateDefaultTask("CFG_NONE")).TaskStatus());
+        }
+
+        [Fact]
+        public void ImportLoadsTheFileIntoTheOpenTab()
+        {
+            ConfigUiHost Tab = HostWith("5");
+            var Read = Run(new ReadSettingsTask(new FileIO(WriteSettingsFile(HostWith("77"), "import"))));
+            Tab.Update(Read.GetSettings());
+            Assert.Equal(77m, Item<SettingNumber>(Tab, "NUM1").Value);
+        }
+
+        [Fact]
+        public void ConvertTakesTheTabSetIntoTheOtherConfiguration()
+        {
+            var Write = Run(ConfigUiHost.CreateWriteTask(HostWith("42")));
+            var Converted = (ITaskData)Run(ConfigUiHost.CreateTask("CFG_GSC400"), Write);
+            Assert.Equal("CFG_GSC400", Converted.GetSettings().GetConfigInfo.Key);
+            Assert.Equal("42", Converted.GetSettings()["NUM2"]["Value"]);
+        }
+
+        [Fact]
+        public void EditImageAddsReordersRemovesAndRevertsParts()
+        {
+            string Image = WriteSettingsFile(HostWith("1"), "image");
+            string A = WriteSettingsFile(HostWith("2"), "partA");
+            string B = WriteSettingsFile(HostWith("3"), "partB");
+            string Text = Path.Combine(Root, "text.settings");
+            File.WriteAllText(Text, "not a package");
+
+            var Edit = new PackageEdit(new SettingsPackageIo(Image));
+            Assert.True(Edit.ConfigurationSupported(Image));
+            Assert.Equal(1, Edit.Add(Text));
+            Assert.Equal(1, Edit.Add(Path.Combine(Root, "partA.txt")));
+            Assert.Equal(0, Edit.Add(A));
+            Assert.Equal(0, Edit.Add(B));
+            Assert.Equal(2, Edit.Add(B));
+            SettingsPart PartB = Edit.SettingsParts[2];
+            Edit.UpOne(PartB);
+            Assert.Equal(new[] { A, B }.Reverse(), Edit.SettingsParts.Skip(1).Select(p => p.PackageUrl));
+            Edit.Remove(PartB);
+            Assert.True(Edit.IsChanged());
+            Edit.Revert();
+            Assert.Single(Edit.SettingsParts);
+            Assert.False(Edit.IsChanged());
+            Assert.Equal(1, Edit.AddFirmwarePart(Path.Combine(Root, "none.dfu")));
+        }
+
+        [Fact]
+        public void OptionsAreStoredInTheCommonAppSettings()
+        {
+            Load();
+            OptionsMenu Options = OptionsMenu.Create();
+            try
+            {
+                Options.ResetAfterStore = false;
+                Options.CloseProgressOnSuccessRead = true;
+                Assert.Equal("False", Configurator.GetCommonAppSettingKeyValue("OptionsMenu_ResetAfterStore"));
+                Assert.Equal("True", Configurator.GetCommonAppSettingKeyValue("OptionsMenu_CloseProgressOnSuccessRead"));
+                Assert.False(Options.ResetAfterStore);
+                Options.SelectedUnitType = "OptMenu_Units_Imperial";
+                Assert.Equal("OptMenu_Units_Imperial", Configurator.GetCommonAppSettingKeyValue("OptionsMenu_UnitSelection"));
+            }
+            finally
+            {
+                Options.ResetAfterStore = true;
+                Options.CloseProgressOnSuccessRead = false;
+                Options.SelectedUnitType = "OptMenu_Units_LetConfigDecide";
+            }
+        }
+
+        [Fact]
+        public void AdvancedKeyChordTogglesThePermissionThatTheSavedSetCarries()
+        {
+            ConfigUiHost Host = HostWith("42");
+            Host.PermissionCodeToogle((int)PermissionCodes.AdvancedMode);
+            Assert.True(Host.AdvancedModeActive);
+            Assert.True(Host.GetSettings().GetInfo.AdvancedMode);
+            Host.PermissionCodeToogle((int)PermissionCodes.AdvancedMode);
+            Assert.False(Host.GetSettings().GetInfo.AdvancedMode);
+        }
+    }
+}
