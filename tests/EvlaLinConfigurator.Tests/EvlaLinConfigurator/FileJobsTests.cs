@@ -151,12 +151,16 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
                 Assert.False(Options.ResetAfterStore);
                 Options.SelectedUnitType = "OptMenu_Units_Imperial";
                 Assert.Equal("OptMenu_Units_Imperial", Configurator.GetCommonAppSettingKeyValue("OptionsMenu_UnitSelection"));
+                Assert.Contains("en-US", Options.Languages);
+                Options.SelectedLanguage = "fr-FR";
+                Assert.Equal("fr-FR", Configurator.GetCommonAppSettingKeyValue("CultureSelection"));
             }
             finally
             {
                 Options.ResetAfterStore = true;
                 Options.CloseProgressOnSuccessRead = false;
                 Options.SelectedUnitType = "OptMenu_Units_LetConfigDecide";
+                Options.SelectedLanguage = "en-US";
             }
         }
 

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using ZenteVel.GUI;
+using EvlaLinConfigurator.ExternalLibs.AppAssoc;
 using EvlaLinConfigurator.Main;
+using ZenteVel.Package.Manifest;
 
 namespace EvlaLinConfigurator.GUI.Manager
 {
@@ -22,8 +24,11 @@ namespace EvlaLinConfigurator.GUI.Manager
             return _Singleton;
         }
 
+        private readonly Command _CFileAssociations;
+
         private OptionsMenu()
         {
+            _CFileAssociations = new Command(CmdFileAssociations, true);
         }
 
         /// <summary>
@@ -71,6 +76,40 @@ namespace EvlaLinConfigurator.GUI.Manager
                 UnitTypeChooser.SelectedUnitType = value;
                 NotifyPropertyChanged(nameof(SelectedUnitType));
             }
+        }
+
+        /// <summary>
+        /// The languages of the loaded packages' translations.
+        /// </summary>
+        public List<string> Languages
+        {
+            get { return ConfigManifestMng.Get().GetCultureTypes(); }
+        }
+
+        /// <summary>
+        /// The language of the names in the settings tabs opened from now on ("CultureSelection").
+        /// </summary>
+        public string SelectedLanguage
+        {
+            get { return Configurator.GetCommonAppSettingKeyValue("CultureSelection"); }
+            set
+            {
+                Configurator.SetCommonAppSetting("CultureSelection", value);
+                NotifyPropertyChanged(nameof(SelectedLanguage));
+            }
+        }
+
+        /// <summary>
+        /// Opens the system's dialog where the user picks the file types this program opens.
+        /// </summary>
+        public Command CFileAssociations
+        {
+            get { return _CFileAssociations; }
+        }
+
+        private void CmdFileAssociations()
+        {
+            new ApplicationAssociationRegistrationUI().LaunchAdvancedAssociationUI("EvlaLinConfigurator");
         }
 
         /// <summary>
