@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using EvlaLinConfigurator.GUI.Manager;
 using EvlaLinConfigurator.GUI.ViewModels.Common;
+using EvlaLinConfigurator.GUI.ViewModels.SettingsTab;
 using EvlaLinConfigurator.Library.IO;
 using EvlaLinConfigurator.Library.SettingsFile;
 using EvlaLinConfigurator.Main;
@@ -90,6 +91,18 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Assert.Equal("CFG_EVLALIN", New.GetSettings().GetConfigInfo.Key);
             // an unknown configuration gives no host
             Assert.Equal(TaskResult.Error, Run(ConfigUiHost.CreateDefaultTask("CFG_NONE")).TaskStatus());
+        }
+
+        [Fact]
+        public void SaveAsWritesThePickedNameAndAnEmptyNameTakesTheDefault()
+        {
+            Load();
+            new SaveSettingsToFilePopup(" ", null, null);
+            Assert.Equal("Pririlio", FileSavePickerView._Singleton.FileName);
+            FileSavePickerView.Create("unit 7", Settings.GetExtension(), 1);
+            FileIO File = FileSavePickerView.GetFileIO(0);
+            Assert.EndsWith("unit 7.settings", File.FilePath);
+            Assert.Null(FileSavePickerView.GetFileIO(1));
         }
 
         [Fact]
