@@ -306,6 +306,7 @@ namespace EvlaLinConfigurator.GUI.ViewModels.FileManagement
                 IsPathValid = true;
                 NotifyPropertyChanged("SettingList"); //Refresh the settings parts list
                 NotifyPropertyChanged("FirmwareList");
+                UpdateFirmwareButtons();
             }
         }
 
@@ -349,7 +350,7 @@ namespace EvlaLinConfigurator.GUI.ViewModels.FileManagement
 
         void ICmdSettingEditApplyClose()
         {
-            if (_SettingsChange.IsChanged())
+            if (_SettingsChange != null && _SettingsChange.IsChanged())
             {
                 _SettingsChange.Commit();
             }
