@@ -106,6 +106,20 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         }
 
         [Fact]
+        public void ClosingATabWaitsInTheTabForTheAnswer()
+        {
+            var Shown = new List<MsgCreateAction>();
+            MsgUserAction Answer = MessagePopup.Show("Are you sure you want to close this tab?", "Yes", "No", (Popup, Action) =>
+            {
+                Shown.Add(Action);
+                if (Action == MsgCreateAction.Show)
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() => ((System.Windows.Input.ICommand)Popup.CLeftButton).Execute(null)));
+            });
+            Assert.Equal(MsgUserAction.LeftButton, Answer);
+            Assert.Equal("Show,Remove", string.Join(",", Shown));
+        }
+
+        [Fact]
         public void ImportLoadsTheFileIntoTheOpenTab()
         {
             ConfigUiHost Tab = HostWith("5");
