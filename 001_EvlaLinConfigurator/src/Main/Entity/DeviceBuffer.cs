@@ -152,7 +152,7 @@ namespace EvlaLinConfigurator.Main.Entity
 			if (Token.IsCancellationRequested == true)
 			{
 				_Result = TaskResult.Fail;
-				_Error = TaskError.TaskCanceled; 
+				_Error = TaskError.USER_CANCELED; 
 
 				Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. User Canceled.");
 
@@ -168,7 +168,7 @@ namespace EvlaLinConfigurator.Main.Entity
 			if (Deb == null)
 			{
 				_Result = TaskResult.Fail;
-				_Error = TaskError.ObjectIsNull; 
+				_Error = TaskError.DEVICEBUFFER_NO_BUFFER_EXISTS; 
 
 				Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. Error: {0}.", _Error);
 				OnUpdate(TaskUpdateType.Finished);

@@ -202,7 +202,7 @@ namespace EvlaLinConfigurator.Main.EventLog
             if (Token.IsCancellationRequested == true)
 			{
 				_Result = TaskResult.Fail;
-				_Error = TaskError.TaskCanceled; 
+				_Error = TaskError.USER_CANCELED; 
 
 				Logger.LogEvent(LogEventType.Information, 0, "EventLogHandler>Start: Canceled.");
 
