@@ -12,6 +12,7 @@ using EvlaLinConfigurator.UiCore;
 using EvlaLinConfigurator.UiCore.ConfigMng;
 using Xunit;
 using ZenteVel.ConfigSettings.Settings;
+using ZenteVel.ConfigMng;
 using ZenteVel.Devices;
 using ZenteVel.FileAccess;
 using ZenteVel.Setting;
@@ -42,11 +43,12 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         /// A .settings package of the host's set, as SaveSettingsTask writes it (less its HTML
         /// preview, whose exporter Mono cannot load).
         /// </summary>
-        private static string WriteSettingsFile(ConfigUiHost Host, string Name)
+        private static string WriteSettingsFile(ConfigUiHost Host, string Name, string ConfigKey = "CFG_EVLALIN")
         {
             string FilePath = Path.Combine(Root, Name + "." + Settings.GetExtension());
             var Pack = new SettingsPackageIo();
-            Pack.AddMainSettings(SettingsFactory.SerializeSettingsToXmlStream(((ITaskData)Run(ConfigUiHost.CreateWriteTask(Host))).GetSettings()));
+            string Xml = new StreamReader(SettingsFactory.SerializeSettingsToXmlStream(((ITaskData)Run(ConfigUiHost.CreateWriteTask(Host))).GetSettings())).ReadToEnd();
+            Pack.AddMainSettings(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(Xml.Replace("\"CFG_EVLALIN\"", "\"" + ConfigKey + "\""))));
             Assert.Equal(FileIoErrorEnum.NoError, new FileIO(FilePath).SaveSync(Pack.GetPackage()));
             return FilePath;
         }
@@ -72,6 +74,30 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Assert.Equal(TaskResult.Error, Read.TaskStatus());
             Assert.Equal(1000, Read.GetError);
             Assert.False(Read.IsSettingsAvailable());
+        }
+
+        /// <summary>
+        /// InvalidConfigPromptTask's other branch: the file's configuration is in no package, so
+        /// ConvertUnsupportedSettingsFile offers, through NewConfigPicker, those of its devices and
+        /// memory map, and the one picked takes the set.
+        /// </summary>
+        [Fact]
+        public void OpenOfAnUnsupportedConfigurationConvertsIntoThePickedOne()
+        {
+            var Read = Run(new ReadSettingsTask(new FileIO(WriteSettingsFile(HostWith("42"), "old", "CFG_OLD"))));
+            Assert.Null(ConfigSource.GetConfig(Read.GetConfigInfo().Key));
+            ConfigXmlInfo Info = (ConfigXmlInfo)Read.GetSettings().GetInfo;
+            var Filter = new DeviceCollectionFilter(Info.DeviceKeys);
+            Filter.SetMemoryMapVersionCutoff(Info.MemoryMap, Info.MemMapVersions[0]);
+            string Picked = null;
+            var Picker = new NewConfigPicker((Key, Immediate) => Picked = Key, Filter);
+            Assert.Equal(new[] { "CFG_EVLALIN" }, Picker.Configs.Select(c => c.ConfigKey));
+            Picker.SelectedConfig = Picker.Configs[0];
+
+            ConfigUiHost Host = ConfigUiHostFactory.Create(Picked);
+            Host.Update(Read.GetSettings());
+            Assert.Equal("CFG_EVLALIN", Host.GetSettings().GetConfigInfo.Key);
+            Assert.Equal("42", Host.GetSettings()["NUM1"]["Value"]);
         }
 
         [Fact]
