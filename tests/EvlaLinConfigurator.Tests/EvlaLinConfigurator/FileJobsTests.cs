@@ -5,6 +5,7 @@ using System.Threading;
 using EvlaLinConfigurator.GUI.Manager;
 using EvlaLinConfigurator.GUI.ViewModels.Common;
 using EvlaLinConfigurator.GUI.ViewModels.SettingsTab;
+using EvlaLinConfigurator.GUI.ViewModels.StartMenu.Open_Menu;
 using EvlaLinConfigurator.Library.IO;
 using EvlaLinConfigurator.Library.SettingsFile;
 using EvlaLinConfigurator.Main;
@@ -98,6 +99,21 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Host.Update(Read.GetSettings());
             Assert.Equal("CFG_EVLALIN", Host.GetSettings().GetConfigInfo.Key);
             Assert.Equal("42", Host.GetSettings()["NUM1"]["Value"]);
+        }
+
+        [Fact]
+        public void StartMenuShowsTheSelectedJobAndTheAboutBoxTheVersion()
+        {
+            Load();
+            StartMenuView Menu = StartMenuView.Create();
+            Assert.Equal(new[] { "Open", "New", "Edit image file", "Options", "About", "Report a problem" }, Menu.Items.Select(i => i.Name));
+            Assert.IsType<StartMenuAction>(Menu.Content);
+            Menu.SelectedItem = Menu.Items[3];
+            Assert.Same(OptionsMenu.Create(), Menu.Content);
+            Menu.SelectedItem = Menu.Items[4];
+            var About = (AboutMenu)Menu.Content;
+            Assert.Equal("Configurator Version:", About.VersionPreAmble);
+            Assert.False(string.IsNullOrEmpty(About.ConfigVersion));
         }
 
         [Fact]
