@@ -105,6 +105,8 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
 
             public void Dispose()
             {
+                // the factory of FindDevices would keep the controllers that later tests plug
+                Ui.Run(DeviceEntity.TerminateDevices);
                 _Config = null;
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
