@@ -204,6 +204,13 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Assert.Single(Edit.SettingsParts);
             Assert.False(Edit.IsChanged());
             Assert.Equal(1, Edit.AddFirmwarePart(Path.Combine(Root, "none.dfu")));
+
+            // applied, a settings file's edit is written beside it as an image file
+            Assert.Equal(0, Edit.Add(B));
+            Edit.Commit();
+            var Written = new SettingsPackageIo(Path.Combine(Root, "image.image"));
+            Assert.Equal(2, Written.GetAllSettingsPartsInPackOc().Count);
+            Assert.Equal("3", Written.GetAllSettingsOc()[1]["NUM1"]["Value"]);
         }
 
         [Fact]
