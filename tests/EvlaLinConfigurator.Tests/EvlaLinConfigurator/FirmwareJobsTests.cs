@@ -15,6 +15,7 @@ using EvlaLinConfigurator.UiCore.ConfigMng;
 using IxriLix.Support;
 using Xunit;
 using ZenteVel.Devices;
+using ZenteVel.Package.Device;
 using ZenteVel.Package.Manifest;
 using ZenteVel.DFU;
 using ZenteVel.Setting;
@@ -141,9 +142,9 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         }
 
         /// <summary>
-        /// The program menu's checks on a picked .dfu file (ProgramMenu.ValidateFile, whose menu is
-        /// WPF): a file for the controller passes, one for another vendor's device or for a model
-        /// the package does not know is refused.
+        /// The program menu's checks on a picked .dfu file (ProgramMenu.ValidateFile and OkIsChecked,
+        /// whose menu is WPF): a file for the controller passes, one for another vendor's device or
+        /// for a model the package does not know is refused.
         /// </summary>
         [Fact]
         public void ProgramMenusChecksRefuseDfuFileForAnotherDevice()
@@ -158,6 +159,9 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             };
             DfuFile Own = Open(0x0483, 0xDF11), Foreign = Open(0x0403, 0x6001), Unknown = Open(0x0483, 0xBEEF);
             Assert.True(Own.IsDfuFileValid(Entity.VID) && Entity.DeviceInfo.Contains(Own.VID, Own.PID));
+            // Its firmware has a configuration ranked as supported (20 and up), so no warning.
+            DeviceMng Mng = DeviceMng.Create(ConfigManifestMng.Get().GetDevice(Own.VID, Own.PID).Key);
+            Assert.True(ConfigManifestMng.Get().GetConfigs(Mng.Key, Mng.GetMemoryMapVersion(Own.Version))[0].Rank >= 20);
             Assert.True(Foreign.IsDfuFileValid());
             Assert.False(Foreign.IsDfuFileValid(Entity.VID));
             Assert.True(Unknown.IsDfuFileValid(Entity.VID));
