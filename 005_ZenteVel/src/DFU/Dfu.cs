@@ -46,6 +46,7 @@ namespace ZenteVel.DFU
             if (!_DfuImage.IsDfuFileValid())
             {
                 Log.Logger.LogEvent(LogEventType.Error, 0, "Dfu>Program: Invalid Dfu file.");
+                _Error = (int)DfuError.ImageValidationFailed;
                 tcs.SetResult(false);
                 return tcs.Task;
             }

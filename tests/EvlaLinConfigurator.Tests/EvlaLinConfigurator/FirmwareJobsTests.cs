@@ -170,21 +170,27 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         }
 
         /// <summary>
-        /// Programming with no controller in DFU mode fails with its own code, so that a bootloader
-        /// load (LoadBootloaderTask) or the unattended session does not take it for a success.
+        /// Programming with no controller in DFU mode, or from a damaged image, fails with its own
+        /// code, so that a bootloader load (LoadBootloaderTask) or the unattended session does not
+        /// take it for a success.
         /// </summary>
         [Fact]
-        public void DfuWithNoControllerInDfuModeEndsWithItsErrorCode()
+        public void DfuWithNoControllerInDfuModeOrDamagedImageEndsWithItsErrorCode()
         {
-            File.WriteAllBytes(System.IO.Path.Combine(SamplePackage.Root, "fw.dfu"), DfuBytes());
-            var Failed = RunGroups(() =>
+            Func<byte[], Tuple<TaskGroup, TaskResult>> Program = Bytes => RunGroups(() =>
             {
+                var Dfu = new DfuFile(new MemoryStream(Bytes));
+                Dfu.Init();
                 var Group = new TaskGroup(null);
-                Group.AddTask(new Dfu(DfuUtil.OpenDfu(System.IO.Path.Combine(SamplePackage.Root, "fw.dfu")), DeviceEntity.Factory), "Programming device.");
+                Group.AddTask(new Dfu(Dfu, DeviceEntity.Factory), "Programming device.");
                 Group.Start();
             }).Single();
-            Assert.Equal(TaskResult.Error, Failed.Item2);
-            Assert.Equal(TaskError.DFU_DEVICE_FAILED_TO_ENTER_DFU_MODE, Failed.Item1.ErrorCode);
+            byte[] Damaged = DfuBytes();
+            Damaged[300]++;
+            var NoController = Program(DfuBytes());
+            Assert.Equal(TaskResult.Error, NoController.Item2);
+            Assert.Equal(TaskError.DFU_DEVICE_FAILED_TO_ENTER_DFU_MODE, NoController.Item1.ErrorCode);
+            Assert.Equal((int)DfuError.ImageValidationFailed, Program(Damaged).Item1.ErrorCode);
         }
     }
 }
