@@ -15,6 +15,9 @@ using EvlaLinConfigurator.UiCore.ConfigMng;
 using IxriLix.Support;
 using Xunit;
 using ZenteVel.Devices;
+using ZenteVel.FileAccess.Package;
+using ZenteVel.Main.Tasks;
+using ZenteVel.Versioning;
 using ZenteVel.Package.Device;
 using ZenteVel.Package.Manifest;
 using ZenteVel.DFU;
@@ -170,27 +173,43 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         }
 
         /// <summary>
-        /// Programming with no controller in DFU mode, or from a damaged image, fails with its own
-        /// code, so that a bootloader load (LoadBootloaderTask) or the unattended session does not
-        /// take it for a success.
+        /// The bootloader image of a firmware manifest entry.
+        /// </summary>
+        private class Entry : IManifestPackageEntryRead
+        {
+            public MemoryStream OpenSync() { return new MemoryStream(DfuBytes()); }
+        }
+
+        /// <summary>
+        /// A firmware whose bootloader must be loaded first (required above app 0.50), with no
+        /// controller in DFU mode to take it, ends with the bootloader error rather than going on;
+        /// a damaged image ends with its own code. So neither the firmware jobs nor the unattended
+        /// session take a failed programming for a success.
         /// </summary>
         [Fact]
-        public void DfuWithNoControllerInDfuModeOrDamagedImageEndsWithItsErrorCode()
+        public void BootloaderLoadThatFailsAndDamagedImageEndWithTheirErrorCodes()
         {
-            Func<byte[], Tuple<TaskGroup, TaskResult>> Program = Bytes => RunGroups(() =>
+            var Firmwares = new FwManifestMng();
+            var Bootloader = new FwManifestDef { FirmwareType = FwType.Bootloader, DeviceKeys = { "EVLALIN" } };
+            Bootloader.AddInstallTip(new InstallReq(InstallType.Required, new FwInstallCompare("EVLALIN", FwType.App, new FwVersion("0.50"))));
+            Bootloader.AddFileAccess(new Entry());
+            Firmwares.Add(Bootloader);
+            var Id = new DeviceIdent("EVLALIN", 1);
+            Func<ITask, Tuple<TaskGroup, TaskResult>> Run = Task =>
             {
-                var Dfu = new DfuFile(new MemoryStream(Bytes));
-                Dfu.Init();
                 var Group = new TaskGroup(null);
-                Group.AddTask(new Dfu(Dfu, DeviceEntity.Factory), "Programming device.");
-                Group.Start();
-            }).Single();
+                Group.AddTask(Task, "Programming.");
+                return RunGroups(Group.Start).Single(g => g.Item1 == Group);
+            };
+            var Load = Run(new LoadBootloaderTask(Id, new FwVersion("0.40"), Id, new FwVersion("1.00"), Firmwares, DeviceEntity.Factory));
+            Assert.Equal(TaskResult.Error, Load.Item2);
+            Assert.Equal(TaskError.BOOTLOADER_DOWNLOAD_FAILED, Load.Item1.ErrorCode);
+
             byte[] Damaged = DfuBytes();
             Damaged[300]++;
-            var NoController = Program(DfuBytes());
-            Assert.Equal(TaskResult.Error, NoController.Item2);
-            Assert.Equal(TaskError.DFU_DEVICE_FAILED_TO_ENTER_DFU_MODE, NoController.Item1.ErrorCode);
-            Assert.Equal((int)DfuError.ImageValidationFailed, Program(Damaged).Item1.ErrorCode);
+            var Dfu = new DfuFile(new MemoryStream(Damaged));
+            Dfu.Init();
+            Assert.Equal((int)DfuError.ImageValidationFailed, Run(new Dfu(Dfu, DeviceEntity.Factory)).Item1.ErrorCode);
         }
     }
 }
