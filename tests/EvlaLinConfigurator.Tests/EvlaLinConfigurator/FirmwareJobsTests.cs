@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using EvlaLinConfigurator.GUI.Manager;
 using EvlaLinConfigurator.GUI.ViewModels.TaskGroupGui;
 using EvlaLinConfigurator.Library;
@@ -82,7 +80,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         }
 
         [Fact]
-        public void FirmwareUpdateFromProgramMenusConfiguratorTasksCallProgramsAndRestoresSettings()
+        public void FirmwareUpdateFromProgramMenusConfiguratorTasksCallProgramsKeepsSettingsAndResets()
         {
             DeviceEntity Entity;
             var Controller = Plug(out Entity);
