@@ -140,7 +140,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         {
             Load();
             new SaveSettingsToFilePopup(" ", null, null);
-            Assert.Equal("Pririlio", FileSavePickerView._Singleton.FileName);
+            Assert.Equal(CultureMng.Get().Factory().GetCulture().GetUserName("com.ralsanix.evlalin.shell.gui.DefaultFileName"), FileSavePickerView._Singleton.FileName);
             FileSavePickerView.Create("unit 7", Settings.GetExtension(), 1);
             FileIO File = FileSavePickerView.GetFileIO(0);
             Assert.EndsWith("unit 7.settings", File.FilePath);
