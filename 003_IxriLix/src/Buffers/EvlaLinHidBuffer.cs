@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Threading;
 using IxriLix.Main.Logging;
 using IxriLix.Support;
@@ -14,31 +13,18 @@ namespace IxriLix.Buffers
     /// queued as its 63 bytes without the report id, followed by one notify; each packet sent is
     /// written as one output report, report id 0 followed by the 31 bytes.
     /// </summary>
-    public class EvlaLinHidBuffer : IBuffer
+    public class EvlaLinHidBuffer : ReaderThreadBuffer
     {
         private const int INPUT_REPORT_LENGTH = 64;
         private const int OUTPUT_REPORT_LENGTH = 32;
 
-        private readonly ConcurrentQueue<byte> _RecieveQueue = new ConcurrentQueue<byte>();
-        /// <summary>
-        /// Guards the handles, so a send never writes through a handle being closed.
-        /// </summary>
-        private readonly object _Lock = new object();
         private SafeFileHandle _ReadHandle;
         private SafeFileHandle _WriteHandle;
-        private volatile Thread _ReadThread;
-        private Action _Notifier;
-        /// <summary>
-        /// Set once an I/O error has been raised, so one lost connection is reported once.
-        /// </summary>
-        private int _ErrorRaised;
-
-        public event EventHandler<IBufferErrorEventArgs> SendError;
 
         /// <summary>
         /// Opens the device path given in InitString; returns true on failure.
         /// </summary>
-        public bool Init(string InitString)
+        public override bool Init(string InitString)
         {
             CloseDevice();
             lock (_Lock)
@@ -56,42 +42,12 @@ namespace IxriLix.Buffers
                     _WriteHandle = null;
                     return true;
                 }
-                ClearBuffer();
-                _ErrorRaised = 0;
-                _ReadThread = new Thread(ReadLoop);
-                _ReadThread.IsBackground = true;
-                _ReadThread.Name = "EvlaLinHidBuffer";
-                _ReadThread.Start(_ReadHandle);
+                StartReader(ReadLoop, _ReadHandle, "EvlaLinHidBuffer");
             }
             return false;
         }
 
-        /// <summary>
-        /// Closes the device and drops every SendError subscriber. Safe to call more than once;
-        /// Init may be called again afterwards.
-        /// </summary>
-        public void Terminate()
-        {
-            CloseDevice();
-            SendError = null;
-        }
-
-        public void SetNotifyAction(Action Notifier)
-        {
-            _Notifier = Notifier;
-        }
-
-        public bool GetByte(out byte oneByte)
-        {
-            return _RecieveQueue.TryDequeue(out oneByte);
-        }
-
-        public int GetNumOfBytesInRxBuffer()
-        {
-            return _RecieveQueue.Count;
-        }
-
-        public BufPacketSendErr SendPacket(byte[] packet)
+        public override BufPacketSendErr SendPacket(byte[] packet)
         {
             byte[] report = new byte[Math.Max(packet.Length + 1, OUTPUT_REPORT_LENGTH)];
             Array.Copy(packet, 0, report, 1, packet.Length);
@@ -112,37 +68,24 @@ namespace IxriLix.Buffers
             return BufPacketSendErr.IoError;
         }
 
-        public void ClearBuffer()
-        {
-            byte b;
-            while (_RecieveQueue.TryDequeue(out b))
-            {
-            }
-        }
-
         private static SafeFileHandle OpenDevice(string DevicePath, UInt32 Access)
         {
             return Kernal32.CreateFile(DevicePath, Access, Kernal32.FILE_SHARE_READ | Kernal32.FILE_SHARE_WRITE, IntPtr.Zero,
                 Kernal32.OPEN_EXISTING, 0, IntPtr.Zero);
         }
 
-        private void CloseDevice()
+        protected override void ReleaseReader()
         {
-            Thread reader;
-            lock (_Lock)
+            if (_ReadHandle != null)
             {
-                reader = _ReadThread;
-                _ReadThread = null;
-                if (_ReadHandle != null)
-                {
-                    // Releases the reader blocked in ReadFile; it then sees it is no longer current.
-                    Kernal32.CancelIoEx(_ReadHandle, IntPtr.Zero);
-                }
+                // Releases the reader blocked in ReadFile; it then sees it is no longer current.
+                Kernal32.CancelIoEx(_ReadHandle, IntPtr.Zero);
             }
-            if (reader != null && reader != Thread.CurrentThread)
-            {
-                reader.Join(1000);
-            }
+        }
+
+        protected override void CloseDevice()
+        {
+            StopReader();
             lock (_Lock)
             {
                 if (_ReadHandle != null) _ReadHandle.Dispose();
@@ -171,20 +114,7 @@ namespace IxriLix.Buffers
                     return;
                 }
                 // Byte 0 is the report id; the protocol sees the report from byte 1 on.
-                for (int i = 1; i < read; i++)
-                {
-                    _RecieveQueue.Enqueue(report[i]);
-                }
-                _Notifier?.Invoke();
+                Received(report, 1, (int)read - 1);
             }
-        }
-
-        private void RaiseIoError()
-        {
-            if (Interlocked.Exchange(ref _ErrorRaised, 1) == 0)
-            {
-                SendError?.Invoke(this, new IBufferErrorEventArgs(BufPacketSendErr.IoError));
-            }
-        }
-    }
+        }    }
 }
