@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using EvlaLinConfigurator.GUI.Manager;
 using EvlaLinConfigurator.GUI.ViewModels.TaskGroupGui;
@@ -34,26 +33,11 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         private static readonly byte[] Firmware = Enumerable.Range(0, 40).Select(i => (byte)(i * 7 + 1)).ToArray();
 
         /// <summary>
-        /// A .dfu file (DfuSe, one element at the flash start) for the given VID and PID, firmware
-        /// 1.00.
+        /// A .dfu file (one element at the flash start) for the given VID and PID, firmware 1.00.
         /// </summary>
         private static byte[] DfuBytes(ushort Vid = 0x0483, ushort Pid = 0xDF11)
         {
-            var ms = new MemoryStream();
-            var w = new BinaryWriter(ms);
-            w.Write(Encoding.ASCII.GetBytes("DfuSe")); w.Write((byte)1); w.Write(11 + 274 + 8 + Firmware.Length); w.Write((byte)1);
-            w.Write(Encoding.ASCII.GetBytes("Target")); w.Write((byte)0); w.Write(0); w.Write(new byte[255]); w.Write(8 + Firmware.Length); w.Write(1);
-            w.Write(0x08000000); w.Write(Firmware.Length); w.Write(Firmware);
-            w.Write((ushort)0x0100); w.Write(Pid); w.Write(Vid); w.Write((ushort)0x011A);
-            w.Write(Encoding.ASCII.GetBytes("UFD")); w.Write((byte)16);
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in ms.ToArray())
-            {
-                crc ^= b;
-                for (int i = 0; i < 8; i++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-            }
-            w.Write(crc);
-            return ms.ToArray();
+            return TestDfu.Bytes(Vid, Pid, new DfuImageElement(0x08000000, Firmware.Length, Firmware));
         }
 
         /// <summary>

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using IxriLix.Device;
 using IxriLix.Device_Factory;
@@ -123,29 +121,6 @@ namespace EvlaLinConfigurator.Tests.IxriLix
             }
         }
 
-        /// <summary>
-        /// A DfuSe file with one element, its CRC as DfuFile checks it.
-        /// </summary>
-        private static DfuFile DfuImage(DfuImageElement E)
-        {
-            var ms = new MemoryStream();
-            var w = new BinaryWriter(ms);
-            w.Write(Encoding.ASCII.GetBytes("DfuSe")); w.Write((byte)1); w.Write(11 + 274 + 8 + E.Size); w.Write((byte)1);
-            w.Write(Encoding.ASCII.GetBytes("Target")); w.Write((byte)0); w.Write(0); w.Write(new byte[255]); w.Write(8 + E.Size); w.Write(1);
-            w.Write(E.Address); w.Write(E.Size); w.Write(E.Data);
-            w.Write((ushort)0x0100); w.Write((ushort)0xDF11); w.Write((ushort)0x0483); w.Write((ushort)0x011A);
-            w.Write(Encoding.ASCII.GetBytes("UFD")); w.Write((byte)16);
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in ms.ToArray())
-            {
-                crc ^= b;
-                for (int i = 0; i < 8; i++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-            }
-            w.Write(crc);
-            var file = new DfuFile(ms);
-            file.Init();
-            return file;
-        }
 
         /// <summary>
         /// The element straddles the first two 16 KiB sectors, both holding old data, so it
@@ -164,12 +139,12 @@ namespace EvlaLinConfigurator.Tests.IxriLix
                 int id = Next(_Info, e => e.Status == DevEvtStatus.Changed && f.GetDeviceId(e.DeviceId).DeviceSerialNumber == "4722").DeviceId;
                 Assert.Equal(0, f.GetNumOfDevicesInDfuMode());
                 Assert.False(f.IsDfuDeviceValid());
-                Assert.IsType<DfuProgrammerNotAvailable>(f.LoadFirmware(DfuImage(image), updater));
+                Assert.IsType<DfuProgrammerNotAvailable>(f.LoadFirmware(TestDfu.File(image), updater));
 
                 Send(f, id, RequestTypeEnum.Dfu, null);
                 WaitFor(() => f.GetNumOfDevicesInDfuMode() == 1);
                 Assert.True(f.IsDfuDeviceValid());
-                Assert.Equal(EFirmwareDownloadStatus.Success, f.LoadFirmware(DfuImage(image), updater).Start().Result);
+                Assert.Equal(EFirmwareDownloadStatus.Success, f.LoadFirmware(TestDfu.File(image), updater).Start().Result);
                 Assert.Equal(image.Data, c.Flash.Skip(0x3800).Take(0x1000));
                 Assert.Equal(0xFF, c.Flash[0x3000]);
                 // Leaving DFU mode (DfuUtil.BackToHid2) brings the controller back as HID.

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using FTD2XX_NET;
 using IxriLix.Device;
@@ -192,30 +190,6 @@ namespace EvlaLinConfigurator.Tests.IxriLix
             }
         }
 
-        /// <summary>
-        /// A DfuSe file with the given image elements, its CRC as DfuFile checks it.
-        /// </summary>
-        private static DfuFile DfuImage(params DfuImageElement[] Elements)
-        {
-            var ms = new MemoryStream();
-            var w = new BinaryWriter(ms);
-            int targetSize = Elements.Sum(e => 8 + e.Size);
-            w.Write(Encoding.ASCII.GetBytes("DfuSe")); w.Write((byte)1); w.Write(11 + 274 + targetSize); w.Write((byte)1);
-            w.Write(Encoding.ASCII.GetBytes("Target")); w.Write((byte)0); w.Write(0); w.Write(new byte[255]); w.Write(targetSize); w.Write(Elements.Length);
-            foreach (var e in Elements) { w.Write(e.Address); w.Write(e.Size); w.Write(e.Data); }
-            w.Write((ushort)0x0100); w.Write((ushort)0xDF11); w.Write((ushort)0x0483); w.Write((ushort)0x011A);
-            w.Write(Encoding.ASCII.GetBytes("UFD")); w.Write((byte)16);
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in ms.ToArray())
-            {
-                crc ^= b;
-                for (int i = 0; i < 8; i++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-            }
-            w.Write(crc);
-            var file = new DfuFile(ms);
-            file.Init();
-            return file;
-        }
 
         [Fact]
         public void EnterDfuThenProgramAndVerifyImage()
@@ -253,7 +227,7 @@ namespace EvlaLinConfigurator.Tests.IxriLix
             var updater = new TaskStatusAndControl(() => { }, new SynchronizationContext());
             using (handle)
             {
-                var status = new DfuEraseDownloadUpload(handle, DfuImage(head, tail), sectors, 1024, updater).Start().Result;
+                var status = new DfuEraseDownloadUpload(handle, TestDfu.File(head, tail), sectors, 1024, updater).Start().Result;
                 Assert.Equal(EFirmwareDownloadStatus.Success, status);
             }
             Assert.Equal(head.Data, c.Flash.Take(1500));
