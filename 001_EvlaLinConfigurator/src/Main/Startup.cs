@@ -61,6 +61,7 @@ namespace EvlaLinConfigurator.Main
                     // resolved, and the folder created before the logger is set, since the logger
                     // writes into it.
                     FileSystemAccess.Init(AppPaths.GetInterface());
+                    ZenteVel.Units.UnitConverter.Init(new UnitSource());
                     Configurator.CreateLogFolder();
                     Log.SetLogger(new Library.Logger());
 

@@ -20,7 +20,8 @@ namespace WindowsRecipes.TaskbarSingleInstance.Wpf
 
         public void Invoke(Action<string[]> handler, string[] args)
         {
-            _Dispatcher.BeginInvoke(handler, args);
+            // the array is the handler's one argument, not the list of its arguments
+            _Dispatcher.BeginInvoke(handler, new object[] { args });
         }
     }
 }

@@ -10,12 +10,13 @@ using EvlaLinConfigurator.UiCore.ConfigMng;
 using ZenteVel.FileAccess;
 using ZenteVel.GUI;
 using ZenteVel.Setting;
+using ZenteVel.Units;
 
 namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
 {
     /// <summary>
     /// Sets the program up as its start does: the folders (CommonAppSettings.xml with the shipped
-    /// defaults), the zip object of the settings files, and the packages found by RpfMng in the
+    /// defaults), the unit conversions, the zip object of the settings files, and the packages found by RpfMng in the
     /// folder where the build puts Sample.drcP.
     /// </summary>
     internal static class SamplePackage
@@ -39,6 +40,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             {
                 if (_Loaded) return;
                 FileSystemAccess.Init(new Paths());
+                UnitConverter.Init(new UnitSource());
                 Directory.CreateDirectory(Path.Combine(Root, "CommonAppSettings"));
                 Directory.CreateDirectory(Path.Combine(Root, "SystemCultures"));
                 File.Copy(Path.Combine(PackageFolder, "CommonAppSettings.xml"), Path.Combine(Root, "CommonAppSettings", "CommonAppSettings.xml"));

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Threading;
+using EvlaLinConfigurator.GUI.Manager;
 using EvlaLinConfigurator.Library.IO;
 using EvlaLinConfigurator.UiCore;
 using EvlaLinConfigurator.UiCore.ConfigMng;
@@ -12,6 +13,7 @@ using ZenteVel.ConfigSettings.Settings.TimeZone;
 using ZenteVel.Package.Manifest;
 using ZenteVel.FileAccess;
 using ZenteVel.Setting;
+using ZenteVel.Units;
 using ZenteVel.Tasks;
 using static EvlaLinConfigurator.Tests.EvlaLinConfigurator.SamplePackage;
 
@@ -91,6 +93,28 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             // the group picker's removal disables the switch of the group, which turns it off
             Item<SettingBool>(Host, "BOOL1").SetVal(PropertyId.Command_Standard_Disable, null);
             Assert.False(Item<SettingNumber>(Host, "NUM1").IsVisible);
+        }
+
+        [Fact]
+        public void UsUnitsShowCelsiusSettingInFahrenheitAndStoreItInCelsius()
+        {
+            Load();
+            OptionsMenu Options = OptionsMenu.Create();
+            Assert.Contains("OptMenu_Units_Imperial", Options.UnitOptions);
+            Options.SelectedUnitType = "OptMenu_Units_Imperial";
+            try
+            {
+                SettingNumber Num = Item<SettingNumber>(SamplePackage.Host("CFG_EVLALIN"), "NUM1");
+                Assert.Equal("F", Num.UserUnits);
+                Assert.Equal(68m, decimal.Parse(Num.UserValue));
+                Num.UserValue = "86";
+                Assert.Equal(30m, Num.Value);
+                Assert.False(UnitConverter.ConvertUnits(1, "C", "PSI", out double Ignored));
+            }
+            finally
+            {
+                Options.SelectedUnitType = "OptMenu_Units_LetConfigDecide";
+            }
         }
 
         [Fact]
