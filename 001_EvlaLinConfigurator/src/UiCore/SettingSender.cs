@@ -74,7 +74,7 @@ namespace EvlaLinConfigurator.UiCore
             {
                 if (!EnableCheckbox)
                 {
-                    return Visibility.Hidden;
+                    return Visibility.Collapsed;
                 }
                 return _NoInputSelErrorView;
             }
@@ -107,13 +107,13 @@ namespace EvlaLinConfigurator.UiCore
             {
                 if (!EnableCheckbox)
                 {
-                    return Visibility.Hidden;
+                    return Visibility.Collapsed;
                 }
                 // The table editor is hidden while the no-input error is shown, so only one of
                 // them is visible at a time.
                 if (_NoInputSelErrorView == Visibility.Visible)
                 {
-                    return Visibility.Hidden;
+                    return Visibility.Collapsed;
                 }
                 return Visibility.Visible;
             }
@@ -314,7 +314,7 @@ namespace EvlaLinConfigurator.UiCore
             base.Init(Host, Parent, DataSource);
             // The factory always starts in the EU unit system. Later system changes come through
             // ChangeInternalUnitSystem, which only ever sets the factory's internal unit system.
-            _SenderFactory = SenderFactoryLib.Create(_SenderXmlUtil.GetSenderType(), _SenderXmlUtil.GetYValueSpecs(), UnitSystem.Metric, _SenderXmlUtil, _SenderXmlUtil.GetTgProBigDataId());
+            _SenderFactory = SenderFactoryLib.Create(_SenderXmlUtil.GetSenderType(), _SenderXmlUtil.GetYValueSpecs(), UnitSystem.EU, _SenderXmlUtil, _SenderXmlUtil.GetTgProBigDataId());
             UpdateUserView();
         }
 
@@ -632,7 +632,7 @@ namespace EvlaLinConfigurator.UiCore
                 NoInputSelErrorView = Visibility.Visible;
                 return;
             }
-            NoInputSelErrorView = Visibility.Hidden;
+            NoInputSelErrorView = Visibility.Collapsed;
             // The lists are built only while storing is enabled. A hidden editor keeps its old
             // lists.
             if (_StoreSender)

@@ -7,6 +7,8 @@ namespace ZenteVel.Units
         /// </summary>
         Default,
         Metric,
+        // The name SettingSender gives the metric system (US stays the value after Metric).
+        EU = Metric,
         US
     }
 }
