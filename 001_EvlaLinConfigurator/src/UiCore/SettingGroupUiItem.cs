@@ -168,8 +168,6 @@ namespace EvlaLinConfigurator.UiCore
             switch (Property)
             {
                 case PropertyId.Standard_Visibility:
-                    // Hidden groups report Collapsed rather than Hidden, so they take no layout
-                    // space.
                     return new VisibilityVal(_IsVisible ? Visibility.Visible : Visibility.Hidden);
                 case PropertyId.Standard_IsOemMode:
                     return new BoolVal(Host.IsAdvancedModeActive);
