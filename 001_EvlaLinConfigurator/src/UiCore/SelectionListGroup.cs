@@ -57,26 +57,26 @@ namespace EvlaLinConfigurator.UiCore
         /// execution continues past them.
         /// </summary>
         private static SelectionListGroup FindParentGroup(IConfigUiHost HostToMatch, string SettingListKey) {
-            if (HostToMatch == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Error, 0, "SelectionListGroup>FindParentGroup: HostToMatch argument is null");
-            if (SettingListKey == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Error, 0, "SelectionListGroup>FindParentGroup: SettingListKey argument is null");
+            if (HostToMatch == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Assert, 0, "SelectionListGroup>FindParentGroup: HostToMatch argument is null");
+            if (SettingListKey == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Assert, 0, "SelectionListGroup>FindParentGroup: SettingListKey argument is null");
             if (_SelGroup.Count == 0) {
                 ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Warning, 0, "SelectionListGroup>FindParentGroup: selection group is empty.");
                 return null;
             }
 
             SelectionListGroup match = null;
-            if(_SelGroup[0]._Host == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Error, 0, "SelectionListGroup>FindParentGroup: _SelGroup[0]._Host cannot be null.");
+            if(_SelGroup[0]._Host == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Assert, 0, "SelectionListGroup>FindParentGroup: _SelGroup[0]._Host cannot be null.");
             // The first registered group's host is used to turn the plain host into one with
             // parent navigation, so the registry must hold at least one group.
             IConfigUiHostH currentHost = _SelGroup[0]._Host.GetHostH(HostToMatch);
-            if (currentHost == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Error, 0, "SelectionListGroup>FindParentGroup: currentHost cannot be null.");
+            if (currentHost == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Assert, 0, "SelectionListGroup>FindParentGroup: currentHost cannot be null.");
             do {
                 foreach (SelectionListGroup selGrp in _SelGroup) {
-                    if(selGrp._Host == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Error, 0, "SelectionListGroup>FindParentGroup: selGrp._Host cannot be null.");
+                    if(selGrp._Host == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Assert, 0, "SelectionListGroup>FindParentGroup: selGrp._Host cannot be null.");
                     if (selGrp._Host.IsMatch(currentHost)) {
-                        if(selGrp._SelectionTypes == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Error, 0, "SelectionListGroup>FindParentGroup: selGrp._SelectionTypes cannot be null.");
+                        if(selGrp._SelectionTypes == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Assert, 0, "SelectionListGroup>FindParentGroup: selGrp._SelectionTypes cannot be null.");
                         foreach (SelectionList list in selGrp._SelectionTypes) {
-                            if (list.Key == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Error, 0, "SelectionListGroup>FindParentGroup: list.Key cannot be null.");
+                            if (list.Key == null) ZenteVel.Logging.Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Assert, 0, "SelectionListGroup>FindParentGroup: list.Key cannot be null.");
                             // Uses == here while Register compares ordinally; both compare string
                             // values, so Register finds the same list in the group returned.
                             if (list.Key == SettingListKey) {

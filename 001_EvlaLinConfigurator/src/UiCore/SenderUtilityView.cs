@@ -277,7 +277,7 @@ namespace EvlaLinConfigurator.UiCore
             // The view model is both DataContext and Content, so the "EditSenderWindow" style's
             // template must present this object.
             _Win.Content = _Win.DataContext;
-            _Win.Owner = Application.Current.MainWindow;
+            _Win.Owner = GuiMng.GetMainWindow();
             _Win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             UpdateXaxisUnits(_SupportedTypes[0].InputType);
             // Runs after LoadUserState and writes the Y unit field directly, so restoring the
@@ -588,7 +588,7 @@ namespace EvlaLinConfigurator.UiCore
             // row left.
             Int32 Index = _Pairs.IndexOf(DataPairToRemove);
             if (Index < 0)
-                Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Error, 0, "SenderUtilityView>RemoveRequest: pair not found.");
+                Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.API_PARAM, 0, "SenderUtilityView>RemoveRequest: pair not found.");
 
             // If the pair was not found, Index is -1 and the loop below starts at -1, indexing
             // _Pairs[-1].
@@ -597,7 +597,7 @@ namespace EvlaLinConfigurator.UiCore
             for (Int32 i = Index; i < _Pairs.Count; i++)
             {
                 if (_Pairs[i] == null)
-                    Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.Error, 0, "SenderUtilityView>RemoveRequest: pair at {0} is null.", i);
+                    Log.Logger.LogEvent(ZenteVel.Logging.LogEventType.API_PARAM, 0, "SenderUtilityView>RemoveRequest: pair at {0} is null.", i);
                 _Pairs[i].Position = i + 1;
             }
             if (_Pairs.Count < MAX_TABLE_SIZE)

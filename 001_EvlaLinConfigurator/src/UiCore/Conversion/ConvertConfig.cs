@@ -34,14 +34,14 @@ namespace EvlaLinConfigurator.UiCore.Conversion
                 // this will throw the proper exception
                 _ = OldHostSettings ?? throw new ArgumentNullException(nameof(OldHostSettings));
             }
-            Log.Logger.LogEvent(LogEventType.Information, 0, "ConvertConfig>Apply entered.");
+            Log.Logger.LogEvent(LogEventType.Conversion, 0, "ConvertConfig>Apply entered.");
 
             // If the new host already supports the old memory-map versions, settings need no
             // conversion.
             if (NewHost.ConfigInfo.SupportsMemMapVersion(
                 OldHostSettings.GetConfigInfo!.MemMapVersions))
             {
-                Log.Logger.LogEvent(LogEventType.Information, 0, "ConvertConfig>Apply. Same versions. Exiting.");
+                Log.Logger.LogEvent(LogEventType.Conversion, 0, "ConvertConfig>Apply. Same versions. Exiting.");
                 return;
             }
 
@@ -55,7 +55,7 @@ namespace EvlaLinConfigurator.UiCore.Conversion
             //nothing to convert
             if (converts.Count == 0)
             {
-                Log.Logger.LogEvent(LogEventType.Information, 0, "ConvertConfig>Apply. No conversions. Exiting.");
+                Log.Logger.LogEvent(LogEventType.Conversion, 0, "ConvertConfig>Apply. No conversions. Exiting.");
                 return;
             }
 
@@ -63,7 +63,7 @@ namespace EvlaLinConfigurator.UiCore.Conversion
             ConfigUiHost? oldHost = ConfigUiHostFactory.Create(OldHostSettings.GetConfigInfo!.Key);
             if (oldHost == null)
             {
-                Log.Logger.LogEvent(LogEventType.Information, 0, "ConvertConfig>Apply. Settings not supported. Exiting.");
+                Log.Logger.LogEvent(LogEventType.Conversion, 0, "ConvertConfig>Apply. Settings not supported. Exiting.");
                 return;
             }
 
@@ -81,7 +81,7 @@ namespace EvlaLinConfigurator.UiCore.Conversion
                     NewHost.GetIFindControl().FindControl(convert.AppliedSettingKey) as ConfigUiItem,
                     ValConvert.ToActions(valSet));
             }
-            Log.Logger.LogEvent(LogEventType.Information, 0, "ConvertConfig>Apply. Exited.");
+            Log.Logger.LogEvent(LogEventType.Conversion, 0, "ConvertConfig>Apply. Exited.");
         }
     }
 }
