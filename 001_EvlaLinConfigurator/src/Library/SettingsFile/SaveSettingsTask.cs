@@ -138,7 +138,7 @@ namespace EvlaLinConfigurator.Library.SettingsFile
                 _Error = DoSave(Source);
                 if (_Error == -1)
                 {
-                    _Result = TaskResult.Finished;
+                    _Result = TaskResult.Done;
                     Log.Logger.LogEvent(LogEventType.Information, 0, "SaveSettingsTasks>Start: Success.");
                 }
                 else
