@@ -23,7 +23,7 @@ namespace IxriLix.Device
     public class EvlaLinHidDevice : UsbDevice, IDataMonSource
     {
         Scheduler _Sch;
-        EvlaLinHidBuffer _Buffer;
+        EvlaLinHidBuffer _Buffer = new EvlaLinHidBuffer();
         readonly ReadyCom _ComLink;
         readonly DataMonProtocol _dataProtocol;
         readonly DataMonSource _dataMonSrc;
