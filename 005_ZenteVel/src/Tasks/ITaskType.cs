@@ -27,8 +27,6 @@ namespace ZenteVel.Tasks
         GetRawData,
         EraseEeprom,
         EraseBlocks,
-        DeviceTest,
-        SetOnboardingKey,
         // The names the program's tasks use for the same jobs: raw reads of the given memory,
         // settings writes, raw writes of the preceding task's data.
         Read = ReadAllBlocks,
