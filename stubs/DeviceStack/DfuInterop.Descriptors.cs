@@ -14,29 +14,6 @@ namespace IxriLix.Support
         private const ushort DFUSE_VERSION = 0x011A;
         private const uint FLASH_STRING_INDEX = 4;
 
-        public struct DFU_FUNCTIONAL_DESCRIPTOR
-        {
-            public byte bLength;
-            public byte bDescriptorType;
-            public byte bmAttributes;
-            public ushort wDetachTimeOut;
-            public ushort wTransferSize;
-            public ushort bcdDFUVersion;
-        }
-
-        public struct USB_INTERFACE_DESCRIPTOR
-        {
-            public byte bLength;
-            public byte bDescriptorType;
-            public byte bInterfaceNumber;
-            public byte bAlternateSetting;
-            public byte bNumEndpoints;
-            public byte bInterfaceClass;
-            public byte bInterfaceSubClass;
-            public byte bInterfaceProtocol;
-            public byte iInterface;
-        }
-
         public static uint STDFU_GetDFUDescriptor(ref SafeDfuHandle hDevice, ref uint DFUInterfaceNum, ref uint NBOfAlternates, ref DFU_FUNCTIONAL_DESCRIPTOR pDesc)
         {
             var desc = new DFU_FUNCTIONAL_DESCRIPTOR { bLength = 9, bDescriptorType = 0x21, bmAttributes = 0x0B, wDetachTimeOut = 255, wTransferSize = TRANSFER_SIZE, bcdDFUVersion = DFUSE_VERSION };

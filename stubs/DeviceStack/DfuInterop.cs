@@ -13,37 +13,6 @@ namespace IxriLix.Support
     {
         private const uint UpgradeErrorFailed = (uint)EFirmwareUpgradeError.UpgradeErrorNoError + 1;
 
-        public enum EFirmwareUpgradeError : uint
-        {
-            UpgradeErrorNoError = 0x12340000,
-        }
-
-        /// <summary>
-        /// The bState values of a GETSTATUS reply (DFU 1.1).
-        /// </summary>
-        public enum EDfuStatus : byte
-        {
-            DfuIdleState = 2,
-            DfuDnloadSyncState = 3,
-            DfuDnloadBusyState = 4,
-            DfuDnloadIdleState = 5,
-            DfuManifestSyncState = 6,
-            DfuManifestState = 7,
-            DfuUploadIdleState = 9,
-            DfuErrorState = 10,
-        }
-
-        /// <summary>
-        /// The 6-byte GETSTATUS reply.
-        /// </summary>
-        public struct DFU_Status
-        {
-            public byte bStatus;
-            public byte[] bwPollTimeout;
-            public byte bState;
-            public byte iString;
-        }
-
         private static readonly Dictionary<long, KeyValuePair<DfuBootloader, int>> _Open = new Dictionary<long, KeyValuePair<DfuBootloader, int>>();
         private static long _NextHandle = 0x0DF00000;
 

@@ -9,17 +9,9 @@ namespace IxriLix.Support
     /// The HID interface class and a controller's attributes and strings, read through a handle
     /// opened with Kernal32.CreateFile on its path.
     /// </summary>
-    public static class Hid
+    public static partial class Hid
     {
         internal static readonly Guid InterfaceGuid = new Guid("4d1e55b2-f16f-11cf-88cb-001111000030");
-
-        public struct HIDD_ATTRIBUTES
-        {
-            public UInt32 Size;
-            public UInt16 VendorID;
-            public UInt16 ProductID;
-            public UInt16 VersionNumber;
-        }
 
         public static void HidD_GetHidGuid(ref Guid HidGuid)
         {

@@ -9,13 +9,8 @@ namespace IxriLix.Support
     /// Opens a controller's HID path and moves reports through the handle: 64-byte input reports
     /// (report id 0, then 63 bytes) and 32-byte output reports (report id 0, then 31 bytes).
     /// </summary>
-    public static class Kernal32
+    public static partial class Kernal32
     {
-        public const UInt32 GENERIC_READ = 0x80000000;
-        public const UInt32 GENERIC_WRITE = 0x40000000;
-        public const UInt32 FILE_SHARE_READ = 0x00000001;
-        public const UInt32 FILE_SHARE_WRITE = 0x00000002;
-        public const UInt32 OPEN_EXISTING = 3;
         private const int INPUT_REPORT_LENGTH = 64;
         private const int OUTPUT_REPORT_LENGTH = 32;
 

@@ -5,12 +5,11 @@ namespace IxriLix.Support
 {
     /// <summary>
     /// The DFU driver DLL calls used to program a device in its DFU bootloader. Every call returns
-    /// EFirmwareUpgradeError.UpgradeErrorNoError on success.
+    /// EFirmwareUpgradeError.UpgradeErrorNoError on success. The codes, states and structs stand
+    /// here in both builds; the calls are in DfuInterop.Native.cs, or in the device-stack stand-in.
     /// </summary>
     public static partial class DfuInterop
     {
-        private const string DfuDll = "STDFU.dll";
-
         public enum EFirmwareUpgradeError : uint
         {
             UpgradeErrorNoError = 0x12340000,
@@ -46,30 +45,5 @@ namespace IxriLix.Support
             public byte bState;
             public byte iString;
         }
-
-        [DllImport(DfuDll, EntryPoint = "STDFU_Open", CharSet = CharSet.Ansi)]
-        public static extern uint STDFU_Open(string szDevicePath, out SafeDfuHandle hDevice);
-
-        [DllImport(DfuDll, EntryPoint = "STDFU_Close")]
-        public static extern uint STDFU_Close(ref IntPtr hDevice);
-
-        [DllImport(DfuDll, EntryPoint = "STDFU_SelectCurrentConfiguration")]
-        public static extern uint STDFU_SelectCurrentConfiguration(ref SafeDfuHandle hDevice, uint ConfigIndex, uint InterfaceIndex, uint AlternateSetIndex);
-
-        /// <summary>
-        /// Block 0 carries a command (0x21 set address pointer, 0x41 erase); block n from 2 on
-        /// is written at the address pointer + (n - 2) * the transfer size.
-        /// </summary>
-        [DllImport(DfuDll, EntryPoint = "STDFU_Dnload")]
-        public static extern uint STDFU_Dnload(ref SafeDfuHandle hDevice, byte[] pBuffer, uint nBytes, ushort nBlock);
-
-        [DllImport(DfuDll, EntryPoint = "STDFU_Upload")]
-        public static extern uint STDFU_Upload(ref SafeDfuHandle hDevice, byte[] pBuffer, uint nBytes, ushort nBlock);
-
-        [DllImport(DfuDll, EntryPoint = "STDFU_Getstatus")]
-        public static extern uint STDFU_GetStatus(ref SafeDfuHandle hDevice, out DFU_Status DfuStatus);
-
-        [DllImport(DfuDll, EntryPoint = "STDFU_Clrstatus")]
-        public static extern uint STDFU_ClrStatus(ref SafeDfuHandle hDevice);
     }
 }

@@ -1,40 +1,18 @@
 using System;
-using System.Runtime.InteropServices;
-using Microsoft.Win32.SafeHandles;
 
 namespace IxriLix.Support
 {
     /// <summary>
-    /// The kernel32.dll calls used to open a device path and move reports through the handle.
+    /// The kernel32.dll calls used to open a device path and move reports through the handle. Their
+    /// constants stand here in both builds; the calls are in Kernal32.Native.cs, or in the
+    /// device-stack stand-in.
     /// </summary>
-    public static class Kernal32
+    public static partial class Kernal32
     {
         public const UInt32 GENERIC_READ = 0x80000000;
         public const UInt32 GENERIC_WRITE = 0x40000000;
         public const UInt32 FILE_SHARE_READ = 0x00000001;
         public const UInt32 FILE_SHARE_WRITE = 0x00000002;
         public const UInt32 OPEN_EXISTING = 3;
-
-        [DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern SafeFileHandle CreateFile(string lpFileName, UInt32 dwDesiredAccess, UInt32 dwShareMode,
-            IntPtr lpSecurityAttributes, UInt32 dwCreationDisposition, UInt32 dwFlagsAndAttributes, IntPtr hTemplateFile);
-
-        /// <summary>
-        /// On a handle opened without overlapped I/O, blocks until one whole input report has
-        /// been read or the I/O is cancelled.
-        /// </summary>
-        [DllImport("kernel32.dll", SetLastError = true)]
-        public static extern bool ReadFile(SafeFileHandle hFile, byte[] lpBuffer, UInt32 nNumberOfBytesToRead,
-            out UInt32 lpNumberOfBytesRead, IntPtr lpOverlapped);
-
-        [DllImport("kernel32.dll", SetLastError = true)]
-        public static extern bool WriteFile(SafeFileHandle hFile, byte[] lpBuffer, UInt32 nNumberOfBytesToWrite,
-            out UInt32 lpNumberOfBytesWritten, IntPtr lpOverlapped);
-
-        /// <summary>
-        /// Cancels the I/O pending on hFile from any thread, so a blocked ReadFile returns false.
-        /// </summary>
-        [DllImport("kernel32.dll", SetLastError = true)]
-        public static extern bool CancelIoEx(SafeFileHandle hFile, IntPtr lpOverlapped);
     }
 }

@@ -5,7 +5,7 @@ namespace IxriLix.Support
     /// <summary>
     /// Handle of a device opened with DfuInterop.STDFU_Open; releasing it closes the device.
     /// </summary>
-    public sealed class SafeDfuHandle : SafeHandleZeroOrMinusOneIsInvalid
+    public sealed partial class SafeDfuHandle : SafeHandleZeroOrMinusOneIsInvalid
     {
         public SafeDfuHandle() : base(true)
         {
