@@ -129,13 +129,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
 
         private static void WaitFor(Func<bool> Condition, bool UiMayFail = false)
         {
-            var End = DateTime.UtcNow.AddMilliseconds(TIMEOUT_MS);
-            while (!Ui.Get(Condition))
-            {
-                Assert.True(UiMayFail || Ui.Errors.IsEmpty, string.Join("\n", Ui.Errors));
-                Assert.True(DateTime.UtcNow < End, "timed out");
-                Thread.Sleep(50);
-            }
+            TestWait.WaitFor(() => Ui.Get(Condition), TIMEOUT_MS, () => Assert.True(UiMayFail || Ui.Errors.IsEmpty, string.Join("\n", Ui.Errors)));
         }
 
         /// <summary>

@@ -60,12 +60,7 @@ namespace EvlaLinConfigurator.Tests.IxriLix
 
         private static void WaitFor(Func<bool> Condition)
         {
-            var end = DateTime.UtcNow.AddMilliseconds(TIMEOUT_MS);
-            while (!Condition())
-            {
-                Assert.True(DateTime.UtcNow < end, "timed out");
-                Thread.Sleep(50);
-            }
+            TestWait.WaitFor(Condition, TIMEOUT_MS);
         }
 
         /// <summary>
