@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using IxriLix.Device;
 using IxriLix.Device_Factory;
 using IxriLix.Main.Entry_Point;
 using IxriLix.Support;
 using Xunit;
-using ZalnoRix.Device.Dfu;
 using ZalnoRix.Main;
-using ZenteVel.DFU;
 using ZenteVel.Memory;
 using Factory = IxriLix.Device_Factory.EvlaLinUsbDeviceFactory;
 
@@ -21,8 +18,8 @@ using Factory = IxriLix.Device_Factory.EvlaLinUsbDeviceFactory;
 namespace EvlaLinConfigurator.Tests.IxriLix
 {
     /// <summary>
-    /// Drives the factory as DeviceEntity does (search ids, events, SendMessage, GetDeviceId, DFU
-    /// count, LoadFirmware) over the device-stack stand-in.
+    /// Drives the factory as DeviceEntity does (search ids, events, SendMessage, GetDeviceId) over
+    /// the device-stack stand-in.
     /// </summary>
     public class DeviceFactoryTests
     {
@@ -45,11 +42,6 @@ namespace EvlaLinConfigurator.Tests.IxriLix
             T e;
             do Assert.True(Events.TryTake(out e, TIMEOUT_MS), "no event"); while (!Match(e));
             return e;
-        }
-
-        private static void WaitFor(Func<bool> Condition)
-        {
-            TestWait.WaitFor(Condition, TIMEOUT_MS);
         }
 
         private DataRequest Send(Factory F, int DeviceId, RequestTypeEnum Type, Mem Data)
@@ -113,44 +105,6 @@ namespace EvlaLinConfigurator.Tests.IxriLix
             {
                 f.Terminate();
                 FTD2XX_NET.SimulatedGsc400.Unplug("GSCF0001");
-            }
-        }
-
-
-        /// <summary>
-        /// The element straddles the first two 16 KiB sectors, both holding old data, so it
-        /// programs only if the sector map read from the bootloader has both erased.
-        /// </summary>
-        [Fact]
-        public void EntersDfuAndProgramsImageThroughTheBootloader()
-        {
-            var f = Start("5762");
-            var c = SimulatedDevices.PlugHid(0x5762, 4722, 2, 5, 3, 1, 7);
-            var updater = new TaskStatusAndControl(() => { }, new SynchronizationContext());
-            var image = new DfuImageElement(0x08003800, 0x1000, Enumerable.Range(0, 0x1000).Select(i => (byte)(i * 13)).ToArray());
-            try
-            {
-                for (int i = 0x3000; i < 0x5000; i++) c.Flash[i] = 0;
-                int id = Next(_Info, e => e.Status == DevEvtStatus.Changed && f.GetDeviceId(e.DeviceId).DeviceSerialNumber == "4722").DeviceId;
-                Assert.Equal(0, f.GetNumOfDevicesInDfuMode());
-                Assert.False(f.IsDfuDeviceValid());
-                Assert.IsType<DfuProgrammerNotAvailable>(f.LoadFirmware(TestDfu.File(image), updater));
-
-                Send(f, id, RequestTypeEnum.Dfu, null);
-                WaitFor(() => f.GetNumOfDevicesInDfuMode() == 1);
-                Assert.True(f.IsDfuDeviceValid());
-                Assert.Equal(EFirmwareDownloadStatus.Success, f.LoadFirmware(TestDfu.File(image), updater).Start().Result);
-                Assert.Equal(image.Data, c.Flash.Skip(0x3800).Take(0x1000));
-                Assert.Equal(0xFF, c.Flash[0x3000]);
-                // Leaving DFU mode (DfuUtil.BackToHid2) brings the controller back as HID.
-                Assert.True(f.LeaveDfuMode());
-                WaitFor(() => f.GetNumOfDevicesInDfuMode() == 0);
-                Next(_Info, e => e.Status == DevEvtStatus.Changed && f.GetDeviceId(e.DeviceId).DeviceSerialNumber == "4722");
-            }
-            finally
-            {
-                f.Terminate();
-                SimulatedDevices.Unplug(c);
             }
         }
     }

@@ -214,10 +214,13 @@ namespace EvlaLinConfigurator.Tests.IxriLix
             var sectors = new List<MappingSector>
             {
                 new MappingSector { Name = "Sector 0", dwSectorIndex = 0, dwStartAddress = start, dwSectorSize = 0x4000 },
+                new MappingSector { Name = "Sector 1", dwSectorIndex = 1, dwStartAddress = start + 0x4000, dwSectorSize = 0x4000 },
                 new MappingSector { Name = "Sector 11", dwSectorIndex = 11, dwStartAddress = lastSector, dwSectorSize = 0x20000 },
             };
-            // The second element ends where the flash ends, on a whole block.
-            var head = new DfuImageElement(start, 1500, Bytes(1500, 5));
+            // The first element straddles sectors 0 and 1, both holding old data, so it programs
+            // only if both are erased; the second ends where the flash ends, on a whole block.
+            for (int i = 0x3000; i < 0x5000; i++) c.Flash[i] = 0;
+            var head = new DfuImageElement(start + 0x3800, 0x800 + 1500, Bytes(0x800 + 1500, 5));
             var tail = new DfuImageElement(lastSector + 0x20000 - 2048, 2048, Bytes(2048, 11));
             var updater = new TaskStatusAndControl(() => { }, new SynchronizationContext());
             using (handle)
@@ -225,8 +228,9 @@ namespace EvlaLinConfigurator.Tests.IxriLix
                 var status = new DfuEraseDownloadUpload(handle, TestDfu.File(head, tail), sectors, 1024, updater).Start().Result;
                 Assert.Equal(EFirmwareDownloadStatus.Success, status);
             }
-            Assert.Equal(head.Data, c.Flash.Take(1500));
-            Assert.Equal(0xFF, c.Flash[1500]);
+            Assert.Equal(head.Data, c.Flash.Skip(0x3800).Take(head.Size));
+            Assert.Equal(0xFF, c.Flash[0x3000]);
+            Assert.Equal(0xFF, c.Flash[0x3800 + head.Size]);
             Assert.Equal(tail.Data, c.Flash.Skip(c.Flash.Length - 2048));
             SimulatedDevices.Unplug(c);
         }
