@@ -14,7 +14,6 @@ using EvlaLinConfigurator.Main.EventLog;
 using EvlaLinConfigurator.Main.Tasks;
 using EvlaLinConfigurator.UiCore;
 using EvlaLinConfigurator.UiCore.ConfigMng;
-using EvlaLinConfigurator.UiCore.Settings.Password;
 using IxriLix.Support;
 using Xunit;
 using ZalnoRix.Main;
@@ -233,8 +232,6 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             SamplePackage.Item<SettingNumber>(Host, "NUM1").UserValue = Num.ToString();
             foreach (var Ds in Host.GetInfoForWrite().GetSectionData()) Ds.Bytes.CopyTo(Controller.Eeprom, Ds.StartAddress);
             Controller.Eeprom[32] = Stored;
-            // The password block's attempt count (219): 255, no password.
-            Controller.Eeprom[219] = 0xFF;
             return Host;
         }
 
@@ -310,13 +307,18 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         }
 
         [Fact]
-        public void PasswordGoesOnWithRightPasswordAndResetsToDefaultsAfterWrongOnes()
+        public void PasswordStoredThroughItsSettingGoesOnWhenRightAndResetsToDefaultsAfterWrongOnes()
         {
             DeviceEntity Entity;
             var Controller = Plug(out Entity);
-            Image(Controller, 20, 42);
-            PasswordHash.CreateHash("1234").CopyTo(Controller.Eeprom, 184);
-            Controller.Eeprom[219] = 2;
+            ConfigUiHost Host = Image(Controller, 42, 42);
+            SettingPassword Password = SamplePackage.Item<SettingPassword>(Host, "PW");
+            Password.IsPasswordEnabled = true;
+            Password.NumberOfTries = 3;
+            SamplePackage.Item<SettingNumber>(Host, "PWNUM").UserValue = "1234";
+            OptionsMenu.Create().ResetAfterStore = false;
+            OptionsMenu.Create().StoreDateTime = false;
+            Assert.Equal(TaskResult.Finished, RunGroups(() => ConfiguratorTasks.StoreSettings(Host, Entity.DeviceIdent).Start()).Single().Item2);
 
             var Right = new Prompt("0000", "1234");
             var Read = RunGroups(() => ConfiguratorTasks.ReadSettingsAndView(null, Entity.DeviceIdent, new PasswordAuthenticator(Right))).Single();
@@ -325,7 +327,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Assert.Equal(2, Read.Item1.CurrentTaskIndex);
             AssertSet(((ITaskData)Read.Item1.GetTask(1)).GetSettings(), 42, true);
 
-            var Wrong = RunGroups(() => ConfiguratorTasks.ReadSettingsAndView(null, Entity.DeviceIdent, new PasswordAuthenticator(new Prompt("0000", "9999")))).Single();
+            var Wrong = RunGroups(() => ConfiguratorTasks.ReadSettingsAndView(null, Entity.DeviceIdent, new PasswordAuthenticator(new Prompt("0000", "9999", "1111")))).Single();
             Assert.Equal(TaskResult.Error, Wrong.Item2);
             Assert.Equal((int)Err.ActionForcedByAuthentication, Wrong.Item1.ErrorCode);
             Assert.Equal(0, Wrong.Item1.CurrentTaskIndex);
@@ -403,8 +405,8 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         {
             DeviceEntity Entity;
             var Controller = Plug(out Entity);
-            for (int i = 32; i < 0x2000; i++) Controller.Eeprom[i] = (byte)(i * 7);
-            Controller.Eeprom[219] = 0xFF;
+            // beyond the password block (184..219), which stays blank: no password
+            for (int i = 220; i < 0x2000; i++) Controller.Eeprom[i] = (byte)(i * 7);
             var Devices = new List<DeviceIdent> { Entity.DeviceIdent };
 
             string DumpFile = DumpPath("dump" + Entity.SerialNumber);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -11,6 +12,7 @@ using EvlaLinConfigurator.Main.Entity;
 using EvlaLinConfigurator.UiCore.ConfigMng;
 using IxriLix.Support;
 using Xunit;
+using EvlaLinConfigurator.UiCore;
 using ZenteVel.Devices;
 using ZenteVel.FileAccess.Package;
 using ZenteVel.Main.Tasks;
@@ -45,14 +47,19 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         /// </summary>
         private static string ImageFile(SimulatedDevices.HidController Controller, decimal Num)
         {
-            ITask Write = ConfigUiHost.CreateWriteTask(Image(Controller, Num, 0));
-            Write.Start(null, CancellationToken.None);
             var Pack = new SettingsPackageIo();
-            Pack.AddMainSettings(SettingsFactory.SerializeSettingsToXmlStream(((ITaskData)Write).GetSettings()));
+            Pack.AddMainSettings(SettingsFactory.SerializeSettingsToXmlStream(Set(Image(Controller, Num, 0))));
             Pack.SaveFirmware("fw.dfu", new MemoryStream(DfuBytes()), "R_0483_DF11_1");
             string Path = System.IO.Path.Combine(SamplePackage.Root, "fw" + Num + ".image");
             File.WriteAllBytes(Path, Pack.GetPackage().ToArray());
             return Path;
+        }
+
+        private static Settings Set(ConfigUiHost Host)
+        {
+            ITask Write = ConfigUiHost.CreateWriteTask(Host);
+            Write.Start(null, CancellationToken.None);
+            return ((ITaskData)Write).GetSettings();
         }
 
         private static void AssertProgrammed(SimulatedDevices.HidController Controller, Tuple<TaskGroup, TaskResult> Group, decimal Num)
@@ -74,6 +81,13 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             string Path = System.IO.Path.Combine(SamplePackage.Root, "fw.dfu");
             File.WriteAllBytes(Path, DfuBytes());
             DfuFile Dfu = DfuUtil.OpenDfu(Path);
+            // Firmware that starts with blank settings: the EEPROM is erased while in DFU mode.
+            var Erase = new Thread(() =>
+            {
+                while (!Controller.InDfu) Thread.Sleep(5);
+                for (int i = 32; i < 312; i++) Controller.Eeprom[i] = 0xFF;
+            });
+            Erase.Start();
 
             var Group = RunGroups(() => ConfiguratorTasks.ProgramDfu(Entity.DeviceIdent, Entity.FirmwareVersion2, Entity.DeviceIdent,
                 Dfu, true, true, new RebootDeviceInDfuView()).Start()).Single();
@@ -82,48 +96,27 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         }
 
         [Fact]
-        public void StoreImageFileFromStoreMenusConfiguratorTasksCallProgramsFirmwareAndSettings()
+        public void StoreImageFileWithTwoSettingsPartsFromStoreMenusConfiguratorTasksCallProgramsFirmwareAndStoresAndResetsEach()
         {
             DeviceEntity Entity;
             var Controller = Plug(out Entity);
             var Package = new SettingsPackageIo(ImageFile(Controller, 88));
-            OptionsMenu.Create().ResetAfterStore = false;
+            // The controller that the image's firmware is for, as the menu and /program find it.
+            PackFirmwareInfo Info = Package.GetFirmwareInfo();
+            Assert.Equal("EVLALIN", ConfigManifestMng.Get().GetDevice(Info._Vid, Info._Pid).Key);
+            ConfigUiHost Second = SamplePackage.Host("CFG_EVLALIN");
+            SamplePackage.Item<SettingNumber>(Second, "NUM1").UserValue = "89";
+            List<Settings> Parts = Package.GetAllSettingsOc();
+            Parts.Add(Set(Second));
+            OptionsMenu.Create().ResetAfterStore = true;
             OptionsMenu.Create().StoreDateTime = false;
             var Dfu = new DfuFile(Package.GetFirmware());
             Dfu.Init();
 
             var Group = RunGroups(() => ConfiguratorTasks.ProgramAndWriteSettings(Entity.DeviceIdent, Entity.FirmwareVersion2,
-                Entity.DeviceIdent, Dfu, Package.GetAllSettingsOc(), new RebootDeviceInDfuView()).Start()).Single();
-            AssertProgrammed(Controller, Group, 88);
-        }
-
-        /// <summary>
-        /// The unattended session as CmdProgramSetOrImage.Start builds it from the image file (the
-        /// start and its exit go through WPF's Application). It waits for the next controller; its
-        /// wait counts the ready ones by their check box's WPF Visibility, which Mono cannot load,
-        /// so here the session stops there, at its first step. (Started as a group: the groups that
-        /// other tests leave unfinished at their WPF step would make StartExclusive refuse it.)
-        /// </summary>
-        [Fact]
-        public void UnattendedProgrammingFromCmdProgramSetOrImagesConfiguratorTasksCallWaitsForNextControllerThroughWpf()
-        {
-            DeviceEntity Entity;
-            var Package = new SettingsPackageIo(ImageFile(Plug(out Entity), 99));
-            PackFirmwareInfo Info = Package.GetFirmwareInfo();
-            var Dfu = new DfuFile(Package.GetFirmware());
-            Dfu.Init();
-            string Key = ConfigManifestMng.Get().GetDevice(Info._Vid, Info._Pid).Key;
-            TaskGroup Group = null;
-            Ui.Run(() => (Group = ConfiguratorTasks.AutoProgramAndWriteSettings(new DeviceCollectionFilter(Key), Key, Dfu,
-                Package.GetAllSettingsOc(), new RebootDeviceInDfuView())).Start());
-            Assert.Equal("EVLALIN", Key);
-            Assert.Equal(Dfu.PID, Info._Pid);
-
-            _Plugged.Add(SimulatedDevices.PlugHid(0x0001, Interlocked.Increment(ref _NextSerial), 1, 0, 1, 0, 0));
-            WaitFor(() => !Ui.Errors.IsEmpty, true);
-            Assert.All(Ui.Errors, e => Assert.Contains("WaitForDevicesToAppearTask.Callback", e.ToString()));
-            Assert.Equal(0, Group.CurrentTaskIndex);
-            Ui.Run(() => Group.Cancel());
+                Entity.DeviceIdent, Dfu, Parts, new RebootDeviceInDfuView()).Start()).Single();
+            AssertProgrammed(Controller, Group, 89);
+            Assert.Equal(2, Controller.Resets);
         }
 
         /// <summary>

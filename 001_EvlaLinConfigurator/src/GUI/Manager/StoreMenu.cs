@@ -41,6 +41,7 @@ namespace EvlaLinConfigurator.GUI.Manager
         private string _FilePath;
         private SettingsPackageIo _Package;
         private PackFirmwareInfo _Firmware;
+        private bool _FirmwareDamaged;
         private string _ConfigKey;
 
         private StoreMenu()
@@ -109,6 +110,16 @@ namespace EvlaLinConfigurator.GUI.Manager
             Settings Main = _Package.GetMainSettings();
             _ConfigKey = Main == null ? null : ((ConfigXmlInfo)Main.GetInfo).Key;
             _Firmware = Main == null ? default(PackFirmwareInfo) : _Package.GetFirmwareInfo();
+            _FirmwareDamaged = false;
+            if (_Firmware._IsValid)
+            {
+                // Refused as the program menu refuses a damaged .dfu file.
+                using (DfuFile Image = new DfuFile(_Package.GetFirmware()))
+                {
+                    Image.Init();
+                    _FirmwareDamaged = !Image.IsDfuFileValid();
+                }
+            }
             Refresh();
         }
 
@@ -120,6 +131,10 @@ namespace EvlaLinConfigurator.GUI.Manager
             if (_ConfigKey == null)
             {
                 return "File is not a valid settings file.  Select another file.";
+            }
+            if (_FirmwareDamaged)
+            {
+                return "The file's firmware is damaged.  Select another file.";
             }
             List<DeviceIdent> Devices = GuiMng.Get.DeviceViews.GetCheckedDevices2();
             if (Devices == null || Devices.Count == 0)

@@ -33,6 +33,7 @@ namespace EvlaLinConfigurator.Main.Entity
 		private FwVersion[] _MemMapVersions;
 		private string _ConfigKey;
 		private string _ConfigVersion;
+		private bool _BackFromDfu;
 
 		#endregion
 
@@ -73,6 +74,15 @@ namespace EvlaLinConfigurator.Main.Entity
 			if (DeviceBuff == null) { return null; }
 
 			return DeviceBuff._DsData;
+		}
+
+		/// <summary>
+		/// The controller is back from DFU mode: what it holds may no longer be the buffered image.
+		/// </summary>
+		internal static void BackFromDfu(DeviceIdent DeviceId)
+		{
+			DeviceBuffer DeviceBuff = FindBuffer(DeviceId);
+			if (DeviceBuff != null) { DeviceBuff._BackFromDfu = true; }
 		}
 
 		/// <summary>
@@ -117,6 +127,7 @@ namespace EvlaLinConfigurator.Main.Entity
 			if (DeTask.TaskType == ITaskType.ReadEeprom)
 			{
 				Deb._DsData = DeTask.GetOutputDs();
+				Deb._BackFromDfu = false;
 			}
 		}
 
@@ -182,9 +193,28 @@ namespace EvlaLinConfigurator.Main.Entity
 			_ConfigVersion = Deb._ConfigVersion;
 			_DsData = Deb._DsData;
 
+			// This copy keeps the settings read before the update; the controller is read again,
+			// so that a store compares them with what it holds now.
+			if (Deb._BackFromDfu)
+			{
+				ITask Read = DeviceEntity.CreateReadTask(_DeviceId);
+				Read.Update += ReadAfterDfuFinished;
+				Read.Start(null, Token);
+				return;
+			}
+
 			_Result = TaskResult.Success;
 
 			Logger.LogEvent(LogEventType.Information, 0, "DeviceBuffer>Start. Success.");
+			OnUpdate(TaskUpdateType.Finished);
+		}
+
+		private void ReadAfterDfuFinished(object Sender, TaskUpdateEventArgs e)
+		{
+			if (e.Reason != TaskUpdateType.Finished) { return; }
+
+			_Result = ((ITask)Sender).TaskStatus();
+			_Error = ((ITask)Sender).GetError;
 			OnUpdate(TaskUpdateType.Finished);
 		}
 

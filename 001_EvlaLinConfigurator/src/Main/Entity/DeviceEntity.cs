@@ -868,8 +868,11 @@ namespace EvlaLinConfigurator.Main.Entity
                         NewDevice._DriverDevice = DevInfo;
                     }
                     else if (NewDevice._InDfuMode == true)
+                    {
                         //No need for re-init when coming out of dfu
                         NewDevice._InDfuMode = false;
+                        DeviceBuffer.BackFromDfu(NewDevice.DeviceIdent);
+                    }
                 }
             }
             else if (e.Status == DevEvtStatus.Changed)
@@ -891,6 +894,7 @@ namespace EvlaLinConfigurator.Main.Entity
                     {
                         CurDevice._InDfuMode = false;
                         InitDeviceEntity(CurDevice);
+                        DeviceBuffer.BackFromDfu(CurDevice.DeviceIdent);
                     }
                     else if (CurDevice._DeviceInfo == null || CurDevice._ConfigSrc == null || CurDevice._Culture == null)
                         InitDeviceEntity(CurDevice);
