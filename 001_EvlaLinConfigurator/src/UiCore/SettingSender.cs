@@ -255,6 +255,8 @@ namespace EvlaLinConfigurator.UiCore
                 if (_EditButtonIsChecked != value)
                 {
                     _EditButtonIsChecked = value;
+                    // The Edit toggle is released when the editor closes.
+                    NotifyPropertyChanged("EditButtonIsChecked");
                     if (_EditButtonIsChecked)
                     {
                         _view = new SenderUtilityView();
