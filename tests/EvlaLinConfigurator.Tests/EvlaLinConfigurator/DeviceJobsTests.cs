@@ -80,21 +80,24 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         }
 
         /// <summary>
-        /// Starts the device side as App_Startup does, over the sample configuration without its
+        /// Starts the device side as App_Startup does, over the sample configurations without their
         /// list and sender settings (their code needs WPF types, which Mono lacks) and the
-        /// checksum over the list: while this fixture holds that configuration, every host of
-        /// CFG_EVLALIN is built from it.
+        /// checksum over the list: while this fixture holds them, every host of CFG_EVLALIN or
+        /// CFG_GSC400 is built from them.
         /// </summary>
         public class Fixture : IDisposable
         {
-            private ConfigSource _Config;
+            private readonly List<ConfigSource> _Configs = new List<ConfigSource>();
 
             public Fixture()
             {
                 SamplePackage.Load();
-                XElement Xml = XElement.Load(ConfigManifestMng.Get().GetConfigIo("CFG_EVLALIN"));
-                Xml.Element("Groups").Descendants().Where(e => new[] { "SettingList", "SettingSender", "ChecksumGenerator", "VerifyChecksum" }.Contains(e.Name.LocalName)).Remove();
-                _Config = new ConfigSource(Xml);
+                foreach (string Key in new[] { "CFG_EVLALIN", "CFG_GSC400" })
+                {
+                    XElement Xml = XElement.Load(ConfigManifestMng.Get().GetConfigIo(Key));
+                    Xml.Element("Groups").Descendants().Where(e => new[] { "SettingList", "SettingSender", "ChecksumGenerator", "VerifyChecksum" }.Contains(e.Name.LocalName)).Remove();
+                    _Configs.Add(new ConfigSource(Xml));
+                }
                 Ui.Run(() =>
                 {
                     UiContext.Initialize();
@@ -111,7 +114,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             {
                 Ui.Run(DeviceEntity.TerminateDevices);
                 foreach (var Controller in _Plugged) SimulatedDevices.Unplug(Controller);
-                _Config = null;
+                _Configs.Clear();
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
             }
@@ -420,6 +423,45 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             File.WriteAllBytes(DumpFile, Pack.GetPackage().ToArray());
             Assert.Equal(TaskResult.Finished, RunGroups(() => ConfiguratorTasks.ReadHexFileAndStore(Devices, new FileIO(DumpFile))).Single().Item2);
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, Controller.Eeprom.Skip(300).Take(4));
+        }
+
+        /// <summary>
+        /// Two GSC400s plugged together and an EvlaLin controller: each is listed ready with its
+        /// configuration under the serial it reports, and a read of each gives its own setting at
+        /// EEPROM 32 (NUM1 of the EvlaLin configuration, NUM2 of the GSC400 one).
+        /// </summary>
+        [Fact]
+        public void Gsc400sAndHidControllerAreListedReadyUnderTheirOwnSerialsAndReadTheirOwnValues()
+        {
+            DeviceEntity Hid;
+            Plug(out Hid).Eeprom[32] = 41;
+            var Serials = new[] { "7700001", "7700002" };
+            try
+            {
+                for (int i = 0; i < 2; i++) FTD2XX_NET.SimulatedGsc400.Plug("GSCJ000" + i, 1, 2, 1, 0, 0xFF, Serials[i]).Memory[32] = (byte)(42 + i);
+                var Entities = new List<DeviceEntity> { Hid };
+                foreach (string Serial in Serials)
+                {
+                    DeviceEntity Found = null;
+                    WaitFor(() => (Found = DeviceEntity.DeviceList.FirstOrDefault(d => d.SerialNumber == Serial)) != null && Found.Status == DeviceStatus.Ready);
+                    Assert.Equal(int.Parse(Serial), Found.DeviceIdent.SerialNumber);
+                    Assert.Equal("CFG_GSC400", Found.ConfigSrc.ConfigInfo.Key);
+                    Entities.Add(Found);
+                }
+                Assert.Equal(3, Entities.Select(e => e.DeviceId).Distinct().Count());
+
+                var Read = RunGroups(() => ConfiguratorTasks.ReadSettingsAndView(null, Entities.Select(e => e.DeviceIdent).ToList()));
+                for (int i = 0; i < 3; i++)
+                {
+                    ConfigUiHost Host = SamplePackage.Host(Entities[i].ConfigSrc.ConfigInfo.Key);
+                    Host.Update(((ITaskData)Read[i].Item1.GetTask(1)).GetSettings());
+                    Assert.Equal(41 + i, SamplePackage.Item<SettingNumber>(Host, i == 0 ? "NUM1" : "NUM2").Value);
+                }
+            }
+            finally
+            {
+                for (int i = 0; i < 2; i++) FTD2XX_NET.SimulatedGsc400.Unplug("GSCJ000" + i);
+            }
         }
     }
 }

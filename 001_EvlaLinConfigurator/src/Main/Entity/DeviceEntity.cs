@@ -851,6 +851,10 @@ namespace EvlaLinConfigurator.Main.Entity
                 // GetDevice may find no manifest for this VID/PID. Its Key is read without a null
                 // check.
                 DeviceEntity NewDevice = GetDeviceEntity2(new DeviceIdent(ConfigManifestMng.Get().GetDevice(DevInfo.Vid, DevInfo.Pid).Key, DevInfo.HidSerialNumber));
+                // A GSC400 reads its serial after Inserted (0 until then): an entity whose
+                // controller is still connected under another driver id is another controller.
+                if (NewDevice != null && NewDevice.DeviceId != e.DeviceId && NewDevice._DriverDevice.DeviceState != sDeviceInfo.DeviceStateEnum.Removed)
+                    NewDevice = null;
 
                 if (NewDevice == null)
                 {
@@ -875,6 +879,11 @@ namespace EvlaLinConfigurator.Main.Entity
             else if (e.Status == DevEvtStatus.Changed)
             {
                 DeviceEntity CurDevice = GetDeviceEntity(e.DeviceId);
+
+                // A GSC400's firmware version arrives after Inserted, with this update: the
+                // controller gets its configuration now.
+                if (CurDevice != null && CurDevice.Status == DeviceStatus.NoConfig)
+                    InitDeviceEntity(CurDevice);
 
                 OnDeviceListUpdate(e.DeviceId, DeviceListStatus.Updated, CurDevice);
             }

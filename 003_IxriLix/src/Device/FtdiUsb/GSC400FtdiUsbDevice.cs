@@ -380,6 +380,10 @@ namespace IxriLix.Device.FtdiUsb
 				// request asks for 0x11, which is 17.
 				Array.Copy(Dr.Data[0].Data.Bytes, 10, IdBytes, 0, 7);
 				Device.DeviceSerialNumber = CreateDeviceSerialStr(IdBytes);
+				// The serial DeviceEntity matches and names the controller by, as for a HID one.
+				int Serial;
+				int.TryParse(Device.DeviceSerialNumber, out Serial);
+				Device.HidSerialNumber = Serial;
 			}
 		}
 
