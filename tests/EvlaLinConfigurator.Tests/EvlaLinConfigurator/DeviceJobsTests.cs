@@ -463,5 +463,28 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
                 for (int i = 0; i < 2; i++) FTD2XX_NET.SimulatedGsc400.Unplug("GSCJ000" + i);
             }
         }
+
+        /// <summary>
+        /// A factory-defaults store started while its controller is away waits through the
+        /// driver's reconnect (the scheduler's Resumed) and finishes on the controller plugged back.
+        /// </summary>
+        [Fact]
+        public void FactoryDefaultsStoreThatMeetsAReconnectFinishes()
+        {
+            DeviceEntity Entity;
+            var Controller = Plug(out Entity);
+            OptionsMenu.Create().ResetAfterStore = false;
+            SimulatedDevices.Unplug(Controller);
+            WaitFor(() => Entity.Status == DeviceStatus.Removed);
+
+            SimulatedDevices.HidController Back = null;
+            var Stored = RunGroups(() =>
+            {
+                ConfiguratorTasks.LoadFactoryDefaults(Entity.ConfigSrc.ConfigInfo, Entity.DeviceIdent);
+                _Plugged.Add(Back = SimulatedDevices.PlugHid(0x0001, Controller.Serial, 1, 0, 1, 0, 0));
+            }).Single();
+            Assert.Equal(TaskResult.Finished, Stored.Item2);
+            Assert.Equal(20, Back.Eeprom[32]);
+        }
     }
 }

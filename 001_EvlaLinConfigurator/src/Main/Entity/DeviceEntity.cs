@@ -133,8 +133,9 @@ namespace EvlaLinConfigurator.Main.Entity
 
             /// <summary>
             /// This is called from MessageUpdate for every update on this task's request. InBoot
-            /// and UnkownDevice only refresh the top-line message and return, so the task stays
-            /// pending until Ok or another status arrives.
+            /// and UnkownDevice only refresh the top-line message and return, and Paused and
+            /// Resumed (the driver reconnecting) only return, so the task stays pending until Ok
+            /// or another status arrives.
             /// </summary>
             internal void DataRecieved(Entry_Point.DataRequest Dr, MessageUpdateType UpdateType)
             {
@@ -152,6 +153,8 @@ namespace EvlaLinConfigurator.Main.Entity
                     OnHmiUpdate(TaskHmiGuiType.TopLine, TaskHmiMode.GuiMessageEnableCancel);
                     return;
                 }
+                else if (UpdateType == MessageUpdateType.Paused || UpdateType == MessageUpdateType.Resumed)
+                    return;
                 else if (UpdateType == MessageUpdateType.Ok)	//Success
                 {
                     // On success the request from the driver replaces the task's own request, so
@@ -165,9 +168,9 @@ namespace EvlaLinConfigurator.Main.Entity
                 {
                     _Result = TaskResult.Fail;
 
-                    // Any status other than Ok, InBoot or UnkownDevice counts as a failure. It is
-                    // reported as a cancel only if this task's token was cancelled, and as a
-                    // communications fault otherwise.
+                    // Any other status (Error) counts as a failure. It is reported as a cancel
+                    // only if this task's token was cancelled, and as a communications fault
+                    // otherwise.
                     if (_Cancel.IsCancellationRequested)
                     {
                         _Error = ErrorCodes.CancelRequested;
