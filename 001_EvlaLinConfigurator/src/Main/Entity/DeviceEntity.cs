@@ -133,8 +133,9 @@ namespace EvlaLinConfigurator.Main.Entity
 
             /// <summary>
             /// This is called from MessageUpdate for every update on this task's request. InBoot
-            /// and UnkownDevice only refresh the top-line message and return, so the task stays
-            /// pending until Ok or another status arrives.
+            /// and UnkownDevice only refresh the top-line message and return, and Paused and
+            /// Resumed (the driver reconnecting) only return, so the task stays pending until Ok
+            /// or another status arrives.
             /// </summary>
             internal void DataRecieved(Entry_Point.DataRequest Dr, MessageUpdateType UpdateType)
             {
@@ -152,6 +153,8 @@ namespace EvlaLinConfigurator.Main.Entity
                     OnHmiUpdate(TaskHmiGuiType.TopLine, TaskHmiMode.GuiMessageEnableCancel);
                     return;
                 }
+                else if (UpdateType == MessageUpdateType.Paused || UpdateType == MessageUpdateType.Resumed)
+                    return;
                 else if (UpdateType == MessageUpdateType.Ok)	//Success
                 {
                     // On success the request from the driver replaces the task's own request, so
@@ -165,9 +168,9 @@ namespace EvlaLinConfigurator.Main.Entity
                 {
                     _Result = TaskResult.Fail;
 
-                    // Any status other than Ok, InBoot or UnkownDevice counts as a failure. It is
-                    // reported as a cancel only if this task's token was cancelled, and as a
-                    // communications fault otherwise.
+                    // Any other status (Error) counts as a failure. It is reported as a cancel
+                    // only if this task's token was cancelled, and as a communications fault
+                    // otherwise.
                     if (_Cancel.IsCancellationRequested)
                     {
                         _Error = ErrorCodes.CancelRequested;
@@ -851,6 +854,10 @@ namespace EvlaLinConfigurator.Main.Entity
                 // GetDevice may find no manifest for this VID/PID. Its Key is read without a null
                 // check.
                 DeviceEntity NewDevice = GetDeviceEntity2(new DeviceIdent(ConfigManifestMng.Get().GetDevice(DevInfo.Vid, DevInfo.Pid).Key, DevInfo.HidSerialNumber));
+                // A GSC400 reads its serial after Inserted (0 until then): an entity whose
+                // controller is still connected under another driver id is another controller.
+                if (NewDevice != null && NewDevice.DeviceId != e.DeviceId && NewDevice._DriverDevice.DeviceState != sDeviceInfo.DeviceStateEnum.Removed)
+                    NewDevice = null;
 
                 if (NewDevice == null)
                 {
@@ -878,6 +885,11 @@ namespace EvlaLinConfigurator.Main.Entity
             else if (e.Status == DevEvtStatus.Changed)
             {
                 DeviceEntity CurDevice = GetDeviceEntity(e.DeviceId);
+
+                // A GSC400's firmware version arrives after Inserted, with this update: the
+                // controller gets its configuration now.
+                if (CurDevice != null && CurDevice.Status == DeviceStatus.NoConfig)
+                    InitDeviceEntity(CurDevice);
 
                 OnDeviceListUpdate(e.DeviceId, DeviceListStatus.Updated, CurDevice);
             }
