@@ -46,7 +46,7 @@ namespace ZenteVel.DFU
         }
 
         /// <summary>
-        /// idVendor of the suffix; 0 until a valid file has been read.
+        /// idVendor of the suffix; 0 until a file with a DFU suffix has been read.
         /// </summary>
         public int VID
         {
@@ -54,7 +54,7 @@ namespace ZenteVel.DFU
         }
 
         /// <summary>
-        /// idProduct of the suffix; 0 until a valid file has been read.
+        /// idProduct of the suffix; 0 until a file with a DFU suffix has been read.
         /// </summary>
         public int PID
         {
@@ -71,8 +71,8 @@ namespace ZenteVel.DFU
         }
 
         /// <summary>
-        /// Parses the file. A file that is malformed or whose CRC does not match is left invalid
-        /// with no image elements.
+        /// Parses the file. Once the DFU suffix is found, its version, PID and VID are read; a file
+        /// that is malformed or whose CRC does not match is left invalid with no image elements.
         /// </summary>
         public void Init()
         {
@@ -87,6 +87,10 @@ namespace ZenteVel.DFU
                 return;
             }
 
+            _Version = new FwVersion(FromBcd(file[suffix + 1]), FromBcd(file[suffix]));
+            _PID = BitConverter.ToUInt16(file, suffix + 2);
+            _VID = BitConverter.ToUInt16(file, suffix + 4);
+
             if (Crc32(file, file.Length - 4) != BitConverter.ToUInt32(file, file.Length - 4))
             {
                 Log.Logger.LogEvent(LogEventType.Error, 0, "DfuFile>Init: CRC does not match.");
@@ -100,9 +104,6 @@ namespace ZenteVel.DFU
                 return;
             }
 
-            _Version = new FwVersion(FromBcd(file[suffix + 1]), FromBcd(file[suffix]));
-            _PID = BitConverter.ToUInt16(file, suffix + 2);
-            _VID = BitConverter.ToUInt16(file, suffix + 4);
             _IsValid = true;
         }
 

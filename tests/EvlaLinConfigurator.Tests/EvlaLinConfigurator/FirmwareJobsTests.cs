@@ -158,8 +158,9 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
         /// <summary>
         /// A firmware whose bootloader must be loaded first (required above app 0.50), with no
         /// controller in DFU mode to take it, ends with the bootloader error rather than going on;
-        /// a damaged image ends with its own code. So neither the firmware jobs nor the unattended
-        /// session take a failed programming for a success.
+        /// a damaged image, run through the firmware steps that put the bootloader step first, ends
+        /// with its own code. So neither the firmware jobs nor the unattended session take a failed
+        /// programming for a success.
         /// </summary>
         [Fact]
         public void BootloaderLoadThatFailsAndDamagedImageEndWithTheirErrorCodes()
@@ -180,11 +181,19 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Assert.Equal(TaskResult.Error, Load.Item2);
             Assert.Equal(TaskError.BOOTLOADER_DOWNLOAD_FAILED, Load.Item1.ErrorCode);
 
+            DeviceEntity Entity;
+            var Controller = Plug(out Entity);
             byte[] Damaged = DfuBytes();
             Damaged[300]++;
             var Dfu = new DfuFile(new MemoryStream(Damaged));
             Dfu.Init();
-            Assert.Equal((int)DfuError.ImageValidationFailed, Run(new Dfu(Dfu, DeviceEntity.Factory)).Item1.ErrorCode);
+            var Program = RunGroups(() => ConfiguratorTasks.ProgramAndWriteSettings(Entity.DeviceIdent, Entity.FirmwareVersion2,
+                Entity.DeviceIdent, Dfu, new List<Settings>(), new RebootDeviceInDfuView()).Start()).Single();
+            // Left in DFU mode, it would be a second DFU device for the other firmware tests.
+            SimulatedDevices.Unplug(Controller);
+            Assert.Equal(TaskResult.Error, Program.Item2);
+            Assert.Equal((int)DfuError.ImageValidationFailed, Program.Item1.ErrorCode);
+            Assert.NotEqual(Firmware, Controller.Flash.Take(Firmware.Length));
         }
     }
 }
