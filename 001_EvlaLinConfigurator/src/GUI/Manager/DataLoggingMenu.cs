@@ -35,8 +35,11 @@ namespace EvlaLinConfigurator.GUI.Manager
         private void CmdViewDataFromDevice()
         {
             // GetCheckedDevices2 returns null, not an empty list, when nothing is checked, so the
-            // loop throws in that case; a data logger view opens per checked device.
-            foreach (var id in GuiMng.Get.DeviceViews.GetCheckedDevices2())
+            // loop is skipped in that case; a data logger view opens per checked device.
+            var checkedDevices = GuiMng.Get.DeviceViews.GetCheckedDevices2();
+            if (checkedDevices == null)
+                return;
+            foreach (var id in checkedDevices)
             {
                 ConfiguratorTasks.CreateAndOpenDataLoggerView(id);
             }

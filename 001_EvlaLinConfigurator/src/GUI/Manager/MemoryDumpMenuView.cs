@@ -169,6 +169,8 @@ namespace EvlaLinConfigurator.GUI.Manager
 
         private void CmdOk()
         {
+            if (GuiMng.Get.DeviceViews.GetCheckedDevices2() == null)
+                return;
             if (_ReadOrWrite == true)
             {
                 // Reading uses the checked devices at the moment OK is pressed, not when the
