@@ -214,7 +214,8 @@ namespace EvlaLinConfigurator.GUI.Manager
 
         /// <summary>
         /// Yields the shared memory map key of the checked devices; it is null when none are
-        /// checked or when any two differ, e.g. two devices on map A give A, but A and B give null.
+        /// checked, when a checked device has no device info, or when any two differ, e.g. two
+        /// devices on map A give A, but A and B give null.
         /// </summary>
         public string GetSelectedMemMapKey()
         {
@@ -225,6 +226,8 @@ namespace EvlaLinConfigurator.GUI.Manager
             foreach (int Id in SelDevIds)
             {
                 DeviceView DevView = GetDeviceView(Id);
+                if (DevView == null || DevView.DriverObj.DeviceInfo == null)
+                    return null;
                 if (Key == null)
                 {
                     Key = DevView.DriverObj.DeviceInfo.MemoryMap;
