@@ -405,7 +405,7 @@ namespace EvlaLinConfigurator.GUI.Manager
         /// </summary>
         private void SetConfigUiHost(ConfigUiHost Host)
         {
-            if(_Host != Host)
+            if(Host != null && _Host != Host)
             {
                 if(_Host != null)
                 {
