@@ -89,7 +89,7 @@ namespace EvlaLinConfigurator.GUI.Manager
 
         /// <summary>
         /// Setting this to true appends the user's comments, mails the report and closes the
-        /// window. Any failure is swallowed, so the user gets no feedback.
+        /// window. A failure to send is reported to the user in a message box.
         /// </summary>
         public bool SendReport
         {
@@ -171,7 +171,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                     }
                     catch (Exception _Ex)
                     {
-
+                        MessageBox.Show(_Win, "The report could not be sent.\n\n" + _Ex.Message, "Pririlio Report", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                     finally
                     {
