@@ -365,7 +365,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                     }
                     else
                     {
-                        _TitleUserName = _EventLogView.CultureSrc.GetUserName(_ListType);
+                        _TitleUserName = _EventLogView.CultureSrc.GetUserName(_DynamicItem._Value) ?? _DynamicItem._Value;
                     }
                 }
 
