@@ -71,6 +71,13 @@ namespace EvlaLinConfigurator.Main
             else
             {
                 DeviceManifestDef DeviceManifest = ConfigManifestMng.Get().GetDevice(FirmwareInfo._Vid, FirmwareInfo._Pid);
+                // Firmware for a device that no manifest knows closes the application the same way.
+                if (DeviceManifest == null)
+                {
+                    GuiMng.Get.IsRequestClose = true;
+                    Application.Current.Shutdown(1000);
+                    return;
+                }
                 // With firmware, the device matched by VID and PID is the exact target, plus every
                 // other device that may be converted to it.
                 ExactMatchDev = DeviceManifest.Key;

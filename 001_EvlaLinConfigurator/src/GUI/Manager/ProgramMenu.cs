@@ -208,37 +208,42 @@ namespace EvlaLinConfigurator.GUI.Manager
 
             _FileSelectionInProgress = true;
 
-            var allFilesText = CultureMng.Get().Factory().GetCulture().GetUserName(
-               "com.ralsanix.evlalin.shell.gui.FileFilterAllName");
-            OpenFileDialog ofd = new OpenFileDialog(".dfu",
-               "Firmware File|*.dfu|" + allFilesText + "|*.*");
-            // A null path means the dialog was cancelled; the previous file and image are kept,
-            // but CanProgram still runs to refresh the UI state.
-            string filePath = ofd.Open();
-
-            if (filePath != null)
+            try
             {
-               _DfuFilePath = filePath;
-               NotifyPropertyChanged("UserFileName");
+               var allFilesText = CultureMng.Get().Factory().GetCulture().GetUserName(
+                  "com.ralsanix.evlalin.shell.gui.FileFilterAllName");
+               OpenFileDialog ofd = new OpenFileDialog(".dfu",
+                  "Firmware File|*.dfu|" + allFilesText + "|*.*");
+               // A null path means the dialog was cancelled; the previous file and image are kept,
+               // but CanProgram still runs to refresh the UI state.
+               string filePath = ofd.Open();
 
-               // load DFU image
-               MemoryStream memStream = new MemoryStream();
-
-               using (FileStream file = File.OpenRead(_DfuFilePath))
+               if (filePath != null)
                {
-                  file.CopyTo(memStream);
+                  _DfuFilePath = filePath;
+                  NotifyPropertyChanged("UserFileName");
+
+                  // load DFU image
+                  MemoryStream memStream = new MemoryStream();
+
+                  using (FileStream file = File.OpenRead(_DfuFilePath))
+                  {
+                     file.CopyTo(memStream);
+                  }
+
+                  // The file is copied into memory first, so the image does not depend on the file
+                  // staying open or unchanged.
+                  _DfuImage = new DfuFile(memStream);
+                  _DfuImage.Init();
                }
 
-               // The file is copied into memory first, so the image does not depend on the file
-               // staying open or unchanged.
-               _DfuImage = new DfuFile(memStream);
-               _DfuImage.Init();
+               CanProgram();
             }
-
-            CanProgram();
-            // The guard is cleared only on the normal path; if the read or the image load throws,
-            // it stays set.
-            _FileSelectionInProgress = false;
+            finally
+            {
+               // The guard is cleared even if the read or the image load throws.
+               _FileSelectionInProgress = false;
+            }
          }
       }
 
@@ -303,13 +308,16 @@ namespace EvlaLinConfigurator.GUI.Manager
 
                   var deviceManifest = ConfigManifestMng.Get().GetDevice(
                      _DfuImage.VID, _DfuImage.PID);
-                  var devText2 = CultureMng.Get().Factory().
-                     GetCulture(deviceManifest.MemoryMapKey).GetUserName(deviceManifest.Key);
+                  if (deviceManifest != null)
+                  {
+                     var devText2 = CultureMng.Get().Factory().
+                        GetCulture(deviceManifest.MemoryMapKey).GetUserName(deviceManifest.Key);
 
-                  return String.Format(
-                     CultureInfo.InvariantCulture,
-                     "This firmware file is for a {0} but the " +
-                     "controller selected is a {1}.", devText2, devText);
+                     return String.Format(
+                        CultureInfo.InvariantCulture,
+                        "This firmware file is for a {0} but the " +
+                        "controller selected is a {1}.", devText2, devText);
+                  }
                }
 
                return "File is not a valid .dfu file.  Select another file.";
