@@ -41,8 +41,9 @@ namespace EvlaLinConfigurator.GUI.Support
                 if (operation != null)
                 {
                     // Blocks until the queued call finishes. The value returned is the
-                    // DispatcherOperationStatus from Wait.
-                    return operation.Wait();
+                    // result of the queued call.
+                    operation.Wait();
+                    return operation.Result;
                 }
             }
             // A result whose AsyncState is not a DispatcherOperation gives null without waiting.
