@@ -28,6 +28,12 @@ namespace EvlaLinConfigurator.GUI.ViewModels.TaskNotification
 
         private static void OnTaskGroupStarted(object sender, EventArgs e)
         {
+            // Hidden groups never appear, so they neither open a popup nor join the list.
+            if (((TaskGroup)sender).Hidden)
+            {
+                return;
+            }
+
             // A new popup is opened only when none is open. Later groups join the existing list.
             if (_TaskGui == null)
             {
