@@ -107,7 +107,7 @@ namespace EvlaLinConfigurator.Library.AppSettings
 
             if (ConfigXml != null)
             {
-                foreach (XElement Element in ConfigXml.Elements("Setting"))
+                foreach (XElement Element in ConfigXml.Elements("Setting").ToList())
                 {
                     value = Element.Attribute("Key");
                     if (value == null)
@@ -130,7 +130,7 @@ namespace EvlaLinConfigurator.Library.AppSettings
 
             if (ConfigXml != null)
             {
-                XElement NewElement = new XElement("Setting", new XAttribute("Key", Key), new XAttribute("Value", Value));
+                XElement NewElement = new XElement("Setting", new XAttribute("Key", Key), Value == null ? null : new XAttribute("Value", Value));
 
                 ConfigXml.Add(NewElement);
                 System.IO.MemoryStream SaveStream = new System.IO.MemoryStream();
