@@ -120,12 +120,12 @@ namespace EvlaLinConfigurator.Library.Export
             string  Name
             )
         {
-            // Group names are written as bold rows with an empty value cell, and the text is not
+            // Group names are written as bold rows with an empty value cell, and the text is
             // HTML-encoded.
             return
                 "<tr>\r\n"
                 +
-                "    <td data-indent=\"" + Index.ToString() + "\"><strong>" + Name + "</strong></td>\r\n"
+                "    <td data-indent=\"" + Index.ToString() + "\"><strong>" + System.Net.WebUtility.HtmlEncode( Name ) + "</strong></td>\r\n"
                 +
                 "    <td> </td>\r\n"
                 +
@@ -153,14 +153,14 @@ namespace EvlaLinConfigurator.Library.Export
                 return CreateRepeatingGroupLines( Index, Item as SettingRepeatGroup );
             }
 
-            // User names and display strings are inserted as they are, so any markup characters in
-            // them are read by the browser as HTML.
+            // User names and display strings are HTML-encoded, so any markup characters in them
+            // are shown as text.
             return
                 "<tr>\r\n"
                 +
-                "    <td data-indent=\"" + Index.ToString() + "\">" + Item.UserName + "</td>\r\n"
+                "    <td data-indent=\"" + Index.ToString() + "\">" + System.Net.WebUtility.HtmlEncode( Item.UserName ) + "</td>\r\n"
                 +
-                "    <td>" + SettingExportString.DisplayString( (dynamic)Item ) + "</td>\r\n"
+                "    <td>" + System.Net.WebUtility.HtmlEncode( (string)SettingExportString.DisplayString( (dynamic)Item ) ) + "</td>\r\n"
                 +
                 "</tr>";
         }
@@ -190,7 +190,7 @@ namespace EvlaLinConfigurator.Library.Export
             )
         {
             // The row is left open until one of the branches below adds its value cell.
-            string Output = "<tr><td data-indent=\"" + Index.ToString() + "\">" + Item.UserName + "</td>";
+            string Output = "<tr><td data-indent=\"" + Index.ToString() + "\">" + System.Net.WebUtility.HtmlEncode( Item.UserName ) + "</td>";
 
             // Nothing to add
             if( Item.SenderSelectedItem == null )
@@ -202,11 +202,11 @@ namespace EvlaLinConfigurator.Library.Export
 
             Index++;
 
-            Output += "<tr><td data-indent=\"" + Index.ToString() + "\">Name</td><td>" + Item.ContentView.DisplayValueString + "</td></tr>";
+            Output += "<tr><td data-indent=\"" + Index.ToString() + "\">Name</td><td>" + System.Net.WebUtility.HtmlEncode( Item.ContentView.DisplayValueString ) + "</td></tr>";
 
             if( !Item.IsCustomSender )
             {
-                return Output + "<tr><td data-indent=\"" + Index.ToString() + "\">Sensor Curve</td><td>" + Item.SenderSelectedItem.Name + "</td></tr>";
+                return Output + "<tr><td data-indent=\"" + Index.ToString() + "\">Sensor Curve</td><td>" + System.Net.WebUtility.HtmlEncode( Item.SenderSelectedItem.Name ) + "</td></tr>";
             }
             
             if( Item.SelectedTable == null )
@@ -251,7 +251,7 @@ namespace EvlaLinConfigurator.Library.Export
                 SettingScheduler    Item
             )
         {
-            string Output = "<tr><td data-indent=\"" + Index.ToString() + "\">" + Item.UserName + "</td>";
+            string Output = "<tr><td data-indent=\"" + Index.ToString() + "\">" + System.Net.WebUtility.HtmlEncode( Item.UserName ) + "</td>";
 
             // Disabled?
             if( !Item.IsEnabled )
@@ -322,7 +322,7 @@ namespace EvlaLinConfigurator.Library.Export
                 SettingRepeatGroup  Item
             )
         {
-            string Output = "<tr><td data-indent=\"" + Index.ToString() + "\">" + Item.UserName + "</td>";
+            string Output = "<tr><td data-indent=\"" + Index.ToString() + "\">" + System.Net.WebUtility.HtmlEncode( Item.UserName ) + "</td>";
 
             // An empty group closes with a "No items" cell and opens no nested rows.
             if( Item.GroupSettingsItems.Count == 0 )
