@@ -97,11 +97,12 @@ namespace EvlaLinConfigurator.Library.IO
         }
         /// <summary>
         /// Only valid after the parameterless or stream constructor; with the path constructor the
-        /// stream is null until first loaded. Copying from position 0 does not truncate, so a
-        /// shorter input leaves old bytes past its end.
+        /// stream is null until first loaded. The stream is emptied before copying, so no bytes
+        /// of the previous package remain.
         /// </summary>
         public void LoadPackage(Stream PackageStream)
         {
+            _MemStream.SetLength(0);
             _MemStream.Position = 0;
             PackageStream.CopyTo(_MemStream);
             _Fio = null;
@@ -115,6 +116,8 @@ namespace EvlaLinConfigurator.Library.IO
 
         public void AddMainSettings(MemoryStream Settings)
         {
+            if (_MemStream == null)
+                _MemStream = _Fio.Load();
             using (Package pack = Package.Open(_MemStream, FileMode.Open, FileAccess.ReadWrite))
             {
                 AddMainSettings(pack, Settings);
@@ -122,6 +125,8 @@ namespace EvlaLinConfigurator.Library.IO
         }
         public void AddPreview(MemoryStream PreviewPart)
         {
+            if (_MemStream == null)
+                _MemStream = _Fio.Load();
             using (Package pack = Package.Open(_MemStream, FileMode.Open, FileAccess.ReadWrite))
             {
                 Uri uri = new Uri(FILE_PREVIEW_PART_NAME, UriKind.Relative);
@@ -134,6 +139,8 @@ namespace EvlaLinConfigurator.Library.IO
         }
         public void AddProperties(MemoryStream PropertiesPart)
         {
+            if (_MemStream == null)
+                _MemStream = _Fio.Load();
             using (Package pack = Package.Open(_MemStream, FileMode.Open, FileAccess.ReadWrite))
             {
                 Uri uri = new Uri(SETTINGS_PROPERTIES_NAME, UriKind.Relative);
@@ -146,6 +153,8 @@ namespace EvlaLinConfigurator.Library.IO
         }
         public void AddDataDump(Mem SettingsData)
         {
+            if (_MemStream == null)
+                _MemStream = _Fio.Load();
             using (Package pack = Package.Open(_MemStream, FileMode.Open, FileAccess.ReadWrite))
             {
                 DataDumpPart ddp = new DataDumpPart();
