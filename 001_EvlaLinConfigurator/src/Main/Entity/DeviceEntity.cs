@@ -411,12 +411,12 @@ namespace EvlaLinConfigurator.Main.Entity
 
             /// <summary>
             /// This callback is registered in Start before _ChildTokenSrc is created. If the token
-            /// is cancelled in that window, the read-type branch dereferences a null source.
+            /// is cancelled in that window, there is no child source yet, so nothing is cancelled.
             /// </summary>
             private void CancelRequested()
             {
                 if (_TaskType == ITaskType.ReadEeprom || _TaskType == ITaskType.ReadAllBlocks || _TaskType == ITaskType.GetRawData)
-                    _ChildTokenSrc.Cancel();
+                    _ChildTokenSrc?.Cancel();
             }
 
 
@@ -1086,14 +1086,14 @@ namespace EvlaLinConfigurator.Main.Entity
             {
                 string UserName = null;
 
-                if (_Culture != null)
+                if (_Culture != null && _ConfigSrc != null)
                 {
                     string CultureKey = _ConfigSrc.GetConfigVersionCultureKey();
                     UserName = _Culture.GetUserName(CultureKey);
                 }
 
                 //We need to use actual value if we didn't load the culture value
-                if (UserName == null)
+                if (UserName == null && _ConfigSrc != null)
                     UserName = _ConfigSrc.ConfigInfo.Version.ToString();
 
                 return UserName;
@@ -1104,7 +1104,7 @@ namespace EvlaLinConfigurator.Main.Entity
         {
             get
             {
-                if (_Culture == null && _ConfigSrc == null)
+                if (_Culture == null)
                     return null;
 
                 return _Culture.GetMemMapUserName();
@@ -1120,12 +1120,15 @@ namespace EvlaLinConfigurator.Main.Entity
         {
             get
             {
+                if (_ConfigSrc == null)
+                    return null;
+
                 string[] retVal = FwVersion.Create(_ConfigSrc.ConfigInfo.MemMapVersions).ToArray();
                 List<string> CultureKeys = _ConfigSrc.GetMemMapVersionCultureKeys();
 
                 ///if culture keys are not specified keep the numerical values, 
                 ///overwrite any versions with english alternatives where they are specified and differ between memmap versions
-                if (CultureKeys.Count > 0)
+                if (CultureKeys.Count > 0 && _Culture != null)
                 {
                     for (int i = 0; i < retVal.Length; i++)
                     {
