@@ -125,8 +125,8 @@ namespace EvlaLinConfigurator.Main
 
         private void LoadRpf(string Url)
         {
-            // Missing files and non-zip files are skipped silently and are not recorded in the
-            // manifest.
+            // Missing files, non-zip files and zips without a manifest are skipped silently and
+            // are not recorded in the manifest.
             if (!File.Exists(Url)) { return; }
             MemoryStream RpfStream = _FileFactory.Create().OpenSync(Url);
             IZip Package =  _ZipFactory.Create();
@@ -134,7 +134,9 @@ namespace EvlaLinConfigurator.Main
             // IsZip reads from the stream, so it is rewound before the zip is opened.
             RpfStream.Position = 0;
             Package.Open(RpfStream);
-            XElement MufXml = XElement.Load(Package[MANIFEST_FILE_NAME]);
+            MemoryStream MufStream = Package[MANIFEST_FILE_NAME];
+            if (MufStream == null) { return; }
+            XElement MufXml = XElement.Load(MufStream);
             ProcessRpfMuf(MufXml, Url, Package);
             // The path is recorded only after every section was processed, so a package that
             // throws part way is not listed.
