@@ -53,7 +53,7 @@ namespace EvlaLinConfigurator.Main.Tasks
             Log.Logger.LogEvent(LogEventType.Debug, 0, "UserRebootDevice>UserCancelledOperation: Entered.");
             // Guards against completing twice, since the timer tick and the cancel button can both
             // finish the task.
-            if (!_Tcs.Task.IsCompleted)
+            if (_Tcs != null && !_Tcs.Task.IsCompleted)
             {
                 Log.Logger.LogEvent(LogEventType.Debug, 0, "UserRebootDevice>UserCancelledOperation: Cancel.");
                 _Tcs.SetResult(result: false);
@@ -83,9 +83,11 @@ namespace EvlaLinConfigurator.Main.Tasks
                 Log.Logger.LogEvent(LogEventType.Debug, 0, "UserRebootDevice>TimerCallbackOnSyncThread: Cancelled.");
                 // TrySetCanceled is used because a queued tick may run after the task has already
                 // completed.
-                _Tcs.TrySetCanceled();
-                _Tmr_Periodic.Change(-1, -1);
-                _Tmr_Periodic.Dispose();
+                if (_Tcs.TrySetCanceled())
+                {
+                    _Tmr_Periodic.Change(-1, -1);
+                    _Tmr_Periodic.Dispose();
+                }
                 return;
             }
             InfoDfu.ProgramModeDevices programModeDevices = InfoDfu.ProgramModeDevices.None;
