@@ -122,12 +122,11 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
 
         /// <summary>
         /// The root is never popped, so Tree can still return it after the last group ends. A
-        /// closing element for IndexIfCond, which was never pushed, would still pop the group
-        /// currently open.
+        /// closing element for IndexIfCond, which was never pushed, pops nothing.
         /// </summary>
         public void GroupEnded(string Name, string Key, XElement Element)
         {
-            if (_SetGrpHierarchy.Count > 1)
+            if (_SetGrpHierarchy.Count > 1 && Name != nameof(IndexIfCond))
             {
                 _SetGrpHierarchy.Pop();
             }
