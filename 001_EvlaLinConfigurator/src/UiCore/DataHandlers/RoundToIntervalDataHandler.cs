@@ -49,9 +49,9 @@ namespace EvlaLinConfigurator.UiCore.DataHandlers
             // Example: 7.3 with interval 2 gives quotient 3.65, then lower 3; the fraction 0.65 is
             // at least 0.5, so the result is 8. An exact half rounds up.
             double quotient = ValConvert.ToDouble(Value) / _RoundingInterval;
-            // Truncate moves toward zero, so for negative inputs lower sits above the quotient,
-            // the fraction is negative, and the result always rounds toward zero.
-            double lower = Math.Truncate(quotient);
+            // Floor moves toward negative infinity, so lower never sits above the quotient and
+            // the fraction stays between 0 and 1 for negative inputs too.
+            double lower = Math.Floor(quotient);
             double rvalue;
             if (quotient - lower < 0.5)
             {
