@@ -48,8 +48,8 @@ namespace EvlaLinConfigurator.UiCore
 
 
         /// <summary>
-        /// Rebuilds the shown list from scratch: a visible child is shown only when none of its
-        /// controlling settings is unset or false.
+        /// Rebuilds the shown list from scratch: a visible child is shown only when at least one
+        /// of its controlling settings is set and not false.
         /// </summary>
         private void CreateViewableList()
         {
@@ -98,8 +98,8 @@ namespace EvlaLinConfigurator.UiCore
         }
 
         /// <summary>
-        /// A group counts as disabled only if every controlling setting has a value other than null
-        /// or false; with no controlling settings it is always disabled.
+        /// A group counts as disabled only if every controlling setting is null or false; with no
+        /// controlling settings it is always disabled.
         /// </summary>
         private bool IsGroupDisabled(string GroupKey)
         {
@@ -114,7 +114,7 @@ namespace EvlaLinConfigurator.UiCore
                 IGetVal getter = _Host.GetIFindControl().FindControl(setting) as IGetVal;
                 Val result = getter.GetVal(PropertyId.Standard_Value);
 
-                if ((result == null) || (result == new BoolVal(false))) //setting has no currently selected for or the selected option is one of Off values
+                if (!((result == null) || (result == new BoolVal(false)))) //setting has a currently selected value that is not one of Off values
                 {
                     AllDisabled = false;
                     break;
