@@ -189,9 +189,9 @@ namespace EvlaLinConfigurator.UiCore
                     // display without a known Name throws.
                     YValSpec Spec = Specs.GetSingleYValueSpecToModify(El.Name.LocalName);
                     string StartEnablingAt = ConfigSource.GetAttribute(El, "Min");
-                    if (StartEnablingAt != null) Spec.Min = Convert.ToDouble(StartEnablingAt);
+                    if (StartEnablingAt != null) Spec.Min = Convert.ToDouble(StartEnablingAt, new CultureInfo(""));
                     string Offset = ConfigSource.GetAttribute(El, "Offset");
-                    if (Offset != null) Spec.Offset = Convert.ToDouble(Offset);
+                    if (Offset != null) Spec.Offset = Convert.ToDouble(Offset, new CultureInfo(""));
                 }
             }
 
@@ -211,7 +211,7 @@ namespace EvlaLinConfigurator.UiCore
         {
             // The first input whose condition holds wins, so document order of SenderInput
             // elements sets priority.
-            foreach (XElement SenderInputElementXml in GetAllSenderInputElements())
+            foreach (XElement SenderInputElementXml in GetAllSenderInputElements() ?? new List<XElement>())
             {
                 if (IsInputSelected(SenderInputElementXml, Find)) return SenderInputElementXml;
             }
@@ -236,7 +236,7 @@ namespace EvlaLinConfigurator.UiCore
 
         public AnalogInputType GetInputTypeForSender(byte DeviceKey)
         {
-            foreach (XElement SenderInputElement in GetAllSenderInputElements())
+            foreach (XElement SenderInputElement in GetAllSenderInputElements() ?? new List<XElement>())
             {
                 AnalogInputType InputDef = GetInputInfo(SenderInputElement, DeviceKey);
                 if (InputDef != null) return InputDef;
