@@ -250,14 +250,6 @@ namespace EvlaLinConfigurator.UiCore
       }
 
       List<string> SelList = new List<string>(_SelectedItems);
-      if (IsSelected)
-      {
-        SelList.Add(ItemKey);
-      }
-      else
-      {
-        SelList.Remove(ItemKey);
-      }
 
       // A failing check leaves _SelectedItems untouched.
       if (NoErrors(CheckAndMakeSelection(ItemKey, IsSelected, SelList)))
