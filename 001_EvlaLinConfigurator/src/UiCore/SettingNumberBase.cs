@@ -277,7 +277,7 @@ namespace EvlaLinConfigurator.UiCore
                 this.Init(Host, Parent, SetSrc);
                 // Re-entered as text so it is validated against the new index's MMI; if it is not
                 // allowed, it snaps to a neighbouring tick.
-                UserValue = Convert.ToString(working);
+                UserValue = Convert.ToString(CalculateUserValueFromGivenValue(working));
                 if (_IsInvalidValueSet)
                 {
                     GotoPreviousQuantity();
@@ -634,9 +634,10 @@ namespace EvlaLinConfigurator.UiCore
                     //Convert Local Info
                     double Val;
                     UnitConverter.ConvertUnits(Convert.ToDouble(_Value), _InternalUnits, NewUnits, out Val);
+                    _InternalUnits = NewUnits;
                     // Goes through validation, so a converted value that misses a tick is kept as
                     // invalid instead of becoming Value.
-                    this.UpdateInternalValue(Val.ToString());
+                    this.UpdateInternalValue(CalculateUserValueFromGivenValue(Convert.ToDecimal(Val)).ToString());
                 }
                 //Update Info
                 _InternalUnits = NewUnits;
