@@ -128,14 +128,14 @@ namespace EvlaLinConfigurator.UiCore
 
             if (Convert.ToBoolean(Data["Enabled"], new CultureInfo(String.Empty)))
             {
-                _IsPasswordEnabled = true;
+                IsPasswordEnabled = true;
             }
             else
             {
-                _IsPasswordEnabled = false;
+                IsPasswordEnabled = false;
             }
 
-            _NumberOfTries = Convert.ToInt32(Data["NumOfTries"], new CultureInfo(String.Empty));
+            NumberOfTries = Convert.ToInt32(Data["NumOfTries"], new CultureInfo(String.Empty));
         }
 
         public void Update(byte[] Data)
@@ -144,13 +144,13 @@ namespace EvlaLinConfigurator.UiCore
             // with 5 tries.
             if (Data[35] != 0xFF)
             {
-                _IsPasswordEnabled = true;
-                _NumberOfTries = Data[35];
+                IsPasswordEnabled = true;
+                NumberOfTries = Data[35];
             }
             else
             {
-                _IsPasswordEnabled = false;
-                _NumberOfTries = 10;
+                IsPasswordEnabled = false;
+                NumberOfTries = 10;
             }
         }
     }
