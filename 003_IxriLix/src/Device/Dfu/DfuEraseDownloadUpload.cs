@@ -381,14 +381,12 @@ namespace IxriLix.Device.Dfu
         }
 
         /// <summary>
-        /// Polls by clearing the status and reading it again until the device reports idle. The
-        /// timeout only produces a single log entry; polling continues past it until idle is
-        /// reached.
+        /// Polls by clearing the status and reading it again until the device reports idle. When
+        /// the timeout expires a single log entry is written and polling stops.
         /// </summary>
         private static void CleanAndWaitForIdle(SafeDfuHandle hDevice, int timeOut) {
             var dfu_status = new DfuInterop.DFU_Status();
             var stopWatch = new Stopwatch();
-            bool timedOut = false;
 
             // The first status is read before the stopwatch starts, so a device that is already
             // idle returns at once without clearing anything.
@@ -398,10 +396,10 @@ namespace IxriLix.Device.Dfu
             {
                 DfuInterop.STDFU_ClrStatus(ref hDevice);
                 DfuInterop.STDFU_GetStatus(ref hDevice, out dfu_status);
-                if (!timedOut && stopWatch.ElapsedMilliseconds > timeOut)
+                if (stopWatch.ElapsedMilliseconds > timeOut)
                 {
-                    timedOut = true;
                     RcDLog.Logger.LogEvent(LogEventType.Error, 0, "DfuEraseDownloadUpload>CleanAndWaitForIdle - Timeout of {0} ms expired.", stopWatch.ElapsedMilliseconds);
+                    break;
                 }
             }
             stopWatch.Stop();
