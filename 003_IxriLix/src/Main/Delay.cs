@@ -9,7 +9,7 @@ namespace IxriLix.Main
     {
         /// <summary>
         /// Keeps pending delays referenced until they finish or are cancelled. Access to this
-        /// static list is not locked.
+        /// static list is locked on the list itself.
         /// </summary>
         static List<Delay> _CurrentDelays = new List<Delay>();
         Timer _Timer;
@@ -19,7 +19,7 @@ namespace IxriLix.Main
         internal static Task<Boolean> Start(int DelayMs)
         {
             Delay newDelay = new Delay(DelayMs);
-            _CurrentDelays.Add(newDelay);
+            lock (_CurrentDelays) _CurrentDelays.Add(newDelay);
             return newDelay.Start() ;
         }
         public Delay(int Delay)
@@ -41,24 +41,24 @@ namespace IxriLix.Main
         public void Cancel()
         { 
             _Timer.Change(Timeout.Infinite, Timeout.Infinite);
-            _CurrentDelays.Remove(this);
+            lock (_CurrentDelays) _CurrentDelays.Remove(this);
             // _Tcs is never reset to null, so this check only skips a delay that was never
             // started. TrySetResult does nothing on a task that is already completed.
             if (_Tcs != null)  //Task is still not completed.
             {
                 _Tcs.TrySetResult(false); //Return false to indicate no delay was successful.
             }
-              _CurrentDelays.Remove(this);
+              lock (_CurrentDelays) _CurrentDelays.Remove(this);
         }
 
         //Completes task after delay is finished.
         private void DelayFinished(object state)
         {
             _Timer.Change(Timeout.Infinite, Timeout.Infinite);
-            // SetResult throws when the task is already complete, for example after a cancel that
+            // The task may already be complete, for example after a cancel that
             // raced with the timer.
-            _Tcs.SetResult(true);
-            _CurrentDelays.Remove(this);
+            _Tcs.TrySetResult(true);
+            lock (_CurrentDelays) _CurrentDelays.Remove(this);
 
         }
     }
