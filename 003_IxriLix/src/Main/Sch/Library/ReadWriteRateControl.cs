@@ -64,7 +64,7 @@ namespace IxriLix.Main.Sch.Library
         {
             _Tcs = new TaskCompletionSource<bool>();
 
-            // A gap of 0, as at the start, after a zero-byte packet, or after a delayed grant,
+            // A gap of 0, as at the start or after a zero-byte packet,
             // allows the call straight away.
             if (_Counter.ElapsedMilliseconds >= _PassTime || _PassTime == 0)
             {
@@ -73,12 +73,12 @@ namespace IxriLix.Main.Sch.Library
                 return _Tcs.Task;
             }
 
-            // The timer fires after the rest of the gap. _PassTime is then cleared and the
-            // stopwatch stopped, so the next call after the delayed grant is allowed straight
-            // away.
-            _Timer.Change(_PassTime - _Counter.ElapsedMilliseconds, Timeout.Infinite);
-            _PassTime = 0;
-            _Counter.Reset();
+            // The timer fires after the rest of the gap. The gap for this request is counted
+            // from now and includes that remaining wait.
+            long remaining = _PassTime - _Counter.ElapsedMilliseconds;
+            _Timer.Change(remaining, Timeout.Infinite);
+            Notify(PermissionType, NumberOfBytes);
+            _PassTime += (int)remaining;
             return _Tcs.Task;
         }
 
