@@ -382,7 +382,11 @@ namespace IxriLix.Main.Sch
             // Waiting and then releasing straight away lets the thread pass while the flag stays
             // set for the next call; it blocks only while every queue is empty.
             _SemQueueEmpty.Wait();
-            _SemQueueEmpty.Release();
+            lock (lockObject)
+            {
+                if (_SemQueueEmpty.CurrentCount == 0)
+                    _SemQueueEmpty.Release();
+            }
 
             // Strict priority: a lower queue is served only when every higher queue is empty, so a
             // steady stream of high-priority work can starve the lower queues.
