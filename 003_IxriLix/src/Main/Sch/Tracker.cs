@@ -164,9 +164,8 @@ namespace IxriLix.Main.Sch
             // ..........Pending Verify reply.............
             if (_Chklist[_DataSeqPos].Status == CheckList.StatusEnum.VerifySent)
             {
-                // Pending verify reads are limited by the read/write send counter, not the
-                // verify-read counter.
-                if (_Chklist[_DataSeqPos].Repeat[(int)CheckList.RepeatEnum.RwMsgSent] < this._RwAttempts)
+                // Pending verify reads are limited by the verify-read counter.
+                if (_Chklist[_DataSeqPos].Repeat[(int)CheckList.RepeatEnum.VerifyReadSent] < this._RwAttempts)
                 {
                     return GetMemSegment(CheckList.RepeatEnum.VerifyReadSent, CheckList.StatusEnum.VerifySent, out Action, out Packet);
                 }
@@ -191,7 +190,7 @@ namespace IxriLix.Main.Sch
                 {
                     // Reset the read write count
                     _Chklist[_DataSeqPos].Repeat[(int)CheckList.RepeatEnum.RwMsgSent] = 1;
-                    // Allow single shot attempt at verify.
+                    // Verify reads are counted again from zero.
                     _Chklist[_DataSeqPos].Repeat[(int)CheckList.RepeatEnum.VerifyReadSent] = 0;
                     // Sends the write again, putting the segment back into the RWSent state.
                     return GetMemSegment(CheckList.RepeatEnum.Verified, CheckList.StatusEnum.RWSent, out Action, out Packet);
@@ -276,7 +275,7 @@ namespace IxriLix.Main.Sch
         private DsToSendEnum DsTransition(out RequestTypeEnum Action, out MemSegment Ms)
         {
             // Is there more Ds to send?
-            if (_Request.Data == null || _DataSeqPos == (_Request.Data.Count() - 1))
+            if (_Request.Data == null || _DataSeqPos >= (_Request.Data.Count() - 1))
             {
                 Action = _Request.Type;
                 Ms = null;
