@@ -45,8 +45,8 @@ namespace IxriLix.Protocols
         private Timer _TimeOut;
         private TaskCompletionSource<PacketError> _Tcs;
         /// <summary>
-        /// True only between a successful send and its completion. Written under the lock, but also
-        /// read without it in SendPacket.
+        /// True from just before a packet is sent until its reply, timeout, cancel or a failed
+        /// send. Written under the lock, but also read without it in SendPacket.
         /// </summary>
         private volatile bool _WaitingForMessage;
 
@@ -376,8 +376,13 @@ namespace IxriLix.Protocols
                 return PacketError.InvalidInput;
             }
 
-            // The length is cast to a byte, so a segment over 255 bytes wraps. Data beyond index
-            // 30 would not fit in the 31-byte packet.
+            if (Command == Entry_Point.RequestTypeEnum.WriteMem && MsToSend.Data.Length > WRITE_PACKET_SIZE - 7)
+            {
+                return PacketError.InvalidInput;
+            }
+
+            // Writes are limited above to the 24 data bytes that fit in the 31-byte packet; the
+            // length is sent as one byte.
             byte len = (byte)MsToSend.Data.Length;
             long add = MsToSend.Data.StartAddress;
             byte[] data;
@@ -406,16 +411,22 @@ namespace IxriLix.Protocols
             // Any bytes still unread are dropped so that they cannot be taken as this command's
             // reply.
             _Buffer.ClearBuffer(); //ensure the buffer is clear. WE ONLY ACCEPT ONE COMMAND AT A TIME AND DEMAND A RESPONSE
+            lock (_CriticalSection)
+            {
+                _WaitingForMessage = true;
+                _TimeOut.Change(TIME_OUT_MS, Timeout.Infinite);
+            }
             BufPacketSendErr err = _Buffer.SendPacket(_SentPacket);
 
             RcDLog.Logger.LogEvent(LogEventType.Verbose, 0, "EvlaLinHidCom>SendPacket: command={0}, address={1}, length={2}.",
                    _SentPacket[5], _SentPacket[3] * 256 + _SentPacket[4], _SentPacket[6]);
-            if (err == BufPacketSendErr.NoError)
+            if (err != BufPacketSendErr.NoError)
             {
-                _TimeOut.Change(TIME_OUT_MS, Timeout.Infinite);
-            }
-            else
-            {
+                lock (_CriticalSection)
+                {
+                    _TimeOut.Change(Timeout.Infinite, Timeout.Infinite);
+                    _WaitingForMessage = false;
+                }
                 RcDLog.Logger.LogEvent(LogEventType.Error, 0, "EvlaLinHidCom>SendPacket error: " + err.ToString());
             }
 
@@ -555,6 +566,8 @@ namespace IxriLix.Protocols
             _Tcs = new TaskCompletionSource<PacketError>();
             // Cleared so GetData never returns the result of an earlier transfer.
             _RecievedDataSegment = null;
+            _SentCommand = Command;
+            _SentDataSegment = (MsToSend == null) ? null : MsToSend.Data;
 
             byte command;
             byte length;
@@ -633,16 +646,8 @@ namespace IxriLix.Protocols
                 return _Tcs.Task;
             }
 
-            if (result==PacketError.NoError)
-            {
-                // State is recorded after the send, and the reply can only be accepted once
-                // _WaitingForMessage is true. A reply that arrives in between is ignored and the
-                // request ends by timeout.
-                _WaitingForMessage = true;
-                _SentCommand = Command;
-                _SentDataSegment = (MsToSend == null) ? null : MsToSend.Data;
-            }
-            else
+            // State is recorded before the send, so a reply that arrives quickly is accepted.
+            if (result!=PacketError.NoError)
             {
                 RcDLog.Logger.LogEvent(LogEventType.Warning, 0, "EvlaLinHidCom>SendPacket: Error sending.");
                 _Tcs.TrySetResult(result);

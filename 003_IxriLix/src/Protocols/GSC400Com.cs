@@ -386,11 +386,15 @@ namespace IxriLix.Protocols
             // Leftover bytes are dropped so that a stale reply cannot be taken for this command's
             // reply.
             _Buffer.ClearBuffer(); //ensure the buffer is clear. WE ONLY ACCEPT ONE COMMAND AT A TIME AND DEMAND A RESPONSE
+            _SentPacketCopy = packet;
             var pktErr = _Buffer.SendPacket(stuffedPacket);
             if (pktErr == BufPacketSendErr.NoError)
             {
-                _SentPacketCopy = packet;
                 _TimeOut.Change(TIME_OUT_MS, Timeout.Infinite);
+            }
+            else
+            {
+                _SentPacketCopy = null;
             }
             return (PacketError)pktErr;
         }
