@@ -518,7 +518,7 @@ namespace ZalnoRix.Main
                     // Growth needed to reach the end of Entry. Example: Ds at 0 with length 10 and
                     // Entry at 20 with length 5 gives 15, so Ds becomes 25 long and the gap 10..19
                     // is covered as well.
-                    int diff = (int)(Entry.StartAddress - Ds.StartAddress) - Ds.Length + Entry.Length;
+                    int diff = Math.Max(0, (int)(Entry.StartAddress - Ds.StartAddress) - Ds.Length + Entry.Length);
                     // Merging is capped at the read length, so a merged segment never goes past 56
                     // bytes.
                     int LengthFree = READ_DATA_LENGTH - Ds.Length;
@@ -537,8 +537,9 @@ namespace ZalnoRix.Main
                 }
             }
 
-            // With an empty input a null entry is added, so the result holds one null.
-            NewDs.Add(Ds);
+            // With an empty input nothing is added, so the result is empty.
+            if (Ds != null)
+                NewDs.Add(Ds);
             DsList = NewDs;
         }
 
