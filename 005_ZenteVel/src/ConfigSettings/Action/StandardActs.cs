@@ -39,14 +39,14 @@ namespace ZenteVel.ConfigSettings.Action
                 case "InternalUnitType":
                     {
                         IActChangeUnitSystem source = Item as IActChangeUnitSystem;
-                        // When the item does not implement the interface, source is null and is
-                        // passed on unchecked.
-                        return ChangeInternalUnitSystem(source, Operand, Toeval);
+                        // When the item does not implement the interface, source is null and the
+                        // action returns false.
+                        return source != null && ChangeInternalUnitSystem(source, Operand, Toeval);
                     }
                 case "UserUnitType":
                     {
                         IActChangeUnitSystem source = Item as IActChangeUnitSystem;
-                        return ChangeUserUnitSystem(source, Operand, Toeval);
+                        return source != null && ChangeUserUnitSystem(source, Operand, Toeval);
                     }
                 // These actions can be done to all item types.
                 case "Disable":
