@@ -78,6 +78,7 @@ namespace ZenteVel.ConfigSettings.Settings.Geolocation
             // Invariant culture keeps the decimal point and comma separator stable, so the text
             // round-trips the same way in any locale.
             _userValue = _latitude.ToString(CultureInfo.InvariantCulture) + "," + _longitude.ToString(CultureInfo.InvariantCulture);
+            _isError = false;
             NotifyPropertyChanged("UserValue");
             NotifyPropertyChanged("IsError");
         }
