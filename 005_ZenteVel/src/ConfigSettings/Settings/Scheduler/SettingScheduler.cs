@@ -722,18 +722,22 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
             // rebuild one scheduler from the flat exerciser settings.
             if (Data.IsEmpty)
             {
-                this._Schedulers.Clear();
+                this._Schedulers = new List<SettingSchedulerItem>();
                 if (this._SchedulerType == "400GenExer")
                 {
                     Convert_400ExerSch(FullSettingsData);
                 }
+                NotifyPropertyChanged("Schedulers");
+                Update();
                 return;
             }
 
             string str = Data["Enabled"];
             if (str != null && str.Equals("false", StringComparison.OrdinalIgnoreCase))
             {
-                this._Schedulers.Clear();
+                this._Schedulers = new List<SettingSchedulerItem>();
+                NotifyPropertyChanged("Schedulers");
+                Update();
                 return;
             }
 
@@ -845,8 +849,8 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
             int startDate = Convert.ToInt32(info["Value"], CultureInfo.InvariantCulture);
             // Only the day of the month is stored, so the date is rebuilt in the current year and
             // month. A day that does not exist in this month, such as 31 in a 30-day month,
-            // throws.
-            DateTime js = new DateTime(this._Util.Time.Now.Year, this._Util.Time.Now.Month, startDate);
+            // is moved to the last day of the month.
+            DateTime js = new DateTime(this._Util.Time.Now.Year, this._Util.Time.Now.Month, Math.Min(startDate, DateTime.DaysInMonth(this._Util.Time.Now.Year, this._Util.Time.Now.Month)));
             info = FullSettingsData["snuExerciserStartHour"];
             int startHour = Convert.ToInt32(info["Value"], CultureInfo.InvariantCulture);
             info = FullSettingsData["snuExerciserRepeatInterval"];
@@ -862,7 +866,7 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
             };
 
             // The start hour is turned back into minutes, so 9 becomes 540.
-            SettingSchedulerItem settingSchedulerItem = new SettingSchedulerItem(this._Config, this, this._Util.Time, startHour*60, duration, !isWeekly, daysInWeek, repIntervalDays, js )
+            SettingSchedulerItem settingSchedulerItem = new SettingSchedulerItem(this._Config, this, this._Util.Time, startHour*60, duration, !isWeekly, daysInWeek, isWeekly ? repIntervalDays / 7 : repIntervalDays, js )
             {
                 PreAlarmTime = prealarm
             };
