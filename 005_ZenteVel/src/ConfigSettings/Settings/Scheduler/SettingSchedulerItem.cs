@@ -467,11 +467,12 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
                 {
                     _IsWeekly = value;
 
+                    // Change to the opposite recurrance type
+                    _IsDaily = false;
+
                     // Validate the start date
                     ValidateStartDate();
 
-                    // Change to the opposite recurrance type
-                    _IsDaily = false;
                     NotifyPropertyChanged("IsDaily");
 
                     // Notify the scheduler that this item is updated
@@ -1019,8 +1020,10 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
         {
             // Duration moves by the difference between the new stop time and the current stop time
             // of day. Start 60, duration 60, new stop 180: 60 + 180 - 120 = 120. The result can be
-            // zero or negative, and ValidateDuration then clamps it to the minimum.
+            // zero, and ValidateDuration then clamps it to the minimum. A negative result wraps by a day.
             int DurationTmp = _Duration + StopTime - (_StartTime + _Duration) % MiscConstants.MinutesPerDay;
+            if (DurationTmp < 0)
+                DurationTmp += MiscConstants.MinutesPerDay;
             if (_Duration != DurationTmp)
             {
                 _Duration = DurationTmp;
@@ -1131,14 +1134,18 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
                 // Determine the first sequential start date to match the day of the week selected
                 // in reference to the earliest start date
                 int StartDayOfWeek = (int)_StartDate.Value.DayOfWeek;
-                // The date moves forward to the earliest selected weekday. A Friday (5) with
-                // Monday (1) as the first choice moves 7 - 5 + 1 = 3 days. Only the first selected
-                // day is used, so a Saturday selection that comes later than the current day is
-                // skipped.
-                if (StartDayOfWeek > (int)SelectedDaysOfWeek[0])
-                    _StartDate = _StartDate.Value.AddDays(7 - StartDayOfWeek + (int)SelectedDaysOfWeek[0]);
-                else if (StartDayOfWeek < (int)SelectedDaysOfWeek[0])
-                    _StartDate = _StartDate.Value.AddDays((int)SelectedDaysOfWeek[0] - StartDayOfWeek);
+                // The date moves forward to the nearest selected weekday on or after the current
+                // day. A Friday (5) with only Monday (1) selected moves 7 - 5 + 1 = 3 days.
+                int NextDayOfWeek = (int)SelectedDaysOfWeek[0] + 7;
+                foreach (byte Day in SelectedDaysOfWeek)
+                {
+                    if (Day >= StartDayOfWeek)
+                    {
+                        NextDayOfWeek = Day;
+                        break;
+                    }
+                }
+                _StartDate = _StartDate.Value.AddDays(NextDayOfWeek - StartDayOfWeek);
 
                 // Ensure it works with the latest possible date allowed
                 // Go back to the previous week and determine if the previous week works
