@@ -364,6 +364,10 @@ namespace ZenteVel.ConfigSettings.Settings
             {
                 this._CAddGroupedSettingsItem.CanExecute = false;
             }
+            else
+            {
+                this._CAddGroupedSettingsItem.CanExecute = true;
+            }
 
             // Force the UI update to fire after updating all items.
             NotifyPropertyChanged("GroupSettingsItems");
@@ -398,6 +402,8 @@ namespace ZenteVel.ConfigSettings.Settings
 
             if (itemCount == 0)
             {
+                this._CAddGroupedSettingsItem.CanExecute = this._MaxNumOfItems > 0;
+                NotifyPropertyChanged("GroupSettingsItems");
                 return;
             }
 
@@ -448,6 +454,10 @@ namespace ZenteVel.ConfigSettings.Settings
             if (this._Items.Count >= this._MaxNumOfItems)
             {
                 this._CAddGroupedSettingsItem.CanExecute = false;
+            }
+            else
+            {
+                this._CAddGroupedSettingsItem.CanExecute = true;
             }
 
             NotifyPropertyChanged("GroupSettingsItems");
