@@ -18,11 +18,12 @@ namespace ZenteVel.DataHandlers
         }
 
         /// <summary>
-        /// The languageTag argument is not stored, so Culture stays null for values built this way.
+        /// The languageTag argument is stored and returned by Culture.
         /// </summary>
         public CultureStringVal(string Value, string languageTag) : base()
         {
             _Value = Value;
+            _languageTag = languageTag;
         }
 
         #region Public Properties
