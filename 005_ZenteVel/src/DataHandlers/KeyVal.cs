@@ -65,10 +65,9 @@ namespace ZenteVel.DataHandlers
 
         public override int GetHashCode()
         {
-            var hashCode = base.GetHashCode();
-            // The list hash is reference based while Equals compares contents, so equal keys can
-            // hash differently.
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<string>>.Default.GetHashCode(_Value);
+            var hashCode = -1521134295;
+            // Equals is a containment test through ListSearch, so the list is left out and keys
+            // that compare equal always hash alike.
             return hashCode * -1521134295 + ValueType.GetHashCode();
         }
 
