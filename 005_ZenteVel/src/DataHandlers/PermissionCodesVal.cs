@@ -62,9 +62,8 @@ namespace ZenteVel.DataHandlers
         public override int GetHashCode()
         {
             var hashCode = base.GetHashCode();
-            // The collection hash is reference based while Equals compares contents, so equal code
-            // sets can hash differently.
-            hashCode = hashCode * 152113 + EqualityComparer<ReadOnlyCollection<int>>.Default.GetHashCode(_Value);
+            // Equals is a containment test through ListSearch, so the codes are left out and
+            // objects that compare equal always hash alike.
             return hashCode * 152113 + ValueType.GetHashCode();
         }
 
