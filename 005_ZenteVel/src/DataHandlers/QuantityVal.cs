@@ -13,7 +13,7 @@ namespace ZenteVel.DataHandlers
 
         public QuantityVal(double value, string unit) : base()
         {
-            // A unit is required because conversion and hashing both depend on it.
+            // A unit is required because conversion depends on it.
             if (string.IsNullOrEmpty(unit))
             {
                 throw new System.ArgumentException("unit cannot be null or empty", nameof(unit));
@@ -81,11 +81,9 @@ namespace ZenteVel.DataHandlers
         public override int GetHashCode()
         {
             var hashCode = -1912271631;
-            hashCode = hashCode * -1521134295 + _value.GetHashCode();
-            hashCode = hashCode * -1521134295 + ValueType.GetHashCode();
-            // The hash includes the unit text, so quantities equal after conversion (same amount,
-            // different units) can hash differently.
-            return hashCode * -1521134295 + _unit.GetHashCode();
+            // The hash uses only the value type, because quantities equal after conversion
+            // (same amount, different units) must hash alike.
+            return hashCode * -1521134295 + ValueType.GetHashCode();
         }
 
         public bool Equals(QuantityVal other)
