@@ -28,7 +28,7 @@ namespace ZenteVel.DataHandlers
             }
 
             // The cast routes the call to the virtual Equals(object), so subtype value equality
-            // applies even through Val references. Equals(Val) would compare references only.
+            // applies even through Val references. Equals(Val) routes the same way.
             return object1.Equals((object)object2);
         }
 
@@ -44,7 +44,7 @@ namespace ZenteVel.DataHandlers
 
         public override bool Equals(object obj)
         {
-            return Equals(obj as Val);
+            return ReferenceEquals(this, obj);
         }
         public override int GetHashCode()
         {
@@ -56,7 +56,7 @@ namespace ZenteVel.DataHandlers
 
         public bool Equals(Val other)
         {
-            return ReferenceEquals(this, other);
+            return Equals((object)other);
         }
     }
 }
