@@ -168,9 +168,9 @@ namespace ZenteVel.Main.Tasks
 
             _TskGrp.UpdateEvent += (TaskGroup sender, TaskGroup.TaskGroupUpdateEventArgs e) =>
             {
-                // Each update scales e.Progress by 90 and adds it, so the value accumulates rather
-                // than being replaced.
-                _Progress += e.Progress * 90;
+                // Each update maps e.Progress onto the remaining 90 percent and replaces the value
+                // on top of the initial 10.
+                _Progress = 10 + e.Progress * 90 / 100;
             };
 
             _TskGrp.UpdateHmi += (sender, e) => OnHmiUpdate(e);
