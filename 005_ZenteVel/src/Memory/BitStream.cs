@@ -109,7 +109,7 @@ namespace ZenteVel.Memory
 
             for (int ByteToSeek = 0; ByteToSeek < NumOfBytes; ByteToSeek++)
             {
-                Data[ByteToSeek] = SeekBits(Constants.Bits_in_a_byte);
+                Data[ByteToSeek] = SeekBits(Math.Min(Constants.Bits_in_a_byte, NumOfBitsUnRead));
             }
 
             return Data;
@@ -307,7 +307,7 @@ namespace ZenteVel.Memory
 
         public void ResizeToFit(int BitPosition)
         {
-            if (BitPosition < (_ByteArray.Length * Constants.Bits_in_a_byte)) return;
+            if (BitPosition < _BitPosition) return;
 
             ResizeBackingByteArray(BitPosition);
 
