@@ -46,7 +46,7 @@ namespace ZenteVel.Memory.Setting
         private long GetChecksum(byte[] Data, int WordSize)
         {
             long chk = 0;
-            int offset = 1;
+            long offset = 1;
             for (int i = 0; i < WordSize; i++)
             {
                 chk = chk + Data[i] * offset;
