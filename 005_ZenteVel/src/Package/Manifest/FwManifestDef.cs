@@ -48,14 +48,20 @@ namespace ZenteVel.Package.Manifest
                 throw new ArgumentNullException(nameof(Specs));
             }
 
-            // With no rules, the result is no match and flagged as an error.
-            var retVal = new FwInstallCompareRetVal(false, true);
+            // With no rules, the result is no match and flagged as an error. Rules of other levels
+            // only give no match.
+            var retVal = new FwInstallCompareRetVal(false, this.InstallTips.Count == 0);
             foreach(var req in this.InstallTips)
             {
-                // With no matching rule, the result of the last rule checked is returned, whatever
-                // its level.
+                // With no matching rule, the result of the last rule checked of the requested level
+                // is returned.
+                if (req.Type != Level)
+                {
+                    continue;
+                }
+
                 retVal = req.Comparer.Compare(Specs);
-                if (req.Type == Level && retVal.Value == true)
+                if (retVal.Value == true)
                 {
                     break;
                 }
