@@ -10,11 +10,11 @@ namespace ZenteVel.Sender.InputType
         private double _MaxLowLevelXValue;
 
         /// <summary>
-        /// The maximum low-level X value is also passed to the base as the ADC limit.
+        /// The maximum low-level X value, converted by the gain, is passed to the base as the ADC limit.
         /// </summary>
         public GainTAnalogType(String Key, byte DeviceKey, byte ControlId, SenderType Type, 
             double Gain, double MaxLowLevelXValue)
-            : base(Key, DeviceKey, ControlId, Type, MaxLowLevelXValue)
+            : base(Key, DeviceKey, ControlId, Type, MaxLowLevelXValue * Gain)
         {
             _Gain = Gain;
             _MaxLowLevelXValue = MaxLowLevelXValue;
