@@ -224,8 +224,8 @@ namespace ZenteVel.Setting
 		public Settings Settings { get { return _Settings; } }
 
 		/// <summary>
-		/// Returns true on failure, which is a duplicate setting Key. On failure Settings stays
-		/// null.
+		/// Returns true on failure, which is a duplicate setting Key, a Setting without a Key or a
+		/// repeated attribute name. On failure Settings stays null.
 		/// </summary>
 		public bool CreateSettingsFromXmlStream(Stream XmlStream)
 		{
@@ -237,71 +237,84 @@ namespace ZenteVel.Setting
 
 			XmlStream.Position = 0;
 
-			using (XmlReader Rd =XmlReader.Create(XmlStream))
+			try
 			{
-				Rd.MoveToContent();
-
-				// Only the root element's attributes fill the header, and unknown attribute names
-				// are skipped.
-				while (Rd.MoveToNextAttribute())
+				using (XmlReader Rd =XmlReader.Create(XmlStream))
 				{
-					switch (Rd.Name)
-					{
-						case "ConfigKey":
-							Info.Key = Rd.Value;
-							break;
+					Rd.MoveToContent();
 
-						case "ConfigVersion":
-							Info.Version = new FwVersion(Rd.Value);
-							break;
-
-                        case "MemMapKey":
-                            Info.MemoryMap = Rd.Value;
-                            break;
-
-                        case "MemMapVersion":
-							Info.MemMapVersions = FwVersion.Create(new List<string>(Rd.Value.Split(',')));
-							break;
-
-						case "Rank":
-							Info.Rank = Convert.ToInt32(Rd.Value, CultureInfo.InvariantCulture);
-							break;
-
-						case "DeviceKeys":
-							Info.DeviceKeys = new List<string>(Rd.Value.Split(',')); 
-							break;
-
-						case "AdvancedModeActive":
-							Info.AdvancedMode = Convert.ToBoolean(Rd.Value, CultureInfo.InvariantCulture);
-							break;
-					}
-				}
-
-				// The reader moves back from the attributes to the element so that child elements
-				// can be enumerated.
-				Rd.MoveToElement();
-
-				foreach (XmlReader Rd1 in XmlUtil.ElementsNamed(Rd, "Setting"))
-				{
-					Dictionary<string, string> S = new Dictionary<string, string>();
-					// Attributes are read through Rd, which is assumed to be positioned on the
-					// current Setting element. A repeated attribute name throws ArgumentException.
+					// Only the root element's attributes fill the header, and unknown attribute names
+					// are skipped.
 					while (Rd.MoveToNextAttribute())
 					{
-						S.Add(Rd.Name, Rd.Value);
+						switch (Rd.Name)
+						{
+							case "ConfigKey":
+								Info.Key = Rd.Value;
+								break;
+
+							case "ConfigVersion":
+								Info.Version = new FwVersion(Rd.Value);
+								break;
+
+	                        case "MemMapKey":
+	                            Info.MemoryMap = Rd.Value;
+	                            break;
+
+	                        case "MemMapVersion":
+								Info.MemMapVersions = FwVersion.Create(new List<string>(Rd.Value.Split(',')));
+								break;
+
+							case "Rank":
+								Info.Rank = Convert.ToInt32(Rd.Value, CultureInfo.InvariantCulture);
+								break;
+
+							case "DeviceKeys":
+								Info.DeviceKeys = new List<string>(Rd.Value.Split(',')); 
+								break;
+
+							case "AdvancedModeActive":
+								Info.AdvancedMode = Convert.ToBoolean(Rd.Value, CultureInfo.InvariantCulture);
+								break;
+						}
 					}
-					try
+
+					// The reader moves back from the attributes to the element so that child elements
+					// can be enumerated.
+					Rd.MoveToElement();
+
+					foreach (XmlReader Rd1 in XmlUtil.ElementsNamed(Rd, "Setting"))
 					{
-						// A Setting without a Key attribute throws KeyNotFoundException, which
-						// this catch does not handle.
-						Settings.Add(S["Key"], S);
-					}
-					catch (ArgumentException)
-					{
-						Log.Logger.LogEvent(LogEventType.Information, 0, "Settings>CreateDictionary. Duplicate key: {0}.", S["Key"]);
-						return true;
+						Dictionary<string, string> S = new Dictionary<string, string>();
+						// Attributes are read through Rd, which is assumed to be positioned on the
+						// current Setting element. XmlReader itself refuses a repeated attribute name.
+						while (Rd.MoveToNextAttribute())
+						{
+							S.Add(Rd.Name, Rd.Value);
+						}
+						if (!S.ContainsKey("Key"))
+						{
+							Log.Logger.LogEvent(LogEventType.Information, 0, "Settings>CreateDictionary. Setting without key, attributes: {0}.", S.Count);
+							return true;
+						}
+						try
+						{
+							// A Setting without a Key attribute is reported as a failure above.
+							Settings.Add(S["Key"], S);
+						}
+						catch (ArgumentException)
+						{
+							Log.Logger.LogEvent(LogEventType.Information, 0, "Settings>CreateDictionary. Duplicate key: {0}.", S["Key"]);
+							return true;
+						}
 					}
 				}
+			}
+			catch (XmlException Ex)
+			{
+				// A repeated attribute name makes the XML malformed, so the reader throws.
+				Log.Logger.LogEvent(LogEventType.Information, 0, "Settings>CreateDictionary. Invalid XML: {0}.", Ex.Message);
+				return true;
 			}
 
 			_Settings = new Settings(Settings, Info);
