@@ -118,15 +118,15 @@ namespace ZenteVel.Tasks
         /// <summary>Determine if the task can be started or needs to be buffered.</summary>
         private static bool CanStart(TaskGroup TaskGrp)
         {
-            // Check if nothing is reserved yet and this task group wants a reservation.
-            if (_CurrentReservedList.Count == 0 && TaskGrp._Reserve)
+            // Check if none of its devices are reserved yet and this task group wants a reservation.
+            if (TaskGrp._Reserve && !IsReserved(TaskGrp._RequiredList))
             {
                 // Loop through the list and reserve the devices. Add to the CurrentReservedList for future requesters.
                 foreach (DeviceIdent Devices in TaskGrp._RequiredList)
                 {
-                    // Devices are reserved only when nothing else is reserved. A reserving group
-                    // that arrives while any reservation exists falls through to the overlap check
-                    // below and can start without reserving anything.
+                    // Devices are reserved only when none of them is already reserved. A reserving
+                    // group that overlaps an existing reservation falls through to the overlap check
+                    // below and is buffered.
                     _CurrentReservedList.Add(Devices);
                 }
                 // The task group will be started, so it no longer waits in the buffer.
