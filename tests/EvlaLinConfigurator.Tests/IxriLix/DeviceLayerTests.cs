@@ -120,6 +120,15 @@ namespace EvlaLinConfigurator.Tests.IxriLix
 
                 WaitFor(() => (dev.GetViewAsString() ?? "").Contains("Engine Speed:          1500 RPM"));
 
+                // A key-value longer than the 24 data bytes of a write packet is refused, not sent.
+                var kv = new DataRequest { Type = RequestTypeEnum.Write, Priority = PriorityEnum.Low, Device = 1, Data = new Mem() };
+                kv.Data.Add(new DataSegment(7, 30, Bytes(30, 1)), EMemType.Keyval, 0);
+                dev.SendMsg(kv, CancellationToken.None);
+                Tuple<DataRequest, MessageUpdateType> done;
+                Assert.True(f.Done.TryTake(out done, TIMEOUT_MS), "no reply");
+                Assert.Equal(MessageUpdateType.Fail, done.Item2);
+                Assert.False(c.KeyValues.ContainsKey(7));
+
                 Send(dev.SendMsg, f, MessageUpdateType.Ok, RequestTypeEnum.ResetDevice, null);
                 WaitFor(() => c.Resets == 1);
             }
@@ -186,12 +195,14 @@ namespace EvlaLinConfigurator.Tests.IxriLix
         }
 
 
-        [Fact]
-        public void EnterDfuThenProgramAndVerifyImage()
+        /// <summary>
+        /// Sends the controller into DFU mode through its own device, then opens the DFU device
+        /// that comes up in its place.
+        /// </summary>
+        private static SafeDfuHandle EnterDfuAndOpen(SimulatedDevices.HidController c, string Pid)
         {
-            var c = SimulatedDevices.PlugHid(0x5753, 4713, 2, 5, 3, 1, 7);
             var f = new Factory();
-            var info = Discover("0483", "5753", DeviceSetupGuids.Hid, DeviceInterfaceGuids.Hid);
+            var info = Discover("0483", Pid, DeviceSetupGuids.Hid, DeviceInterfaceGuids.Hid);
             var dev = new EvlaLinHidDevice(info, f);
             try
             {
@@ -205,12 +216,21 @@ namespace EvlaLinConfigurator.Tests.IxriLix
                 dev.Terminate();
             }
 
-            const int start = 0x08000000;
-            const int lastSector = start + 0xE0000;
             sDeviceInfo dfu = null;
             WaitFor(() => { try { dfu = Discover("0483", "DF11", DeviceSetupGuids.Usb, DeviceInterfaceGuids.DFU); return true; } catch (InvalidOperationException) { return false; } });
             SafeDfuHandle handle;
             Assert.Equal((uint)DfuInterop.EFirmwareUpgradeError.UpgradeErrorNoError, DfuInterop.STDFU_Open(dfu.DevicePath, out handle));
+            return handle;
+        }
+
+        [Fact]
+        public void EnterDfuThenProgramAndVerifyImage()
+        {
+            var c = SimulatedDevices.PlugHid(0x5753, 4713, 2, 5, 3, 1, 7);
+            SafeDfuHandle handle = EnterDfuAndOpen(c, "5753");
+
+            const int start = 0x08000000;
+            const int lastSector = start + 0xE0000;
             var sectors = new List<MappingSector>
             {
                 new MappingSector { Name = "Sector 0", dwSectorIndex = 0, dwStartAddress = start, dwSectorSize = 0x4000 },
@@ -233,6 +253,51 @@ namespace EvlaLinConfigurator.Tests.IxriLix
             Assert.Equal(0xFF, c.Flash[0x3800 + head.Size]);
             Assert.Equal(tail.Data, c.Flash.Skip(c.Flash.Length - 2048));
             SimulatedDevices.Unplug(c);
+        }
+
+        /// <summary>
+        /// Runs posted callbacks at once, so the progress report after the erase runs inside the
+        /// update.
+        /// </summary>
+        private class InlineContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { d(state); }
+        }
+
+        [Fact]
+        public void DfuControllerPulledAfterEraseEndsInDownloadFailure()
+        {
+            var c = SimulatedDevices.PlugHid(0x5754, 4714, 2, 5, 3, 1, 7);
+            SafeDfuHandle handle = EnterDfuAndOpen(c, "5754");
+            var sectors = new List<MappingSector> { new MappingSector { Name = "Sector 0", dwSectorIndex = 0, dwStartAddress = 0x08000000, dwSectorSize = 0x4000 } };
+            bool pulled = false;
+            // The first progress report comes after the erase: the cable is pulled there.
+            var updater = new TaskStatusAndControl(() => { if (!pulled) { pulled = true; SimulatedDevices.Unplug(c); } }, new InlineContext());
+            using (handle)
+            {
+                var run = new DfuEraseDownloadUpload(handle, TestDfu.File(new DfuImageElement(0x08000000, 1024, Bytes(1024, 3))), sectors, 1024, updater).Start();
+                Assert.True(run.Wait(TIMEOUT_MS), "the update hangs");
+                Assert.Equal(EFirmwareDownloadStatus.DownloadFailure, run.Result);
+            }
+        }
+
+        [Fact]
+        public void VerifyReadWithoutReplyEndsAfterTheAttemptLimit()
+        {
+            var dr = new DataRequest { Type = RequestTypeEnum.Write, Priority = PriorityEnum.Low, Device = 1, Data = new Mem() };
+            dr.Data.Add(new DataSegment(0x120, 4, Bytes(4, 9)));
+            var t = new global::IxriLix.Main.Sch.Tracker(dr, 3, 3, CancellationToken.None);
+            RequestTypeEnum action;
+            MemSegment ms;
+            t.GetNextMemSegmentToSend(out action, out ms);
+            t.ProcessRecievedDataSegment(new DataSegment(0x120, 4, Bytes(4, 9)));
+            // Each verify read goes unanswered.
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal(global::IxriLix.Main.Sch.Tracker.DsToSendEnum.DsAvailable, t.GetNextMemSegmentToSend(out action, out ms));
+                Assert.Equal(RequestTypeEnum.ReadMem, action);
+            }
+            Assert.Equal(global::IxriLix.Main.Sch.Tracker.DsToSendEnum.ExceededTries, t.GetNextMemSegmentToSend(out action, out ms));
         }
     }
 }
