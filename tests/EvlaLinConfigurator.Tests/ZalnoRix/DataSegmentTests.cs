@@ -46,6 +46,19 @@ namespace EvlaLinConfigurator.Tests.ZalnoRix
         }
 
         [Fact]
+        public void CompactKeepsASegmentThatHoldsTheNextOneAndLeavesAnEmptyListEmpty()
+        {
+            var list = new List<DataSegment> { new DataSegment(0, 20, null), new DataSegment(5, 5, null) };
+            DataSegment.Compact(ref list);
+            Assert.Equal(new long[] { 0 }, list.Select(d => d.StartAddress));
+            Assert.Equal(new[] { 20 }, list.Select(d => d.Length));
+
+            var empty = new List<DataSegment>();
+            DataSegment.Compact(ref empty);
+            Assert.Empty(empty);
+        }
+
+        [Fact]
         public void ContainsCompareAndEqualityUseTheInclusiveRange()
         {
             var ds = new DataSegment(100, 24, Seq(0, 24));

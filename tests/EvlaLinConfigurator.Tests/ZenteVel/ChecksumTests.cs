@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using ZalnoRix.Main;
+using ZenteVel.ConfigMng;
 using ZenteVel.ConfigSettings;
+using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.DataHandlers;
 using ZenteVel.Memory;
 using ZenteVel.Memory.Checksum;
@@ -48,6 +50,40 @@ namespace EvlaLinConfigurator.Tests.ZenteVelTests
             Assert.Equal(8, Mem.ConvertToByteArray().Length);
             MemChecksumHelper.GetChecksumMemData(new GSC400Checksum(ChkLoc, DataLoc), Mem, DataLoc);
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 220 }, Mem.ConvertToByteArray());
+        }
+
+        /// <summary>The setting source of a VerifyChecksum, naming its generator.</summary>
+        private class VerifySource : Source, IVerifyChecksumUtil
+        {
+            public string GetChecksumGeneratorKey() => "CHK";
+        }
+
+        /// <summary>The host a VerifyChecksum finds its generator through.</summary>
+        private class Host : IConfigUiHost, IFindControl
+        {
+            public object Generator;
+            public object FindControl(string Key) => Generator;
+            public IFindControl GetIFindControl() => this;
+            public global::ZenteVel.GUI.UiCulture UiCulture => null;
+            public bool ChangeNotification(ConfigUiItem Item) => true;
+            public void RequestStore(ConfigUiItem Item) { }
+            public void Visit(IVisitConfigHost IVisitor) { }
+            public bool IsAdvancedModeActive => false;
+            public System.Collections.ObjectModel.ReadOnlyCollection<int> ActivePermissionCodes => null;
+            public string ThemeId => null;
+        }
+
+        [Fact]
+        public void AFourByteChecksumWithItsTopBitSetIsValid()
+        {
+            var Generator = new ChecksumGenerator();
+            Generator.Init(null, null, new Source { Checksum = new TgChecksum(4, 0,
+                new List<sMem> { new sMem { Address = 0, NumOfBytes = 4 } }, new List<sMem> { new sMem { Address = 4, NumOfBytes = 4 } }) });
+            var Verify = new VerifyChecksum();
+            Verify.Init(new Host { Generator = Generator }, null, new VerifySource());
+            // The data word 1 gives the checksum 0xFFFFFFFF, stored little-endian before the data.
+            Verify.Update(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 1, 0, 0, 0 });
+            Assert.True(Verify.IsChecksumOk);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ZenteVel.ConfigMng;
 using ZenteVel.Conversion;
+using ZenteVel.Package.Manifest;
 using ZenteVel.Utility;
 using ZenteVel.Versioning;
 using Xunit;
@@ -55,6 +56,16 @@ namespace EvlaLinConfigurator.Tests.ZenteVelTests
             var Onto2 = new StandardCondition(Targets, ToMemMapVersionCondition.Equal);
             Assert.True(Onto2.Check(Config("1.0"), Config("2.0")));
             Assert.False(new StandardCondition(Targets, ToMemMapVersionCondition.NotEqual).Check(Config("1.0"), Config("2.0")));
+        }
+
+        [Fact]
+        public void FirmwareRulesOfAnotherLevelNeitherMatchNorFail()
+        {
+            var Def = new FwManifestDef();
+            Def.AddInstallTip(new InstallReq(InstallType.Optional, new FwInstallCompare("EVLALIN", FwType.App, new FwVersion("0.50"))));
+            var Found = Def.Find(InstallType.Required, new DeviceFwSpecs("EVLALIN", FwType.App, new FwVersion("1.00")));
+            Assert.False(Found.Value);
+            Assert.False(Found.IsError);
         }
     }
 }

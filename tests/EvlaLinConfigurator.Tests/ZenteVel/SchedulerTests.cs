@@ -80,5 +80,22 @@ namespace EvlaLinConfigurator.Tests.ZenteVel
             Empty.Update(Empty.GetLowLevelData(null).Item1);
             Assert.False(Empty.IsEnabled);
         }
+
+        /// <summary>
+        /// An older settings file holds the exerciser as flat settings, its repeat interval in
+        /// days; 14 days on the 19th (a Thursday) is every second Thursday.
+        /// </summary>
+        [Fact]
+        public void FlatExerciserSettingsLoadTheirRepeatIntervalInWeeks()
+        {
+            var Flat = new Settings();
+            foreach (var p in "sboExerciserEnable=true;snuExerciserPrealarm=10;snuExerciserRunTime=30;snuExerciserStartDate=19;snuExerciserStartHour=10;snuExerciserRepeatInterval=14".Split(';').Select(p => p.Split('=')))
+                Flat.AddSetting(p[0], new Dictionary<string, string> { ["Key"] = p[0], ["Value"] = p[1] });
+            var Setting = Create("400GenExer");
+            Setting.Update(new SetInfo(), Flat);
+            Assert.True(Setting.Schedulers[0].IsWeekly);
+            Assert.Equal(2, Setting.Schedulers[0].WeeklyInterval);
+            Assert.Equal(DayOfWeek.Thursday, Setting.Schedulers[0].StartDate.Value.DayOfWeek);
+        }
     }
 }

@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using ZalnoRix.Main;
+using ZenteVel.Devices;
 using ZenteVel.IntelHex;
 using ZenteVel.Memory;
 using ZenteVel.Tasks;
@@ -55,6 +57,34 @@ namespace EvlaLinConfigurator.Tests.ZenteVelTests
             Assert.Equal(TaskResult.Error, RunGroup(Group));
             Assert.Equal(9000, Group.ErrorCode);
             Assert.Equal(TaskResult.NotStarted, Second.TaskStatus());
+        }
+
+        /// <summary>A task that runs until the test finishes it.</summary>
+        private class HeldTask : TaskBase
+        {
+            public override void Start(ITask Source, CancellationToken Token) { _Result = TaskResult.InProgress; }
+            public void Finish() { _Result = TaskResult.Finished; OnUpdate(TaskUpdateType.Finished); }
+        }
+
+        [Fact]
+        public void ASecondReservationHoldsItsDeviceAgainstLaterGroups()
+        {
+            TaskGroup Group(string Key, bool Reserve, ITask Task)
+            {
+                var G = new TaskGroup(new List<DeviceIdent> { new DeviceIdent(Key, 1) }) { Reserve = Reserve };
+                G.AddTask(Task);
+                return G;
+            }
+            HeldTask A = new HeldTask(), B = new HeldTask(), Later = new HeldTask();
+            Group("RESERVE_A", true, A).Start();
+            Group("RESERVE_B", true, B).Start();
+            Group("RESERVE_B", false, Later).Start();
+            Assert.Equal(TaskResult.NotStarted, Later.TaskStatus());
+            B.Finish();
+            // Released by B, the buffered group starts.
+            Assert.Equal(TaskResult.InProgress, Later.TaskStatus());
+            Later.Finish();
+            A.Finish();
         }
     }
 }
