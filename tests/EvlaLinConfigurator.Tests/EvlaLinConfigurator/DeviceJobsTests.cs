@@ -217,6 +217,16 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             AssertSet(((ITaskData)Shown.Item1.GetTask(1)).GetSettings(), 42, true);
             // Password and read passed; the tab (EntityView's display step) is WPF.
             Assert.Equal(2, Shown.Item1.CurrentTaskIndex);
+
+            // A read started after its chain was cancelled ends as cancelled.
+            ITask Read = null;
+            Ui.Run(() =>
+            {
+                Read = DeviceEntity.CreateReadTask(Entity.DeviceIdent);
+                Read.Start(null, new CancellationToken(true));
+            });
+            Assert.True(Ui.Errors.IsEmpty, string.Join("\n", Ui.Errors));
+            Assert.Equal(TaskError.USER_CANCELED, Read.GetError);
         }
 
         /// <summary>

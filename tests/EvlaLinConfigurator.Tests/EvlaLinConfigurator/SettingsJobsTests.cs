@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using EvlaLinConfigurator.GUI.Manager;
 using EvlaLinConfigurator.Library.IO;
@@ -93,6 +94,29 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             // the group picker's removal disables the switch of the group, which turns it off
             Item<SettingBool>(Host, "BOOL1").SetVal(PropertyId.Command_Standard_Disable, null);
             Assert.False(Item<SettingNumber>(Host, "NUM1").IsVisible);
+        }
+
+        [Fact]
+        public void GroupPickerShowsAGroupWhileItsSwitchIsOnAndHidesItWhenRemoved()
+        {
+            ConfigUiHost Host = SamplePackage.Host("CFG_EVLALIN");
+            GroupPickerUiItem Picker = Item<GroupPickerUiItem>(Host, "GP1");
+            Item<SettingBool>(Host, "GPA_EN").Option2Checked = true;
+            Picker.CanDoDeviceUpdate();
+            Assert.Equal(new[] { "GPA" }, Picker.UiChildren.Select(c => c.Item[0].Key));
+            ((System.Windows.Input.ICommand)Picker.UiChildren[0].CGroupPickerRemoveChild).Execute(null);
+            Picker.CanDoDeviceUpdate();
+            Assert.Empty(Picker.UiChildren);
+        }
+
+        [Theory]
+        [InlineData("<Settings ConfigKey=\"K\"><Setting Value=\"1\"/></Settings>")]
+        [InlineData("<Settings ConfigKey=\"K\"><Setting Key=\"A\" Key=\"B\"/></Settings>")]
+        public void ASettingWithoutKeyOrWithARepeatedAttributeIsRefused(string Xml)
+        {
+            var Factory = new SettingsFactory();
+            Assert.True(Factory.CreateSettingsFromXmlStream(new MemoryStream(Encoding.UTF8.GetBytes(Xml))));
+            Assert.Null(Factory.Settings);
         }
 
         [Fact]

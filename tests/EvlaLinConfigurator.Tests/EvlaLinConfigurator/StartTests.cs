@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using EvlaLinConfigurator.Main;
 using EvlaLinConfigurator.Main.AppEntry;
 using EvlaLinConfigurator.Main.AppEntry.CmdArgs;
+using EvlaLinConfigurator.Library.IO;
 using Xunit;
 using ZenteVel.FileAccess;
 using ZenteVel.Package.Manifest;
@@ -64,6 +66,32 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             finally
             {
                 Configurator.GetSettings().PackageSearchDir = ".";
+                ConfigManifestMng.Set(Before);
+            }
+        }
+
+        [Fact]
+        public void APackageWithoutManifestIsSkippedAndTheOthersLoad()
+        {
+            SamplePackage.Load();
+            ConfigManifestMng Before = ConfigManifestMng.Get();
+            string Folder = Path.Combine(SamplePackage.Root, "NoManifest");
+            Directory.CreateDirectory(Folder);
+            using (var Zip = new Ionic.Zip.ZipFile())
+            {
+                Zip.AddEntry("Readme.txt", "no manifest");
+                Zip.Save(Path.Combine(Folder, "Empty.drcP"));
+            }
+            File.Copy(Path.Combine(SamplePackage.PackageFolder, "Sample.drcP"), Path.Combine(Folder, "Sample.drcP"));
+            try
+            {
+                var Rpf = new RpfMng(new ZipIo(), new FileIO(), new FileIO(Path.Combine(Folder, "Manifest.xml")));
+                Rpf.AddFolder(Folder);
+                Rpf.SearchAndLoadRpfs();
+                Assert.Equal(new[] { "CFG_EVLALIN", "CFG_GSC400" }, ConfigManifestMng.Get().Configs.Select(c => c.Key).OrderBy(k => k));
+            }
+            finally
+            {
                 ConfigManifestMng.Set(Before);
             }
         }
