@@ -29,7 +29,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
 
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "evlalin-tests-" + Guid.NewGuid().ToString("N"));
         public static readonly string PackageFolder = AppDomain.CurrentDomain.BaseDirectory
-            .Replace(Path.Combine("tests", "EvlaLinConfigurator.Tests"), "001_EvlaLinConfigurator");
+            .Replace(Path.Combine("tests", "EvlaLinConfigurator.Tests"), "EvlaLinConfigurator");
         private static readonly object _Lock = new object();
         private static bool _Loaded;
         private static readonly List<ConfigSource> _Configs = new List<ConfigSource>();
