@@ -26,28 +26,28 @@ namespace ZenteVel.Setting
 		//================================================================================
 		private int DoRead()
 		{
-			var X = _FileInfo.OpenSync();
-			if (X != null)
+			var ZipStream = _FileInfo.OpenSync();
+			if (ZipStream != null)
 			{
 				SettingsFactory Fact = new SettingsFactory();
 
-				switch (Fact.CreateSettingsFromZipStream(X))
+				switch (Fact.CreateSettingsFromZipStream(ZipStream))
 				{
 					case SettingsFactory.CreateSetingsFromZipStreamError.Success:
 						_Setting = Fact.Settings;
-						return -1;
+						return TaskError.NO_ERROR;
 
 					case SettingsFactory.CreateSetingsFromZipStreamError.ZipCorrupt:
-						return 1000;
+						return TaskError.SETTING_FILE_CORRUPT;
 
 					case SettingsFactory.CreateSetingsFromZipStreamError.SettingsMissing:
-						return 1001;
+						return TaskError.SETTING_NO_XML_FILE;
 
 					case SettingsFactory.CreateSetingsFromZipStreamError.ProcessingError:
-						return 1010;
+						return TaskError.SETTING_XML_INVALID;
 
 					default:
-						return 100;
+						return TaskError.GENERAL_UNKNOWN;
 				}
 			}
 			// This is reached only when OpenSync returned null, so the file error is taken from
@@ -62,19 +62,19 @@ namespace ZenteVel.Setting
 
 			// The code is reset first so a cancelled or failed run never reports the code of an
 			// earlier run.
-			_Error = -1;
+			_Error = TaskError.NO_ERROR;
 
 			if (Token.IsCancellationRequested)
 			{
 				_Result = TaskResult.Error;
-				_Error = 10;
+				_Error = TaskError.USER_CANCELED;
 				Log.Logger.LogEvent(LogEventType.Warning, 0, "Settings>Task>Start. Cancelled");
 			}
 			else
 			{
 				_Error = DoRead();
 
-				if (_Error == -1)
+				if (_Error == TaskError.NO_ERROR)
 				{
 					_Result = TaskResult.Finished;
 					Log.Logger.LogEvent(LogEventType.Warning, 0, "Settings>Task>Start. Success");

@@ -8,6 +8,7 @@ using System.IO;
 using System.Xml;
 using ZenteVel.ConfigMng;
 using ZenteVel.FileAccess;
+using ZenteVel.Tasks;
 
 namespace ZenteVel.Setting
 {
@@ -366,26 +367,26 @@ namespace ZenteVel.Setting
 			switch (ErrorToConvert)
 			{
 				case FileIoErrorEnum.NoError:
-					return -1;
+					return TaskError.NO_ERROR;
 
 				case FileIoErrorEnum.DirectoryInvalid:
-					return 901;
+					return TaskError.FILEIO_INVALID_DIR;
 				case FileIoErrorEnum.FileNotFound:
-					return 902;
+					return TaskError.FILEIO_FILE_NOT_FOUND;
 
 				case FileIoErrorEnum.NotAuthorized:
-					return 903;
+					return TaskError.FILEIO_NOT_AUTHORIZED;
 
 				case FileIoErrorEnum.PathNull:
 				case FileIoErrorEnum.PathInvalidString:
 				case FileIoErrorEnum.PathTooLong:
-					return 900;
+					return TaskError.FILEIO_INVALID_PATH;
 
 				case FileIoErrorEnum.FileOpenInAnotherProcess:
-					return 904;
+					return TaskError.FILE_IN_USE_BY_ANOTHER_PROCESS;
 
 				default:
-					return 100;
+					return TaskError.GENERAL_UNKNOWN;
 			}
 		}
 	}

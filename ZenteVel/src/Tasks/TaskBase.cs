@@ -12,7 +12,7 @@ namespace ZenteVel.Tasks
         /// <summary>
         /// _Error stays at -1 unless a subclass sets it.
         /// </summary>
-        protected int      _Error              = -1;
+        protected int      _Error              = TaskError.NO_ERROR;
         protected TaskResult _Result           = TaskResult.NotStarted;
 
         #region public members

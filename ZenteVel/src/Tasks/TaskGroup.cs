@@ -41,7 +41,7 @@ namespace ZenteVel.Tasks
         /// <summary>
         /// Stays -1 unless a task reports an error or StartExclusive refuses to start.
         /// </summary>
-        private int _ErrorCode = -1;
+        private int _ErrorCode = TaskError.NO_ERROR;
         private bool _Reserve;
         private string _Name;
         private bool _AutoCloseStatusWhenFinished;
@@ -456,7 +456,7 @@ namespace ZenteVel.Tasks
             if (_CurrentTasks.Count > 0)
             {
                 // Return an error for another task group running.
-                _ErrorCode = 200;
+                _ErrorCode = TaskError.TASKGROUP_NOT_EXCLUSIVE;
                 // Tell the group that it just got finished.
                 TaskGroupFinished(TaskResult.Error);
                 // The refused group still goes through TaskGroupFinished. That fires Finished with
@@ -811,7 +811,7 @@ namespace ZenteVel.Tasks
         private void DisableAndDisposeHangTimer()
         {
             // Kill the timer.
-            _Tmr_Hang.Change(-1, -1);
+            _Tmr_Hang.Change(Timeout.Infinite, Timeout.Infinite);
 
             // Dispose and set to nothing.
             _Tmr_Hang.Dispose();
