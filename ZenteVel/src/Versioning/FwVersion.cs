@@ -139,9 +139,7 @@ namespace ZenteVel.Versioning
                 return false;
             }
 
-            FwVersion Num = Obj as FwVersion;
-
-            return IsEqual(Num);
+            return IsEqual(Obj as FwVersion);
         }
 
         /// <summary>

@@ -5,16 +5,16 @@ namespace ZenteVel.Package.Manifest
     /// </summary>
     public class InstallReq
     {
-        private InstallType _InstallReq;
+        private InstallType _Type;
         private IFwInstallCompare _Comparison;
 
         public InstallReq(InstallType Type, IFwInstallCompare Comparison)
         {
-            this._InstallReq = Type;
+            this._Type = Type;
             this._Comparison = Comparison;
         }
 
-        public InstallType Type => _InstallReq;
+        public InstallType Type => _Type;
         public IFwInstallCompare Comparer => _Comparison;
     }
 }

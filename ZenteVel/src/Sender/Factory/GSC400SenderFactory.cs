@@ -126,21 +126,21 @@ namespace ZenteVel.Sender.Factory
             // is 100.0.
             double XSize = (Convert.ToDouble(SenderData[50]) + (Convert.ToDouble(SenderData[51]) * 256)) / 10;
             double ToXStart = (Convert.ToDouble(SenderData[52]) + (Convert.ToDouble(SenderData[53]) * 256)) / 10;
-            double[] X = new double[17];
-            for (int i = 0; i < 17; i++)
+            double[] X = new double[gSenderTable._MAX_TABLE_SIZE];
+            for (int i = 0; i < gSenderTable._MAX_TABLE_SIZE; i++)
             {
                 // X points are evenly spaced ADC steps, converted back to sender units.
                 X[i] = Type.CalculateValue(ToXStart + (XSize * i));
             }
 
-            double[] Y = new double[17];
-            for (int i = 0; i < 17; i++)
+            double[] Y = new double[gSenderTable._MAX_TABLE_SIZE];
+            for (int i = 0; i < gSenderTable._MAX_TABLE_SIZE; i++)
             {
                 // 17 Y values sit at bytes 16-49, each a little-endian value in tenths.
                 Y[i] = (Convert.ToDouble(SenderData[16 + i * 2]) + (Convert.ToDouble(SenderData[16 + i * 2 + 1]) * 256)) / 10;
             }
 
-            var Table = new gSenderTable(SenderType, YUnitType, XUnit, YUnit, X, Y, 17, new List<AnalogInputType> { Type });
+            var Table = new gSenderTable(SenderType, YUnitType, XUnit, YUnit, X, Y, gSenderTable._MAX_TABLE_SIZE, new List<AnalogInputType> { Type });
             Table.sDeviceKey = SenderData[56];
 
             _Table = Table;

@@ -7,7 +7,6 @@ using ZenteVel.Units;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Globalization;
 using System.Text;
 
 
@@ -145,19 +144,19 @@ namespace ZenteVel.Sender.Factory
             string XUnit = SenderFactoryLib.rGetXUnits(InputType.InputType);
 
             // Set base values and number of table points.
-            double[] RawValues = new double[15];
+            double[] BaseValues = new double[rSenderTable._MAX_TABLE_SIZE];
             // Each base point is a little-endian 16-bit word, e.g. bytes 0x10, 0x27 give 16 + 39 *
             // 256 = 10000.
             Double RawVal = Convert.ToDouble(SenderData[52]) + Convert.ToDouble(SenderData[53]) * 256;
-            RawValues[0] = InputType.CalculateValue(RawVal);
+            BaseValues[0] = InputType.CalculateValue(RawVal);
             int TablePoints;
-            for (TablePoints = 1; TablePoints < 15; TablePoints++)
+            for (TablePoints = 1; TablePoints < rSenderTable._MAX_TABLE_SIZE; TablePoints++)
             {
                 RawVal = Convert.ToDouble(SenderData[52 + (2 * TablePoints)]) + Convert.ToDouble(SenderData[53 + (TablePoints * 2)]) * 256;
-                RawValues[TablePoints] = InputType.CalculateValue(RawVal);
+                BaseValues[TablePoints] = InputType.CalculateValue(RawVal);
                 // A point equal to the one before ends the table, so trailing repeats mark unused
                 // slots; the table always keeps at least two points.
-                if (RawValues[TablePoints] == RawValues[TablePoints - 1])
+                if (BaseValues[TablePoints] == BaseValues[TablePoints - 1])
                 {
                     // A repeat at the second point still yields two points so the table has a
                     // range.
@@ -167,18 +166,18 @@ namespace ZenteVel.Sender.Factory
                 }
             }
             double[] BaseData = new double[TablePoints];
-            Array.Copy(RawValues, BaseData, TablePoints);
+            Array.Copy(BaseValues, BaseData, TablePoints);
 
             // Calculate YData.
             RoYValSpec Spec = _YvalSpecs.GetYValueSpec(YUnitType, YUnit);
             // The stored Y offset is subtracted from each raw Y word, undoing the shift CreateData
             // adds to keep negative values non-negative.
-            Double RawVal2 = Convert.ToDouble(SenderData[20]) + Convert.ToDouble(SenderData[21]) * 256;
+            Double YOffset = Convert.ToDouble(SenderData[20]) + Convert.ToDouble(SenderData[21]) * 256;
             double[] YData = new double[TablePoints];
             for (int i = 0; i < TablePoints; i++)
             {
                 YData[i] = Convert.ToDouble(SenderData[22 + (i * 2)]) + Convert.ToDouble(SenderData[23+(i*2)]) * 256;
-                YData[i] -= RawVal2;
+                YData[i] -= YOffset;
                 // Raw words are scaled into the stored unit before any conversion to the user's
                 // unit.
                 YData[i] = YData[i] * Spec.Gain + Spec.Offset;
@@ -194,13 +193,12 @@ namespace ZenteVel.Sender.Factory
                 {
                     // Values are only converted when the user unit differs from the unit stored in
                     // the image.
-                    UnitConverter.ConvertUnits(Convert.ToDouble(YData[i], new CultureInfo("")), YUnit, UserYUnit, out double tempValue);
+                    UnitConverter.ConvertUnits(YData[i], YUnit, UserYUnit, out double tempValue);
                     YData[i] = tempValue;
                 }
             }
 
             // Create the new table.
-            var myList = new List<AnalogInputType> { InputType };
             rSenderTable Table = new rSenderTable(InputType.InputType,
                                                 YUnitType,
                                                 XUnit,
@@ -208,7 +206,7 @@ namespace ZenteVel.Sender.Factory
                                                 BaseData,
                                                 YData,
                                                 BaseData.Length,
-                                                myList);
+                                                new List<AnalogInputType> { InputType });
             // Byte 82 is kept as-is and written back unchanged by CreateData.
             Table.sDeviceKey = SenderData[82];
             Table.Process(_YvalSpecs);
@@ -240,8 +238,7 @@ namespace ZenteVel.Sender.Factory
             Byte[] newData = new Byte[84];
             // The image is laid out as 84 bytes: header 0 to 6, name 7 to 19, Y offset 20 to 21, Y
             // words 22 to 51, base words 52 to 81, key bytes 82 to 83.
-            bool IsTableValid = _Table.IsValid;
-            if (!IsTableValid)
+            if (!_Table.IsValid)
                 return true;
 
             newData[0] = _Table.InputType.ControlId;
@@ -291,11 +288,11 @@ namespace ZenteVel.Sender.Factory
             // Loop through XData and write output resistances and voltages into data.
             for (int i = 0; i < _Table.MAX_TABLE_SIZE; i++)
             {
-                double TempVal = (double)(RawYVal[i] + NegValOffset);
+                double TempVal = RawYVal[i] + NegValOffset;
                 newData[22 + (i * 2)] = Numbers.GetLowByte(TempVal);
                 newData[23 + (i * 2)] = Numbers.GetHighByte(TempVal);
-                newData[52 + (i * 2)] = Numbers.GetLowByte(YData[i+15]);
-                newData[53 + (i * 2)] = Numbers.GetHighByte(YData[i+15]);
+                newData[52 + (i * 2)] = Numbers.GetLowByte(YData[i+rSenderTable._MAX_TABLE_SIZE]);
+                newData[53 + (i * 2)] = Numbers.GetHighByte(YData[i+rSenderTable._MAX_TABLE_SIZE]);
             }
 
             // Create device key byte
@@ -338,8 +335,7 @@ namespace ZenteVel.Sender.Factory
         {
             string YType;
 
-            bool FoundType = _YUnitTypeDic.TryGetValue(YUnits, out YType);
-            if (!FoundType)
+            if (!_YUnitTypeDic.TryGetValue(YUnits, out YType))
                 return null;
 
             return YType;

@@ -6,7 +6,6 @@ using ZenteVel.Utility;
 using ZenteVel.Units;
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 
 namespace ZenteVel.Sender.Factory
@@ -131,11 +130,11 @@ namespace ZenteVel.Sender.Factory
             }
 
             // Set base data values
-            double[] BaseValues = new double[15];
+            double[] BaseValues = new double[rSenderTable._MAX_TABLE_SIZE];
             Double RawVal = Convert.ToDouble(SenderData[46]) + Convert.ToDouble(SenderData[47]) * 256;
             BaseValues[0] = InputType.CalculateValue(RawVal);
             int TablePoints;
-            for (TablePoints = 1; TablePoints < 15; TablePoints++)
+            for (TablePoints = 1; TablePoints < rSenderTable._MAX_TABLE_SIZE; TablePoints++)
             {
                 // A point equal to the one before ends the table, and the table always keeps at
                 // least two points.
@@ -173,13 +172,12 @@ namespace ZenteVel.Sender.Factory
                 {
                     // Values are only converted when the user unit differs from the fixed stored
                     // unit.
-                    UnitConverter.ConvertUnits(Convert.ToDouble(YData[i], new CultureInfo("")), YUnit, UserYUnit, out double tempValue);
+                    UnitConverter.ConvertUnits(YData[i], YUnit, UserYUnit, out double tempValue);
                     YData[i] = tempValue;
                 }
             }
 
             // Create the new table.
-            var myList = new List<AnalogInputType> { InputType };
             rSenderTable Table = new rSenderTable(InputType.InputType,
                                                 YUnitType,
                                                 XUnit,
@@ -187,7 +185,7 @@ namespace ZenteVel.Sender.Factory
                                                 BaseData,
                                                 YData,
                                                 BaseData.Length,
-                                                myList);
+                                                new List<AnalogInputType> { InputType });
             Table.sDeviceKey = SenderData[76];
             Table.Process(_YvalSpecs);
             if (!Table.IsValid)
@@ -213,8 +211,7 @@ namespace ZenteVel.Sender.Factory
             // Create array to store data in.
             
             Byte[] newData = new Byte[80];
-            bool IsTableValid = _Table.IsValid;
-            if (!IsTableValid)
+            if (!_Table.IsValid)
                 return true;
 
             newData[0] = _Table.InputType.ControlId;
@@ -239,8 +236,8 @@ namespace ZenteVel.Sender.Factory
                 newData[16 + (i * 2)] = Numbers.GetLowByte(Value);
                 newData[17 + (i * 2)] = Numbers.GetHighByte(Value);
                 // Entries from 15 on in BaseData hold the base values written after the Y words.
-                newData[46 + (i * 2)] = Numbers.GetLowByte(YData[i+15]);
-                newData[47 + (i * 2)] = Numbers.GetHighByte(YData[i+15]);
+                newData[46 + (i * 2)] = Numbers.GetLowByte(YData[i+rSenderTable._MAX_TABLE_SIZE]);
+                newData[47 + (i * 2)] = Numbers.GetHighByte(YData[i+rSenderTable._MAX_TABLE_SIZE]);
             }
 
             // Create device key byte

@@ -117,14 +117,14 @@ namespace ZenteVel.Sender.InputType
         /// <param name="DeviceKey">The device key.</param>
         /// <param name="ControlId">The control Id.</param>
         /// <param name="Type">Resistance, Voltage or Current.</param>
-        /// <param name="MaxLowLvlXVal">Max Adc Value</param>
-        public AnalogInputType(String Key, byte DeviceKey, byte ControlId, SenderType Type, double MaxLowLvlXVal)
+        /// <param name="MaxAdcCount">Max Adc Value</param>
+        public AnalogInputType(String Key, byte DeviceKey, byte ControlId, SenderType Type, double MaxAdcCount)
         {
             _Key = Key;
             _DeviceKey = DeviceKey;
             _ControlId = ControlId;
             _Type = Type;
-            _MaxAdcCount = MaxLowLvlXVal;
+            _MaxAdcCount = MaxAdcCount;
         }
 
         /// <summary>
