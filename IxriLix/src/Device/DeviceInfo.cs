@@ -180,8 +180,7 @@ namespace IxriLix.Device
                      return Str.ToString();
                      
                   case REG_DWORD:    // *an Int32 is being returned. Convert it to Int32 from the buffer
-                     var i = Marshal.ReadInt32(Buffer);
-                     return i.ToString();
+                     return Marshal.ReadInt32(Buffer).ToString();
                }
             }
             return null;

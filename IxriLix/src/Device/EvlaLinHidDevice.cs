@@ -40,17 +40,17 @@ namespace IxriLix.Device
             _Sch = Scheduler.Create(_Info.DeviceId, MessageRecieved, Sch_ProgressUpdate);
             _Buffer = new EvlaLinHidBuffer();
             _Buffer.SendError += DriverCommLost;
-            BufferFilter Hlr = new BufferFilter(_Buffer);
-            EvlaLinHidCom Hst = new EvlaLinHidCom();
+            BufferFilter filter = new BufferFilter(_Buffer);
+            EvlaLinHidCom protocol = new EvlaLinHidCom();
             // Report 0x05 packets whose command byte is in this list go to the request scheduler;
             // 0xC0, 0xC1 and 0xC3 go to the monitoring protocol below.
-            Hst.Init(Hlr.GetPrimary(0x05,
+            protocol.Init(filter.GetPrimary(0x05,
                 new List<byte>
                 {
                0xA0, 0xA3, 0xA1, 0xA4, 0xA2, 0xA5,
                0xE1,
                 }));
-            _Sch.Init(Hst);
+            _Sch.Init(protocol);
             IDataMonViewFactory vFactory;
             // The product id picks which monitoring value culture the source uses; unlisted ids
             // fall back to the Tg factory.
@@ -69,7 +69,7 @@ namespace IxriLix.Device
             }
             // 60 is passed to the monitoring source as its size setting.
             _dataMonSrc = new DataMonSource(60, vFactory);
-            _dataProtocol = new DataMonProtocol(Hlr.GetSecondary(0x05, new List<byte> { 0xC0, 0xC1, 0xC3 }), _dataMonSrc);
+            _dataProtocol = new DataMonProtocol(filter.GetSecondary(0x05, new List<byte> { 0xC0, 0xC1, 0xC3 }), _dataMonSrc);
             _ComLink = ReadyCom.Create(this);
         }
 
@@ -125,8 +125,7 @@ namespace IxriLix.Device
 
         public void Sch_ProgressUpdate(Object Sender, EventArgs e)
         {
-            Scheduler NewSender = Sender as Scheduler;
-            SendProgressUpdateEvent(NewSender);
+            SendProgressUpdateEvent(Sender as Scheduler);
         }
 
         #region "DriverComLink"

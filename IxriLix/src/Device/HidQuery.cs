@@ -86,15 +86,15 @@ namespace IxriLix.Device
             // read as BCD, e.g. 0x0123 gives 1.23.
             UInt16 num = HidAttributes.VersionNumber;
             return new FwVersion(
-                ConvertInt16DecToHex((byte)(num / 0x100)),
-                ConvertInt16DecToHex((byte)(num % 0x100))
+                BcdToByte((byte)(num / 0x100)),
+                BcdToByte((byte)(num % 0x100))
                 );
         }
 
-        private static byte ConvertInt16DecToHex(byte DecNum)
+        private static byte BcdToByte(byte Bcd)
         {
             // Reads a byte as two BCD digits: 0x23 (35) becomes 2*10+3 = 23.
-            return (byte)(DecNum / 16 * 10 + DecNum % 16);
+            return (byte)(Bcd / 16 * 10 + Bcd % 16);
         }
 
         private static String GetManString(SafeFileHandle hFile)
@@ -102,16 +102,14 @@ namespace IxriLix.Device
          // HID strings are UTF-16; the trailing zero padding of the buffer is trimmed.
          var buff = new byte[254];
          if (!Hid.HidD_GetManufacturerString(hFile, buff, buff.Length)) return null;
-         String ManString = Encoding.Unicode.GetString(buff).TrimEnd(("\0").ToCharArray());
-         return ManString;
+         return Encoding.Unicode.GetString(buff).TrimEnd(("\0").ToCharArray());
       }
 
       private static String GetProdString(SafeFileHandle hFile)
       {
          byte[] buff = new byte[254];
          if (!Hid.HidD_GetProductString(hFile, buff, buff.Length)) return null;
-         String ManString = Encoding.Unicode.GetString(buff).TrimEnd(("\0").ToCharArray());           
-         return ManString;
+         return Encoding.Unicode.GetString(buff).TrimEnd(("\0").ToCharArray());
       }
 
       private static Int32 GetSNString(SafeFileHandle hFile)

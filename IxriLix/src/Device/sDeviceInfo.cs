@@ -147,7 +147,7 @@ namespace IxriLix.Device
         /// Removes devices whose manufacturer or device description does not match the required
         /// one. A null requirement accepts any value.
         /// </summary>
-        internal static void FilterVidPids(List<sDeviceInfo> DeviceInfoList)
+        internal static void FilterByRequiredDescriptions(List<sDeviceInfo> DeviceInfoList)
         {
             List<sDeviceInfo> removal = new List<sDeviceInfo>();
 

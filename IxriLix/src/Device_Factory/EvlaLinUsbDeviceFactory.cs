@@ -246,7 +246,7 @@ namespace IxriLix.Device_Factory
                 Info.RequiredDeviceDesc = Id.GetDeviceDesc;
             }
             sDeviceInfo.SetInstallState(List);
-            sDeviceInfo.FilterVidPids(List);
+            sDeviceInfo.FilterByRequiredDescriptions(List);
             DeviceInfo.AddDevicePath(List, Ids, Interface);
             return List.Where(i => i.DevicePath != null && i.DeviceType == Type).ToList();
         }

@@ -265,7 +265,7 @@ namespace IxriLix.Protocols
 
             // Only the three known command codes are accepted. The reply must also echo the
             // command that was sent.
-            if (packet[1] != 0x04 && packet[1] != 0x5A && packet[1] != 0x10)
+            if (packet[1] != READ_SETTINGS && packet[1] != WRITE_SETTINGS && packet[1] != READ_DATA)
             {
                 isValid = false;
             }

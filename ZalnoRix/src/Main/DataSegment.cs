@@ -432,7 +432,7 @@ namespace ZalnoRix.Main
             if (Fulfilled)
                 numToReturn = NumOfBytes;
             else
-                numToReturn = Convert.ToInt32(DsList[Found].Length - numFromDs1);
+                numToReturn = DsList[Found].Length - numFromDs1;
 
             for (int i = 0; i < numToReturn; i++)
             {
@@ -443,7 +443,7 @@ namespace ZalnoRix.Main
                 return Ret;
 
             // Get all the other data recursivley, could be in multiple ds's
-            tmp = GetBytes(DsList, DsList[Found].StartAddress + DsList[Found].Length, Convert.ToInt32(NumOfBytes - (DsList[Found].Length - numFromDs1)));
+            tmp = GetBytes(DsList, DsList[Found].StartAddress + DsList[Found].Length, NumOfBytes - (DsList[Found].Length - numFromDs1));
 
             if (tmp == null)
                 return null;
@@ -467,8 +467,7 @@ namespace ZalnoRix.Main
         /// <param name="RwAction">Determines the max DataSegment length to produce.</param>
         public static void Cleanup(ref List<DataSegment> Ds, DataAction RwAction)
         {
-            Byte max = MaxDataLength(RwAction);
-            Cleanup(ref Ds, max);
+            Cleanup(ref Ds, MaxDataLength(RwAction));
         }
 
         /// <summary>
@@ -800,8 +799,8 @@ namespace ZalnoRix.Main
                         dsCheck.Length = MaxLength;
                         NewDataSegments.Add(dsCheck);
 
-                        dsCheck = new DataSegment((Int64)Entry.StartAddress + DsCheckCanSpare, Entry.Length - DsCheckCanSpare, null);
-                        CopyDataSegmentsBuffers(Entry, DsCheckCanSpare, dsCheck, 0, Convert.ToInt32(Entry.Length - DsCheckCanSpare));
+                        dsCheck = new DataSegment(Entry.StartAddress + DsCheckCanSpare, Entry.Length - DsCheckCanSpare, null);
+                        CopyDataSegmentsBuffers(Entry, DsCheckCanSpare, dsCheck, 0, Entry.Length - DsCheckCanSpare);
                     }
                 }
                 else

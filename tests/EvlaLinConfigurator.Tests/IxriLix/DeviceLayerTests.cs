@@ -19,7 +19,7 @@ using ZenteVel.Memory;
 namespace EvlaLinConfigurator.Tests.IxriLix
 {
     /// <summary>
-    /// Drives 003's devices as the program joins them (device, Scheduler, protocol, buffer) down
+    /// Drives IxriLix's devices as the program joins them (device, Scheduler, protocol, buffer) down
     /// to the device-stack stand-in's simulated controllers.
     /// </summary>
     public class DeviceLayerTests
@@ -44,7 +44,7 @@ namespace EvlaLinConfigurator.Tests.IxriLix
         }
 
         /// <summary>
-        /// Finds one device through 003's discovery: setup class, install state, interface path.
+        /// Finds one device through IxriLix's discovery: setup class, install state, interface path.
         /// </summary>
         private static sDeviceInfo Discover(string Vid, string Pid, Guid SetupClass, Guid Interface)
         {

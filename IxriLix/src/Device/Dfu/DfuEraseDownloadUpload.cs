@@ -221,7 +221,7 @@ namespace IxriLix.Device.Dfu
                 // The slice offset and length use the block size passed in as MaxWriteBlockSize,
                 // while the block count uses _MaxBlockSize. Both come from the same value in
                 // DoWork.
-                var data = ImgElem.Data.Skip((int) (MaxWriteBlockSize*BlockNum)).Take((int) MaxWriteBlockSize).ToArray();
+                var data = ImgElem.Data.Skip(MaxWriteBlockSize*BlockNum).Take((int) MaxWriteBlockSize).ToArray();
                 // A short final block is padded with 0xFF, so every transfer is exactly one block
                 // long.
                 if (data.Length < MaxWriteBlockSize)

@@ -102,8 +102,7 @@ namespace IxriLix.Device.FtdiUsb
 		/// <param name="e"></param>
 		public void Sch_ProgressUpdate(object Sender, EventArgs e)
 		{
-			Scheduler Sch = Sender as Scheduler;
-			SendProgressUpdateEvent(Sch);
+			SendProgressUpdateEvent(Sender as Scheduler);
 			return;
 		}
 		/// <summary>
@@ -266,8 +265,7 @@ namespace IxriLix.Device.FtdiUsb
 				RcDLog.Logger.LogEvent(LogEventType.Fatal, 0, "GSC400FtdiUsbDevice>DriverCommLost. IoError delay started. Device {0}", DeviceId);
 				// Errors other than IoError are only logged; only IoError leads to the one-second
 				// wait and a reconnect attempt.
-				var Dly = Delay.Start(1000);
-				Dly.ContinueWith((Task<bool> prevTask) => { SendErrorCallback(); });
+				Delay.Start(1000).ContinueWith((Task<bool> prevTask) => { SendErrorCallback(); });
 			}
 		}
 

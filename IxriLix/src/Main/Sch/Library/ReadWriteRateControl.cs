@@ -89,7 +89,7 @@ namespace IxriLix.Main.Sch.Library
         {
             RcDLog.Logger.LogEvent(LogEventType.Detail, "ReadWriteRateControl>TimeOutEvent.");
             // One-shot: the timer is disarmed so that it fires once per delayed permission.
-            _Timer.Change(-1, -1);
+            _Timer.Change(Timeout.Infinite, Timeout.Infinite);
             _Tcs.TrySetResult(true);
         }
 
