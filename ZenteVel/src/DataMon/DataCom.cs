@@ -73,7 +73,7 @@ namespace ZenteVel.DataMon
 			{
 
 				Monitor.Enter(_CriticalSection);
-				Process();
+				StoreNextMessage();
 			}
 			finally
 			{
@@ -86,7 +86,7 @@ namespace ZenteVel.DataMon
 			try
 			{
 				Monitor.Enter(_CriticalSection);
-				Process2();
+				OnGroupTimerElapsed();
 			}
 			finally
 			{
@@ -123,7 +123,7 @@ namespace ZenteVel.DataMon
 
 				if (returnOk == true)
 				{
-					// Data and time are queued in matching order; Process dequeues one of each, so
+					// Data and time are queued in matching order; StoreNextMessage dequeues one of each, so
 					// both queues must always be filled together.
 					_RecievedDataQueue.Enqueue(data);
 					_RecievedDateTimeQueue.Enqueue(dateTime);
@@ -131,7 +131,7 @@ namespace ZenteVel.DataMon
 			}
 		}
 
-		private void Process()
+		private void StoreNextMessage()
 		{
 			var gotMessage = _RecievedDataQueue.TryDequeue(out var data);
 			var gotTime = _RecievedDateTimeQueue.TryDequeue(out var time);
@@ -173,7 +173,7 @@ namespace ZenteVel.DataMon
 			}
 		}
 
-		private void Process2()
+		private void OnGroupTimerElapsed()
 		{
 			/*As long as more messages keep arriving on the protocol, continue the calling cycle*/
 			if((_MsgsArrived> _MsgsArrivedPrevious) & (_TimerCalls<3))
@@ -186,19 +186,19 @@ namespace ZenteVel.DataMon
 			}
 
 			
-			// The counters are reset before Process3 so the next arriving message starts a new
+			// The counters are reset before SaveFrame so the next arriving message starts a new
 			// group.
 			_TimerCalls = 0;
 			_MsgsArrived = 0;
 			_MsgsArrivedPrevious = 0;
 
-			Process3();
+			SaveFrame();
 		}
 
 		/// <summary>
 		/// Associate the message groups together and save
 		/// </summary>
-		void Process3()
+		void SaveFrame()
 		{
 			GroupZero grp0 = null;
 			GroupOne grp1 = null;

@@ -31,7 +31,7 @@ namespace ZenteVel.DataMon
         {
             // This one is cast without a fallback, so a frame with no timestamp throws when the
             // header line is built.
-            DateTimeVal lastThoughtTimestamp = (DateTimeVal)_frame.GetVal(PropertyId.Time_DateTime);
+            DateTimeVal frameTimestamp = (DateTimeVal)_frame.GetVal(PropertyId.Time_DateTime);
             // Enum, unit and fault values have no fallback here; the helpers and the null checks
             // further down are what cope with them being absent.
             CultureEnumVal currentState = (CultureEnumVal)_frame.GetDataParameter("com_ralsanix_data_currentState");
@@ -86,7 +86,7 @@ namespace ZenteVel.DataMon
                 (BoolVal)_frame.GetDataParameter("com_ralsanix_data_acCurrentEn") ?? new BoolVal(false);
             BoolVal acPowerEnabled =
                 (BoolVal)_frame.GetDataParameter("com_ralsanix_data_acPwrDisEn") ?? new BoolVal(false);
-            BoolVal acSinglePhaseA3 =
+            BoolVal acSingle3WireLine =
                 (BoolVal)_frame.GetDataParameter("com_ralsanix_data_acSingle3WireLine") ?? new BoolVal(false);
 
             // For this group and several later readings the fallback unit is "kW" whatever the
@@ -188,7 +188,7 @@ namespace ZenteVel.DataMon
             // en-US full date and time pattern, so the header reads the same whatever the thread
             // culture is.
             string output = TimeZoneInfo.ConvertTimeFromUtc
-                (lastThoughtTimestamp.Value, TimeZoneInfo.Local).ToString("F", CultureInfo.GetCultureInfo("en-US")) +
+                (frameTimestamp.Value, TimeZoneInfo.Local).ToString("F", CultureInfo.GetCultureInfo("en-US")) +
                                       "\n";
             output += "\n";
             output += "General\n";
@@ -258,7 +258,7 @@ namespace ZenteVel.DataMon
             output += "   AC Power Display:                " + (acPowerEnabled.Value ? "enabled" : "disabled") + "\n";
             // True means the single-phase three-wire line is A-C and false means A-B, so a missing
             // flag shows A-B.
-            output += "   Single-Phase Three-Wire Line:    " + (acSinglePhaseA3.Value ? "A-C" : "A-B") + "\n";
+            output += "   Single-Phase Three-Wire Line:    " + (acSingle3WireLine.Value ? "A-C" : "A-B") + "\n";
             output += "\n";
             output += "Aftertreatment Parameters\n";
             output += "   Soot Percent:               " + 

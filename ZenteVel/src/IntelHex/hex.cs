@@ -23,7 +23,7 @@ namespace ZenteVel.IntelHex
                 // minimum width.
                 hexps = hexps + ":" + datum.Length.ToString("X2", CultureInfo.InvariantCulture) +
                         datum.StartAddress.ToString("X4", CultureInfo.InvariantCulture) + "00" +
-                        ConvertBytesToHexStr(datum.Bytes, datum.Length) + CalculateCrc(datum, 0) +
+                        ConvertBytesToHexStr(datum.Bytes, datum.Length) + CalculateChecksum(datum, 0) +
                         Environment.NewLine;
             }
             // The end-of-file record, with no newline after it.
@@ -60,7 +60,7 @@ namespace ZenteVel.IntelHex
             return hexps;
         }
 
-        private string CalculateCrc(DataSegment Datum, byte Record)
+        private string CalculateChecksum(DataSegment Datum, byte Record)
         {
             // The checksum covers the count, both address bytes, the record type and the data.
             // Example: count 02, address 1000, type 00, data 01 02 give a sum of 0x15 and a
@@ -92,9 +92,9 @@ namespace ZenteVel.IntelHex
             if (Checksum(data) != checksum) return null;
 
             // Characters 7–8 hold the record type.
-            string unparse = data.Substring(7, 2);
+            string recordType = data.Substring(7, 2);
 
-            if (unparse == "01") return null; //EOF
+            if (recordType == "01") return null; //EOF
 
             DataSegment record = new DataSegment();
 

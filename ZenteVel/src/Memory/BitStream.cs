@@ -464,17 +464,17 @@ namespace ZenteVel.Memory
             {
                 // mask off any upper bits.
                 Value &= CreateBitMask(0, NumOfBits);
-                byte NumOfBitsLeftInCurrentBit = Add_NumOfBitsLeftInCurrentByte;
+                byte BitsLeftInCurrentByte = Add_NumOfBitsLeftInCurrentByte;
                 
                 // Shift value to aline wiht bit Position
                 _ByteArray[Add_ByteIndexOfNextBit] |= (byte)((Value << Add_ByteBitPositionOfNextBit) & 0xFF);
 
                 // check if one byte is enough to store it.
-                if (NumOfBitsLeftInCurrentBit < NumOfBits)
+                if (BitsLeftInCurrentByte < NumOfBits)
                 {
                     // Plain assignment rather than OR: the next byte is taken to hold no written
                     // bits yet, so the spilled high bits of Value replace whatever it held.
-                    _ByteArray[Add_ByteIndexOfNextBit + 1] = (byte)(Value >> NumOfBitsLeftInCurrentBit);
+                    _ByteArray[Add_ByteIndexOfNextBit + 1] = (byte)(Value >> BitsLeftInCurrentByte);
                 }
             }
 
@@ -495,22 +495,22 @@ namespace ZenteVel.Memory
             }
 
             byte Value = 0;
-            byte NumOfBitsLeftInCurrentBit = Seek_NumOfBitsLeftInCurrentByte;
+            byte BitsLeftInCurrentByte = Seek_NumOfBitsLeftInCurrentByte;
 
             // Create bit mask
-            byte BitMask = CreateBitMask(Seek_ByteBitPositionOfNextBit, NumOfBits <= NumOfBitsLeftInCurrentBit ?
-                                         NumOfBits : NumOfBitsLeftInCurrentBit);
+            byte BitMask = CreateBitMask(Seek_ByteBitPositionOfNextBit, NumOfBits <= BitsLeftInCurrentByte ?
+                                         NumOfBits : BitsLeftInCurrentByte);
 
             // Reads the part held in the current byte and moves it down to bit 0.
             Value = (byte)((_ByteArray[Seek_ByteIndexOfNextBit] & BitMask) >> Seek_ByteBitPositionOfNextBit);
 
-            if (NumOfBitsLeftInCurrentBit < NumOfBits)
+            if (BitsLeftInCurrentByte < NumOfBits)
             {
-                byte BitMask2 = CreateBitMask(0, (byte)(NumOfBits - NumOfBitsLeftInCurrentBit));
+                byte BitMask2 = CreateBitMask(0, (byte)(NumOfBits - BitsLeftInCurrentByte));
 
                 // The second byte's low bits sit above the first part. The ranges never overlap,
                 // so adding gives the same result as OR.
-                Value += (byte)((_ByteArray[Seek_ByteIndexOfNextBit + 1] & BitMask2) << NumOfBitsLeftInCurrentBit);
+                Value += (byte)((_ByteArray[Seek_ByteIndexOfNextBit + 1] & BitMask2) << BitsLeftInCurrentByte);
             }
 
             _SeekBitPosition += NumOfBits;

@@ -67,14 +67,14 @@ namespace ZenteVel.ConfigSettings.Settings
         /// </summary>
         protected string _MemMapIndex = "0";        //in xml, this is the place in the hardware memory map, if a memory setting. If -1, then have to drill down, if 0 then not memory setting.
         protected RWType _RwType;
-        private Command _CmdBrowse;
+        private Command _CmdThisSettingStore;
 
         protected string _UserName;
         private double _UserNameWidth;
 
         public ConfigUiItem()
         {
-            _CmdBrowse = new Command(CmdThisSettingStore, true);
+            _CmdThisSettingStore = new Command(CmdThisSettingStore, true);
         }
 
         /**************************
@@ -205,7 +205,7 @@ namespace ZenteVel.ConfigSettings.Settings
         /************
          * Commands
          */
-        public Command CThisSettingStore { get { return _CmdBrowse; } }
+        public Command CThisSettingStore { get { return _CmdThisSettingStore; } }
 
         /// <summary>
         /// Requires a settings source.

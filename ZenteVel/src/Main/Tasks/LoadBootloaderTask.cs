@@ -58,17 +58,17 @@ namespace ZenteVel.Main.Tasks
             }
 
             //Try getting based on the version.
-            var bootloaders = _FirmwareMng.Find(FwType.Bootloader, _CurrentDeviceId.Key, InstallType.Required,
+            var currentBootloaders = _FirmwareMng.Find(FwType.Bootloader, _CurrentDeviceId.Key, InstallType.Required,
                                                 new DeviceFwSpecs(_CurrentDeviceId.Key, FwType.App, _CurrentVersion));
 
             // The first lookup uses the current app version and this one uses the target app
             // version. Both look up a bootloader for the current device key.
-            var bootloaders2 = _FirmwareMng.Find(FwType.Bootloader, _CurrentDeviceId.Key, InstallType.Required,
+            var targetBootloaders = _FirmwareMng.Find(FwType.Bootloader, _CurrentDeviceId.Key, InstallType.Required,
                                                  new DeviceFwSpecs(_TargetDeviceId.Key, FwType.App, _TargetVersion));
 
             // Each lookup may match at most one required bootloader; more than one ends with error
             // 3052.
-            if (bootloaders.Count > 1 || bootloaders2.Count > 1)
+            if (currentBootloaders.Count > 1 || targetBootloaders.Count > 1)
             {
                 Log.Logger.LogEvent(LogEventType.Error, 0,
                                     "LoadBootloaderTask>Start: Error: More than one bootloader firmware found.");
@@ -79,7 +79,7 @@ namespace ZenteVel.Main.Tasks
             }
 
             // A matching entry flagged IsError ends with error 3050.
-            if ((bootloaders.Count > 0 && bootloaders[0].IsError) || (bootloaders2.Count > 0 && bootloaders2[0].IsError))
+            if ((currentBootloaders.Count > 0 && currentBootloaders[0].IsError) || (targetBootloaders.Count > 0 && targetBootloaders[0].IsError))
             {
                 Log.Logger.LogEvent(LogEventType.Error, 0,
                                     "LoadBootloaderTask>Start: Error: No revision in firmware but check has a revision.");
@@ -92,7 +92,7 @@ namespace ZenteVel.Main.Tasks
             bool updateBootloader = false;
             // A load is needed only when the current firmware needs no bootloader and the target
             // needs exactly one. In every other case the task finishes without loading.
-            if (bootloaders.Count == 0 && bootloaders2.Count == 1)
+            if (currentBootloaders.Count == 0 && targetBootloaders.Count == 1)
             {
                 updateBootloader = true;
             }
@@ -108,8 +108,8 @@ namespace ZenteVel.Main.Tasks
             }
 
             DfuFile dfu = null;
-            // Indexing is in range here, because bootloaders2 holds exactly one entry.
-            var str = bootloaders2[0].FwManifestDef.DfuFile.OpenSync();
+            // Indexing is in range here, because targetBootloaders holds exactly one entry.
+            var str = targetBootloaders[0].FwManifestDef.DfuFile.OpenSync();
             if (str != null)
             {
                 dfu = new DfuFile(str);

@@ -445,77 +445,77 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
             {
                 case "TgWeekSch":
                     this._NumberOfSchedulerUnits = 16;
-                    int offsetTg = 6;
+                    int itemSizeTg = 6;
                     this._Config = new TgSchConfigData();
                     this._Processor = new TgWeekSchProcessor(
                         this._NumberOfSchedulerUnits,
-                        offsetTg,
+                        itemSizeTg,
                         this._Config,
                         this,
                         this._Util.Time);
                     break;
                 case "TgWeekSchWOptions":
                     this._NumberOfSchedulerUnits = 16;
-                    int offsetTgOpt = 8;
+                    int itemSizeTgOpt = 8;
                     this._Config = new TgWeekSchWOptsConfigData();
                     this._Processor = new TgWeekSchWOptsProcessor(
                         this._NumberOfSchedulerUnits,
-                        offsetTgOpt,
+                        itemSizeTgOpt,
                         this._Config,
                         this,
                         this._Util.Time);
                     break;
                 case "TeStartInhibitDailySch":
                     this._NumberOfSchedulerUnits = 4;
-                    int offsetTeInhibit = 6;
+                    int itemSizeTeInhibit = 6;
                     this._Config = new TeStartInhibitSchConfigData();
                     this._Processor = new TeStartInhibitSchProcessor(
                         this._NumberOfSchedulerUnits,
-                        offsetTeInhibit,
+                        itemSizeTeInhibit,
                         this._Config,
                         this,
                         this._Util.Time);
                     break;
                 case "TgProWeekSch":
                     this._NumberOfSchedulerUnits = 7;
-                    int offsetTgPro = 8;
+                    int itemSizeTgPro = 8;
                     this._Config = new TgProSchConfigData();
                     this._Processor = new TgProWeekSchProcessor(
                         this._NumberOfSchedulerUnits,
-                        offsetTgPro,
+                        itemSizeTgPro,
                         this._Config,
                         this,
                         this._Util.Time);
                     break;
                 case "TgProHybridWeekSch":
                     this._NumberOfSchedulerUnits = 7;
-                    int offsetTgProHy = 9;
+                    int itemSizeTgProHy = 9;
                     this._Config = new TgProHybridSchConfigData();
                     this._Processor = new TgProHybridWeekSchProcessor(
                         this._NumberOfSchedulerUnits,
-                        offsetTgProHy,
+                        itemSizeTgProHy,
                         this._Config,
                         this,
                         this._Util.Time);
                     break;
                 case "400GenExer":
                     this._NumberOfSchedulerUnits = 1;
-                    int offsetGenExer = 12;
+                    int itemSizeGenExer = 12;
                     this._Config = new Gsc400ExerConfigData();
                     this._Processor = new GSC400GenExerProcessor(
                         this._NumberOfSchedulerUnits,
-                        offsetGenExer,
+                        itemSizeGenExer,
                         this._Config,
                         this,
                         this._Util.Time);
                     break;
                 case "TgProExer":
                     this._NumberOfSchedulerUnits = 1;
-                    int offsetTgProExer = 15;
+                    int itemSizeTgProExer = 15;
                     this._Config = new TGProExerConfigData();
                     this._Processor = new TgProExerProcessor(
                         this._NumberOfSchedulerUnits,
-                        offsetTgProExer,
+                        itemSizeTgProExer,
                         this._Config,
                         this,
                         this._Util.Time);
@@ -850,7 +850,7 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
             // Only the day of the month is stored, so the date is rebuilt in the current year and
             // month. A day that does not exist in this month, such as 31 in a 30-day month,
             // is moved to the last day of the month.
-            DateTime js = new DateTime(this._Util.Time.Now.Year, this._Util.Time.Now.Month, Math.Min(startDate, DateTime.DaysInMonth(this._Util.Time.Now.Year, this._Util.Time.Now.Month)));
+            DateTime startDateTime = new DateTime(this._Util.Time.Now.Year, this._Util.Time.Now.Month, Math.Min(startDate, DateTime.DaysInMonth(this._Util.Time.Now.Year, this._Util.Time.Now.Month)));
             info = FullSettingsData["snuExerciserStartHour"];
             int startHour = Convert.ToInt32(info["Value"], CultureInfo.InvariantCulture);
             info = FullSettingsData["snuExerciserRepeatInterval"];
@@ -862,11 +862,11 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
             bool isWeekly = (repIntervalDays % 7) == 0;
             int[] daysInWeek = new int[]
             {
-                (int)js.DayOfWeek
+                (int)startDateTime.DayOfWeek
             };
 
             // The start hour is turned back into minutes, so 9 becomes 540.
-            SettingSchedulerItem settingSchedulerItem = new SettingSchedulerItem(this._Config, this, this._Util.Time, startHour*60, duration, !isWeekly, daysInWeek, isWeekly ? repIntervalDays / 7 : repIntervalDays, js )
+            SettingSchedulerItem settingSchedulerItem = new SettingSchedulerItem(this._Config, this, this._Util.Time, startHour*60, duration, !isWeekly, daysInWeek, isWeekly ? repIntervalDays / 7 : repIntervalDays, startDateTime )
             {
                 PreAlarmTime = prealarm
             };

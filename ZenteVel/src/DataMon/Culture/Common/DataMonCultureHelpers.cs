@@ -106,13 +106,13 @@ namespace ZenteVel.DataMon.Culture.Common
             return str;
         }
 
-        public static string CurrentStateEnumToString(CultureEnumVal acGroupConfig)
+        public static string CurrentStateEnumToString(CultureEnumVal currentState)
         {
-            if (!(acGroupConfig is CultureEnumVal))
+            if (!(currentState is CultureEnumVal))
                 return "----";
             string str;
 
-            switch (acGroupConfig.Value)
+            switch (currentState.Value)
             {
                 case "com_ralsanix_EnumMember_CurrentState_Unknown":
                     str = "error";
