@@ -54,7 +54,7 @@ namespace ZenteVel.DFU
             {
                 Log.Logger.LogEvent(LogEventType.Error, 0, "Dfu>Program: User Cancelled.");
                 // Cancellation requested before start is recorded as error code 10.
-                _Error = 10;
+                _Error = TaskError.USER_CANCELED;
                 tcs.TrySetCanceled();
                 return tcs.Task;
             }

@@ -26,7 +26,7 @@ namespace ZenteVel.IntelHex
             if (Token.IsCancellationRequested)
             {
                 _Result = TaskResult.Error;
-                _Error = 10;
+                _Error = TaskError.USER_CANCELED;
                 Log.Logger.LogEvent(LogEventType.Warning, 0, "CreateDumpFileTask>Start. Cancelled");
                 OnUpdate(TaskUpdateType.Finished);
                 return;
@@ -38,7 +38,7 @@ namespace ZenteVel.IntelHex
             if (prevTaskData == null)
             {
                 _Result = TaskResult.Error;
-                _Error = 9000;
+                _Error = TaskError.MEMDUMP_ITaskSet_UNSUPPORTED;
                 Log.Logger.LogEvent(LogEventType.Warning, 0, "CreateDumpFileTask>Start. Settings not in previous task.");
                 OnUpdate(TaskUpdateType.Finished);
                 return;
@@ -48,7 +48,7 @@ namespace ZenteVel.IntelHex
             if (!prevTaskData.IsDsAvailable())
             {
                 _Result = TaskResult.Error;
-                _Error = 9010;
+                _Error = TaskError.MEMDUMP_ITaskSet_GETDS_UNSUPPORTED;
                 OnUpdate(TaskUpdateType.Finished);
                 Log.Logger.LogEvent(LogEventType.Warning, 0, "CreateDumpFileTask>Start. DS Settings not available.");
                 return;

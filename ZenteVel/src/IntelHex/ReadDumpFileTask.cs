@@ -28,7 +28,7 @@ namespace ZenteVel.IntelHex
             if (Token.IsCancellationRequested)
             {
                 _Result = TaskResult.Error;
-                _Error = 10;
+                _Error = TaskError.USER_CANCELED;
                 Log.Logger.LogEvent(LogEventType.Warning, 0, "ReadDumpFileTask>Start. Cancelled.");
                 OnUpdate(TaskUpdateType.Finished);
                 return;

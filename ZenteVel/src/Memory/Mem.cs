@@ -364,7 +364,7 @@ namespace ZenteVel.Memory {
         static private DataSegment CreateDsForWrite(BitStream Data, BitStream Mask, sMem Mem, out byte[] subMask) {
             var Newds = new DataSegment() {
                 StartAddress = Mem.Address,
-                Length = Convert.ToInt32(Mem.NumOfBytes)
+                Length = Mem.NumOfBytes
             };
 
             byte[] WriteData;
@@ -449,11 +449,11 @@ namespace ZenteVel.Memory {
 
             // The field must fit inside NumOfBytes; for example, start 6 with 4 bits needs 2
             // bytes.
-            if(BitPosToStart + NumOfBits > NumOfBytes * 8) {
+            if(BitPosToStart + NumOfBits > NumOfBytes * Constants.Bits_in_a_byte) {
                 throw new ArgumentException("NumOfBytes two small to hold mask.", nameof(NumOfBits));
             }
 
-            BitArray BaMask = new BitArray(NumOfBytes * 8, false);
+            BitArray BaMask = new BitArray(NumOfBytes * Constants.Bits_in_a_byte, false);
 
             for(int Pos=BitPosToStart;Pos<(BitPosToStart + NumOfBits);Pos++) {
                 BaMask[Pos] = true;

@@ -45,11 +45,11 @@ namespace ZenteVel.Memory {
             int size = GetDataSizeInBits(Mems);
 
             // Rounds up. For example, 12 bits gives 2 bytes and 16 bits gives 2.
-            if(size%8==0) {
-                return size / 8;
+            if(size%Constants.Bits_in_a_byte==0) {
+                return size / Constants.Bits_in_a_byte;
             }
 
-            return size / 8 + 1;
+            return size / Constants.Bits_in_a_byte + 1;
         } // GetDataSizeToNearestByte
 
         //--------------------------------------------------------------
@@ -107,7 +107,7 @@ namespace ZenteVel.Memory {
                     return true;
                 }
 
-                if((NumOfBits%8)!=0) {
+                if((NumOfBits%Constants.Bits_in_a_byte)!=0) {
                     return true;
                 }
 
@@ -135,7 +135,7 @@ namespace ZenteVel.Memory {
                 return _NumOfBits;
             }
 
-            return _NumOfBytes * 8;
+            return _NumOfBytes * Constants.Bits_in_a_byte;
         }
     } // sMem
 } // ZenteVel.Memory

@@ -105,9 +105,7 @@ namespace ZenteVel.ConfigSettings.Action
 
         private static bool ChangeRwType(IActChangeRwType Item, String Operand, String Toeval)
         {
-            RWType rwtype = ReadWrite.StringToRwType(Toeval);
-
-            return Item.ChangeRwType(rwtype);
+            return Item.ChangeRwType(ReadWrite.StringToRwType(Toeval));
         }
 
         private static Units.UnitSystem StringToUnitSystemConvert(String UnitSysStr)
@@ -135,14 +133,12 @@ namespace ZenteVel.ConfigSettings.Action
         {
             // The internal unit system changes without converting values, while the user unit
             // system change below converts them.
-            bool returnValue =Item.ChangeInternalUnitSystem(StringToUnitSystemConvert(Toeval), false);
-            return returnValue;
+            return Item.ChangeInternalUnitSystem(StringToUnitSystemConvert(Toeval), false);
         }
 
         private static bool ChangeUserUnitSystem(IActChangeUnitSystem Item, String Operand, String Toeval)
         {
-            bool returnValue = Item.ChangeUserUnitSystem(StringToUnitSystemConvert(Toeval), true);
-            return returnValue;
+            return Item.ChangeUserUnitSystem(StringToUnitSystemConvert(Toeval), true);
         }
 
     }

@@ -34,7 +34,7 @@ namespace ZenteVel.GUI.SyncContext
             if (PrevTask.IsCanceled)
             {
                 _Result = TaskResult.Error;
-                _Error = 10;
+                _Error = TaskError.USER_CANCELED;
                 Log.Logger.LogEvent(LogEventType.Information, 0, "WaitForUiContextInitTask>StartTask: User canceled.");
                 OnUpdate(TaskUpdateType.Finished);
                 return;
@@ -49,7 +49,7 @@ namespace ZenteVel.GUI.SyncContext
             {
                 _Result = TaskResult.Error;
                 // Error 100 is used when the UI context never reported that it was initialised.
-                _Error = 100;
+                _Error = TaskError.GENERAL_UNKNOWN;
                 Log.Logger.LogEvent(LogEventType.Error, 0, "WaitForUiContextInitTask>StartTask: Sync not obtained.");
             }
             OnUpdate(TaskUpdateType.Finished);

@@ -51,7 +51,7 @@ namespace ZenteVel.Main.Tasks
             if (_Cancel.IsCancellationRequested)
             {
                 Log.Logger.LogEvent(LogEventType.Error, 0, "LoadBootloaderTask>Start: User Cancelled.");
-                _Error = 10;
+                _Error = TaskError.USER_CANCELED;
                 _Result = TaskResult.Error;
                 OnUpdate(TaskUpdateType.Finished);
                 return;
@@ -72,7 +72,7 @@ namespace ZenteVel.Main.Tasks
             {
                 Log.Logger.LogEvent(LogEventType.Error, 0,
                                     "LoadBootloaderTask>Start: Error: More than one bootloader firmware found.");
-                _Error = 3052;
+                _Error = TaskError.BOOTLOADER_FIRMWARE_MULTIPLE_FOUND;
                 _Result = TaskResult.Error;
                 OnUpdate(TaskUpdateType.Finished);
                 return;
@@ -83,7 +83,7 @@ namespace ZenteVel.Main.Tasks
             {
                 Log.Logger.LogEvent(LogEventType.Error, 0,
                                     "LoadBootloaderTask>Start: Error: No revision in firmware but check has a revision.");
-                _Error = 3050;
+                _Error = TaskError.BOOTLOADER_FIRMWARE_REVISION_CONFLICT;
                 _Result = TaskResult.Error;
                 OnUpdate(TaskUpdateType.Finished);
                 return;
@@ -120,7 +120,7 @@ namespace ZenteVel.Main.Tasks
             if (dfu == null)
             {
                 Log.Logger.LogEvent(LogEventType.Error, 0, "LoadBootloaderTask>Start: Error obtaining bootloader.");
-                _Error = 3055;
+                _Error = TaskError.BOOTLOADER_ERROR_OBTAINING_BOOTLOADER;
                 _Result = TaskResult.Error;
                 OnUpdate(TaskUpdateType.Finished);
                 return;
@@ -131,7 +131,7 @@ namespace ZenteVel.Main.Tasks
             {
                 Log.Logger.LogEvent(LogEventType.Error, 0,
                                     "LoadBootloaderTask>Start: Bootloader found but validation of the dfu image failed.");
-                _Error = 3040;
+                _Error = TaskError.BOOTLOADER_INVALID;
                 _Result = TaskResult.Error;
                 OnUpdate(TaskUpdateType.Finished);
                 return;
@@ -149,13 +149,13 @@ namespace ZenteVel.Main.Tasks
                 Log.Logger.LogEvent(LogEventType.Information, 0,
                                     "LoadBootloaderTask>Start: Entered finished event.");
                 // The group reports -1 when it succeeded; any other code maps to error 3041.
-                if (_TskGrp.ErrorCode == -1)
+                if (_TskGrp.ErrorCode == TaskError.NO_ERROR)
                 {
                     _Result = TaskResult.Finished;
                 }
                 else
                 {
-                    _Error = 3041;
+                    _Error = TaskError.BOOTLOADER_DOWNLOAD_FAILED;
                     _Result = TaskResult.Error;
                 }
                 Log.Logger.LogEvent(LogEventType.Information, 0,

@@ -33,8 +33,7 @@ namespace ZenteVel.ConfigSettings.Settings.List
             if (SelectionList == null)
                 throw new ArgumentNullException("SelectionList");
 
-            List<String> newSelectedItems = FindListItemKeysFromBitmap(Data, SelectionList);
-            return newSelectedItems;
+            return FindListItemKeysFromBitmap(Data, SelectionList);
         }
 
         private static List<String> FindListItemKeysFromBitmap(byte[] Data, ISelectionList SelectionList)

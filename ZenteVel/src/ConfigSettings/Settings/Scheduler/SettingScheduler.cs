@@ -287,8 +287,8 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
                 increment = 60;
             }
 
-            var list = new List<string>(1440 / increment);
-            for (int i = 0; i < 1439; i += increment)
+            var list = new List<string>(MiscConstants.MinutesPerDay / increment);
+            for (int i = 0; i < MiscConstants.MinutesPerDay - 1; i += increment)
             {
                 list.Add(new Time12h(i).ConvertToStr());
             }
@@ -316,11 +316,11 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
                 list.Add("30 minutes");
 
             //Add all hourly values less than max
-            if (this._Config.DurationMin <= 60 && 60 % this._Config.DurationInterval == 0 )
+            if (this._Config.DurationMin <= MiscConstants.MinutesPerHour && MiscConstants.MinutesPerHour % this._Config.DurationInterval == 0 )
             {
-                for (int i = 60; i <= this._Config.DurationMax; i += 60)
+                for (int i = MiscConstants.MinutesPerHour; i <= this._Config.DurationMax; i += MiscConstants.MinutesPerHour)
                 {
-                    list.Add((i/ 60).ToString() + " hours");
+                    list.Add((i/ MiscConstants.MinutesPerHour).ToString() + " hours");
                 }
             }
 
@@ -667,7 +667,7 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
                 data = new Dictionary<string, string>()
                 {
                     ["Key"] = "snuExerciserStartHour",
-                    ["Value"] = (this._Schedulers[0].StartTimeMinutes /60).ToString(new CultureInfo(string.Empty)),
+                    ["Value"] = (this._Schedulers[0].StartTimeMinutes / MiscConstants.MinutesPerHour).ToString(new CultureInfo(string.Empty)),
                     ["Unit"] = string.Empty
                 };
                 Populator.AddSetting("snuExerciserStartHour", data);
@@ -866,7 +866,7 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
             };
 
             // The start hour is turned back into minutes, so 9 becomes 540.
-            SettingSchedulerItem settingSchedulerItem = new SettingSchedulerItem(this._Config, this, this._Util.Time, startHour*60, duration, !isWeekly, daysInWeek, isWeekly ? repIntervalDays / 7 : repIntervalDays, startDateTime )
+            SettingSchedulerItem settingSchedulerItem = new SettingSchedulerItem(this._Config, this, this._Util.Time, startHour * MiscConstants.MinutesPerHour, duration, !isWeekly, daysInWeek, isWeekly ? repIntervalDays / 7 : repIntervalDays, startDateTime )
             {
                 PreAlarmTime = prealarm
             };

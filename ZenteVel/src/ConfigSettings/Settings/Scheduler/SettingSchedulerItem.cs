@@ -27,7 +27,7 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
         /// <summary>
         /// Set the initial start time to 9 AM
         /// </summary>
-        int _StartTime = 9 * 60;
+        int _StartTime = 9 * MiscConstants.MinutesPerHour;
 
         /// <summary>
         /// Pre-alarm time for AZ-120 sound/vibrate alarm at port
@@ -37,7 +37,7 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
         /// <summary>
         /// Set the initial duration to 1 hour.
         /// </summary>
-        int _Duration = 1 * 60;
+        int _Duration = MiscConstants.MinutesPerHour;
 
         /// <summary>
         /// Is daily type?
@@ -1166,8 +1166,8 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
         static string CreateDurationString(int DurationInMinutes)
         {
             // 90 gives "1 hour 30 minutes", 120 gives "2 hours", and 0 gives "0 minutes".
-            int hours = DurationInMinutes / 60;
-            int minutes = DurationInMinutes % 60;
+            int hours = DurationInMinutes / MiscConstants.MinutesPerHour;
+            int minutes = DurationInMinutes % MiscConstants.MinutesPerHour;
             string TimePeriod = "";
 
             // Create the hour part of the string

@@ -62,7 +62,7 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
 
                 for (int i = 0; i < RetvalLength; i += ItemDataSize)
                 {
-                    GetMemoryForSchedulerItem((Byte)Days[i / ItemDataSize],
+                    GetMemoryForSchedulerItem(Days[i / ItemDataSize],
                         Item.StartTimeMinutes, Item.DurationMinutes, Item.SelectedOptions).CopyTo(retval, i);
                 }
             }
@@ -96,11 +96,11 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
             // StartTime word
             var StTime = Data[2] + (Data[3] * 256);
             // 1440 minutes is a full day, so valid start times run 0 to 1439.
-            if (StTime >= 1440) DataError = true;
+            if (StTime >= MiscConstants.MinutesPerDay) DataError = true;
             // Duration word
             var Duration = Data[4] + (Data[5] * 256);
             // Durations outside 10 to 1440 minutes are treated as corrupt and the slot is ignored.
-            if (Duration < 10 || Duration > 1440) DataError = true;
+            if (Duration < 10 || Duration > MiscConstants.MinutesPerDay) DataError = true;
 
             if (!DataError)
             {

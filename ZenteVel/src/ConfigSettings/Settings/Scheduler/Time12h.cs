@@ -45,10 +45,10 @@ namespace ZenteVel.ConfigSettings.Settings.Scheduler
             bool IsPmTmp = false;
 
             // Retreive the hours from the elapsed minutes
-            int Hours = (ElapsedMinutes / 60) % 24;
+            int Hours = (ElapsedMinutes / MiscConstants.MinutesPerHour) % 24;
 
             // Minutes past the hour come straight from the remainder, so 1500 % 60 = 0.
-            int Minutes = ElapsedMinutes % 60;
+            int Minutes = ElapsedMinutes % MiscConstants.MinutesPerHour;
 
             // Convert the 24h format to 12h
             if (Hours == 0)
