@@ -11,7 +11,7 @@ namespace EvlaLinConfigurator
         {
             // A crash on the GUI thread is reported while the program is still there. The exception
             // then ends Run, and Startup's own handler does not report it a second time.
-            DispatcherUnhandledException += (sender, e) => Main.Startup.Do(e.Exception);
+            DispatcherUnhandledException += (sender, e) => Main.Startup.ShowCrashReport(e.Exception);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace EvlaLinConfigurator.Library
         /// <summary>
         /// Number of controllers in DFU mode; 0 before the device search has started.
         /// </summary>
-        public static int DevicesVisible2()
+        public static int NumOfDevicesInDfuMode()
         {
             return DeviceEntity.Factory == null ? 0 : DeviceEntity.Factory.GetNumOfDevicesInDfuMode();
         }
@@ -20,11 +20,11 @@ namespace EvlaLinConfigurator.Library
         /// Tells the controllers in DFU mode to leave it and start their firmware, so that they
         /// come back as HID devices.
         /// </summary>
-        public static void BackToHid2()
+        public static void LeaveDfuMode()
         {
             if (DeviceEntity.Factory == null || !DeviceEntity.Factory.LeaveDfuMode())
             {
-                Log.Logger.LogEvent(LogEventType.Error, 0, "DfuUtil>BackToHid2: No controller left DFU mode.");
+                Log.Logger.LogEvent(LogEventType.Error, 0, "DfuUtil>LeaveDfuMode: No controller left DFU mode.");
             }
         }
     }

@@ -35,7 +35,7 @@ namespace EvlaLinConfigurator.Main
         /// <param name="Exc">
         /// The Exc. 
         /// </param>
-        public static void Do(Exception Exc)
+        public static void ShowCrashReport(Exception Exc)
         {
             // The flag shows the crash report at most once, even if further unhandled exceptions
             // arrive while it is open.
@@ -120,7 +120,7 @@ namespace EvlaLinConfigurator.Main
                         ex, 
                         ex.InnerException);
 
-                    Do(ex);
+                    ShowCrashReport(ex);
                 }
                 finally
                 {

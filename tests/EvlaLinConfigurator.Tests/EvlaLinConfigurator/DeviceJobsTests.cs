@@ -255,7 +255,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             OptionsMenu.Create().StoreDateTime = true;
             Controller.Eeprom[33] = 0;
 
-            var Stored = RunGroups(() => ConfiguratorTasks.ProgramAndWriteSettings(Entity.DeviceIdent, Entity.FirmwareVersion2,
+            var Stored = RunGroups(() => ConfiguratorTasks.ProgramAndWriteSettings(Entity.DeviceIdent, Entity.FirmwareFwVersion,
                 Entity.DeviceIdent, null, Sets, null).Start()).Single();
             Assert.Equal(TaskResult.Finished, Stored.Item2);
             Assert.Equal(77, Controller.Eeprom[32]);
@@ -265,7 +265,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
 
             // Cancelled as it starts, the store ends at its password step and writes nothing.
             Controller.Eeprom[32] = 5;
-            var Cancelled = RunGroups(() => ConfiguratorTasks.ProgramAndWriteSettings(Entity.DeviceIdent, Entity.FirmwareVersion2,
+            var Cancelled = RunGroups(() => ConfiguratorTasks.ProgramAndWriteSettings(Entity.DeviceIdent, Entity.FirmwareFwVersion,
                 Entity.DeviceIdent, null, Sets, null).Start(), true).Single();
             Assert.Equal(TaskResult.Error, Cancelled.Item2);
             Assert.Equal((int)Err.CanceledByUiUser, Cancelled.Item1.ErrorCode);

@@ -89,7 +89,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             });
             Erase.Start();
 
-            var Group = RunGroups(() => ConfiguratorTasks.ProgramDfu(Entity.DeviceIdent, Entity.FirmwareVersion2, Entity.DeviceIdent,
+            var Group = RunGroups(() => ConfiguratorTasks.ProgramDfu(Entity.DeviceIdent, Entity.FirmwareFwVersion, Entity.DeviceIdent,
                 Dfu, true, true, new RebootDeviceInDfuView()).Start()).Single();
             AssertProgrammed(Controller, Group, 66);
             Assert.Equal(1, Controller.Resets);
@@ -113,7 +113,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             var Dfu = new DfuFile(Package.GetFirmware());
             Dfu.Init();
 
-            var Group = RunGroups(() => ConfiguratorTasks.ProgramAndWriteSettings(Entity.DeviceIdent, Entity.FirmwareVersion2,
+            var Group = RunGroups(() => ConfiguratorTasks.ProgramAndWriteSettings(Entity.DeviceIdent, Entity.FirmwareFwVersion,
                 Entity.DeviceIdent, Dfu, Parts, new RebootDeviceInDfuView()).Start()).Single();
             AssertProgrammed(Controller, Group, 89);
             Assert.Equal(2, Controller.Resets);
@@ -187,7 +187,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Damaged[300]++;
             var Dfu = new DfuFile(new MemoryStream(Damaged));
             Dfu.Init();
-            var Program = RunGroups(() => ConfiguratorTasks.ProgramAndWriteSettings(Entity.DeviceIdent, Entity.FirmwareVersion2,
+            var Program = RunGroups(() => ConfiguratorTasks.ProgramAndWriteSettings(Entity.DeviceIdent, Entity.FirmwareFwVersion,
                 Entity.DeviceIdent, Dfu, new List<Settings>(), new RebootDeviceInDfuView()).Start()).Single();
             // Left in DFU mode, it would be a second DFU device for the other firmware tests.
             SimulatedDevices.Unplug(Controller);

@@ -34,9 +34,9 @@ namespace EvlaLinConfigurator.GUI.Manager
 
         private void CmdViewDataFromDevice()
         {
-            // GetCheckedDevices2 returns null, not an empty list, when nothing is checked, so the
+            // GetCheckedDeviceIdents returns null, not an empty list, when nothing is checked, so the
             // loop is skipped in that case; a data logger view opens per checked device.
-            var checkedDevices = GuiMng.Get.DeviceViews.GetCheckedDevices2();
+            var checkedDevices = GuiMng.Get.DeviceViews.GetCheckedDeviceIdents();
             if (checkedDevices == null)
                 return;
             foreach (var id in checkedDevices)

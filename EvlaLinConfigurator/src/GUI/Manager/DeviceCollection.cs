@@ -152,7 +152,7 @@ namespace EvlaLinConfigurator.GUI.Manager
             return null;
         } 
 
-        public List<DeviceIdent> GetCheckedDevices2()
+        public List<DeviceIdent> GetCheckedDeviceIdents()
         {
             List<DeviceIdent> DeviceIds = new List<DeviceIdent>(1);
             foreach (DeviceView view in _DeviceViewList)

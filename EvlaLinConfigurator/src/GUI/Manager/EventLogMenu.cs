@@ -22,7 +22,7 @@ namespace EvlaLinConfigurator.GUI.Manager
             get { return false; }
             set
             {
-                List<DeviceIdent> ReadThese = FilterOutDevicesWithNoEventLog(GuiMng.Get.DeviceViews.GetCheckedDevices2());
+                List<DeviceIdent> ReadThese = FilterOutDevicesWithNoEventLog(GuiMng.Get.DeviceViews.GetCheckedDeviceIdents());
 
                 // Null covers both no checked devices and no device with an event log.
                 if (ReadThese == null)

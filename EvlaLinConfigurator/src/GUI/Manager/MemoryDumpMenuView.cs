@@ -169,19 +169,19 @@ namespace EvlaLinConfigurator.GUI.Manager
 
         private void CmdOk()
         {
-            if (GuiMng.Get.DeviceViews.GetCheckedDevices2() == null)
+            if (GuiMng.Get.DeviceViews.GetCheckedDeviceIdents() == null)
                 return;
             if (_ReadOrWrite == true)
             {
                 // Reading uses the checked devices at the moment OK is pressed, not when the
                 // option was chosen.
-                ConfiguratorTasks.ReadAllEepromAndConvertToHex(GuiMng.Get.DeviceViews.GetCheckedDevices2());
+                ConfiguratorTasks.ReadAllEepromAndConvertToHex(GuiMng.Get.DeviceViews.GetCheckedDeviceIdents());
             }
             else
             {
                 // Storing needs a source path; OK is only enabled once ValidateForStore passes.
                 ConfiguratorTasks.ReadHexFileAndStore(
-                    GuiMng.Get.DeviceViews.GetCheckedDevices2(),
+                    GuiMng.Get.DeviceViews.GetCheckedDeviceIdents(),
                     new EvlaLinConfigurator.Library.IO.FileIO(_MemDumpSrcPath));
             }
         }

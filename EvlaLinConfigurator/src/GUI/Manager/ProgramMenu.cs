@@ -135,7 +135,7 @@ namespace EvlaLinConfigurator.GUI.Manager
 
             // Programming is refused while any device is already in DFU mode, since that device
             // would be mixed up with the one being programmed.
-            if (DfuUtil.DevicesVisible2() > 0)
+            if (DfuUtil.NumOfDevicesInDfuMode() > 0)
             {
                MessageBox.Show(
                   "One or more devices are in DFU mode." +
@@ -145,8 +145,8 @@ namespace EvlaLinConfigurator.GUI.Manager
                return;
             }
 
-            var device = GuiMng.Get.DeviceViews.GetCheckedDevices2()[0];
-            var sourceDevice = DeviceEntity.GetDeviceEntity2(device);
+            var device = GuiMng.Get.DeviceViews.GetCheckedDeviceIdents()[0];
+            var sourceDevice = DeviceEntity.GetDeviceEntity(device);
 
             // oldStatus passes on whether the device was Ready before programming; when a
             // conversion changes the memory map, it is forced to false.
@@ -171,7 +171,7 @@ namespace EvlaLinConfigurator.GUI.Manager
             }
 
             var task = ConfiguratorTasks.ProgramDfu(
-               device, sourceDevice.FirmwareVersion2, destinationDevice,
+               device, sourceDevice.FirmwareFwVersion, destinationDevice,
                _DfuImage, oldStatus, upgradeSupported, new RebootDeviceInDfuView());
             task.Finished += TaskGroup_Finished;
             task.Start();

@@ -86,7 +86,7 @@ namespace EvlaLinConfigurator.GUI.Manager
 
         private void CmdOk()
         {
-            List<DeviceIdent> Devices = GuiMng.Get.DeviceViews.GetCheckedDevices2();
+            List<DeviceIdent> Devices = GuiMng.Get.DeviceViews.GetCheckedDeviceIdents();
             if (Devices == null || Devices.Count == 0)
             {
                 return;

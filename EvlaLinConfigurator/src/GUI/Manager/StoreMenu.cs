@@ -136,7 +136,7 @@ namespace EvlaLinConfigurator.GUI.Manager
             {
                 return "The file's firmware is damaged.  Select another file.";
             }
-            List<DeviceIdent> Devices = GuiMng.Get.DeviceViews.GetCheckedDevices2();
+            List<DeviceIdent> Devices = GuiMng.Get.DeviceViews.GetCheckedDeviceIdents();
             if (Devices == null || Devices.Count == 0)
             {
                 return "No controller is selected.";
@@ -187,7 +187,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                 return;
             }
             List<Settings> Sets = _Package.GetAllSettingsOc();
-            foreach (DeviceIdent Device in GuiMng.Get.DeviceViews.GetCheckedDevices2())
+            foreach (DeviceIdent Device in GuiMng.Get.DeviceViews.GetCheckedDeviceIdents())
             {
                 // A conversion keeps the serial number and takes the firmware's device key.
                 string AfterKey = TargetDeviceKey(Device);
@@ -199,7 +199,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                     Image.Init();
                 }
                 TaskGroup Group = ConfiguratorTasks.ProgramAndWriteSettings(Device,
-                    DeviceEntity.GetDeviceEntity2(Device).FirmwareVersion2, After, Image, Sets, new RebootDeviceInDfuView());
+                    DeviceEntity.GetDeviceEntity(Device).FirmwareFwVersion, After, Image, Sets, new RebootDeviceInDfuView());
                 if (Image != null)
                 {
                     Group.Finished += (Sender, Args) => Image.Dispose();

@@ -260,7 +260,7 @@ namespace EvlaLinConfigurator.Main.Entity
                 // The entity is looked up again at start time rather than at creation. This picks
                 // up a device whose driver id changed between CreateTask and Start. If no entity
                 // matches the ident, _Device is null and the lines below throw.
-                _Device = GetDeviceEntity2(_DeviceId);
+                _Device = GetDeviceEntity(_DeviceId);
 
                 //if no ds then get it
                 if (_TaskType == ITaskType.ReadEeprom && _Request.Data == null)
@@ -649,7 +649,7 @@ namespace EvlaLinConfigurator.Main.Entity
             return ident;
         }
 
-        static public DeviceEntity GetDeviceEntity2(DeviceIdent DeviceId)
+        static public DeviceEntity GetDeviceEntity(DeviceIdent DeviceId)
         {
             DeviceEntity CurDevice = null;
 
@@ -667,7 +667,7 @@ namespace EvlaLinConfigurator.Main.Entity
         static public string GetData(DeviceIdent deviceId)
         {
 
-            var dev = GetDeviceEntity2(deviceId);
+            var dev = GetDeviceEntity(deviceId);
             if (dev != null)
             {
                 return _IxriLix.GetData(dev.DeviceId);
@@ -735,7 +735,7 @@ namespace EvlaLinConfigurator.Main.Entity
 
         static internal DeviceStatus GetStatus(DeviceIdent DeviceId)
         {
-            DeviceEntity Device = GetDeviceEntity2(DeviceId);
+            DeviceEntity Device = GetDeviceEntity(DeviceId);
 
             if (Device == null)
                 return DeviceStatus.Unknown;
@@ -853,7 +853,7 @@ namespace EvlaLinConfigurator.Main.Entity
                 sDeviceInfo DevInfo = _IxriLix.GetDeviceId(e.DeviceId);
                 // GetDevice may find no manifest for this VID/PID. Its Key is read without a null
                 // check.
-                DeviceEntity NewDevice = GetDeviceEntity2(new DeviceIdent(ConfigManifestMng.Get().GetDevice(DevInfo.Vid, DevInfo.Pid).Key, DevInfo.HidSerialNumber));
+                DeviceEntity NewDevice = GetDeviceEntity(new DeviceIdent(ConfigManifestMng.Get().GetDevice(DevInfo.Vid, DevInfo.Pid).Key, DevInfo.HidSerialNumber));
                 // A GSC400 reads its serial after Inserted (0 until then): an entity whose
                 // controller is still connected under another driver id is another controller.
                 if (NewDevice != null && NewDevice.DeviceId != e.DeviceId && NewDevice._DriverDevice.DeviceState != sDeviceInfo.DeviceStateEnum.Removed)
@@ -1202,7 +1202,7 @@ namespace EvlaLinConfigurator.Main.Entity
             get { return _DriverDevice.DeviceFirmwareVersion != null ? _DriverDevice.DeviceFirmwareVersion.ToString() : _DriverDevice.HidFirmwareVersion.ToString(); }
         }
 
-        public FwVersion FirmwareVersion2
+        public FwVersion FirmwareFwVersion
         {
             get { return _DriverDevice.DeviceFirmwareVersion != null ? _DriverDevice.DeviceFirmwareVersion : _DriverDevice.HidFirmwareVersion; }
         }

@@ -37,7 +37,7 @@ namespace EvlaLinConfigurator.Main.Programmer
 			}
 			_Result = TaskResult.InProcess;
 			Log.Logger.LogEvent(LogEventType.Information, 0, "LeaveDfuModeTask>Start: Put device back in HID mode.");
-			DfuUtil.BackToHid2();
+			DfuUtil.LeaveDfuMode();
 
 			// Polls every 1000 ms for up to 120 s; Ready and NoConfig both count as out of
 			// firmware-update mode.

@@ -107,7 +107,7 @@ namespace EvlaLinConfigurator.Main.Tasks
 				"PasswordTask>PasswordAuthenticationFinished. Authentication failed. Reset settings.");
 
 			//	IMP: Load default config
-			ConfigXmlInfo cfgInfo = DeviceEntity.GetDeviceEntity2(_DeviceId).ConfigSrc.ConfigInfo;
+			ConfigXmlInfo cfgInfo = DeviceEntity.GetDeviceEntity(_DeviceId).ConfigSrc.ConfigInfo;
 
 			// Read, build defaults, then write back, in that order, so the write uses the freshly
 			// built default settings.
@@ -148,7 +148,7 @@ namespace EvlaLinConfigurator.Main.Tasks
 				return;
 			}
 
-			var dev = DeviceEntity.GetDeviceEntity2(_DeviceId).ConfigSrc;
+			var dev = DeviceEntity.GetDeviceEntity(_DeviceId).ConfigSrc;
 			// A null config source does not skip the check; only a source without a password key
 			// does.
 			if ((dev != null) && (dev.GetSettingMenuHooks().GetPasswordKey() == null))

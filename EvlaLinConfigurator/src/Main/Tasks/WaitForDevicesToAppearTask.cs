@@ -99,7 +99,7 @@ namespace EvlaLinConfigurator.Main.Tasks
 				_Before.Key = aftId.Key;
 				_Before.SerialNumber = aftId.SerialNumber;
 				//	Get the version number from this device		
-				_BeforeVer.Change(DeviceEntity.GetDeviceEntity2(_Before).FirmwareVersion2);
+				_BeforeVer.Change(DeviceEntity.GetDeviceEntity(_Before).FirmwareFwVersion);
 
 				if (_After.Key == null)
 					_After.Key = _Before.Key;
