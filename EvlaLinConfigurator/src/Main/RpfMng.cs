@@ -74,9 +74,9 @@ namespace EvlaLinConfigurator.Main
             ConfigManifestMng.Set(_ManifestManager);
 
             List<string> Rpfs = new List<string>();
-            foreach (string _SearchFolder in _SearchFolders)
+            foreach (string SearchFolder in _SearchFolders)
             {
-                Rpfs.AddRange(Configurator.SearchForFiles(_SearchFolder, "*." + PACKAGE_EXTENSION));
+                Rpfs.AddRange(Configurator.SearchForFiles(SearchFolder, "*." + PACKAGE_EXTENSION));
             }
 
             if (Rpfs.Count > 0)
@@ -156,15 +156,15 @@ namespace EvlaLinConfigurator.Main
         {
             List<PackageComponentLocation> ConfTree = Muf.GetMufXmlInfo(MufXml, "Configuration", PackageUrl);
             if (ConfTree == null) { return; }
-            foreach (PackageComponentLocation ConfTf in ConfTree)
+            foreach (PackageComponentLocation ConfLoc in ConfTree)
             {
                 // Entry names are the component's URL prefix joined to its file name; an entry
                 // that is absent is skipped.
-                MemoryStream ConfXml = Package[ConfTf.Url + ConfTf.FileName];
+                MemoryStream ConfXml = Package[ConfLoc.Url + ConfLoc.FileName];
                 if (ConfXml != null)
                 {                 
-                    ConfigXmlInfo X = ConfigSource.GetConfigInfo(XElement.Load(ConfXml));
-                    _ManifestManager.Add(new ConfigManifestDef(ConfTf, X, PackageUrl));
+                    ConfigXmlInfo ConfInfo = ConfigSource.GetConfigInfo(XElement.Load(ConfXml));
+                    _ManifestManager.Add(new ConfigManifestDef(ConfLoc, ConfInfo, PackageUrl));
                 }
             }
         }
@@ -178,9 +178,9 @@ namespace EvlaLinConfigurator.Main
                 MemoryStream CltXml = Package[CultureFile.Url + CultureFile.FileName];
                 if (CltXml != null)
                 {
-                    CultureSource Culture1 = new CultureSource(XElement.Load(CltXml));
-                    CultureXmlInfo Info1 = ((ICultureSource) Culture1).GetCultureInfo();
-                    _ManifestManager.Add(new CultureManifestDef(CultureFile, Info1, PackageUrl));
+                    CultureSource CultureSrc = new CultureSource(XElement.Load(CltXml));
+                    CultureXmlInfo Info = ((ICultureSource) CultureSrc).GetCultureInfo();
+                    _ManifestManager.Add(new CultureManifestDef(CultureFile, Info, PackageUrl));
                 }
             }
         }

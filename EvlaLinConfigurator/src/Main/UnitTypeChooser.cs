@@ -63,24 +63,24 @@ namespace EvlaLinConfigurator.Main
 
         public static List<string> Get_SelectUnit_Options()
         {
-            List<string> list = new List<string>();
-            string commonAppSettingKeyValue = Configurator.GetCommonAppSettingKeyValue("OptionsMenu_UnitOptions");
-            if (commonAppSettingKeyValue != null)
+            List<string> Options = new List<string>();
+            string Setting = Configurator.GetCommonAppSettingKeyValue("OptionsMenu_UnitOptions");
+            if (Setting != null)
             {
                 // The setting is a comma-separated list; each entry is trimmed, and an empty
                 // string still yields one empty entry.
-                string[] array = commonAppSettingKeyValue.Split(',');
-                foreach (string item in array)
+                string[] array = Setting.Split(',');
+                foreach (string Option in array)
                 {
-                    list.Add(item.Trim());
+                    Options.Add(Option.Trim());
                 }
             }
             else
             {
                 // A missing setting yields a single placeholder entry instead of an empty list.
-                list.Add("Error: entries not found");
+                Options.Add("Error: entries not found");
             }
-            return list;
+            return Options;
         }
 
         private static UnitSystem GetUserUnitSystem(string Unit)

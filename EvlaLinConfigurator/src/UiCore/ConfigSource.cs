@@ -246,17 +246,17 @@ namespace EvlaLinConfigurator.UiCore
             {
                 return null;
             }
-            var connects = key.Element("Displays");
-            if (connects == null)
+            var displays = key.Element("Displays");
+            if (displays == null)
             {
                 return null;
             }
             // Each display child must carry an Index attribute; one without it throws a
             // NullReferenceException. The first match by ordinal comparison is returned.
-            var connectionList = connects.Elements().Where<XElement>(c => c.Attribute("Index").Value.Equals(Index, StringComparison.Ordinal)).ToList();
-            if (connectionList.Count() > 0)
+            var matches = displays.Elements().Where<XElement>(c => c.Attribute("Index").Value.Equals(Index, StringComparison.Ordinal)).ToList();
+            if (matches.Count() > 0)
             {
-                return connectionList.First();
+                return matches.First();
             }
 
             return null;

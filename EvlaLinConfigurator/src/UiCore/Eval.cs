@@ -50,8 +50,6 @@ namespace EvlaLinConfigurator.UiCore
             if (right == null)
                 return false;
 
-            // The comparison receives the left-hand value first, so inside PerformComparison the
-            // parameter named rightValue holds the control's value.
             return PerformComparison(left, op, right);
         }
 
@@ -165,22 +163,22 @@ namespace EvlaLinConfigurator.UiCore
             return val;
         }
 
-        private static bool PerformComparison(Val rightValue, Operator op, Val LeftValue)
+        private static bool PerformComparison(Val leftValue, Operator op, Val rightValue)
         {
             switch (op)
             {
                 case Operator.Equal:
                     // Equality here uses the Val operator overloads, not string comparison of the
                     // raw text.
-                    return rightValue == LeftValue;
+                    return leftValue == rightValue;
                 case Operator.NotEqual:
-                    return rightValue != LeftValue;
+                    return leftValue != rightValue;
                 case Operator.EqualToAny:
                     // The list operators only succeed when the control's value supports list
                     // searching; otherwise the result is false.
-                    return rightValue is IValListSearch rightList && rightList.EqualToAny(LeftValue);
+                    return leftValue is IValListSearch leftList && leftList.EqualToAny(rightValue);
                 case Operator.NotEqualToAny:
-                    return rightValue is IValListSearch rightListNot && rightListNot.NotEqualToAny(LeftValue);
+                    return leftValue is IValListSearch leftListNot && leftListNot.NotEqualToAny(rightValue);
                 default:
                     return false;
             }

@@ -18,7 +18,7 @@ namespace EvlaLinConfigurator.UiCore {
         private string _Key;
         private List<SettingList> _Members = new List<SettingList>();
         private ISettingKeySource _KeySrc;
-        private List<string> _GlobalIgnoreKeys;
+        private List<string> _ExclusiveExceptions;
         private List<string> _ListLoners;
 
         public string Key {
@@ -299,11 +299,11 @@ namespace EvlaLinConfigurator.UiCore {
 
         private bool IsExcepted(SettingList Item) {
             // Exceptions are read on first use and cached for the life of this instance.
-            if (_GlobalIgnoreKeys == null) {
-                _GlobalIgnoreKeys = GetExclusiveExceptions(_Key);
+            if (_ExclusiveExceptions == null) {
+                _ExclusiveExceptions = GetExclusiveExceptions(_Key);
             }
 
-            foreach (string key in _GlobalIgnoreKeys) {
+            foreach (string key in _ExclusiveExceptions) {
                 if (key.Equals(Item.Key, StringComparison.Ordinal)) return true;
             }
 

@@ -44,10 +44,10 @@ namespace EvlaLinConfigurator.UiCore
 
             if (DisplayXml != null)
             {
-                XElement SenderXml = DisplayXml.Element("AdditionalData");
-                if (SenderXml != null)
+                XElement AdditionalDataXml = DisplayXml.Element("AdditionalData");
+                if (AdditionalDataXml != null)
                 {
-                    XElement TgProDataXml = SenderXml.Element("TgProData");
+                    XElement TgProDataXml = AdditionalDataXml.Element("TgProData");
 
                     if (TgProDataXml != null)
                     {

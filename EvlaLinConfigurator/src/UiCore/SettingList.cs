@@ -353,29 +353,29 @@ namespace EvlaLinConfigurator.UiCore
 
     private void Update(byte[] Data, ISelectionList SelectionList, int Type, int BlockSize, int ListConst)
     {
-      List<string> newDisabledItems = new List<string>();
+      List<string> newSelection = new List<string>();
       switch (Type)
       {
-        case 1: newDisabledItems = Type1List.Update(Data, SelectionList); break;
-        case 2: newDisabledItems = Type2List.Update(Data, SelectionList); break;
-        case 3: newDisabledItems = Type3List.Update(Data, SelectionList, ListConst); break;
-        case 4: newDisabledItems = Type4List.Update(Data, SelectionList, BlockSize); break;
+        case 1: newSelection = Type1List.Update(Data, SelectionList); break;
+        case 2: newSelection = Type2List.Update(Data, SelectionList); break;
+        case 3: newSelection = Type3List.Update(Data, SelectionList, ListConst); break;
+        case 4: newSelection = Type4List.Update(Data, SelectionList, BlockSize); break;
         default:
           throw new ArgumentOutOfRangeException(nameof(Type));
       }
 
       // The decoded device selection is checked and normalised in place; on any failure the
       // enabled default selection is used instead.
-      if (!NoErrors(CheckAndMakeSelections(newDisabledItems)))
+      if (!NoErrors(CheckAndMakeSelections(newSelection)))
       {
         // If we have any failures, we set the selection to the default selection
-        newDisabledItems = _ListUtil.GetEnabledDefaultSel();
+        newSelection = _ListUtil.GetEnabledDefaultSel();
       }
 
       // The header is rebuilt and the host notified only when the selection actually changes.
-      if (!ListSearch.IsEqual(newDisabledItems, _SelectedItems))
+      if (!ListSearch.IsEqual(newSelection, _SelectedItems))
       {
-        _SelectedItems = newDisabledItems;
+        _SelectedItems = newSelection;
         CreateHeaderText();
         _Host.ChangeNotification(this);
       }
@@ -475,7 +475,7 @@ namespace EvlaLinConfigurator.UiCore
       return (result);
     }
 
-    private bool ProcessModifier(string SettingListItem, string modifier)
+    private bool ProcessModifier(string ItemKey, string modifier)
     {
       bool Result = false;
       // Unknown modifier names are ignored and report no change.
@@ -484,9 +484,9 @@ namespace EvlaLinConfigurator.UiCore
         case "Hide":
         {
           // Hide This Item
-          if (!_HiddenItems.Contains(SettingListItem))
+          if (!_HiddenItems.Contains(ItemKey))
           {
-            _HiddenItems.Add(SettingListItem);
+            _HiddenItems.Add(ItemKey);
             Result = true;
           }
 
@@ -496,9 +496,9 @@ namespace EvlaLinConfigurator.UiCore
         case "Show":
         {
           // Show This Item
-          if (_HiddenItems.Contains(SettingListItem))
+          if (_HiddenItems.Contains(ItemKey))
           {
-            _HiddenItems.Remove(SettingListItem);
+            _HiddenItems.Remove(ItemKey);
             Result = true;
           }
 
@@ -507,13 +507,13 @@ namespace EvlaLinConfigurator.UiCore
 
         case "UnCheck":
         {
-          Result = MakeSelection(SettingListItem, false);
+          Result = MakeSelection(ItemKey, false);
           break;
         }
 
         case "Check":
         {
-          Result = MakeSelection(SettingListItem, true);
+          Result = MakeSelection(ItemKey, true);
           break;
         }
       }

@@ -214,8 +214,8 @@ namespace EvlaLinConfigurator.UiCore
                     // Both the internal and converted maximum are measured, so the box fits the
                     // wider of the two unit forms.
                     UnitConverter.ConvertUnits(Convert.ToDouble(maxValue), _InternalUnits, _UserUnits, out UserMaxValue);
-                    UserVal = maxValue.ToString("N" + maxValueDecimals.ToString());
-                    InternalVal = UserMaxValue.ToString("N" + maxValueDecimals.ToString());
+                    UserVal = UserMaxValue.ToString("N" + maxValueDecimals.ToString());
+                    InternalVal = maxValue.ToString("N" + maxValueDecimals.ToString());
                 }
                 else
                 {

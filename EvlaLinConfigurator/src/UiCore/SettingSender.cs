@@ -467,28 +467,28 @@ namespace EvlaLinConfigurator.UiCore
                         break;
                 }
             }
-            var s = new List<SenderTypeListItem>();
+            var Types = new List<SenderTypeListItem>();
             if (Present[0])
             {
-                s.Add(new SenderTypeListItem(SenderType.Resistance, "Resistance"));
+                Types.Add(new SenderTypeListItem(SenderType.Resistance, "Resistance"));
             }
             if (Present[1])
             {
-                s.Add(new SenderTypeListItem(SenderType.Voltage, "Voltage"));
+                Types.Add(new SenderTypeListItem(SenderType.Voltage, "Voltage"));
             }
             if (Present[2])
             {
-                s.Add(new SenderTypeListItem(SenderType.Current, "4-20mA"));
+                Types.Add(new SenderTypeListItem(SenderType.Current, "4-20mA"));
             }
-            SenderTypeList = s;
+            SenderTypeList = Types;
             // With no earlier choice, the first available type is used. An earlier choice is kept
             // only if that type is still offered.
             if (SenderTypeSelectedItem == null)
             {
-                SenderTypeSelectedItem = s[0];
+                SenderTypeSelectedItem = Types[0];
                 return;
             }
-            foreach (var item in s)
+            foreach (var item in Types)
             {
                 if (item.SensorType == SenderTypeSelectedItem.SensorType)
                 {
@@ -496,7 +496,7 @@ namespace EvlaLinConfigurator.UiCore
                     return;
                 }
             }
-            SenderTypeSelectedItem = s[0];
+            SenderTypeSelectedItem = Types[0];
         }
 
         /// <summary>
@@ -837,16 +837,16 @@ namespace EvlaLinConfigurator.UiCore
                 _SenderFactory.Table = null;
                 return;
             }
-            StoreSenderRequestState ssrs;
+            StoreSenderRequestState StoreState;
             if (Data["StoreSender"].Equals("true", StringComparison.InvariantCultureIgnoreCase))
             {
-                ssrs = StoreSenderRequestState.Store;
+                StoreState = StoreSenderRequestState.Store;
             }
             else
             {
-                ssrs = StoreSenderRequestState.DontStore;
+                StoreState = StoreSenderRequestState.DontStore;
             }
-            UpdateControls(_SenderFactory.Table, ssrs);
+            UpdateControls(_SenderFactory.Table, StoreState);
             // The factory name is decoded here without a null check, unlike the device path.
             _UserTextView.UserText = Encoding.ASCII.GetString(_SenderFactory.SenderName);
             Host.ChangeNotification(this);

@@ -188,21 +188,21 @@ namespace EvlaLinConfigurator.Main.EventLog
         #endregion
 
         #region StandardDescriptor
-        private EventLogItemDataPoint StandardDescHandler(XElement StrSelDescXml, byte[] ItemData, Mem Data)
+        private EventLogItemDataPoint StandardDescHandler(XElement StdDescXml, byte[] ItemData, Mem Data)
         {
-            string Type = DescripterGetType(StrSelDescXml);
+            string Type = DescripterGetType(StdDescXml);
             int TempValue;
 
             // With no child handlers, the value is the single byte at ByteOffset, which is 0 when
             // the attribute is absent or not a number.
-            if (!StrSelDescXml.HasElements)
+            if (!StdDescXml.HasElements)
             {
-                TempValue = ItemData[DescripterGetByteOffset(StrSelDescXml)];
+                TempValue = ItemData[DescripterGetByteOffset(StdDescXml)];
             }
             else
             {
                 // Build List of Data Handler Factories
-				DataHandlerFactory TempDataHandlerFactory = new DataHandlerFactory(new List<XElement>(StrSelDescXml.Elements()));
+				DataHandlerFactory TempDataHandlerFactory = new DataHandlerFactory(new List<XElement>(StdDescXml.Elements()));
 
 				// Child handlers read from the device memory, with the item bytes passed in as
 				// context.

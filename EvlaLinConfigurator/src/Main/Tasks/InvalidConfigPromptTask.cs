@@ -55,10 +55,10 @@ namespace EvlaLinConfigurator.Main.Tasks
 			var changeConfigDialog = new ConvertUnsupportedSettingsFile();
 			// Only the first memory map version is offered to the dialog; an empty MemMapVersions
 			// list would throw here.
-			string ucsp = changeConfigDialog.Open(((ConfigXmlInfo)prev.GetSettings().GetInfo).DeviceKeys, ((ConfigXmlInfo)prev.GetSettings().GetInfo).MemoryMap, ((ConfigXmlInfo)prev.GetSettings().GetInfo).MemMapVersions[0]);
+			string ConfigKey = changeConfigDialog.Open(((ConfigXmlInfo)prev.GetSettings().GetInfo).DeviceKeys, ((ConfigXmlInfo)prev.GetSettings().GetInfo).MemoryMap, ((ConfigXmlInfo)prev.GetSettings().GetInfo).MemMapVersions[0]);
 
 			// A null path from the dialog means the user canceled.
-			if(ucsp == null) {
+			if(ConfigKey == null) {
 				_Result = TaskResult.Fail;
 				_Error = (int)Err.CanceledByUiUser;
 				logger.LogEvent(LogEventType.Information, 0, "InvalidConfigPromptTask>Start: User clicked cancel in GUI.");
@@ -66,7 +66,7 @@ namespace EvlaLinConfigurator.Main.Tasks
 				return;
 			}
 
-			var cfgUiHost = ConfigUiHostFactory.Create(ucsp);
+			var cfgUiHost = ConfigUiHostFactory.Create(ConfigKey);
 			//	IMP: use Update and GetSettings to be sure that this works
 			//	It should be done this way with some of the other UIs
 			cfgUiHost.Update(prev.GetSettings());

@@ -55,15 +55,15 @@ namespace EvlaLinConfigurator.Main.Tasks
         /// Checks the password of one controller. Done gets Authenticated for a right password,
         /// UserCanceled when the user cancels, and ExceededGuesses after Attempts wrong ones.
         /// </summary>
-        /// <param name="Password">the controller's 35-byte password hash (PasswordHash layout)</param>
-        public void Authenticate(string ControllerModel, string SerialNumber, byte[] Password, byte Attempts,
+        /// <param name="StoredHash">the controller's 35-byte password hash (PasswordHash layout)</param>
+        public void Authenticate(string ControllerModel, string SerialNumber, byte[] StoredHash, byte Attempts,
             Action<AuthenticationResult> Done)
         {
             _Requests.Enqueue(new Request
             {
                 ControllerModel = ControllerModel,
                 SerialNumber = SerialNumber,
-                Hash = Password,
+                Hash = StoredHash,
                 AttemptsLeft = Attempts,
                 Done = Done
             });

@@ -148,10 +148,10 @@ namespace EvlaLinConfigurator.Main.Tasks
 				return;
 			}
 
-			var dev = DeviceEntity.GetDeviceEntity(_DeviceId).ConfigSrc;
+			var ConfigSrc = DeviceEntity.GetDeviceEntity(_DeviceId).ConfigSrc;
 			// A null config source does not skip the check; only a source without a password key
 			// does.
-			if ((dev != null) && (dev.GetSettingMenuHooks().GetPasswordKey() == null))
+			if ((ConfigSrc != null) && (ConfigSrc.GetSettingMenuHooks().GetPasswordKey() == null))
 			{
 				Log.Logger.LogEvent(LogEventType.Information, 0,
 					"PasswordTask>Start. No password support. Skip.");

@@ -896,15 +896,15 @@ public class ConfigUiHost : IConfigUiHostH, IConfigUiHost, IFindControl, ICfgUiH
             if (MemMapHelper.GetByteArrayForRead(SettingMemMap, Data, out MemForItem))
             {
                 bool UpdateItem = true;
-                IMemChecksum ch = SettingMemMap.GetChecksum();
-                if (ch.HasChecksum)
+                IMemChecksum ItemChecksum = SettingMemMap.GetChecksum();
+                if (ItemChecksum.HasChecksum)
                 {
                     // The stored checksum is read as an unsigned number and compared with one
                     // calculated over the item's bytes; on a mismatch the item keeps its current
                     // value.
-                    Data.GetByteArrayForRead(ch.GetChecksumLocation(),out var XfR);
-                    ulong XtR = ZenteVel.Utility.Numbers.BytesToUInt(XfR);
-                    if ((ulong)ch.CalculateChecksum(MemForItem) != XtR)
+                    Data.GetByteArrayForRead(ItemChecksum.GetChecksumLocation(),out var StoredChecksumBytes);
+                    ulong StoredChecksum = ZenteVel.Utility.Numbers.BytesToUInt(StoredChecksumBytes);
+                    if ((ulong)ItemChecksum.CalculateChecksum(MemForItem) != StoredChecksum)
                         UpdateItem = false;
                 }
 

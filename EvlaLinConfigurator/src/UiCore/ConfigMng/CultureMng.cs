@@ -72,10 +72,10 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
                         continue;
                     }
 
-                    CultureFactory printedFactory = reference.Target as CultureFactory;
-                    if (printedFactory != null && printedFactory.CultureType == cultureType)
+                    CultureFactory cachedFactory = reference.Target as CultureFactory;
+                    if (cachedFactory != null && cachedFactory.CultureType == cultureType)
                     {
-                        factory = printedFactory;
+                        factory = cachedFactory;
                         // The loop stops at the first match, so dead entries after it are pruned
                         // on a later call.
                         break;

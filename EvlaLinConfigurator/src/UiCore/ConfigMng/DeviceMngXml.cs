@@ -22,10 +22,10 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
         {
             XElement DevXml = XElement.Load(XmlFile);
             
-            DeviceXmlInfo Xml = new DeviceXmlInfo();
-            Xml.Key = ConfigSource.GetAttribute(DevXml, "Key");
-            Xml.Version = new FwVersion(ConfigSource.GetAttribute(DevXml, "Version"));
-            Xml.MemoryMap = ConfigSource.GetAttribute(DevXml, "MemoryMap");
+            DeviceXmlInfo Info = new DeviceXmlInfo();
+            Info.Key = ConfigSource.GetAttribute(DevXml, "Key");
+            Info.Version = new FwVersion(ConfigSource.GetAttribute(DevXml, "Version"));
+            Info.MemoryMap = ConfigSource.GetAttribute(DevXml, "MemoryMap");
             
             XElement Hids = DevXml.Element("HardwareIds");
             foreach (var Hid in Hids.Elements("HidHwId"))
@@ -35,9 +35,9 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
                 int Pid = Convert.ToInt32(Hid.Attribute("PID").Value, 16);
                 
                 HidHwId HwId = new HidHwId(Vid, Pid);
-                Xml.Add(HwId);
+                Info.Add(HwId);
             }
-            return Xml;
+            return Info;
         }
         
         /// <summary>

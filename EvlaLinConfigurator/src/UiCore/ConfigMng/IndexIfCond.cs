@@ -13,7 +13,7 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
     /// </summary>
     public class IndexIfCond : ConfigSet
     {
-        private ConfigSet _CfgInfo = null;
+        private ConfigSet _ChildSet = null;
         
         public IndexIfCond() : base(null, null)
         {
@@ -22,8 +22,8 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
             // the last child chosen.
             Utility = (x, idsrc, iksrc, itsrc, ui) =>
             {
-                if (_CfgInfo == null) { return null; }
-                return _CfgInfo.Utility(x, idsrc, iksrc, itsrc, ui);
+                if (_ChildSet == null) { return null; }
+                return _ChildSet.Utility(x, idsrc, iksrc, itsrc, ui);
             };
         }
         
@@ -42,13 +42,13 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
             if ((HostInstId > -1) && (All.Contains((byte)HostInstId)))
             {
                 // Only the first child element is used, and First throws if there is none.
-                XElement El = Element.Elements().First();
-                string Id2 = null;
-                var Idatt2 = El.Attribute("Key");
-                if (Idatt2 != null) { Id2 = Idatt2.Value; }
-                string N2 = El.Name.LocalName;
-                _CfgInfo = ConfigSetDic.GetConfSetInitMethods(N2);
-                Setting = _CfgInfo.Setting(N2, Id2, El, HostInstId);
+                XElement Child = Element.Elements().First();
+                string ChildKey = null;
+                var KeyAttr = Child.Attribute("Key");
+                if (KeyAttr != null) { ChildKey = KeyAttr.Value; }
+                string ChildName = Child.Name.LocalName;
+                _ChildSet = ConfigSetDic.GetConfSetInitMethods(ChildName);
+                Setting = _ChildSet.Setting(ChildName, ChildKey, Child, HostInstId);
             }
             return Setting;
         }

@@ -23,15 +23,15 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
             
             List<PackageComponentLocation> LocList = new List<PackageComponentLocation>();
             
-            List<XElement> T1 = (from S in List.Descendants(Type) select S).ToList();
+            List<XElement> Items = (from S in List.Descendants(Type) select S).ToList();
             
-            if (T1.Count == 0) { return null; }
+            if (Items.Count == 0) { return null; }
             
-            foreach (var Is in T1)
+            foreach (var Item in Items)
             {
                 PackageComponentLocation Loc = new PackageComponentLocation(PackageUrl,
-                                                                            ConfigSource.GetAttribute(Is, "FileName"),
-                                                                            ConfigSource.GetAttribute(Is, "URL"));
+                                                                            ConfigSource.GetAttribute(Item, "FileName"),
+                                                                            ConfigSource.GetAttribute(Item, "URL"));
                 LocList.Add(Loc);
             }
             return LocList;

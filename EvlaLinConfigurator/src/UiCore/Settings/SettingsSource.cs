@@ -167,12 +167,12 @@ namespace EvlaLinConfigurator.UiCore.Settings
             }
             // Visibility is the opposite of CanStore: it defaults to visible, and only a
             // case-insensitive "False" hides the setting.
-            string canStore = ConfigSource.GetAttribute(Source, "Visible");
-            if (canStore == null)
+            string visible = ConfigSource.GetAttribute(Source, "Visible");
+            if (visible == null)
             {
                 return true;
             }
-            else if (canStore.Equals("False", StringComparison.OrdinalIgnoreCase))
+            else if (visible.Equals("False", StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }

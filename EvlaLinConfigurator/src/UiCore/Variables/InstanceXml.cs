@@ -44,7 +44,7 @@ namespace EvlaLinConfigurator.UiCore.Variables
             modifiedXml.Element("Variables").Remove();
             var xmlString = modifiedXml.ToString();
             foreach (var variable in variables)
-                xmlString = xmlString.Replace(variable.BName, variable.GetValue(Instance));
+                xmlString = xmlString.Replace(variable.Placeholder, variable.GetValue(Instance));
 
             return XElement.Parse(xmlString);
         }

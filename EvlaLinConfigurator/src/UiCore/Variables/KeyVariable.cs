@@ -38,7 +38,7 @@ namespace EvlaLinConfigurator.UiCore.Variables
 
         public string Name => _VarName;
 
-        public string BName => "{" + _VarName + "}";
+        public string Placeholder => "{" + _VarName + "}";
 
         public string GetValue(int Instance)
         {
