@@ -63,7 +63,7 @@ namespace EvlaLinConfigurator.Main
             {
                 DevColFilter = new DeviceCollectionFilter();
 
-                foreach (string DevKey in ConfigManifestMng.Get().GetConfig(((ConfigXmlInfo)Settings.GetInfo).Key).Devices)
+                foreach (string DevKey in ConfigManifestMng.Get().GetConfig(Settings.GetInfo.Key).Devices)
                 {
                     DevColFilter.AddDevice(DevKey);
                 }

@@ -179,7 +179,7 @@ namespace EvlaLinConfigurator.Main
                 if (CltXml != null)
                 {
                     CultureSource CultureSrc = new CultureSource(XElement.Load(CltXml));
-                    CultureXmlInfo Info = ((ICultureSource) CultureSrc).GetCultureInfo();
+                    CultureXmlInfo Info = CultureSrc.GetCultureInfo();
                     _ManifestManager.Add(new CultureManifestDef(CultureFile, Info, PackageUrl));
                 }
             }

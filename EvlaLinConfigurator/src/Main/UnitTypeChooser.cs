@@ -69,8 +69,7 @@ namespace EvlaLinConfigurator.Main
             {
                 // The setting is a comma-separated list; each entry is trimmed, and an empty
                 // string still yields one empty entry.
-                string[] array = Setting.Split(',');
-                foreach (string Option in array)
+                foreach (string Option in Setting.Split(','))
                 {
                     Options.Add(Option.Trim());
                 }

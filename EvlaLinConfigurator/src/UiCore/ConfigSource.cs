@@ -345,12 +345,7 @@ namespace EvlaLinConfigurator.UiCore
 
         public XElement GetEventLogXml()
         {
-            var eventlog = _ConfigXml.Element("EventLog");
-            if (eventlog == null)
-            {
-                return null;
-            }
-            return eventlog;
+            return _ConfigXml.Element("EventLog");
         }
         #endregion
 

@@ -120,11 +120,7 @@ namespace EvlaLinConfigurator.UiCore
             if (getSetting == null)
                 return null;
 
-            var result = getSetting.GetVal(property);
-            if (result == null)
-                return null;
-
-            return result;
+            return getSetting.GetVal(property);
         }
 
 

@@ -18,8 +18,7 @@ namespace EvlaLinConfigurator.UiCore
         public string GetTypeName()
         {
             // Null if the display XML, the Type element or the Name attribute is missing.
-            string trigType = Source.GetDisplayXml(Key, DisplayIndex)?.Element("Type")?.Attribute("Name")?.Value;
-            return trigType;
+            return Source.GetDisplayXml(Key, DisplayIndex)?.Element("Type")?.Attribute("Name")?.Value;
         }
 
         public ICurrentTime Time => this;

@@ -154,7 +154,7 @@ namespace EvlaLinConfigurator.UiCore
                 int result;
                 // The tick lookup's success result is ignored; an off-tick value still reports the
                 // tick the lookup returns.
-                IntervalTicks.GetTickFromValue(Convert.ToDecimal(_Value), ref mmi_def, out result);
+                IntervalTicks.GetTickFromValue(_Value, ref mmi_def, out result);
 
                 return result;
             }

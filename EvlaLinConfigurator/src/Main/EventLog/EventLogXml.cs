@@ -209,8 +209,7 @@ namespace EvlaLinConfigurator.Main.EventLog
 				TempValue = ValConvert.ToInt(TempDataHandlerFactory.Convert(Data, null, new ByteArrayVal(ItemData)));
             }
 
-            EventLogItemDataPoint DataPoint = new EventLogItemDataPoint(Type, false, Convert.ToString(TempValue));
-            return DataPoint;
+            return new EventLogItemDataPoint(Type, false, Convert.ToString(TempValue));
         }
 
         #endregion
@@ -291,8 +290,7 @@ namespace EvlaLinConfigurator.Main.EventLog
                 Value = Value.Replace("{0}", ValueString);
             }
 
-            EventLogItemDataPoint DataPoint = new EventLogItemDataPoint(Type, true, Value);
-            ListItem.Add(DataPoint);
+            ListItem.Add(new EventLogItemDataPoint(Type, true, Value));
         }
 
 		#endregion

@@ -55,7 +55,7 @@ namespace EvlaLinConfigurator.Main.Tasks
 			var changeConfigDialog = new ConvertUnsupportedSettingsFile();
 			// Only the first memory map version is offered to the dialog; an empty MemMapVersions
 			// list would throw here.
-			string ConfigKey = changeConfigDialog.Open(((ConfigXmlInfo)prev.GetSettings().GetInfo).DeviceKeys, ((ConfigXmlInfo)prev.GetSettings().GetInfo).MemoryMap, ((ConfigXmlInfo)prev.GetSettings().GetInfo).MemMapVersions[0]);
+			string ConfigKey = changeConfigDialog.Open(prev.GetSettings().GetInfo.DeviceKeys, prev.GetSettings().GetInfo.MemoryMap, prev.GetSettings().GetInfo.MemMapVersions[0]);
 
 			// A null path from the dialog means the user canceled.
 			if(ConfigKey == null) {

@@ -114,7 +114,7 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
                 if (ConfigSettingWithin is ISettingInit SettingInit)
                 {
                     object Util = SetInit.Utility(ConfigSettingWithin, _DisplaySource, _KeySource, _SenderTableSource, _Ui);
-                    ((ISettingInit)SettingInit).Init(_Host, (ConfigUiItem)_SetGrpHierarchy.Peek(), (ISettingSourceCommon)Util);
+                    SettingInit.Init(_Host, (ConfigUiItem)_SetGrpHierarchy.Peek(), (ISettingSourceCommon)Util);
                 }
                 ((ISettingsChildren)_SetGrpHierarchy.Peek()).GetChildren().Add(ConfigSettingWithin);
             }

@@ -587,13 +587,13 @@ public class ConfigUiHost : IConfigUiHostH, IConfigUiHost, IFindControl, ICfgUiH
     /// <param name="Code"></param>
     public void PermissionCodeToogle(int Code)
     {
-        if(_ActivePermissionCodes.Contains((int)Code))
+        if(_ActivePermissionCodes.Contains(Code))
         {
-            _ActivePermissionCodes.Remove((int)Code);
+            _ActivePermissionCodes.Remove(Code);
         }
         else
         {
-            _ActivePermissionCodes.Add((int)Code);
+            _ActivePermissionCodes.Add(Code);
         }
         // Every permission change re-evaluates dependents of the root, because visibility and
         // triggers may depend on the active codes.
@@ -818,9 +818,7 @@ public class ConfigUiHost : IConfigUiHostH, IConfigUiHost, IFindControl, ICfgUiH
     {
         // Read ranges are gathered for every item, groups included, so the memory read covers all
         // mapped bytes.
-        var xx = IConfigSrc.GetMemoryMap(Item.Key);
-
-        Data.AddBytesForRead(xx.GetAllMems());
+        Data.AddBytesForRead(IConfigSrc.GetMemoryMap(Item.Key).GetAllMems());
         if (Item is ISettingsChildren)
         {
             foreach (ConfigUiItem ChildItem in ((ISettingsChildren)Item).GetChildren())

@@ -342,13 +342,12 @@ namespace EvlaLinConfigurator.UiCore.Conversion
             // Reads from the stream's current position; the later readers rewind to the start
             // first.
             var dataFile = XElement.Load(DataFile);
-            var ret = new ConversionXmlInfo
+            return new ConversionXmlInfo
             {
                 Key = ConfigSource.GetAttribute(dataFile, "Key"),
                 Version = new FwVersion(ConfigSource.GetAttribute(dataFile, "Version")),
                 MemoryMap = ConfigSource.GetAttribute(dataFile, "MemoryMap")
             };
-            return ret;
         }
 
         /// <inheritdoc />
@@ -366,8 +365,7 @@ namespace EvlaLinConfigurator.UiCore.Conversion
         {
             DataFile.Position = 0;
             var dataFile = XElement.Load(DataFile);
-            List<ConvertMethodBase> converters = GetConversionMethods(dataFile);
-            return converters;
+            return GetConversionMethods(dataFile);
         }
 
         #endregion IConversionFileHandler Members

@@ -104,11 +104,8 @@ namespace EvlaLinConfigurator.UiCore.Settings
                 throw new System.InvalidOperationException("Checksum Element does not exist in XML.");
             }
 
-            // Create the MemMapXmlSource Class.
-            ISettingMemMapSource XmlMapSource = new MemMapXmlSource(new XElement("MemMap", TheChecksum));
-
             // Return the Checksum.
-            return XmlMapSource.GetChecksum();
+            return new MemMapXmlSource(new XElement("MemMap", TheChecksum)).GetChecksum();
 
         }
     }
