@@ -32,8 +32,8 @@ namespace EvlaLinConfigurator.Main
             }
             else if (((ITask)sender).TaskStatus() == TaskResult.Error)
             {
-                // 7100 marks a failed time write; the date is then not written at all.
-                _Error = 7100;
+                // This marks a failed time write; the date is then not written at all.
+                _Error = TaskError.SETTINGS_SET_TIME_FAILED;
                 _Result = TaskResult.Error;
                 Log.Logger.LogEvent(LogEventType.Debug, 0, "StoreDateTime>StoreTimeFinished: Error: {0}.", _Error);
                 OnUpdate(TaskUpdateType.Done);
@@ -61,8 +61,8 @@ namespace EvlaLinConfigurator.Main
             }
             if (((ITask)sender).TaskStatus() == TaskResult.Error)
             {
-                // 7200 marks a failed date write after the time was already stored.
-                _Error = 7200;
+                // This marks a failed date write after the time was already stored.
+                _Error = TaskError.SETTING_SET_DATE_FAILED;
                 _Result = TaskResult.Error;
                 Log.Logger.LogEvent(LogEventType.Debug, 0, "StoreDateTime>StoreDateFinished: Error: {0}.", _Error);
             }
@@ -81,8 +81,7 @@ namespace EvlaLinConfigurator.Main
             if (_Cancel.IsCancellationRequested)
             {
                 _Result = TaskResult.Error;
-                // Error 10 means the token was cancelled before any write was sent.
-                _Error = 10;
+                _Error = TaskError.USER_CANCELED;
                 Log.Logger.LogEvent(LogEventType.Debug, 0, "StoreDateTime>Start: Cancelled.");
                 OnUpdate(TaskUpdateType.Done);
                 return;

@@ -332,7 +332,7 @@ namespace EvlaLinConfigurator.Main.Entity
 
                             if (Ts == null)
                             {
-                                _Error = 6030;
+                                _Error = TaskError.DEVICE_ITASKSOUCE_NOT_SUPPORTED;
 
                                 OnUpdate(TaskUpdateType.TaskEnding);
                                 return;

@@ -23,7 +23,7 @@ namespace EvlaLinConfigurator.Main.Tasks
             if (Token.IsCancellationRequested)
             {
                 _Result = TaskResult.Error;
-                _Error = 10;
+                _Error = TaskError.USER_CANCELED;
                 Log.Logger.LogEvent(LogEventType.Debug, 0, "AddAndShowDataLoggingViewTask>Start: User Canceled.");
             }
             else

@@ -19,8 +19,7 @@ namespace EvlaLinConfigurator.Main.Tasks
     public class PlaceDeviceInDfuModeTask : TaskBase
     {
         /// <summary>
-        /// 360000 ms is six minutes; CheckTimer below uses the literals rather than these
-        /// constants.
+        /// 360000 ms is six minutes.
         /// </summary>
         private const int START_DELAY = 360000;
 
@@ -50,8 +49,8 @@ namespace EvlaLinConfigurator.Main.Tasks
             else if (((ITask)sender).TaskStatus() == TaskResult.Error)
             {
                 Log.Logger.LogEvent(LogEventType.Error, 0, "PlaceDeviceInDfuModeTask>PutDeviceInDfuFinished: Could not put device in DFU mode.");
-                // 3005 means the enter-DFU command itself failed.
-                _Error = 3005;
+                // The enter-DFU command itself failed.
+                _Error = TaskError.DFU_COMMAND_FAILED;
                 _Result = TaskResult.Error;
                 OnUpdate(TaskUpdateType.Done);
             }
@@ -60,7 +59,7 @@ namespace EvlaLinConfigurator.Main.Tasks
                 Log.Logger.LogEvent(LogEventType.Debug, 0, "PlaceDeviceInDfuModeTask>PutDeviceInDfuFinished: Start check that device is in DFU mode.");
                 // Polls every 500 ms for up to six minutes for any device in DFU mode; the
                 // continuation runs on the UI scheduler.
-                new CheckTimer(500, 360000, () => DeviceEntity.Factory.GetNumOfDevicesInDfuMode() > 0).Start(_Cancel).ContinueWith(CheckTimerContinueWith, UiContext.CurrentSch);
+                new CheckTimer(500, START_DELAY, () => DeviceEntity.Factory.GetNumOfDevicesInDfuMode() > 0).Start(_Cancel).ContinueWith(CheckTimerContinueWith, UiContext.CurrentSch);
             }
         }
 
@@ -70,9 +69,9 @@ namespace EvlaLinConfigurator.Main.Tasks
             if (PrevTask.IsCanceled)
             {
                 _Result = TaskResult.Error;
-                // 3013 is used for every user cancellation in this task, including cancelling the
-                // reboot prompt.
-                _Error = 3013;
+                // This code is used for every user cancellation in this task, including cancelling
+                // the reboot prompt.
+                _Error = TaskError.DFU_REBOOT_USER_CANCELLED;
                 Log.Logger.LogEvent(LogEventType.Error, 0, "PlaceDeviceInDfuModeTask>CheckTimerContinueWith: User Canceled.");
                 UiContext.CurrentContext.Post(delegate
                 {
@@ -82,8 +81,8 @@ namespace EvlaLinConfigurator.Main.Tasks
             else if (!PrevTask.Result)
             {
                 _Result = TaskResult.Error;
-                // 3008 means no DFU device appeared before the six-minute wait ended.
-                _Error = 3008;
+                // No DFU device appeared before the six-minute wait ended.
+                _Error = TaskError.DFU_DEVICE_FAILED_TO_ENTER_DFU_MODE;
                 Log.Logger.LogEvent(LogEventType.Error, 0, "PlaceDeviceInDfuModeTask>CheckTimerContinueWith: No DFU devices connected.");
                 UiContext.CurrentContext.Post(delegate
                 {
@@ -93,7 +92,7 @@ namespace EvlaLinConfigurator.Main.Tasks
             else if (DeviceEntity.Factory.GetNumOfDevicesInDfuMode() > 1)
             {
                 _Result = TaskResult.Error;
-                _Error = 3010;
+                _Error = TaskError.DFU_MORE_THAN_ONE_DEVICE_DETECTED;
                 Log.Logger.LogEvent(LogEventType.Error, 0, "PlaceDeviceInDfuModeTask>CheckTimerContinueWith: More than one DFU device connected.");
                 UiContext.CurrentContext.Post(delegate
                 {
@@ -104,7 +103,7 @@ namespace EvlaLinConfigurator.Main.Tasks
             {
                 // Second, short check: polls every 25 ms for up to 500 ms whether the DFU driver
                 // reports a valid device.
-                new CheckTimer(25, 500, () => DeviceEntity.Factory.IsDfuDeviceValid()).Start(_Cancel).ContinueWith(IsDfuValidContinuation, UiContext.CurrentSch);
+                new CheckTimer(25, DFU_DRIVER_INIT_DELAY, () => DeviceEntity.Factory.IsDfuDeviceValid()).Start(_Cancel).ContinueWith(IsDfuValidContinuation, UiContext.CurrentSch);
             }
         }
 
@@ -113,7 +112,7 @@ namespace EvlaLinConfigurator.Main.Tasks
             if (PrevTask.IsCanceled)
             {
                 _Result = TaskResult.Error;
-                _Error = 3013;
+                _Error = TaskError.DFU_REBOOT_USER_CANCELLED;
                 Log.Logger.LogEvent(LogEventType.Error, 0, "PlaceDeviceInDfuModeTask>IsDfuValidContinuation: User Canceled.");
                 UiContext.CurrentContext.Post(delegate
                 {
@@ -145,12 +144,12 @@ namespace EvlaLinConfigurator.Main.Tasks
         {
             // The prompt is closed first in every outcome of the reboot step.
             OnHmiUpdate((IProgressUserPromptGui)_RebootHmi, TaskHmiMode.Stop);
-            // Both a cancelled token and the user pressing cancel end the task with 3013.
+            // Both a cancelled token and the user pressing cancel end the task with DFU_REBOOT_USER_CANCELLED.
             if (PrevTas.IsCanceled || !PrevTas.Result)
             {
                 Log.Logger.LogEvent(LogEventType.Debug, 0, "PlaceDeviceInDfuModeTask>RebootTaskContinueWith: User has canceled.");
                 _Result = TaskResult.Error;
-                _Error = 3013;
+                _Error = TaskError.DFU_REBOOT_USER_CANCELLED;
                 UiContext.CurrentContext.Post(delegate
                 {
                     OnUpdate(TaskUpdateType.Done);
@@ -179,7 +178,7 @@ namespace EvlaLinConfigurator.Main.Tasks
             if (_Cancel.IsCancellationRequested)
             {
                 _Result = TaskResult.Error;
-                _Error = 10;
+                _Error = TaskError.USER_CANCELED;
                 Log.Logger.LogEvent(LogEventType.Debug, 0, "PlaceDeviceInDfuModeTask>Start: Cancelled.");
                 OnUpdate(TaskUpdateType.Done);
                 return;

@@ -31,8 +31,8 @@ namespace EvlaLinConfigurator.Main.Tasks
         {
             _SyncContext = SyncContext;
             _DeviceId = DeviceId;
-            // Created stopped (-1, -1); Start begins polling.
-            _Tmr_Periodic = new Timer(Tmr_Periodic_Elapsed, null, -1, -1);
+            // Created stopped (Timeout.Infinite); Start begins polling.
+            _Tmr_Periodic = new Timer(Tmr_Periodic_Elapsed, null, Timeout.Infinite, Timeout.Infinite);
             _RebootHmi = RebootHmi;
             // The cancel button may be pressed before Start; _Tcs is null until Start runs.
             RebootHmi.RegisterCancelCallback(UserCancelledOperation);
@@ -44,7 +44,7 @@ namespace EvlaLinConfigurator.Main.Tasks
             _Cancel = Token;
             _Tcs = new TaskCompletionSource<bool>();
             // First tick after 500 ms, then every 500 ms.
-            _Tmr_Periodic.Change(500, 500);
+            _Tmr_Periodic.Change(PERIODIC_TIME, PERIODIC_TIME);
             return _Tcs.Task;
         }
 
@@ -57,7 +57,7 @@ namespace EvlaLinConfigurator.Main.Tasks
             {
                 Log.Logger.LogEvent(LogEventType.Debug, 0, "UserRebootDevice>UserCancelledOperation: Cancel.");
                 _Tcs.SetResult(result: false);
-                _Tmr_Periodic.Change(-1, -1);
+                _Tmr_Periodic.Change(Timeout.Infinite, Timeout.Infinite);
                 _Tmr_Periodic.Dispose();
             }
         }
@@ -85,7 +85,7 @@ namespace EvlaLinConfigurator.Main.Tasks
                 // completed.
                 if (_Tcs.TrySetCanceled())
                 {
-                    _Tmr_Periodic.Change(-1, -1);
+                    _Tmr_Periodic.Change(Timeout.Infinite, Timeout.Infinite);
                     _Tmr_Periodic.Dispose();
                 }
                 return;
@@ -126,7 +126,7 @@ namespace EvlaLinConfigurator.Main.Tasks
                 {
                     Log.Logger.LogEvent(LogEventType.Debug, 0, "UserRebootDevice>TimerCallbackOnSyncThread: Mark task as complete.");
                     _Tcs.SetResult(result: true);
-                    _Tmr_Periodic.Change(-1, -1);
+                    _Tmr_Periodic.Change(Timeout.Infinite, Timeout.Infinite);
                     _Tmr_Periodic.Dispose();
                 }
             }

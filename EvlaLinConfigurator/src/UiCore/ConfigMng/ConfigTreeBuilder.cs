@@ -26,7 +26,7 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
         private ISettingKeySource _KeySource;
         private ISettingSenderTableSource _SenderTableSource;
         private IConfigUiHost _Host;
-        private int _HostIdInstance = -1;
+        private int _HostIdInstance = ConfigUiHost.NoInstanceId;
         private Stack _SetGrpHierarchy = new Stack(3);
         private UiCulture _Ui;
   

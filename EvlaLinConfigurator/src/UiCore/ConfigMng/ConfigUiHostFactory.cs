@@ -19,9 +19,9 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
             // key throws.
             ConfigSource Config = ConfigSource.GetConfig(ConfigKey);
             if (Config == null) {return null;}
-            // No culture, no parent host and instance id -1, which the index condition treats as
-            // "no instance".
-            return Init(Config, null, null, -1);
+            // No culture, no parent host and instance id NoInstanceId, which the index condition
+            // treats as "no instance".
+            return Init(Config, null, null, ConfigUiHost.NoInstanceId);
         }
         
         public static ConfigUiHost Create(string ConfigKey, string CultureType, IUiPrompt UiPrompt)
@@ -32,7 +32,7 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
             // The culture is built from the config's memory map plus the culture source picked by
             // CultureType.
             UiCulture DefaultCulture = CreateCulture(Config, CultureType, UiPrompt);
-            return Init(Config, DefaultCulture, null, -1);
+            return Init(Config, DefaultCulture, null, ConfigUiHost.NoInstanceId);
         }
         
         public static ConfigUiHost Create(ConfigSource ConfigSource, UiCulture UiSrc, IFindControl AlternateSettingSource, int InstanceId)

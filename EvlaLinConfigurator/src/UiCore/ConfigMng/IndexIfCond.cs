@@ -39,7 +39,7 @@ namespace EvlaLinConfigurator.UiCore.ConfigMng
             byte[] All = Mask.PeekAll();
             // Ids above 255 are cut to their low byte by the cast, so 256 would match a mask byte
             // 0.
-            if ((HostInstId > -1) && (All.Contains((byte)HostInstId)))
+            if ((HostInstId > ConfigUiHost.NoInstanceId) && (All.Contains((byte)HostInstId)))
             {
                 // Only the first child element is used, and First throws if there is none.
                 XElement Child = Element.Elements().First();
