@@ -33,7 +33,7 @@ namespace EvlaLinConfigurator.GUI
             GuiMng.GotoHelpTab();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void QuantityStep_Click(object sender, RoutedEventArgs e)
         {
             RepeatButton rb = e.OriginalSource as RepeatButton;
             SettingNumberBase Item = rb.DataContext as SettingNumberBase;

@@ -317,7 +317,7 @@ namespace EvlaLinConfigurator.GUI.Manager
         /// </summary>
         void DeviceSelectionChanged()
         {
-            FileSavePickerView.FileCount(GuiMng.Get.DeviceViews.GetNumOfCheckedDevices());
+            FileSavePickerView.SetFileCount(GuiMng.Get.DeviceViews.GetNumOfCheckedDevices());
         }
     }
 }

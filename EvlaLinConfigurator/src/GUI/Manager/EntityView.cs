@@ -859,10 +859,10 @@ namespace EvlaLinConfigurator.GUI.Manager
                         {
                             // The same group stays selected if the new host has one with the same
                             // key. Otherwise the first group is selected.
-                            object Object = NewHost.FindControl(_Entity._SelectedGroup.Key);
-                            if (Object != null)
+                            object SameKeyGroup = NewHost.FindControl(_Entity._SelectedGroup.Key);
+                            if (SameKeyGroup != null)
                             {
-                                _Entity._SelectedGroup = ((ConfigUiItem)Object);
+                                _Entity._SelectedGroup = ((ConfigUiItem)SameKeyGroup);
                             }
                             else
                             {

@@ -290,7 +290,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                         _Success = true;
 
                     }
-                    catch (COMException _Ex2) when (_Ex2.ErrorCode == -2147221040)
+                    catch (COMException Ex) when (Ex.ErrorCode == -2147221040)
                     {
                         Thread.Sleep(10);
                         continue;
@@ -355,17 +355,17 @@ namespace EvlaLinConfigurator.GUI.Manager
 
                 string _TitleUserName = null;
 
-                var _DynamicItem = _ListItemData.Find("Title");
+                var TitleItem = _ListItemData.Find("Title");
 
-                if (!(_DynamicItem is null))
+                if (!(TitleItem is null))
                 {
-                    if ((_DynamicItem._IsDynamic))
+                    if ((TitleItem._IsDynamic))
                     {
-                        _TitleUserName = _DynamicItem._Value;
+                        _TitleUserName = TitleItem._Value;
                     }
                     else
                     {
-                        _TitleUserName = _EventLogView.CultureSrc.GetUserName(_DynamicItem._Value) ?? _DynamicItem._Value;
+                        _TitleUserName = _EventLogView.CultureSrc.GetUserName(TitleItem._Value) ?? TitleItem._Value;
                     }
                 }
 

@@ -92,7 +92,7 @@ namespace EvlaLinConfigurator.GUI.Manager
             return new EvlaLinConfigurator.Library.IO.FileIO(_Singleton.GetDirectory(), OriginalFileName, _Singleton._FileExtension);
         }
 
-        internal static void FileCount(int NumOfFiles)
+        internal static void SetFileCount(int NumOfFiles)
         {
             if (_Singleton != null)
             {

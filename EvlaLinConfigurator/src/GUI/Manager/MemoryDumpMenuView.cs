@@ -29,7 +29,7 @@ namespace EvlaLinConfigurator.GUI.Manager
         /// True means read memory to a file; false means write a stored dump back. The two radio
         /// properties below both map onto this one flag.
         /// </summary>
-        private bool _ReadOrWrite = true;
+        private bool _ReadMemory = true;
         private string _MemDumpSrcPath;
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace EvlaLinConfigurator.GUI.Manager
         {
             get
             {
-                if (_ReadOrWrite == true) { return true; }
+                if (_ReadMemory == true) { return true; }
                 else { return false; }
             }
             set
@@ -80,7 +80,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                 // false, which is ignored so the flag is not flipped twice.
                 if (value == true)
                 {
-                    _ReadOrWrite = true;
+                    _ReadMemory = true;
                     NotifyPropertyChanged("AreReadingMemory");
                     NotifyPropertyChanged("AreStoringMemory");
                 }
@@ -91,14 +91,14 @@ namespace EvlaLinConfigurator.GUI.Manager
         {
             get
             {
-                if (_ReadOrWrite == false) { return true; }
+                if (_ReadMemory == false) { return true; }
                 else { return false; }
             }
             set
             {
                 if (value == true)
                 {
-                    _ReadOrWrite = false;
+                    _ReadMemory = false;
                     NotifyPropertyChanged("AreReadingMemory");
                     NotifyPropertyChanged("AreStoringMemory");
                 }
@@ -171,7 +171,7 @@ namespace EvlaLinConfigurator.GUI.Manager
         {
             if (GuiMng.Get.DeviceViews.GetCheckedDeviceIdents() == null)
                 return;
-            if (_ReadOrWrite == true)
+            if (_ReadMemory == true)
             {
                 // Reading uses the checked devices at the moment OK is pressed, not when the
                 // option was chosen.

@@ -88,7 +88,7 @@ namespace EvlaLinConfigurator.GUI.Manager
       /// <summary>
       /// Bound as a command trigger: the getter always returns false and the setter starts
       /// programming. It assumes _DfuImage is loaded and exactly one device is checked, which
-      /// OkIsEnabled enforces through CanProgram.
+      /// OkIsEnabled enforces through UpdateCanProgram.
       /// </summary>
       public bool OkIsChecked
       {
@@ -176,11 +176,11 @@ namespace EvlaLinConfigurator.GUI.Manager
             task.Finished += TaskGroup_Finished;
             task.Start();
 
-            // Setting this flag before CanProgram disables OK until TaskGroup_Finished clears it,
+            // Setting this flag before UpdateCanProgram disables OK until TaskGroup_Finished clears it,
             // which blocks a second start while the task runs.
             _ProgrammingInProgress = true;
             
-            CanProgram();
+            UpdateCanProgram();
          }
       }
 
@@ -215,7 +215,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                OpenFileDialog ofd = new OpenFileDialog(".dfu",
                   "Firmware File|*.dfu|" + allFilesText + "|*.*");
                // A null path means the dialog was cancelled; the previous file and image are kept,
-               // but CanProgram still runs to refresh the UI state.
+               // but UpdateCanProgram still runs to refresh the UI state.
                string filePath = ofd.Open();
 
                if (filePath != null)
@@ -237,7 +237,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                   _DfuImage.Init();
                }
 
-               CanProgram();
+               UpdateCanProgram();
             }
             finally
             {
@@ -304,19 +304,19 @@ namespace EvlaLinConfigurator.GUI.Manager
                {
                   var device = DeviceEntity.GetDeviceEntity(
                      GuiMng.Get.DeviceViews.GetCheckedDevices()[0]);
-                  var devText = device.Culture.GetUserName(device.DeviceIdent.Key);
+                  var checkedDeviceText = device.Culture.GetUserName(device.DeviceIdent.Key);
 
                   var deviceManifest = ConfigManifestMng.Get().GetDevice(
                      _DfuImage.VID, _DfuImage.PID);
                   if (deviceManifest != null)
                   {
-                     var devText2 = CultureMng.Get().Factory().
+                     var fileDeviceText = CultureMng.Get().Factory().
                         GetCulture(deviceManifest.MemoryMapKey).GetUserName(deviceManifest.Key);
 
                      return String.Format(
                         CultureInfo.InvariantCulture,
                         "This firmware file is for a {0} but the " +
-                        "controller selected is a {1}.", devText2, devText);
+                        "controller selected is a {1}.", fileDeviceText, checkedDeviceText);
                   }
                }
 
@@ -329,7 +329,7 @@ namespace EvlaLinConfigurator.GUI.Manager
       /// Recomputes _CanProgram and raises change notifications for every bound property that
       /// depends on the checked devices, the file or the programming state.
       /// </summary>
-      private void CanProgram() 
+      private void UpdateCanProgram() 
       {
          if (GuiMng.Get.DeviceViews.GetNumOfCheckedDevices() != 1)
          {
@@ -358,7 +358,7 @@ namespace EvlaLinConfigurator.GUI.Manager
       }
 
       /// <summary>
-      /// Requires exactly one checked device; CanProgram only calls it in that case. It sets
+      /// Requires exactly one checked device; UpdateCanProgram only calls it in that case. It sets
       /// _IsDfuFileValid and, when the image belongs to another model that is allowed as a
       /// conversion target, _DeviceConversion.
       /// </summary>
@@ -410,19 +410,19 @@ namespace EvlaLinConfigurator.GUI.Manager
 
       private void DeviceView_Checked(object sender, EventArgs e)
       {
-         CanProgram();
+         UpdateCanProgram();
       }
 
       private void DeviceView_Update(
          object sender, DeviceView.DeviceViewUpdateEventArgs e)
       {
-         CanProgram();
+         UpdateCanProgram();
       }
 
       private void TaskGroup_Finished(object sender, EventArgs e)
       {
          _ProgrammingInProgress = false;
-         CanProgram();
+         UpdateCanProgram();
       }
    }
 }

@@ -107,9 +107,9 @@ namespace EvlaLinConfigurator.GUI.Manager
             }
             _FilePath = Path;
             _Package = new SettingsPackageIo(Path);
-            Settings Main = _Package.GetMainSettings();
-            _ConfigKey = Main == null ? null : ((ConfigXmlInfo)Main.GetInfo).Key;
-            _Firmware = Main == null ? default(PackFirmwareInfo) : _Package.GetFirmwareInfo();
+            Settings MainSettings = _Package.GetMainSettings();
+            _ConfigKey = MainSettings == null ? null : ((ConfigXmlInfo)MainSettings.GetInfo).Key;
+            _Firmware = MainSettings == null ? default(PackFirmwareInfo) : _Package.GetFirmwareInfo();
             _FirmwareDamaged = false;
             if (_Firmware._IsValid)
             {

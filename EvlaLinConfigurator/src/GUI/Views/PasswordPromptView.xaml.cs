@@ -18,9 +18,9 @@ namespace EvlaLinConfigurator.GUI.Views
         /// </summary>
         private void PasswordChangedHandler(object sender, RoutedEventArgs args)
         {
-            PasswordBox sPasswordBox = (PasswordBox)sender;
-            EvlaLinConfigurator.GUI.ViewModels.PasswordView tmpViewModels = (EvlaLinConfigurator.GUI.ViewModels.PasswordView)sPasswordBox.DataContext;
-            tmpViewModels.Password = sPasswordBox.Password;
+            PasswordBox Box = (PasswordBox)sender;
+            EvlaLinConfigurator.GUI.ViewModels.PasswordView ViewModel = (EvlaLinConfigurator.GUI.ViewModels.PasswordView)Box.DataContext;
+            ViewModel.Password = Box.Password;
         }
     }
 }

@@ -96,7 +96,7 @@ namespace EvlaLinConfigurator.Library.AppSettings
 
         public void StoreValue(string Key, string Value)
         {
-            XAttribute value;
+            XAttribute KeyAttribute;
             // StoreValue replaces any earlier entry for the key, so each key appears at most once
             // after a save.
             XElement ConfigXml = Load();
@@ -109,15 +109,15 @@ namespace EvlaLinConfigurator.Library.AppSettings
             {
                 foreach (XElement Element in ConfigXml.Elements("Setting").ToList())
                 {
-                    value = Element.Attribute("Key");
-                    if (value == null)
+                    KeyAttribute = Element.Attribute("Key");
+                    if (KeyAttribute == null)
                     {
                         // Entries without a Key attribute are dropped while rewriting.
                         Element.Remove();
                         continue;
                     }
                     
-                    if (value.Value == Key)
+                    if (KeyAttribute.Value == Key)
                     {
                         Element.Remove();
                     }

@@ -17,7 +17,7 @@ namespace EvlaLinConfigurator.Library.Export
     {
         protected bool _ExportOnlyVisible;
         private int _Index;
-        protected string _FinalCsvOutput;
+        protected string _FinalOutput;
         private string _strInterBody;
         private Stack _groupLines = new Stack(3);     // children get added between child lines and end lines.....
 
@@ -52,8 +52,8 @@ namespace EvlaLinConfigurator.Library.Export
         {
             object[] objs = _groupLines.ToArray();
             for (int i = objs.Length - 1; i > -1; --i)
-                _FinalCsvOutput += objs[i];
-            _FinalCsvOutput += _strInterBody;
+                _FinalOutput += objs[i];
+            _FinalOutput += _strInterBody;
 
 
             _groupLines.Clear();
@@ -84,7 +84,7 @@ namespace EvlaLinConfigurator.Library.Export
             {
                 if (_groupLines.Count == 0)
                 {
-                    _FinalCsvOutput += str;
+                    _FinalOutput += str;
                 }
                 else
                 {
@@ -115,7 +115,7 @@ namespace EvlaLinConfigurator.Library.Export
             if (_strInterBody != null)
             {
                 ProcessGroupChildren();
-                _FinalCsvOutput += this.CreateGroupEndLine(_Index);
+                _FinalOutput += this.CreateGroupEndLine(_Index);
             }
             else
             {
@@ -124,7 +124,7 @@ namespace EvlaLinConfigurator.Library.Export
                     _groupLines.Pop();
                 }   // else, its an empty group
                 else
-                    _FinalCsvOutput += this.CreateGroupEndLine(_Index);
+                    _FinalOutput += this.CreateGroupEndLine(_Index);
             }
                 
         }
@@ -137,7 +137,7 @@ namespace EvlaLinConfigurator.Library.Export
 
         public string GetOutput
         {
-            get { return _FinalCsvOutput; }
+            get { return _FinalOutput; }
         }
         
     }

@@ -35,7 +35,7 @@ namespace EvlaLinConfigurator.Library.Export
             {
                 // A relative exporter is a nested one for a repeated group item, so it must not
                 // repeat the config name and device header.
-                _FinalCsvOutput = ConfigName + "," + Environment.NewLine +
+                _FinalOutput = ConfigName + "," + Environment.NewLine +
                     "Supported Devices (Firmware Version(s)): " + SupportedDevices+ "," + Environment.NewLine;
             }
         }

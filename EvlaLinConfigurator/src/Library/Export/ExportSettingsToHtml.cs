@@ -32,7 +32,7 @@ namespace EvlaLinConfigurator.Library.Export
             {
                 // Only levels 1 to 7 have padding rules, so rows nested deeper than 7 show no
                 // indent at all.
-                _FinalCsvOutput =
+                _FinalOutput =
                     "<!DOCTYPE html>\r\n" +
                     "  <html>\r\n" +
                     "      <body>\r\n" +
@@ -96,7 +96,7 @@ namespace EvlaLinConfigurator.Library.Export
                 return;
             }
 
-            _FinalCsvOutput += "<h2>" + Host.UiCulture.CultureSource.GetUserName( ConfigInfo.ConfigNameCultureKey ) + "</h2>\r\n" +
+            _FinalOutput += "<h2>" + Host.UiCulture.CultureSource.GetUserName( ConfigInfo.ConfigNameCultureKey ) + "</h2>\r\n" +
                 "        <h4>Supported Devices (Firmware Version(s)):\r\n";
 
             for( int i = 0; i < ConfigInfo.DeviceKeys.Count; i++ )
@@ -104,13 +104,13 @@ namespace EvlaLinConfigurator.Library.Export
                 DeviceMng Device = DeviceMng.Create( ConfigInfo.DeviceKeys[i] );
 
                 // Device entries are appended with no separator between them.
-                _FinalCsvOutput += Host.UiCulture.CultureSource.GetUserName( ConfigInfo.DeviceKeys[i] ) + " (" +
+                _FinalOutput += Host.UiCulture.CultureSource.GetUserName( ConfigInfo.DeviceKeys[i] ) + " (" +
                     String.Join(", ", Device.GetFirmwareVersions( ConfigInfo.MemMapVersions) ) + ")";
             }
 
             // The table is opened here and closed in VisitEnded, so rows written in between land
             // inside it.
-            _FinalCsvOutput +=  "</h4>\r\n        <table>";
+            _FinalOutput +=  "</h4>\r\n        <table>";
         }
 
 
@@ -174,7 +174,7 @@ namespace EvlaLinConfigurator.Library.Export
                 return;
             }
 
-            _FinalCsvOutput +=
+            _FinalOutput +=
                 "        </table>\r\n" +
                 "    </body>\r\n" +
                 "</html>";

@@ -110,7 +110,7 @@ namespace EvlaLinConfigurator.Library.IO
                 foreach (XElement Section in SecList)
                 {
                     // decode section
-                    EMemType Type = GetType(Section.Attribute("Type").Value);
+                    EMemType Type = ParseMemType(Section.Attribute("Type").Value);
                     // Parsed with the current culture, while Create writes it with the invariant
                     // culture.
                     Int32 Record = Convert.ToInt32(Section.Attribute("Id").Value);
@@ -139,7 +139,7 @@ namespace EvlaLinConfigurator.Library.IO
         /// <summary>
         /// Accepts only these three type names; any other value throws ArgumentException.
         /// </summary>
-        private EMemType GetType(string Type)
+        private EMemType ParseMemType(string Type)
         {
             switch(Type)
             {

@@ -43,7 +43,7 @@ namespace EvlaLinConfigurator.Library.IO
             }
         }
 
-        public static SettingsPart FindTypeById(String UniqueId, List<SettingsPart> Parts)
+        public static SettingsPart FindById(String UniqueId, List<SettingsPart> Parts)
         {
             foreach (var Part in Parts)
                 if (Part.UniqueId == UniqueId)

@@ -29,11 +29,11 @@ namespace EvlaLinConfigurator.Library.Properties
         public override void VistedStarted(IConfigUiHost Host, ConfigXmlInfo ConfigInfo)
         {
             // Config Name:Device Name:Firmware Version
-            _FinalCsvOutput = Host.UiCulture.CultureSource.GetUserName(ConfigInfo.ConfigNameCultureKey);
+            _FinalOutput = Host.UiCulture.CultureSource.GetUserName(ConfigInfo.ConfigNameCultureKey);
             for(int i=0;i<ConfigInfo.DeviceKeys.Count;i++)
             {
                 DeviceMng DeviceInfo = DeviceMng.Create(ConfigInfo.DeviceKeys[i]);
-                _FinalCsvOutput += " " + Host.UiCulture.CultureSource.GetUserName(ConfigInfo.DeviceKeys[i]) + " " + string.Join(" ", DeviceInfo.GetFirmwareVersions(ConfigInfo.MemMapVersions)) + " ";
+                _FinalOutput += " " + Host.UiCulture.CultureSource.GetUserName(ConfigInfo.DeviceKeys[i]) + " " + string.Join(" ", DeviceInfo.GetFirmwareVersions(ConfigInfo.MemMapVersions)) + " ";
             }
         }
 

@@ -251,10 +251,10 @@ namespace EvlaLinConfigurator.Library.SettingsFile
             List<SettingsPart> NewOrder = new List<SettingsPart>(_OriginalSettingPartOrder.Count());
             foreach (String Id in _OriginalSettingPartOrder)
             {
-                SettingsPart Part = SettingsPart.FindTypeById(Id, _SettingPartList);
+                SettingsPart Part = SettingsPart.FindById(Id, _SettingPartList);
                 if (Part == null)
                 {
-                    Part = SettingsPart.FindTypeById(Id, _DeletedPartList);
+                    Part = SettingsPart.FindById(Id, _DeletedPartList);
                 }
                 NewOrder.Add(Part);
             }

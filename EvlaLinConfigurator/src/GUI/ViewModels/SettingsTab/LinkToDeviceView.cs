@@ -104,26 +104,26 @@ namespace EvlaLinConfigurator.GUI.ViewModels.SettingsTab
 
             List<DeviceEntity> Devices = GuiMng.Get.DeviceViews.GetInfoOnReadyDevices();
 
-            Dictionary<string, int> tmp = new Dictionary<string, int>();
+            Dictionary<string, int> Compatible = new Dictionary<string, int>();
             foreach (DeviceEntity Device in Devices)
             {
                 foreach (string key in Info.DeviceKeys)
                 {
                     if (Device.DeviceInfo.Key == key && Info.SupportsMemMapVersion(Device.DeviceInfo.MemoryMapVersion))
                     {
-                        string s = Device.DisplayName + " - " + Device.SerialNumber;
+                        string Name = Device.DisplayName + " - " + Device.SerialNumber;
                         if (EntityView.GetLinkedView(Device.DeviceId) != null)
                         {
-                            s = s + " (Linked)";
+                            Name = Name + " (Linked)";
                         }
-                        if (!tmp.ContainsKey(s))
+                        if (!Compatible.ContainsKey(Name))
                         {
-                            tmp.Add(s, Device.DeviceId);
+                            Compatible.Add(Name, Device.DeviceId);
                         }
                     }
                 }
             }
-            return tmp;
+            return Compatible;
         }
 
     }

@@ -24,7 +24,7 @@ namespace EvlaLinConfigurator.GUI.ViewModels.SettingsTab
 
         MsgUserAction _Result;
 
-        DispatcherFrame _df = new DispatcherFrame();
+        DispatcherFrame _Frame = new DispatcherFrame();
 
         public static MsgUserAction Show(string Message, string LeftButtonText, string RightButtonText, Action<MessagePopup, MsgCreateAction> WindowControl)
         {
@@ -60,30 +60,30 @@ namespace EvlaLinConfigurator.GUI.ViewModels.SettingsTab
 
         void CmdLeftButton()
         {
-            Action(MsgUserAction.LeftButton);
+            Finish(MsgUserAction.LeftButton);
         }
 
         void CmdCenterButton()
         {
-            Action(MsgUserAction.CenterButton);
+            Finish(MsgUserAction.CenterButton);
         }
 
         void CmdRightButton()
         {
-            Action(MsgUserAction.RightButton);
+            Finish(MsgUserAction.RightButton);
         }
 
         void CmdCancel()
         {
-            Action(MsgUserAction.Cancel);
+            Finish(MsgUserAction.Cancel);
         }
 
         void Start()
         {
-            Dispatcher.PushFrame(_df);
+            Dispatcher.PushFrame(_Frame);
         }
 
-        void Action(MsgUserAction ButtonResult)
+        void Finish(MsgUserAction ButtonResult)
         {
             if (ButtonResult == MsgUserAction.Cancel)
             {
@@ -94,7 +94,7 @@ namespace EvlaLinConfigurator.GUI.ViewModels.SettingsTab
                 _Result = ButtonResult;
             }
 
-            _df.Continue = false;
+            _Frame.Continue = false;
         }
 
         public bool IsLeftButtonVisibile { get { return _LeftButtonVisibile; } }

@@ -42,7 +42,7 @@ namespace EvlaLinConfigurator.GUI.ViewModels.SettingsTab
 
         public FileSavePickerView SaveToFileContent { get { return FileSavePickerView._Singleton; } }
 
-        public bool CancelButton { get { return false; } set { if (value) { NotifyPropertyChanged("CancelButton"); CCancel(); } } }
+        public bool CancelButton { get { return false; } set { if (value) { NotifyPropertyChanged("CancelButton"); CmdCancel(); } } }
         public bool SaveButton
         {
             get { return false; }
@@ -74,7 +74,7 @@ namespace EvlaLinConfigurator.GUI.ViewModels.SettingsTab
             }
         }
 
-        void CCancel()
+        void CmdCancel()
         {
             _View.CloseToolWindow();
         }

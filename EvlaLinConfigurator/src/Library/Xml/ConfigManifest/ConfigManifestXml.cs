@@ -23,20 +23,20 @@ public static class ConfigManifestXml
   /// </summary>
   public static MemoryStream StoreToXml(ConfigManifestMng manager)
   {
-    List<XElement> xelementList1 = null;
+    List<XElement> packageElements = null;
     if (manager.Packages != null)
     {
-      xelementList1 = new List<XElement>(manager.Packages.Count);
+      packageElements = new List<XElement>(manager.Packages.Count);
       foreach (string package in manager.Packages)
       {
         XElement xelement = new XElement((XName) "Package", (object) new XAttribute((XName) "Path", (object) package));
-        xelementList1.Add(xelement);
+        packageElements.Add(xelement);
       }
     }
-    List<XElement> xelementList2 = (List<XElement>) null;
+    List<XElement> configElements = (List<XElement>) null;
     if (manager.Configs != null)
     {
-      xelementList2 = new List<XElement>(manager.Configs.Count);
+      configElements = new List<XElement>(manager.Configs.Count);
       foreach (ConfigManifestDef config in manager.Configs)
       {
         // A null FileUrl becomes an empty string, but the other string fields are passed as they
@@ -47,45 +47,45 @@ public static class ConfigManifestXml
         // MemoryMapVersions unset when it is missing.
         if (config.MemoryMapVersions != null)
           xelement.Add((object) new XAttribute((XName) "MemMapVersions", (object) string.Join<FwVersion>(",", (IEnumerable<FwVersion>) config.MemoryMapVersions)));
-        xelementList2.Add(xelement);
+        configElements.Add(xelement);
       }
     }
-    List<XElement> xelementList3 = (List<XElement>) null;
+    List<XElement> cultureElements = (List<XElement>) null;
     if (manager.Cultures != null)
     {
-      xelementList3 = new List<XElement>(manager.Cultures.Count);
+      cultureElements = new List<XElement>(manager.Cultures.Count);
       foreach (CultureManifestDef culture in manager.Cultures)
       {
         XElement xelement = new XElement((XName) "Culture", (object) new XAttribute((XName) "Version", (object) ((ManifestBase) culture).Version), (object) new XAttribute((XName) "MemoryMap", (object) ((ManifestBase) culture).MemoryMapKey), (object) new XAttribute((XName) "Type", (object) culture.Type), (object) new XAttribute((XName) "FileName", (object) ((ManifestBase) culture).FileName), (object) new XAttribute((XName) "FileUrl", (object) (((ManifestBase) culture).FileUrl != null ? ((ManifestBase) culture).FileUrl : "")), (object) new XAttribute((XName) "PackageUrl", (object) ((ManifestBase) culture).PackageUrl));
-        xelementList3.Add(xelement);
+        cultureElements.Add(xelement);
       }
     }
-    List<XElement> xelementList4 = (List<XElement>) null;
+    List<XElement> deviceElements = (List<XElement>) null;
     if (manager.Devices != null)
     {
-      xelementList4 = new List<XElement>(manager.Devices.Count);
+      deviceElements = new List<XElement>(manager.Devices.Count);
       foreach (DeviceManifestDef device in manager.Devices)
       {
         // The HardwareIds child is always written, so Devices.HwIds must not be null here.
         XElement xelement = new XElement((XName) "Device", (object) new XAttribute((XName) "Key", (object) device.Key), (object) new XAttribute((XName) "Version", (object) ((ManifestBase) device).Version), (object) new XAttribute((XName) "MemoryMap", (object) ((ManifestBase) device).MemoryMapKey), (object) new XAttribute((XName) "FileName", (object) ((ManifestBase) device).FileName), (object) new XAttribute((XName) "FileUrl", (object) (((ManifestBase) device).FileUrl != null ? ((ManifestBase) device).FileUrl : "")), (object) new XAttribute((XName) "PackageUrl", (object) ((ManifestBase) device).PackageUrl), (object) SerializeHidHw(device.HwIds));
-        xelementList4.Add(xelement);
+        deviceElements.Add(xelement);
       }
     }
-    List<XElement> xelementList5 = (List<XElement>) null;
+    List<XElement> conversionElements = (List<XElement>) null;
     if (manager.Conversions != null)
     {
-      xelementList5 = new List<XElement>(manager.Conversions.Count);
+      conversionElements = new List<XElement>(manager.Conversions.Count);
       foreach (ConversionManifestDef conversion in manager.Conversions)
       {
         XElement xelement = new XElement((XName) "Conversion", (object) new XAttribute((XName) "Key", (object) conversion.Key), (object) new XAttribute((XName) "Version", (object) ((ManifestBase) conversion).Version), (object) new XAttribute((XName) "MemoryMap", (object) ((ManifestBase) conversion).MemoryMapKey), (object) new XAttribute((XName) "FileName", (object) ((ManifestBase) conversion).FileName), (object) new XAttribute((XName) "FileUrl", (object) (((ManifestBase) conversion).FileUrl != null ? ((ManifestBase) conversion).FileUrl : "")), (object) new XAttribute((XName) "PackageUrl", (object) ((ManifestBase) conversion).PackageUrl));
-        xelementList5.Add(xelement);
+        conversionElements.Add(xelement);
       }
     }
     // The section order here matches the order LoadFromXml reads them in. FirmwareManager and its
     // Definitions are used without a null check, unlike the other collections.
-    XElement xelement1 = new XElement((XName) "MasterUpdateFile", (object) new XAttribute((XName) "redirect", (object) "false"), (object) new XElement((XName) "Packages", (object) xelementList1), (object) new XElement((XName) "Configurations", (object) xelementList2), (object) new XElement((XName) "Cultures", (object) xelementList3), (object) new XElement((XName) "Devices", (object) xelementList4), (object) new XElement((XName) "Firmwares", (object) FirmwareDefXml.SerializeToXml(manager.FirmwareManager.Definitions)), (object) new XElement((XName) "Conversions", (object) xelementList5));
+    XElement masterUpdateFile = new XElement((XName) "MasterUpdateFile", (object) new XAttribute((XName) "redirect", (object) "false"), (object) new XElement((XName) "Packages", (object) packageElements), (object) new XElement((XName) "Configurations", (object) configElements), (object) new XElement((XName) "Cultures", (object) cultureElements), (object) new XElement((XName) "Devices", (object) deviceElements), (object) new XElement((XName) "Firmwares", (object) FirmwareDefXml.SerializeToXml(manager.FirmwareManager.Definitions)), (object) new XElement((XName) "Conversions", (object) conversionElements));
     MemoryStream output = new MemoryStream();
-    xelement1.Save((Stream) output);
+    masterUpdateFile.Save((Stream) output);
     // Without the rewind a caller reading the stream would start at the end and get nothing.
     output.Position = 0L;
     return output;
@@ -97,7 +97,7 @@ public static class ConfigManifestXml
   /// </summary>
   public static bool LoadFromXml(ConfigManifestMng Manifest, Stream XmlStr)
   {
-    bool flag = true;
+    bool loaded = true;
     try
     {
       // A missing required attribute surfaces as NullReferenceException from the Split or Value
@@ -118,9 +118,9 @@ public static class ConfigManifestXml
     catch (NullReferenceException ex)
     {
       ZenteVel.Logging.Log.Logger.LogEvent(LogEventType.Warning, 0, string.Format("ConfigManifestXml>LoadFromXml: Exception when loading MFU file: {0}.", (object) ex));
-      flag = false;
+      loaded = false;
     }
-    return flag;
+    return loaded;
   }
 
   private static XElement SerializeHidHw(List<HidHwId> HwIds)
@@ -156,26 +156,26 @@ public static class ConfigManifestXml
       return;
     foreach (XElement xobj in xelement.Elements((XName) "Configuration").ToList<XElement>())
     {
-      ConfigManifestDef manifestBase = new ConfigManifestDef();
-      manifestBase.Key = ConfigSource.GetAttribute(xobj, "Key");
-      ((ManifestBase) manifestBase).Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
-      ((ManifestBase) manifestBase).MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
-      string attribute1 = ConfigSource.GetAttribute(xobj, "MemMapVersions");
+      ConfigManifestDef config = new ConfigManifestDef();
+      config.Key = ConfigSource.GetAttribute(xobj, "Key");
+      ((ManifestBase) config).Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
+      ((ManifestBase) config).MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
+      string memMapVersions = ConfigSource.GetAttribute(xobj, "MemMapVersions");
       // A missing MemMapVersions leaves MemoryMapVersions at its default, which matches the writer
       // skipping it when null.
-      if (attribute1 != null)
-        manifestBase.MemoryMapVersions = FwVersion.Create(new List<string>((IEnumerable<string>) attribute1.Split(',')));
+      if (memMapVersions != null)
+        config.MemoryMapVersions = FwVersion.Create(new List<string>((IEnumerable<string>) memMapVersions.Split(',')));
       // Rank is parsed with the invariant culture, so it loads the same way under any UI culture.
-      manifestBase.Rank = Convert.ToInt32(ConfigSource.GetAttribute(xobj, "Rank"), (IFormatProvider) CultureInfo.InvariantCulture);
+      config.Rank = Convert.ToInt32(ConfigSource.GetAttribute(xobj, "Rank"), (IFormatProvider) CultureInfo.InvariantCulture);
       // An empty DeviceKeys attribute gives a list with one empty string, not an empty list.
-      manifestBase.Devices = new List<string>((IEnumerable<string>) ConfigSource.GetAttribute(xobj, "DeviceKeys").Split(','));
-      manifestBase.ConfigNameCultureKey = ConfigSource.GetAttribute(xobj, "NameCultureKey");
-      manifestBase.ConfigVersionCultureKey = ConfigSource.GetAttribute(xobj, "VersionCultureKey");
-      manifestBase.MemMapVersionCultureKeys = new List<string>((IEnumerable<string>) ConfigSource.GetAttribute(xobj, "MemMapVersionCultureKeys").Split(','));
-      ((ManifestBase) manifestBase).FileName = ConfigSource.GetAttribute(xobj, "FileName");
-      ((ManifestBase) manifestBase).FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
-      ((ManifestBase) manifestBase).PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
-      MngInstance.Add(manifestBase);
+      config.Devices = new List<string>((IEnumerable<string>) ConfigSource.GetAttribute(xobj, "DeviceKeys").Split(','));
+      config.ConfigNameCultureKey = ConfigSource.GetAttribute(xobj, "NameCultureKey");
+      config.ConfigVersionCultureKey = ConfigSource.GetAttribute(xobj, "VersionCultureKey");
+      config.MemMapVersionCultureKeys = new List<string>((IEnumerable<string>) ConfigSource.GetAttribute(xobj, "MemMapVersionCultureKeys").Split(','));
+      ((ManifestBase) config).FileName = ConfigSource.GetAttribute(xobj, "FileName");
+      ((ManifestBase) config).FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
+      ((ManifestBase) config).PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
+      MngInstance.Add(config);
     }
   }
 
@@ -186,14 +186,14 @@ public static class ConfigManifestXml
       return;
     foreach (XElement xobj in xelement.Elements((XName) "Culture").ToList<XElement>())
     {
-      CultureManifestDef manifestBase = new CultureManifestDef();
-      ((ManifestBase) manifestBase).Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
-      manifestBase.Type = ConfigSource.GetAttribute(xobj, "Type");
-      ((ManifestBase) manifestBase).MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
-      ((ManifestBase) manifestBase).FileName = ConfigSource.GetAttribute(xobj, "FileName");
-      ((ManifestBase) manifestBase).FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
-      ((ManifestBase) manifestBase).PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
-      MngInstance.Add(manifestBase);
+      CultureManifestDef culture = new CultureManifestDef();
+      ((ManifestBase) culture).Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
+      culture.Type = ConfigSource.GetAttribute(xobj, "Type");
+      ((ManifestBase) culture).MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
+      ((ManifestBase) culture).FileName = ConfigSource.GetAttribute(xobj, "FileName");
+      ((ManifestBase) culture).FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
+      ((ManifestBase) culture).PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
+      MngInstance.Add(culture);
     }
   }
 
@@ -204,17 +204,17 @@ public static class ConfigManifestXml
       return;
     foreach (XElement xobj in xelement.Elements((XName) "Device").ToList<XElement>())
     {
-      DeviceManifestDef manifestBase = new DeviceManifestDef();
-      manifestBase.Key = ConfigSource.GetAttribute(xobj, "Key");
-      ((ManifestBase) manifestBase).Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
-      ((ManifestBase) manifestBase).MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
+      DeviceManifestDef device = new DeviceManifestDef();
+      device.Key = ConfigSource.GetAttribute(xobj, "Key");
+      ((ManifestBase) device).Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
+      ((ManifestBase) device).MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
       // Every Device element needs a HardwareIds child; if it is missing, the null reaches
       // DeviceHardwareIds and the whole load fails.
-      ConfigManifestXml.DeserializeHardwareIds(xobj.Element((XName) "HardwareIds"), manifestBase);
-      ((ManifestBase) manifestBase).FileName = ConfigSource.GetAttribute(xobj, "FileName");
-      ((ManifestBase) manifestBase).FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
-      ((ManifestBase) manifestBase).PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
-      MngInstance.Add(manifestBase);
+      ConfigManifestXml.DeserializeHardwareIds(xobj.Element((XName) "HardwareIds"), device);
+      ((ManifestBase) device).FileName = ConfigSource.GetAttribute(xobj, "FileName");
+      ((ManifestBase) device).FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
+      ((ManifestBase) device).PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
+      MngInstance.Add(device);
     }
   }
 
@@ -238,14 +238,14 @@ public static class ConfigManifestXml
       return;
     foreach (XElement xobj in xelement.Elements((XName) "Conversion").ToList<XElement>())
     {
-      ConversionManifestDef manifestBase = new ConversionManifestDef();
-      manifestBase.Key = ConfigSource.GetAttribute(xobj, "Key");
-      ((ManifestBase) manifestBase).Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
-      ((ManifestBase) manifestBase).MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
-      ((ManifestBase) manifestBase).FileName = ConfigSource.GetAttribute(xobj, "FileName");
-      ((ManifestBase) manifestBase).FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
-      ((ManifestBase) manifestBase).PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
-      MngInstanc.Add(manifestBase);
+      ConversionManifestDef conversion = new ConversionManifestDef();
+      conversion.Key = ConfigSource.GetAttribute(xobj, "Key");
+      ((ManifestBase) conversion).Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
+      ((ManifestBase) conversion).MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
+      ((ManifestBase) conversion).FileName = ConfigSource.GetAttribute(xobj, "FileName");
+      ((ManifestBase) conversion).FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
+      ((ManifestBase) conversion).PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
+      MngInstanc.Add(conversion);
     }
   }
 }

@@ -36,10 +36,10 @@ public static class FirmwareDefXml
     fwManifestDef.FirmwareType = FirmwareDefXml.ParseFirmwareType(FirmwareXml.Attribute((XName) "Type").Value);
     fwManifestDef.DeviceKeys = new List<string>((IEnumerable<string>) FirmwareXml.Attribute((XName) "DeviceKey").Value.Split(','));
     ((ManifestBase) fwManifestDef).FileName = FirmwareXml.Attribute((XName) "FileName").Value;
-    XAttribute xattribute1 = FirmwareXml.Attribute((XName) "FileUrl");
-    ((ManifestBase) fwManifestDef).FileUrl = xattribute1 != null ? xattribute1.Value : "";
-    XAttribute xattribute2 = FirmwareXml.Attribute((XName) "PackageUrl");
-    ((ManifestBase) fwManifestDef).PackageUrl = xattribute2 != null ? xattribute2.Value : "";
+    XAttribute fileUrlAttribute = FirmwareXml.Attribute((XName) "FileUrl");
+    ((ManifestBase) fwManifestDef).FileUrl = fileUrlAttribute != null ? fileUrlAttribute.Value : "";
+    XAttribute packageUrlAttribute = FirmwareXml.Attribute((XName) "PackageUrl");
+    ((ManifestBase) fwManifestDef).PackageUrl = packageUrlAttribute != null ? packageUrlAttribute.Value : "";
     foreach (XElement installXml in FirmwareXml.Elements((XName) "Install"))
       fwManifestDef.AddInstallTip(FirmwareDefXml.ParseInstallReq(installXml));
     return fwManifestDef;
