@@ -384,8 +384,6 @@ namespace EvlaLinConfigurator.GUI.Manager
                 if (_DeviceEntityObj.DisplayName == null) { return "Unknown Controller"; }
                 else
                 {
-                    // The DeviceInfo value is read and discarded; only DisplayName is returned.
-                    var tmp = _DeviceEntityObj.DeviceInfo;
                     return _DeviceEntityObj.DisplayName;
                 };
             }
@@ -511,9 +509,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                 // cannot be used.
                 if (_IsDisposed) { return Visibility.Hidden; }
 
-                bool IsAllowed = IsDeviceSelectionAllowed(_DeviceEntityObj.Status);
-
-                if(IsAllowed)
+                if(IsDeviceSelectionAllowed(_DeviceEntityObj.Status))
                 {
                     return Visibility.Visible;
                 }

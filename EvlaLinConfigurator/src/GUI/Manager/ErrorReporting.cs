@@ -54,8 +54,7 @@ namespace EvlaLinConfigurator.GUI.Manager
             {
                 if ((value))
                 {
-                    ReportViewer _Viewer = new ReportViewer();
-                    _Viewer.Show(_ErrorReport);
+                    new ReportViewer().Show(_ErrorReport);
                 }
             }
         }

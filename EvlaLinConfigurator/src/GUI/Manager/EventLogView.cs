@@ -207,8 +207,7 @@ namespace EvlaLinConfigurator.GUI.Manager
         {
             get
             {
-                string[] _Names = _CultureSrc.GetUserNames(FwVersion.Create(_Handler.ConfigSource.ConfigInfo.MemMapVersions).ToArray());
-                return string.Join(",", _Names);
+                return string.Join(",", _CultureSrc.GetUserNames(FwVersion.Create(_Handler.ConfigSource.ConfigInfo.MemMapVersions).ToArray()));
             }
         }
 

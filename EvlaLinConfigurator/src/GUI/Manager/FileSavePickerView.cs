@@ -116,9 +116,7 @@ namespace EvlaLinConfigurator.GUI.Manager
         {
             get
             {
-                List<string> Paths = this.GetFilePaths();
-
-                return (EvlaLinConfigurator.Library.IO.FileIO.DoFilesExist(Paths));
+                return EvlaLinConfigurator.Library.IO.FileIO.DoFilesExist(GetFilePaths());
             }
         }
 

@@ -80,7 +80,7 @@ namespace EvlaLinConfigurator.Library.Export
             // else it's custom
             if (Item.SelectedTable == null)
             {
-                return ReturnString = ReturnString + " ,Invalid Data.";
+                return ReturnString + " ,Invalid Data.";
             }
 
             // The resistor is only listed for 4-20 mA (current) sensors, as in the CSV and HTML exports.

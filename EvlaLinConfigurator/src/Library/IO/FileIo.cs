@@ -59,8 +59,7 @@ namespace EvlaLinConfigurator.Library.IO
 
         internal static void SaveTo(Stream Str, String FilePath)
         {
-            var LpuFile = new FileIO(FilePath);
-            LpuFile.Save(Str, FilePath);
+            new FileIO(FilePath).Save(Str, FilePath);
         }
 
         public FileIO()
@@ -96,8 +95,7 @@ namespace EvlaLinConfigurator.Library.IO
             {
                 var File = new FileInfo(_FilePath);
                 // Only the trailing extension is removed, so "a.xml.xml" yields "a.xml".
-                var FName = Path.GetFileNameWithoutExtension(File.Name);
-                return FName;
+                return Path.GetFileNameWithoutExtension(File.Name);
             }
         }
 

@@ -56,8 +56,7 @@ namespace EvlaLinConfigurator.Library.IO
         /// </summary>
         public static bool IsSettingsFile(string Uri)
         {
-            SettingsPackageIo spi = new SettingsPackageIo(Uri);
-            return spi.IsSettingsFile();
+            return new SettingsPackageIo(Uri).IsSettingsFile();
         }
         public SettingsPackageIo(string Url)
         {
@@ -376,13 +375,11 @@ namespace EvlaLinConfigurator.Library.IO
 
         public string CreateSettingsPartUrl(string PartName)
         {
-            string url = "/Settings/" + ConvertToValidName(PartName) + ".xml";
-            return url;
+            return "/Settings/" + ConvertToValidName(PartName) + ".xml";
         }
         public string CreateFirmwarePartUrl(string PartName)
         {
-            string url = "/Firmware/" + ConvertToValidName(PartName);
-            return url;
+            return "/Firmware/" + ConvertToValidName(PartName);
         }
 
         #region private...

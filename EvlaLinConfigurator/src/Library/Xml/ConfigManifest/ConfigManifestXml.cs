@@ -29,11 +29,11 @@ public static class ConfigManifestXml
       packageElements = new List<XElement>(manager.Packages.Count);
       foreach (string package in manager.Packages)
       {
-        XElement xelement = new XElement((XName) "Package", (object) new XAttribute((XName) "Path", (object) package));
+        XElement xelement = new XElement("Package", new XAttribute("Path", package));
         packageElements.Add(xelement);
       }
     }
-    List<XElement> configElements = (List<XElement>) null;
+    List<XElement> configElements = null;
     if (manager.Configs != null)
     {
       configElements = new List<XElement>(manager.Configs.Count);
@@ -42,50 +42,50 @@ public static class ConfigManifestXml
         // A null FileUrl becomes an empty string, but the other string fields are passed as they
         // are. DeviceKeys and MemMapVersionCultureKeys are comma-joined, so a key holding a comma
         // would split into two keys on load.
-        XElement xelement = new XElement((XName) "Configuration", (object) new XAttribute((XName) "Key", (object) config.Key), (object) new XAttribute((XName) "Version", (object) ((ManifestBase) config).Version), (object) new XAttribute((XName) "MemoryMap", (object) ((ManifestBase) config).MemoryMapKey), (object) new XAttribute((XName) "Rank", (object) config.Rank), (object) new XAttribute((XName) "DeviceKeys", (object) string.Join(",", (IEnumerable<string>) config.Devices)), (object) new XAttribute((XName) "NameCultureKey", (object) config.ConfigNameCultureKey), (object) new XAttribute((XName) "VersionCultureKey", (object) config.ConfigVersionCultureKey), (object) new XAttribute((XName) "MemMapVersionCultureKeys", (object) string.Join(",", (IEnumerable<string>) config.MemMapVersionCultureKeys)), (object) new XAttribute((XName) "FileName", (object) ((ManifestBase) config).FileName), (object) new XAttribute((XName) "FileUrl", (object) (((ManifestBase) config).FileUrl != null ? ((ManifestBase) config).FileUrl : "")), (object) new XAttribute((XName) "PackageUrl", (object) ((ManifestBase) config).PackageUrl));
+        XElement xelement = new XElement("Configuration", new XAttribute("Key", config.Key), new XAttribute("Version", config.Version), new XAttribute("MemoryMap", config.MemoryMapKey), new XAttribute("Rank", config.Rank), new XAttribute("DeviceKeys", string.Join(",", config.Devices)), new XAttribute("NameCultureKey", config.ConfigNameCultureKey), new XAttribute("VersionCultureKey", config.ConfigVersionCultureKey), new XAttribute("MemMapVersionCultureKeys", string.Join(",", config.MemMapVersionCultureKeys)), new XAttribute("FileName", config.FileName), new XAttribute("FileUrl", (config.FileUrl != null ? config.FileUrl : "")), new XAttribute("PackageUrl", config.PackageUrl));
         // MemMapVersions is written only when set; the loader checks for the attribute and leaves
         // MemoryMapVersions unset when it is missing.
         if (config.MemoryMapVersions != null)
-          xelement.Add((object) new XAttribute((XName) "MemMapVersions", (object) string.Join<FwVersion>(",", (IEnumerable<FwVersion>) config.MemoryMapVersions)));
+          xelement.Add(new XAttribute("MemMapVersions", string.Join<FwVersion>(",", config.MemoryMapVersions)));
         configElements.Add(xelement);
       }
     }
-    List<XElement> cultureElements = (List<XElement>) null;
+    List<XElement> cultureElements = null;
     if (manager.Cultures != null)
     {
       cultureElements = new List<XElement>(manager.Cultures.Count);
       foreach (CultureManifestDef culture in manager.Cultures)
       {
-        XElement xelement = new XElement((XName) "Culture", (object) new XAttribute((XName) "Version", (object) ((ManifestBase) culture).Version), (object) new XAttribute((XName) "MemoryMap", (object) ((ManifestBase) culture).MemoryMapKey), (object) new XAttribute((XName) "Type", (object) culture.Type), (object) new XAttribute((XName) "FileName", (object) ((ManifestBase) culture).FileName), (object) new XAttribute((XName) "FileUrl", (object) (((ManifestBase) culture).FileUrl != null ? ((ManifestBase) culture).FileUrl : "")), (object) new XAttribute((XName) "PackageUrl", (object) ((ManifestBase) culture).PackageUrl));
+        XElement xelement = new XElement("Culture", new XAttribute("Version", culture.Version), new XAttribute("MemoryMap", culture.MemoryMapKey), new XAttribute("Type", culture.Type), new XAttribute("FileName", culture.FileName), new XAttribute("FileUrl", (culture.FileUrl != null ? culture.FileUrl : "")), new XAttribute("PackageUrl", culture.PackageUrl));
         cultureElements.Add(xelement);
       }
     }
-    List<XElement> deviceElements = (List<XElement>) null;
+    List<XElement> deviceElements = null;
     if (manager.Devices != null)
     {
       deviceElements = new List<XElement>(manager.Devices.Count);
       foreach (DeviceManifestDef device in manager.Devices)
       {
         // The HardwareIds child is always written, so Devices.HwIds must not be null here.
-        XElement xelement = new XElement((XName) "Device", (object) new XAttribute((XName) "Key", (object) device.Key), (object) new XAttribute((XName) "Version", (object) ((ManifestBase) device).Version), (object) new XAttribute((XName) "MemoryMap", (object) ((ManifestBase) device).MemoryMapKey), (object) new XAttribute((XName) "FileName", (object) ((ManifestBase) device).FileName), (object) new XAttribute((XName) "FileUrl", (object) (((ManifestBase) device).FileUrl != null ? ((ManifestBase) device).FileUrl : "")), (object) new XAttribute((XName) "PackageUrl", (object) ((ManifestBase) device).PackageUrl), (object) SerializeHidHw(device.HwIds));
+        XElement xelement = new XElement("Device", new XAttribute("Key", device.Key), new XAttribute("Version", device.Version), new XAttribute("MemoryMap", device.MemoryMapKey), new XAttribute("FileName", device.FileName), new XAttribute("FileUrl", (device.FileUrl != null ? device.FileUrl : "")), new XAttribute("PackageUrl", device.PackageUrl), SerializeHidHw(device.HwIds));
         deviceElements.Add(xelement);
       }
     }
-    List<XElement> conversionElements = (List<XElement>) null;
+    List<XElement> conversionElements = null;
     if (manager.Conversions != null)
     {
       conversionElements = new List<XElement>(manager.Conversions.Count);
       foreach (ConversionManifestDef conversion in manager.Conversions)
       {
-        XElement xelement = new XElement((XName) "Conversion", (object) new XAttribute((XName) "Key", (object) conversion.Key), (object) new XAttribute((XName) "Version", (object) ((ManifestBase) conversion).Version), (object) new XAttribute((XName) "MemoryMap", (object) ((ManifestBase) conversion).MemoryMapKey), (object) new XAttribute((XName) "FileName", (object) ((ManifestBase) conversion).FileName), (object) new XAttribute((XName) "FileUrl", (object) (((ManifestBase) conversion).FileUrl != null ? ((ManifestBase) conversion).FileUrl : "")), (object) new XAttribute((XName) "PackageUrl", (object) ((ManifestBase) conversion).PackageUrl));
+        XElement xelement = new XElement("Conversion", new XAttribute("Key", conversion.Key), new XAttribute("Version", conversion.Version), new XAttribute("MemoryMap", conversion.MemoryMapKey), new XAttribute("FileName", conversion.FileName), new XAttribute("FileUrl", (conversion.FileUrl != null ? conversion.FileUrl : "")), new XAttribute("PackageUrl", conversion.PackageUrl));
         conversionElements.Add(xelement);
       }
     }
     // The section order here matches the order LoadFromXml reads them in. FirmwareManager and its
     // Definitions are used without a null check, unlike the other collections.
-    XElement masterUpdateFile = new XElement((XName) "MasterUpdateFile", (object) new XAttribute((XName) "redirect", (object) "false"), (object) new XElement((XName) "Packages", (object) packageElements), (object) new XElement((XName) "Configurations", (object) configElements), (object) new XElement((XName) "Cultures", (object) cultureElements), (object) new XElement((XName) "Devices", (object) deviceElements), (object) new XElement((XName) "Firmwares", (object) FirmwareDefXml.SerializeToXml(manager.FirmwareManager.Definitions)), (object) new XElement((XName) "Conversions", (object) conversionElements));
+    XElement masterUpdateFile = new XElement("MasterUpdateFile", new XAttribute("redirect", "false"), new XElement("Packages", packageElements), new XElement("Configurations", configElements), new XElement("Cultures", cultureElements), new XElement("Devices", deviceElements), new XElement("Firmwares", FirmwareDefXml.SerializeToXml(manager.FirmwareManager.Definitions)), new XElement("Conversions", conversionElements));
     MemoryStream output = new MemoryStream();
-    masterUpdateFile.Save((Stream) output);
+    masterUpdateFile.Save(output);
     // Without the rewind a caller reading the stream would start at the end and get nothing.
     output.Position = 0L;
     return output;
@@ -117,7 +117,7 @@ public static class ConfigManifestXml
     }
     catch (NullReferenceException ex)
     {
-      ZenteVel.Logging.Log.Logger.LogEvent(LogEventType.Warning, 0, string.Format("ConfigManifestXml>LoadFromXml: Exception when loading MFU file: {0}.", (object) ex));
+      ZenteVel.Logging.Log.Logger.LogEvent(LogEventType.Warning, 0, string.Format("ConfigManifestXml>LoadFromXml: Exception when loading MFU file: {0}.", ex));
       loaded = false;
     }
     return loaded;
@@ -125,107 +125,106 @@ public static class ConfigManifestXml
 
   private static XElement SerializeHidHw(List<HidHwId> HwIds)
   {
-    XElement xelement = new XElement((XName) "HardwareIds");
+    XElement xelement = new XElement("HardwareIds");
     foreach (HidHwId hwId in HwIds)
     {
       // VID and PID are written as four uppercase hex digits, for example 1234 becomes "04D2".
       // Values above 0xFFFF get more digits, and the loader still parses them as base 16.
-      XElement content = new XElement((XName) "HidHwId", (object) new XAttribute((XName) "VID", (object) hwId.Vid.ToString("X4", (IFormatProvider) CultureInfo.InvariantCulture)), (object) new XAttribute((XName) "PID", (object) hwId.Pid.ToString("X4", (IFormatProvider) CultureInfo.InvariantCulture)));
-      xelement.Add((object) content);
+      XElement content = new XElement("HidHwId", new XAttribute("VID", hwId.Vid.ToString("X4", CultureInfo.InvariantCulture)), new XAttribute("PID", hwId.Pid.ToString("X4", CultureInfo.InvariantCulture)));
+      xelement.Add(content);
     }
     return xelement;
   }
 
   private static void DeserializePackages(XElement ManifestXml, ConfigManifestMng MngInstance)
   {
-    XElement xelement = ManifestXml.Element((XName) "Packages");
+    XElement xelement = ManifestXml.Element("Packages");
     // A missing or empty section is skipped, so an empty manifest still loads.
     if (xelement == null || !xelement.HasElements)
       return;
-    foreach (XElement xobj in xelement.Elements((XName) "Package").ToList<XElement>())
+    foreach (XElement xobj in xelement.Elements("Package").ToList())
     {
-      string attribute = ConfigSource.GetAttribute(xobj, "Path");
-      MngInstance.AddPackagePath(attribute);
+      MngInstance.AddPackagePath(ConfigSource.GetAttribute(xobj, "Path"));
     }
   }
 
   private static void DeserializeConfigs(XElement ManifestXml, ConfigManifestMng MngInstance)
   {
-    XElement xelement = ManifestXml.Element((XName) "Configurations");
+    XElement xelement = ManifestXml.Element("Configurations");
     if (xelement == null || !xelement.HasElements)
       return;
-    foreach (XElement xobj in xelement.Elements((XName) "Configuration").ToList<XElement>())
+    foreach (XElement xobj in xelement.Elements("Configuration").ToList())
     {
       ConfigManifestDef config = new ConfigManifestDef();
       config.Key = ConfigSource.GetAttribute(xobj, "Key");
-      ((ManifestBase) config).Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
-      ((ManifestBase) config).MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
+      config.Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
+      config.MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
       string memMapVersions = ConfigSource.GetAttribute(xobj, "MemMapVersions");
       // A missing MemMapVersions leaves MemoryMapVersions at its default, which matches the writer
       // skipping it when null.
       if (memMapVersions != null)
-        config.MemoryMapVersions = FwVersion.Create(new List<string>((IEnumerable<string>) memMapVersions.Split(',')));
+        config.MemoryMapVersions = FwVersion.Create(new List<string>(memMapVersions.Split(',')));
       // Rank is parsed with the invariant culture, so it loads the same way under any UI culture.
-      config.Rank = Convert.ToInt32(ConfigSource.GetAttribute(xobj, "Rank"), (IFormatProvider) CultureInfo.InvariantCulture);
+      config.Rank = Convert.ToInt32(ConfigSource.GetAttribute(xobj, "Rank"), CultureInfo.InvariantCulture);
       // An empty DeviceKeys attribute gives a list with one empty string, not an empty list.
-      config.Devices = new List<string>((IEnumerable<string>) ConfigSource.GetAttribute(xobj, "DeviceKeys").Split(','));
+      config.Devices = new List<string>(ConfigSource.GetAttribute(xobj, "DeviceKeys").Split(','));
       config.ConfigNameCultureKey = ConfigSource.GetAttribute(xobj, "NameCultureKey");
       config.ConfigVersionCultureKey = ConfigSource.GetAttribute(xobj, "VersionCultureKey");
-      config.MemMapVersionCultureKeys = new List<string>((IEnumerable<string>) ConfigSource.GetAttribute(xobj, "MemMapVersionCultureKeys").Split(','));
-      ((ManifestBase) config).FileName = ConfigSource.GetAttribute(xobj, "FileName");
-      ((ManifestBase) config).FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
-      ((ManifestBase) config).PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
+      config.MemMapVersionCultureKeys = new List<string>(ConfigSource.GetAttribute(xobj, "MemMapVersionCultureKeys").Split(','));
+      config.FileName = ConfigSource.GetAttribute(xobj, "FileName");
+      config.FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
+      config.PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
       MngInstance.Add(config);
     }
   }
 
   private static void DeserializeCultures(XElement ManifestXml, ConfigManifestMng MngInstance)
   {
-    XElement xelement = ManifestXml.Element((XName) "Cultures");
+    XElement xelement = ManifestXml.Element("Cultures");
     if (xelement == null || !xelement.HasElements)
       return;
-    foreach (XElement xobj in xelement.Elements((XName) "Culture").ToList<XElement>())
+    foreach (XElement xobj in xelement.Elements("Culture").ToList())
     {
       CultureManifestDef culture = new CultureManifestDef();
-      ((ManifestBase) culture).Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
+      culture.Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
       culture.Type = ConfigSource.GetAttribute(xobj, "Type");
-      ((ManifestBase) culture).MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
-      ((ManifestBase) culture).FileName = ConfigSource.GetAttribute(xobj, "FileName");
-      ((ManifestBase) culture).FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
-      ((ManifestBase) culture).PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
+      culture.MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
+      culture.FileName = ConfigSource.GetAttribute(xobj, "FileName");
+      culture.FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
+      culture.PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
       MngInstance.Add(culture);
     }
   }
 
   private static void DeserializeDevices(XElement ManifestXml, ConfigManifestMng MngInstance)
   {
-    XElement xelement = ManifestXml.Element((XName) "Devices");
+    XElement xelement = ManifestXml.Element("Devices");
     if (xelement == null || !xelement.HasElements)
       return;
-    foreach (XElement xobj in xelement.Elements((XName) "Device").ToList<XElement>())
+    foreach (XElement xobj in xelement.Elements("Device").ToList())
     {
       DeviceManifestDef device = new DeviceManifestDef();
       device.Key = ConfigSource.GetAttribute(xobj, "Key");
-      ((ManifestBase) device).Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
-      ((ManifestBase) device).MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
+      device.Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
+      device.MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
       // Every Device element needs a HardwareIds child; if it is missing, the null reaches
       // DeviceHardwareIds and the whole load fails.
-      ConfigManifestXml.DeserializeHardwareIds(xobj.Element((XName) "HardwareIds"), device);
-      ((ManifestBase) device).FileName = ConfigSource.GetAttribute(xobj, "FileName");
-      ((ManifestBase) device).FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
-      ((ManifestBase) device).PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
+      ConfigManifestXml.DeserializeHardwareIds(xobj.Element("HardwareIds"), device);
+      device.FileName = ConfigSource.GetAttribute(xobj, "FileName");
+      device.FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
+      device.PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
       MngInstance.Add(device);
     }
   }
 
   private static void DeserializeHardwareIds(XElement HwIdsXml, DeviceManifestDef ObjToEdit)
   {
-    foreach (XElement xelement in HwIdsXml.Descendants((XName) "HidHwId"))
+    foreach (XElement xelement in HwIdsXml.Descendants("HidHwId"))
     {
       // Parses the hex written by SerializeHidHw. Descendants also finds HidHwId elements nested
       // deeper than a direct child.
-      int iVid = Convert.ToInt32(xelement.Attribute((XName) "VID").Value, 16 /*0x10*/);
-      int iPid = Convert.ToInt32(xelement.Attribute((XName) "PID").Value, 16 /*0x10*/);
+      int iVid = Convert.ToInt32(xelement.Attribute("VID").Value, 16);
+      int iPid = Convert.ToInt32(xelement.Attribute("PID").Value, 16);
       HidHwId content = new HidHwId(iVid, iPid);
       ObjToEdit.Add(content);
     }
@@ -233,18 +232,18 @@ public static class ConfigManifestXml
 
   private static void DeserializeConversions(XElement ManifestXml, ConfigManifestMng MngInstanc)
   {
-    XElement xelement = ManifestXml.Element((XName) "Conversions");
+    XElement xelement = ManifestXml.Element("Conversions");
     if (xelement == null || !xelement.HasElements)
       return;
-    foreach (XElement xobj in xelement.Elements((XName) "Conversion").ToList<XElement>())
+    foreach (XElement xobj in xelement.Elements("Conversion").ToList())
     {
       ConversionManifestDef conversion = new ConversionManifestDef();
       conversion.Key = ConfigSource.GetAttribute(xobj, "Key");
-      ((ManifestBase) conversion).Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
-      ((ManifestBase) conversion).MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
-      ((ManifestBase) conversion).FileName = ConfigSource.GetAttribute(xobj, "FileName");
-      ((ManifestBase) conversion).FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
-      ((ManifestBase) conversion).PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
+      conversion.Version = new FwVersion(ConfigSource.GetAttribute(xobj, "Version"));
+      conversion.MemoryMapKey = ConfigSource.GetAttribute(xobj, "MemoryMap");
+      conversion.FileName = ConfigSource.GetAttribute(xobj, "FileName");
+      conversion.FileUrl = ConfigSource.GetAttribute(xobj, "FileUrl");
+      conversion.PackageUrl = ConfigSource.GetAttribute(xobj, "PackageUrl");
       MngInstanc.Add(conversion);
     }
   }

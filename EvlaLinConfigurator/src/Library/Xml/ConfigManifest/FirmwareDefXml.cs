@@ -15,12 +15,12 @@ public static class FirmwareDefXml
   public static List<FwManifestDef> ParseManifest(XElement ManifestXml)
   {
     List<FwManifestDef> fwManifestDefList = new List<FwManifestDef>();
-    XElement xelement = ManifestXml.Element((XName) "Firmwares");
+    XElement xelement = ManifestXml.Element("Firmwares");
     // A missing Firmwares section gives an empty list. Unlike the other sections, this is handled
     // without the HasElements check.
     if (xelement != null)
     {
-      foreach (XElement fwXml in xelement.Elements((XName) "Firmware"))
+      foreach (XElement fwXml in xelement.Elements("Firmware"))
         fwManifestDefList.Add(FirmwareDefXml.ParseFwManifestDef(fwXml));
     }
     return fwManifestDefList;
@@ -31,16 +31,16 @@ public static class FirmwareDefXml
     FwManifestDef fwManifestDef = new FwManifestDef();
     // Key, Version, Type, DeviceKey and FileName are required. If one is missing, Value on null
     // throws, and LoadFromXml reports that as a failed load.
-    fwManifestDef.Key = FirmwareXml.Attribute((XName) "Key").Value;
-    ((ManifestBase) fwManifestDef).Version = new FwVersion(FirmwareXml.Attribute((XName) "Version").Value);
-    fwManifestDef.FirmwareType = FirmwareDefXml.ParseFirmwareType(FirmwareXml.Attribute((XName) "Type").Value);
-    fwManifestDef.DeviceKeys = new List<string>((IEnumerable<string>) FirmwareXml.Attribute((XName) "DeviceKey").Value.Split(','));
-    ((ManifestBase) fwManifestDef).FileName = FirmwareXml.Attribute((XName) "FileName").Value;
-    XAttribute fileUrlAttribute = FirmwareXml.Attribute((XName) "FileUrl");
-    ((ManifestBase) fwManifestDef).FileUrl = fileUrlAttribute != null ? fileUrlAttribute.Value : "";
-    XAttribute packageUrlAttribute = FirmwareXml.Attribute((XName) "PackageUrl");
-    ((ManifestBase) fwManifestDef).PackageUrl = packageUrlAttribute != null ? packageUrlAttribute.Value : "";
-    foreach (XElement installXml in FirmwareXml.Elements((XName) "Install"))
+    fwManifestDef.Key = FirmwareXml.Attribute("Key").Value;
+    fwManifestDef.Version = new FwVersion(FirmwareXml.Attribute("Version").Value);
+    fwManifestDef.FirmwareType = FirmwareDefXml.ParseFirmwareType(FirmwareXml.Attribute("Type").Value);
+    fwManifestDef.DeviceKeys = new List<string>(FirmwareXml.Attribute("DeviceKey").Value.Split(','));
+    fwManifestDef.FileName = FirmwareXml.Attribute("FileName").Value;
+    XAttribute fileUrlAttribute = FirmwareXml.Attribute("FileUrl");
+    fwManifestDef.FileUrl = fileUrlAttribute != null ? fileUrlAttribute.Value : "";
+    XAttribute packageUrlAttribute = FirmwareXml.Attribute("PackageUrl");
+    fwManifestDef.PackageUrl = packageUrlAttribute != null ? packageUrlAttribute.Value : "";
+    foreach (XElement installXml in FirmwareXml.Elements("Install"))
       fwManifestDef.AddInstallTip(FirmwareDefXml.ParseInstallReq(installXml));
     return fwManifestDef;
   }
@@ -56,11 +56,11 @@ public static class FirmwareDefXml
 
   private static InstallReq ParseInstallReq(XElement InstallXml)
   {
-    InstallType installType = FirmwareDefXml.ParseInstallTipLevel(InstallXml.Attribute((XName) "Level").Value);
+    InstallType installType = FirmwareDefXml.ParseInstallTipLevel(InstallXml.Attribute("Level").Value);
     // Only the first child of AppliesWhen is used. A missing AppliesWhen throws
     // NullReferenceException, and an empty one makes First throw InvalidOperationException, which
     // LoadFromXml does not catch.
-    IFwInstallCompare comparer = FirmwareDefXml.ParseFwInstallCompare(InstallXml.Element((XName) "AppliesWhen").Elements().First<XElement>());
+    IFwInstallCompare comparer = FirmwareDefXml.ParseFwInstallCompare(InstallXml.Element("AppliesWhen").Elements().First<XElement>());
     return new InstallReq(installType, comparer);
   }
 
@@ -94,7 +94,7 @@ public static class FirmwareDefXml
   {
     // The compare element name is not checked; only its DeviceKey, FwType and Version attributes
     // are read.
-    return (IFwInstallCompare) new FwInstallCompare(CompareXml.Attribute((XName) "DeviceKey").Value, FirmwareDefXml.ParseFirmwareType(CompareXml.Attribute((XName) "FwType").Value), new FwVersion(CompareXml.Attribute((XName) "Version").Value));
+    return new FwInstallCompare(CompareXml.Attribute("DeviceKey").Value, FirmwareDefXml.ParseFirmwareType(CompareXml.Attribute("FwType").Value), new FwVersion(CompareXml.Attribute("Version").Value));
   }
 
   public static List<XElement> SerializeToXml(List<FwManifestDef> FirmwareDefs)
@@ -111,7 +111,7 @@ public static class FirmwareDefXml
   /// </summary>
   private static XElement SerializeDef(FwManifestDef FirmwareDef)
   {
-    return new XElement((XName) "Firmware", (object) new XAttribute((XName) "Key", (object) FirmwareDef.Key), (object) new XAttribute((XName) "Version", (object) ((ManifestBase) FirmwareDef).Version), (object) new XAttribute((XName) "Type", (object) FirmwareDefXml.StringifyFirmwareType(FirmwareDef.FirmwareType)), (object) new XAttribute((XName) "DeviceKey", (object) string.Join(",", (IEnumerable<string>) FirmwareDef.DeviceKeys)), (object) new XAttribute((XName) "FileName", (object) ((ManifestBase) FirmwareDef).FileName), (object) new XAttribute((XName) "FileUrl", (object) (((ManifestBase) FirmwareDef).FileUrl != null ? ((ManifestBase) FirmwareDef).FileUrl : "")), (object) new XAttribute((XName) "PackageUrl", (object) ((ManifestBase) FirmwareDef).PackageUrl), (object) FirmwareDefXml.SerializeInstallTips(FirmwareDef.InstallTips));
+    return new XElement("Firmware", new XAttribute("Key", FirmwareDef.Key), new XAttribute("Version", FirmwareDef.Version), new XAttribute("Type", FirmwareDefXml.StringifyFirmwareType(FirmwareDef.FirmwareType)), new XAttribute("DeviceKey", string.Join(",", FirmwareDef.DeviceKeys)), new XAttribute("FileName", FirmwareDef.FileName), new XAttribute("FileUrl", (FirmwareDef.FileUrl != null ? FirmwareDef.FileUrl : "")), new XAttribute("PackageUrl", FirmwareDef.PackageUrl), FirmwareDefXml.SerializeInstallTips(FirmwareDef.InstallTips));
   }
 
   private static string StringifyFirmwareType(FwType FirmwareType)
@@ -132,7 +132,7 @@ public static class FirmwareDefXml
 
   private static XElement SerializeInstallTip(InstallReq InstallTip)
   {
-    return new XElement((XName) "Install", (object) new XAttribute((XName) "Level", (object) FirmwareDefXml.LevelToString(InstallTip.Type)), (object) new XElement((XName) "AppliesWhen", (object) FirmwareDefXml.SerializeCompare((IFwInstallCompare) InstallTip.Comparer)));
+    return new XElement("Install", new XAttribute("Level", FirmwareDefXml.LevelToString(InstallTip.Type)), new XElement("AppliesWhen", FirmwareDefXml.SerializeCompare(InstallTip.Comparer)));
   }
 
   private static string LevelToString(InstallType InstallTipLevel)
@@ -165,6 +165,6 @@ public static class FirmwareDefXml
   {
     // Assumes every comparer is a FwInstallCompare; any other IFwInstallCompare implementation
     // throws InvalidCastException here.
-    return new XElement((XName) "FwVerComp", (object) new XAttribute((XName) "DeviceKey", (object) ((FwInstallCompare) Compare).DeviceKey), (object) new XAttribute((XName) "FwType", (object) FirmwareDefXml.StringifyFirmwareType(((FwInstallCompare) Compare).FirmwareType)), (object) new XAttribute((XName) "Version", (object) ((FwInstallCompare) Compare).Version));
+    return new XElement("FwVerComp", new XAttribute("DeviceKey", ((FwInstallCompare) Compare).DeviceKey), new XAttribute("FwType", FirmwareDefXml.StringifyFirmwareType(((FwInstallCompare) Compare).FirmwareType)), new XAttribute("Version", ((FwInstallCompare) Compare).Version));
   }
 }
