@@ -761,7 +761,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                 {
                     Log.Logger.LogEvent(LogEventType.Information, 0, "EntityView>Start. User Canceled.");
                     _Result = TaskResult.Complete;
-                    _Error = 10;
+                    _Error = TaskError.USER_CANCELED;
                     OnUpdate(TaskUpdateType.Result);
                     return;
                 }
@@ -792,7 +792,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                 {
                     Log.Logger.LogEvent(LogEventType.Error, 0, "EntityView>bw_DoWork. ITskData or iTskSrc is null.");
                     _Result = TaskResult.Complete;
-                    _Error = 4010;
+                    _Error = TaskError.SETTINGSVIEW_SOURCE_AND_DATA_NOT_SUPPORTED;
                     return;
                 }
 
@@ -843,7 +843,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                     if(_Entity._Host.ConfigInfo.MemoryMap != TaskSource.GetConfigInfo().MemoryMap)
                     {
                         _Result = TaskResult.Complete;
-                        _Error = 4030;
+                        _Error = TaskError.SETTINGSVIEW_MEMMAP_MISMATCH;
                         return;
                     }
 
@@ -892,7 +892,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                 {
                     Log.Logger.LogEvent(LogEventType.Error, 0, "EntityView>bw_DoWork. Entity or Entiry Host is null.");
                     _Result = TaskResult.Complete;
-                    _Error = 4040;
+                    _Error = TaskError.SETTINGSVIEW_ENTITY_OR_HOST_NULL;
                     return;
                 }
 
@@ -920,7 +920,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                 {
                     Log.Logger.LogEvent(LogEventType.Error, 0, "EntityView>bw_DoWork. Settings are not available.");
                     _Result = TaskResult.Complete;
-                    _Error = 4060;
+                    _Error = TaskError.SETTINGSVIEW_SETTINGS_NOT_AVAILABLE;
                 }
             }
 
@@ -935,7 +935,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                 if (e.Error != null)
                 {
                     _Result = TaskResult.Complete;
-                    _Error = 4100;
+                    _Error = TaskError.SETTINGSVIEW_GENERROR;
                     Log.Logger.LogEvent(LogEventType.Error, 0, "EntityView>bw_RunWorkerCompleted. Unhandled exception: {0}.", e.Error);
                 }
                 else if (_Result != TaskResult.Complete)

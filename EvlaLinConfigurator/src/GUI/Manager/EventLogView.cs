@@ -70,7 +70,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                 {
                     // A canceled token skips opening the view and reports error code 10.
                     _Result = TaskResult.Canceled;
-                    _Error = 10;
+                    _Error = TaskError.USER_CANCELED;
                     Log.Logger.LogEvent(LogEventType.Including, 0, "EventLOgView>User Canceled.");
                 }
                 else

@@ -67,7 +67,7 @@ namespace EvlaLinConfigurator.Library.SettingsFile
             }
             else
             {
-                return 1100;
+                return TaskError.SETTING_CANT_GET_FROM_SOURCE;
             }
 
             // Without a host from the caller, one is built for the source task's configuration in
@@ -130,13 +130,13 @@ namespace EvlaLinConfigurator.Library.SettingsFile
             if (Token.IsCancellationRequested)
             {
                 _Result = TaskResult.Error;
-                _Error = 10;
+                _Error = TaskError.USER_CANCELED;
                 Log.Logger.LogEvent(LogEventType.Information, 0, "SaveSettingsTasks>Start: User cancelled.");
             }
             else
             {
                 _Error = DoSave(Source);
-                if (_Error == -1)
+                if (_Error == TaskError.NO_ERROR)
                 {
                     _Result = TaskResult.Done;
                     Log.Logger.LogEvent(LogEventType.Information, 0, "SaveSettingsTasks>Start: Success.");

@@ -269,141 +269,141 @@ namespace EvlaLinConfigurator.GUI.ViewModels.TaskNotification
 
             switch (ErrorCode)
             {
-                case -1:
+                case TaskError.NO_ERROR:
                     return null;
-                case 10:
+                case TaskError.USER_CANCELED:
                     strMessage = "User canceled operation.";
                     break;
 
-                case 100:
+                case TaskError.GENERAL_UNKNOWN:
                     strMessage = "Unknown error.";
                     break;
 
                 // Password Errors
-                case 510:
+                case TaskError.PASSWORD_INVALID_RESET_DEVICE:
                     strMessage = "Password Invalid. Device has been reset to factory defaults.";
                     break;
 
                 // File Errors
-                case 900:
+                case TaskError.FILEIO_INVALID_PATH:
                     strMessage = "The path is invalid.";
                     break;
 
-                case 901:
+                case TaskError.FILEIO_INVALID_DIR:
                     strMessage = "The directory was not found.";
                     break;
 
-                case 902:
+                case TaskError.FILEIO_FILE_NOT_FOUND:
                     strMessage = "The file was not found.";
                     break;
 
-                case 903:
+                case TaskError.FILEIO_NOT_AUTHORIZED:
                     strMessage = "You do not have the appropriate permissions.";
                     break;
 
-                case 904:
+                case TaskError.FILE_IN_USE_BY_ANOTHER_PROCESS:
                     strMessage = "The file is in use by another process.";
                     break;
 
-                case 1000:
+                case TaskError.SETTING_FILE_CORRUPT:
                     strMessage = "The .settings file is corrupt or not a .settings file.";
                     break;
 
-                case 1001:
+                case TaskError.SETTING_NO_XML_FILE:
                     strMessage = "Error opening .settings file.";
                     break;
 
-                case 1010:
+                case TaskError.SETTING_XML_INVALID:
                     strMessage = "The settings file format is invalid.";
                     break;
 
-                case 1101:
+                case TaskError.SETTING_SAVE_NOT_SUCCESSFUL:
                     strMessage = "Settings did not save successfully.";
                     break;
 
                 // DFU Errors
-                case 3008:
+                case TaskError.DFU_DEVICE_FAILED_TO_ENTER_DFU_MODE:
                     strMessage = "Controller did not enter program mode. Drivers may not have installed.";
                     break;
 
-                case 3010:
+                case TaskError.DFU_MORE_THAN_ONE_DEVICE_DETECTED:
                     strMessage = "Only one controller can be in program mode at a time.";
                     break;
 
-                case 3013:
+                case TaskError.DFU_REBOOT_USER_CANCELLED:
                     strMessage = "User canceled operation. The controller is in program mode and needs to be rebooted to enter normal mode. Remove and reapply power.";
                     break;
 
-                case 3020:
+                case TaskError.DFU_BOOTLOADER_VERSION_UNSUPPORTED:
                     strMessage = "The DFU Driver version is unsupported.";
                     break;
 
-                case 3021:
+                case TaskError.DFU_ERASE_FAILED:
                     strMessage = "Failed to erase memory.";
                     break;
 
-                case 3022:
+                case TaskError.DFU_PROGRAM_FAILED:
                     strMessage = "Failed to update firmware.";
                     break;
 
-                case 3023:
+                case TaskError.DFU_VERIFY_FAILED:
                     strMessage = "Verification check failed.";
                     break;
 
-                case 3030:
+                case TaskError.DFU_DID_NOT_LEAVE:
                     strMessage = "Controller did not enter normal communications mode after programming firmware.";
                     break;
 
-                case 3040:
+                case TaskError.BOOTLOADER_INVALID:
                     strMessage = "Bootloader DFU file is corrupt.";
                     break;
 
-                case 3041:
+                case TaskError.BOOTLOADER_DOWNLOAD_FAILED:
                     strMessage = "Bootloader failed to install.";
                     break;
 
-                case 3050:
+                case TaskError.BOOTLOADER_FIRMWARE_REVISION_CONFLICT:
                     strMessage = "Can't determine if bootloader is required. Firmware file has no revision. Remove and reapply power.";
                     break;
 
-                case 3052:
+                case TaskError.BOOTLOADER_FIRMWARE_MULTIPLE_FOUND:
                     strMessage = "Multiple bootloader firmware found. Firmware file has no revision. Remove and reapply power.";
                     break;
 
-                case 3055:
+                case TaskError.BOOTLOADER_ERROR_OBTAINING_BOOTLOADER:
                     strMessage = "Error loading bootloader. Remove and apply power.";
                     break;
 
                 // Configuration Errors
-                case 4030:
+                case TaskError.SETTINGSVIEW_MEMMAP_MISMATCH:
                     strMessage = "Configuration not compatible.  Cannot update settings tab.";
                     break;
 
-                case 4040:
+                case TaskError.SETTINGSVIEW_ENTITY_OR_HOST_NULL:
                     strMessage = "Configuration is not supported.  Cannot create the settings tab.";
                     break;
 
-                case 6200:
+                case TaskError.DEVICE_WAIT_TIMEOUT:
                     strMessage = "No compatible devices found.";
                     break;
 
-                case 6210:
+                case TaskError.DEVICE_MULTIPLE_DEVICES:
                     strMessage = "Multiple compatible devices found.";
                     break;
 
-                case 6050:
+                case TaskError.DEVICE_COMMS_EXCEEDED_TRIES:
                     strMessage = "Lost communication with the controller.";
                     break;
 
-                case 7100:
+                case TaskError.SETTINGS_SET_TIME_FAILED:
                     strMessage = "Failed to set the time.";
                     break;
 
-                case 7200:
+                case TaskError.SETTING_SET_DATE_FAILED:
                     strMessage = "Failed to set the date.";
                     break;
 
-                case 8000:
+                case TaskError.RESET_DEVICE_FAILED:
                     strMessage = "Failed to reset the controller.";
                     break;
 
