@@ -70,7 +70,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                 {
                     // A canceled token skips opening the view and reports error code 10.
                     _Result = TaskResult.Canceled;
-                    _Error = 10;
+                    _Error = TaskError.USER_CANCELED;
                     Log.Logger.LogEvent(LogEventType.Including, 0, "EventLOgView>User Canceled.");
                 }
                 else
@@ -207,8 +207,7 @@ namespace EvlaLinConfigurator.GUI.Manager
         {
             get
             {
-                string[] _Names = _CultureSrc.GetUserNames(FwVersion.Create(_Handler.ConfigSource.ConfigInfo.MemMapVersions).ToArray());
-                return string.Join(",", _Names);
+                return string.Join(",", _CultureSrc.GetUserNames(FwVersion.Create(_Handler.ConfigSource.ConfigInfo.MemMapVersions).ToArray()));
             }
         }
 
@@ -290,7 +289,7 @@ namespace EvlaLinConfigurator.GUI.Manager
                         _Success = true;
 
                     }
-                    catch (COMException _Ex2) when (_Ex2.ErrorCode == -2147221040)
+                    catch (COMException Ex) when (Ex.ErrorCode == -2147221040)
                     {
                         Thread.Sleep(10);
                         continue;
@@ -355,17 +354,17 @@ namespace EvlaLinConfigurator.GUI.Manager
 
                 string _TitleUserName = null;
 
-                var _DynamicItem = _ListItemData.Find("Title");
+                var TitleItem = _ListItemData.Find("Title");
 
-                if (!(_DynamicItem is null))
+                if (!(TitleItem is null))
                 {
-                    if ((_DynamicItem._IsDynamic))
+                    if ((TitleItem._IsDynamic))
                     {
-                        _TitleUserName = _DynamicItem._Value;
+                        _TitleUserName = TitleItem._Value;
                     }
                     else
                     {
-                        _TitleUserName = _EventLogView.CultureSrc.GetUserName(_DynamicItem._Value) ?? _DynamicItem._Value;
+                        _TitleUserName = _EventLogView.CultureSrc.GetUserName(TitleItem._Value) ?? TitleItem._Value;
                     }
                 }
 
