@@ -40,46 +40,46 @@ namespace IxriLix.Device
       /// </summary>
       internal static Int32 CreateDevicePath(List<sDeviceInfo> InfoList, List<DeviceSearchId> Devices, Guid DeviceInterfaceGuid)
       {
-         var Pth = GetListOfDevicePaths(Devices, DeviceInterfaceGuid);
-         CreateSDeviceInfoFromDevicePath(InfoList, Pth, DeviceInterfaceGuid);
-         return Pth.Count;
+         var paths = GetListOfDevicePaths(Devices, DeviceInterfaceGuid);
+         CreateSDeviceInfoFromDevicePath(InfoList, paths, DeviceInterfaceGuid);
+         return paths.Count;
       }
 
       internal static void GetUsbDeviceInfo(List<sDeviceInfo> InfoList, List<DeviceSearchId> Devices, Guid SetupClassGuid)
       {
-         IntPtr h_Info = new IntPtr(); 
+         IntPtr deviceInfoSet = new IntPtr(); 
          SetupApi.SP_DEVINFO_DATA devInfoData;  
-         Int32 devChk = 0;
+         Int32 memberIndex = 0;
          try
          {
             
-            h_Info = SetupApi.SetupDiGetClassDevs(ref SetupClassGuid, (IntPtr)0, (IntPtr)0, (UInt32)(SetupApi.DiGetClassFlags.DIGCF_PRESENT));
+            deviceInfoSet = SetupApi.SetupDiGetClassDevs(ref SetupClassGuid, (IntPtr)0, (IntPtr)0, (UInt32)(SetupApi.DiGetClassFlags.DIGCF_PRESENT));
             devInfoData = new SetupApi.SP_DEVINFO_DATA();
             devInfoData.cbSize = (UInt32)Marshal.SizeOf<SetupApi.SP_DEVINFO_DATA>(devInfoData);
              
-            // devChk is post-incremented so each call asks for the next index; enumeration stops
+            // memberIndex is post-incremented so each call asks for the next index; enumeration stops
             // when SetupDiEnumDeviceInfo returns anything but 1.
-            while (SetupApi.SetupDiEnumDeviceInfo(h_Info, devChk++, ref devInfoData) == 1)
+            while (SetupApi.SetupDiEnumDeviceInfo(deviceInfoSet, memberIndex++, ref devInfoData) == 1)
             {
-               String InstanceId = GetDeviceInstanceId(ref h_Info, ref devInfoData);
+               String InstanceId = GetDeviceInstanceId(ref deviceInfoSet, ref devInfoData);
                if (DeviceSearchId.Contains(Devices, InstanceId))
                {
                   sDeviceInfo Ddi = new sDeviceInfo();
                   Ddi.DeviceInstanceId = InstanceId;
-                  Ddi.ManufactDesc = GetDeviceInfo(ref h_Info, ref devInfoData, SetupApi.SPDRP.MFG);
-                  Ddi.DeviceDesc = GetDeviceInfo(ref h_Info, ref devInfoData, SetupApi.SPDRP.DEVICEDESC);
+                  Ddi.ManufactDesc = GetDeviceInfo(ref deviceInfoSet, ref devInfoData, SetupApi.SPDRP.MFG);
+                  Ddi.DeviceDesc = GetDeviceInfo(ref deviceInfoSet, ref devInfoData, SetupApi.SPDRP.DEVICEDESC);
                   // Install state comes back as REG_DWORD and is turned into a string by
                   // GetDeviceInfo, then parsed back; a null or non-numeric result makes Convert
                   // throw.
-                  Ddi.InstallState = (SetupApi.DEVICE_INSTALL_STATE)Convert.ToUInt16(GetDeviceInfo(ref h_Info, ref devInfoData, SetupApi.SPDRP.SPDRP_INSTALL_STATE));
-                  Ddi.Location = GetDeviceInfo(ref h_Info, ref devInfoData, SetupApi.SPDRP.SPDRP_LOCATION_INFORMATION);
+                  Ddi.InstallState = (SetupApi.DEVICE_INSTALL_STATE)Convert.ToUInt16(GetDeviceInfo(ref deviceInfoSet, ref devInfoData, SetupApi.SPDRP.SPDRP_INSTALL_STATE));
+                  Ddi.Location = GetDeviceInfo(ref deviceInfoSet, ref devInfoData, SetupApi.SPDRP.SPDRP_LOCATION_INFORMATION);
                   InfoList.Add(Ddi);
                }
             }
          }
          finally
          {
-            SetupApi.SetupDiDestroyDeviceInfoList(h_Info);     // clean up
+            SetupApi.SetupDiDestroyDeviceInfoList(deviceInfoSet);     // clean up
          }
       }
 

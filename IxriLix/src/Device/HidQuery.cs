@@ -27,7 +27,7 @@ namespace IxriLix.Device
                return true;
             }
             Int32 SNum = -1;
-            SNum = GetSNString(hFile);
+            SNum = GetSerialNumber(hFile);
             if (SNum == -1)
             {
                RcDLog.Logger.LogEvent(LogEventType.Warning, "HidQuery>GetHidInfo: Error getting serial number.");
@@ -112,7 +112,7 @@ namespace IxriLix.Device
          return Encoding.Unicode.GetString(buff).TrimEnd(("\0").ToCharArray());
       }
 
-      private static Int32 GetSNString(SafeFileHandle hFile)
+      private static Int32 GetSerialNumber(SafeFileHandle hFile)
       {
          var buff = new byte[254];
          if (!Hid.HidD_GetSerialNumberString(hFile, buff, buff.Length)) return -1;
@@ -123,7 +123,7 @@ namespace IxriLix.Device
          {
             return S;
          }
-         RcDLog.Logger.LogEvent(LogEventType.Warning, "HidQuery>GetSNString: Serial number {0} is not an integer.", SerialNum);
+         RcDLog.Logger.LogEvent(LogEventType.Warning, "HidQuery>GetSerialNumber: Serial number {0} is not an integer.", SerialNum);
          // A non-numeric serial returns 0 rather than -1, so the caller treats it as read and
          // stores 0.
          return 0;

@@ -384,7 +384,7 @@ namespace IxriLix.Protocols
             // Writes are limited above to the 24 data bytes that fit in the 31-byte packet; the
             // length is sent as one byte.
             byte len = (byte)MsToSend.Data.Length;
-            long add = MsToSend.Data.StartAddress;
+            long address = MsToSend.Data.StartAddress;
             byte[] data;
             if (Command == Entry_Point.RequestTypeEnum.ReadMem)
             {
@@ -395,7 +395,7 @@ namespace IxriLix.Protocols
                 data = MsToSend.Data.Bytes;
             }
 
-            return SendPacket(chosenCommand, add, len, data);
+            return SendPacket(chosenCommand, address, len, data);
         }
 
         private PacketError SendPacket(byte command, long address, byte length, byte[] data)

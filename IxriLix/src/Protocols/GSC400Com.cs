@@ -381,7 +381,7 @@ namespace IxriLix.Protocols
             }
 
             packet[length + 5] = CreateChecksum(packet);
-            var stuffedPacket = BitstuffPacket(packet);
+            var stuffedPacket = EscapePacket(packet);
 
             // Leftover bytes are dropped so that a stale reply cannot be taken for this command's
             // reply.
@@ -416,7 +416,7 @@ namespace IxriLix.Protocols
             return System.Convert.ToByte(checkSum);
         }
 
-        private byte[] BitstuffPacket(byte[] packet)
+        private byte[] EscapePacket(byte[] packet)
         {
             int numToStuff = 0;
             // The start and end delimiters are never escaped; everything between them is. Each

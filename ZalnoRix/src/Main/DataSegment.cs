@@ -402,7 +402,7 @@ namespace ZalnoRix.Main
             byte[] Ret = new byte[NumOfBytes];
             Byte[] tmp;
             int Found = -1;
-            int numFromDs1;
+            int offsetInSegment;
             bool Fulfilled = false;
             int numToReturn;
 
@@ -422,28 +422,28 @@ namespace ZalnoRix.Main
 
             // Check if only data we need in in found DS
             // Found = Entry we found
-            numFromDs1 = Convert.ToInt32(Address - DsList[Found].StartAddress);
+            offsetInSegment = Convert.ToInt32(Address - DsList[Found].StartAddress);
 
             // Example: segment at 100 with length 24, request 10 bytes from 110: offset 10 leaves
             // 14, which is enough.
-            if ((DsList[Found].Length - numFromDs1) >= NumOfBytes)
+            if ((DsList[Found].Length - offsetInSegment) >= NumOfBytes)
                 Fulfilled = true;
 
             if (Fulfilled)
                 numToReturn = NumOfBytes;
             else
-                numToReturn = DsList[Found].Length - numFromDs1;
+                numToReturn = DsList[Found].Length - offsetInSegment;
 
             for (int i = 0; i < numToReturn; i++)
             {
-                Ret[i] = DsList[Found].Bytes[i + numFromDs1];
+                Ret[i] = DsList[Found].Bytes[i + offsetInSegment];
             }
 
             if (Fulfilled)
                 return Ret;
 
             // Get all the other data recursivley, could be in multiple ds's
-            tmp = GetBytes(DsList, DsList[Found].StartAddress + DsList[Found].Length, NumOfBytes - (DsList[Found].Length - numFromDs1));
+            tmp = GetBytes(DsList, DsList[Found].StartAddress + DsList[Found].Length, NumOfBytes - (DsList[Found].Length - offsetInSegment));
 
             if (tmp == null)
                 return null;

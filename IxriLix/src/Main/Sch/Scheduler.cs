@@ -324,7 +324,7 @@ namespace IxriLix.Main.Sch
         private DataSegment SendPacket(RequestTypeEnum ReadWriteAction, MemSegment msToSend)
         {
             System.Threading.Tasks.Task<bool> permissionTask =
-                _ReadWriteControl.GetReadWritePermission(Convert(_CurrentTracker.Request.Type, ReadWriteAction), msToSend == null ? 0 : msToSend.Data.Length);
+                _ReadWriteControl.GetReadWritePermission(ToReadWriteType(_CurrentTracker.Request.Type, ReadWriteAction), msToSend == null ? 0 : msToSend.Data.Length);
 
             // Wait for permission
             permissionTask.Wait();
@@ -390,21 +390,21 @@ namespace IxriLix.Main.Sch
 
             // Strict priority: a lower queue is served only when every higher queue is empty, so a
             // steady stream of high-priority work can starve the lower queues.
-            if (!_CurrentQueue[0].IsEmpty)
+            if (!_CurrentQueue[(int)PriorityEnum.Driver].IsEmpty)
             {
-                if (!_CurrentQueue[0].TryPeek(out t))
+                if (!_CurrentQueue[(int)PriorityEnum.Driver].TryPeek(out t))
                     t = null;
                 return t;
             }
-            if (!_CurrentQueue[1].IsEmpty)
+            if (!_CurrentQueue[(int)PriorityEnum.Normal].IsEmpty)
             {
-                if (!_CurrentQueue[1].TryPeek(out t))
+                if (!_CurrentQueue[(int)PriorityEnum.Normal].TryPeek(out t))
                     t = null;
                 return t;
             }
-            if (!_CurrentQueue[2].IsEmpty)
+            if (!_CurrentQueue[(int)PriorityEnum.Low].IsEmpty)
             {
-                if (!_CurrentQueue[2].TryPeek(out t))
+                if (!_CurrentQueue[(int)PriorityEnum.Low].TryPeek(out t))
                     t = null;
                 return t;
             }
@@ -424,7 +424,7 @@ namespace IxriLix.Main.Sch
             {
                 // The flag is cleared only when all three queues are empty, so the next
                 // GetNextTrackerFromQueue blocks.
-                if (_CurrentQueue[0].IsEmpty && _CurrentQueue[1].IsEmpty && _CurrentQueue[2].IsEmpty)
+                if (_CurrentQueue[(int)PriorityEnum.Driver].IsEmpty && _CurrentQueue[(int)PriorityEnum.Normal].IsEmpty && _CurrentQueue[(int)PriorityEnum.Low].IsEmpty)
                 {
                     if (_SemQueueEmpty.CurrentCount != 0)
                     {
@@ -458,7 +458,7 @@ namespace IxriLix.Main.Sch
         private void NotifyOnEnabled()
         {
             // Give warning 
-            foreach (Tracker tracker in _CurrentQueue[2])
+            foreach (Tracker tracker in _CurrentQueue[(int)PriorityEnum.Low])
             {
                 ProcessMessageEvent(tracker.Request, MessageUpdateType.Resumed);
             }
@@ -497,7 +497,7 @@ namespace IxriLix.Main.Sch
         private void NotifyOnDisabled()
         {
             // Give warning 
-            foreach (Tracker tracker in _CurrentQueue[2])
+            foreach (Tracker tracker in _CurrentQueue[(int)PriorityEnum.Low])
             {
                 ProcessMessageEvent(tracker.Request, MessageUpdateType.Paused);
             }
@@ -550,9 +550,9 @@ namespace IxriLix.Main.Sch
         }
 
         /// <summary>
-        /// Convert.
+        /// ToReadWriteType.
         /// </summary>
-        private ReadWriteType Convert(RequestTypeEnum Type, RequestTypeEnum DsType)
+        private ReadWriteType ToReadWriteType(RequestTypeEnum Type, RequestTypeEnum DsType)
         {
             // A read segment sent for a write request is a verify read and is paced as ReadVerify.
             // Any type other than read or write is paced as a read.
