@@ -169,19 +169,20 @@ namespace EvlaLinConfigurator.GUI.Manager
 
         private void CmdOk()
         {
-            if (GuiMng.Get.DeviceViews.GetCheckedDeviceIdents() == null)
+            // Reading or storing uses the checked devices at the moment OK is pressed, not when
+            // the option was chosen.
+            var checkedDevices = GuiMng.Get.DeviceViews.GetCheckedDeviceIdents();
+            if (checkedDevices == null)
                 return;
             if (_ReadMemory == true)
             {
-                // Reading uses the checked devices at the moment OK is pressed, not when the
-                // option was chosen.
-                ConfiguratorTasks.ReadAllEepromAndConvertToHex(GuiMng.Get.DeviceViews.GetCheckedDeviceIdents());
+                ConfiguratorTasks.ReadAllEepromAndConvertToHex(checkedDevices);
             }
             else
             {
                 // Storing needs a source path; OK is only enabled once ValidateForStore passes.
                 ConfiguratorTasks.ReadHexFileAndStore(
-                    GuiMng.Get.DeviceViews.GetCheckedDeviceIdents(),
+                    checkedDevices,
                     new EvlaLinConfigurator.Library.IO.FileIO(_MemDumpSrcPath));
             }
         }
