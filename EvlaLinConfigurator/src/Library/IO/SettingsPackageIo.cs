@@ -115,8 +115,7 @@ namespace EvlaLinConfigurator.Library.IO
 
         public void AddMainSettings(MemoryStream Settings)
         {
-            if (_MemStream == null)
-                _MemStream = _Fio.Load();
+            LoadStream();
             using (Package pack = Package.Open(_MemStream, FileMode.Open, FileAccess.ReadWrite))
             {
                 AddMainSettings(pack, Settings);
@@ -124,8 +123,7 @@ namespace EvlaLinConfigurator.Library.IO
         }
         public void AddPreview(MemoryStream PreviewPart)
         {
-            if (_MemStream == null)
-                _MemStream = _Fio.Load();
+            LoadStream();
             using (Package pack = Package.Open(_MemStream, FileMode.Open, FileAccess.ReadWrite))
             {
                 Uri uri = new Uri(FILE_PREVIEW_PART_NAME, UriKind.Relative);
@@ -138,8 +136,7 @@ namespace EvlaLinConfigurator.Library.IO
         }
         public void AddProperties(MemoryStream PropertiesPart)
         {
-            if (_MemStream == null)
-                _MemStream = _Fio.Load();
+            LoadStream();
             using (Package pack = Package.Open(_MemStream, FileMode.Open, FileAccess.ReadWrite))
             {
                 Uri uri = new Uri(SETTINGS_PROPERTIES_NAME, UriKind.Relative);
@@ -152,8 +149,7 @@ namespace EvlaLinConfigurator.Library.IO
         }
         public void AddDataDump(Mem SettingsData)
         {
-            if (_MemStream == null)
-                _MemStream = _Fio.Load();
+            LoadStream();
             using (Package pack = Package.Open(_MemStream, FileMode.Open, FileAccess.ReadWrite))
             {
                 DataDumpPart ddp = new DataDumpPart();
@@ -541,11 +537,18 @@ namespace EvlaLinConfigurator.Library.IO
             return parter;
         }
 
-        private PackageType OpenExec(Action<Package> Action)
+        /// <summary>
+        /// With no stream yet, the path constructor must have been used, or _Fio is null here.
+        /// </summary>
+        private void LoadStream()
         {
-            // With no stream yet, the path constructor must have been used, or _Fio is null here.
             if (_MemStream == null)
                 _MemStream = _Fio.Load();
+        }
+
+        private PackageType OpenExec(Action<Package> Action)
+        {
+            LoadStream();
 
            if (_MemStream == null)
             {
