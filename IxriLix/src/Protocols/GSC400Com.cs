@@ -83,11 +83,13 @@ namespace IxriLix.Protocols
                     RcDLog.Logger.LogEvent(LogEventType.Warning, 0, "GSC400Com>TimeOutEvent: no packet is currently being processed.");
                     return;
                 }
+                // Cleared as CancelPacket clears it, but the task ends as TimeOut, not Canceled.
+                _Buffer.ClearBuffer();
+                _RecieveHeadPointer = 0;
+                _PacketStatus = PacketStatusEnum.NoStartByte;
+                _SentPacketCopy = null;
+                _Tcs.TrySetResult(PacketError.TimeOut);
             }
-            // CancelPacket completes _Tcs with Canceled first, so the TimeOut result after it has
-            // no effect on the task.
-            CancelPacket();
-            _Tcs.TrySetResult(PacketError.TimeOut);
         }
         #endregion
 

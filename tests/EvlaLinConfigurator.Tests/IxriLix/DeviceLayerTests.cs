@@ -3,14 +3,18 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using FTD2XX_NET;
 using IxriLix.Device;
 using IxriLix.Device.Dfu;
 using IxriLix.Device.FtdiUsb;
 using IxriLix.Device_Factory;
 using IxriLix.Main.Entry_Point;
+using IxriLix.Main.Sch;
+using IxriLix.Protocols;
 using IxriLix.Support;
 using Xunit;
+using ZalnoRix.Buffers;
 using ZalnoRix.Device.Dfu;
 using ZalnoRix.Main;
 using ZenteVel.DFU;
@@ -194,6 +198,61 @@ namespace EvlaLinConfigurator.Tests.IxriLix
             }
         }
 
+
+        /// <summary>
+        /// A cable that takes every packet and never brings a reply.
+        /// </summary>
+        private class SilentBuffer : IBuffer
+        {
+            public bool Init(string InitString) => true;
+            public void Terminate() { }
+            public void SetNotifyAction(Action Notifier) { }
+            public bool GetByte(out byte oneByte) { oneByte = 0; return false; }
+            public int GetNumOfBytesInRxBuffer() => 0;
+            public BufPacketSendErr SendPacket(byte[] packet) => BufPacketSendErr.NoError;
+            public void ClearBuffer() { }
+            public event EventHandler<IBufferErrorEventArgs> SendError { add { } remove { } }
+        }
+
+        [Fact]
+        public void Gsc400CommandWithoutReplyEndsInTimeOut()
+        {
+            var Read = GSC400Com.Create(new SilentBuffer()).SendPacket(RequestTypeEnum.ReadMem, new MemSegment(EMemType.Mem, 0, new DataSegment(0x200, 8)));
+            Assert.True(Read.Wait(TIMEOUT_MS));
+            Assert.Equal(PacketError.TimeOut, Read.Result);
+        }
+
+        /// <summary>
+        /// A protocol whose packet stays on the wire until the test answers it.
+        /// </summary>
+        private class HeldProtocol : IProtocol
+        {
+            public readonly TaskCompletionSource<PacketError> Reply = new TaskCompletionSource<PacketError>();
+            public readonly ManualResetEventSlim Sent = new ManualResetEventSlim();
+            public void Init(IBuffer Buffer) { }
+            public void Terminate() { }
+            public void CancelPacket() { }
+            public Task<PacketError> SendPacket(RequestTypeEnum Command, MemSegment MsToSend) { Sent.Set(); return Reply.Task; }
+            public DataSegment GetData() => null;
+        }
+
+        [Fact]
+        public void ResetAnsweredAfterItsSchedulerIsTerminatedStillEnds()
+        {
+            var Ended = new BlockingCollection<MessageUpdateType>();
+            var Sch = Scheduler.Create(1, (Id, Dr, Kind, Priority) => Ended.Add(Kind), null);
+            var Protocol = new HeldProtocol();
+            Sch.Init(Protocol);
+            Sch.DeviceAvailable();
+            Sch.AddNewMessage(new Tracker(new DataRequest { Type = RequestTypeEnum.ResetDevice, Priority = PriorityEnum.Low, Device = 1 }, 3, 3, CancellationToken.None));
+            Assert.True(Protocol.Sent.Wait(TIMEOUT_MS));
+            // The device is closed while its reset is on the wire; the answer comes after.
+            Sch.Terminate();
+            Protocol.Reply.SetResult(PacketError.Terminated);
+            MessageUpdateType Update;
+            Assert.True(Ended.TryTake(out Update, TIMEOUT_MS));
+            Assert.Equal(MessageUpdateType.Success, Update);
+        }
 
         /// <summary>
         /// Sends the controller into DFU mode through its own device, then opens the DFU device

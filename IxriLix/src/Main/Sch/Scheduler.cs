@@ -213,12 +213,16 @@ namespace IxriLix.Main.Sch
             // While device is not availble hold up the messaging....
             this.WaitUntilEnabled();
 
+            // The pass works on its own reference to the tracker, because Terminate, on another
+            // thread, clears _CurrentTracker while a packet may be in flight.
+            Tracker track = _CurrentTracker;
+
             // Check if the request has been cancelled ...
-            if (_CurrentTracker != null)
+            if (track != null)
             {
-                if (_CurrentTracker.CancelToken.IsCancellationRequested)
+                if (track.CancelToken.IsCancellationRequested)
                 {
-                    SendMessageReply(Tracker.DsToSendEnum.Cancelled);
+                    SendMessageReply(track, Tracker.DsToSendEnum.Cancelled);
                     return;
                 }
             }
@@ -227,12 +231,12 @@ namespace IxriLix.Main.Sch
             if (_Disable) return;
 
             // Get new message.
-            _CurrentTracker = GetNextTrackerFromQueue();
+            _CurrentTracker = track = GetNextTrackerFromQueue();
 
             // Cancelling wakes a thread stalled in WaitUntilEnabled, so the cancellation is
             // reported without waiting for the device. A new registration is added on every pass
             // for the same token.
-            _CurrentTracker.CancelToken.Register(() =>
+            track.CancelToken.Register(() =>
             {
                 lock (lockObject)
                 {
@@ -243,48 +247,48 @@ namespace IxriLix.Main.Sch
 
             RequestTypeEnum reqType;
             MemSegment packetToSend;
-            Tracker.DsToSendEnum status = _CurrentTracker.GetNextMemSegmentToSend(out reqType, out packetToSend);
+            Tracker.DsToSendEnum status = track.GetNextMemSegmentToSend(out reqType, out packetToSend);
 
             switch (status)
             {
                 case Tracker.DsToSendEnum.DsAvailable:
                     {
                         // Send the message
-                        DataSegment DataRecieved = this.SendPacket(reqType, packetToSend);
+                        DataSegment DataRecieved = this.SendPacket(track, reqType, packetToSend);
 
-                        ProgressUpdate();
+                        ProgressUpdate(track);
 
                         // DFU & Reset are special cases....because device changes to different state and no longerreponds.
                         // Report all complete because we can not perform any more operations with current device.
-                        if (_CurrentTracker.Request.Type == RequestTypeEnum.ResetDevice || _CurrentTracker.Request.Type == RequestTypeEnum.EnterDfu)
+                        if (track.Request.Type == RequestTypeEnum.ResetDevice || track.Request.Type == RequestTypeEnum.EnterDfu)
                         {
-                            SendMessageReply(Tracker.DsToSendEnum.DsNotAvailable);
+                            SendMessageReply(track, Tracker.DsToSendEnum.DsNotAvailable);
                             return;
                         }
 
                         // Store what has been recieved.
                         if (DataRecieved != null)
                         {
-                            _CurrentTracker.ProcessRecievedDataSegment(DataRecieved);
+                            track.ProcessRecievedDataSegment(DataRecieved);
                         }
                         break;
                     }
                 case Tracker.DsToSendEnum.DsNotAvailable:
                     {
                         // Request has completed.
-                        this.SendMessageReply(Tracker.DsToSendEnum.DsNotAvailable);
+                        this.SendMessageReply(track, Tracker.DsToSendEnum.DsNotAvailable);
                         break;
                     }
                 case Tracker.DsToSendEnum.ExceededTries:
                     {
                         // All attempts have failed leaving an error.
-                        this.SendMessageReply(Tracker.DsToSendEnum.ExceededTries);
+                        this.SendMessageReply(track, Tracker.DsToSendEnum.ExceededTries);
                         break;
                     }
                 case Tracker.DsToSendEnum.Cancelled:
                     {
                         // Request has been cancelled
-                        this.SendMessageReply(Tracker.DsToSendEnum.ExceededTries);
+                        this.SendMessageReply(track, Tracker.DsToSendEnum.ExceededTries);
                         break;
                     }
                 default:
@@ -295,7 +299,7 @@ namespace IxriLix.Main.Sch
         /// <summary>
         /// Request has finished. Send reply.
         /// </summary>
-        private void SendMessageReply(Tracker.DsToSendEnum Status)
+        private void SendMessageReply(Tracker Track, Tracker.DsToSendEnum Status)
         {
             RcDLog.Logger.LogEvent(LogEventType.Detail, "Scheduler>SendMessageReply: start.");
 
@@ -303,17 +307,17 @@ namespace IxriLix.Main.Sch
             // an error.
             if (Status == Tracker.DsToSendEnum.DsNotAvailable)
             {
-                ProcessMessageEvent(_CurrentTracker.Request, MessageUpdateType.Success);
+                ProcessMessageEvent(Track.Request, MessageUpdateType.Success);
             }
             else
             {
-                ProcessMessageEvent(_CurrentTracker.Request, MessageUpdateType.Error);
+                ProcessMessageEvent(Track.Request, MessageUpdateType.Error);
             }
 
             // Removes the head of the queue for this priority, which is the tracker that was
             // peeked. This relies on no higher-priority request having been queued while this one
             // was running.
-            RemoveFromQueue(_CurrentTracker.Request.Priority);
+            RemoveFromQueue(Track.Request.Priority);
             _CurrentTracker = null;
             RcDLog.Logger.LogEvent(LogEventType.Detail, "Scheduler>SendMessageReply: end.");
         }
@@ -321,10 +325,10 @@ namespace IxriLix.Main.Sch
         /// <summary>
         /// Send a Read, Read-Verify or Write packet
         /// </summary>
-        private DataSegment SendPacket(RequestTypeEnum ReadWriteAction, MemSegment msToSend)
+        private DataSegment SendPacket(Tracker Track, RequestTypeEnum ReadWriteAction, MemSegment msToSend)
         {
             System.Threading.Tasks.Task<bool> permissionTask =
-                _ReadWriteControl.GetReadWritePermission(ToReadWriteType(_CurrentTracker.Request.Type, ReadWriteAction), msToSend == null ? 0 : msToSend.Data.Length);
+                _ReadWriteControl.GetReadWritePermission(ToReadWriteType(Track.Request.Type, ReadWriteAction), msToSend == null ? 0 : msToSend.Data.Length);
 
             // Wait for permission
             permissionTask.Wait();
@@ -335,7 +339,14 @@ namespace IxriLix.Main.Sch
                 return null;
             }
 
-            Task<PacketError> SendTask = _Protocol.SendPacket(ReadWriteAction, msToSend);
+            // Terminate, on another thread, may have cleared the protocol during the wait.
+            IProtocol protocol = _Protocol;
+            if (protocol == null)
+            {
+                return null;
+            }
+
+            Task<PacketError> SendTask = protocol.SendPacket(ReadWriteAction, msToSend);
 
             // Wait until complete,
             SendTask.Wait();
@@ -343,7 +354,7 @@ namespace IxriLix.Main.Sch
             if (SendTask.Result == PacketError.Ok)
             {
                 // Return response
-                return _Protocol.GetData();
+                return protocol.GetData();
             }
             else
             {
@@ -576,9 +587,9 @@ namespace IxriLix.Main.Sch
         /// <summary>
         /// Check if we need to notify of progress
         /// </summary>
-        private void ProgressUpdate()
+        private void ProgressUpdate(Tracker Track)
         {
-            byte ProgressPercent = _CurrentTracker.GetPercentCompletion();
+            byte ProgressPercent = Track.GetPercentCompletion();
 
             // Only notify of progress after a certain amount to prevent too much intacration with application side threads. 
             if (ProgressPercent - _LastProgress >= PROGRESS_PERCENT_INC_TO_EVENT)
