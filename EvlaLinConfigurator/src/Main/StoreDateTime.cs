@@ -90,10 +90,10 @@ namespace EvlaLinConfigurator.Main
             DateTime now = DateTime.Now;
             _DeviceEntityTask = DeviceEntity.CreateTask(_DeviceId, ITaskType.StoreClockTime, new Mem(new ZalnoRix.Main.DataSegment(0, 3, (byte)now.Hour, (byte)now.Minute, (byte)now.Second)));
             _DeviceEntityTask.Update += StoreTimeFinished;
-            _DeviceEntityTask.Start(null, _Cancel);
-            // Marked Active only after the device task is started; the result changes again when
-            // StoreDateFinished or StoreTimeFinished reports Done.
+            // Marked Active before the device task is started, so a device task that reports Done
+            // inside its Start leaves the result that StoreTimeFinished set.
             _Result = TaskResult.Active;
+            _DeviceEntityTask.Start(null, _Cancel);
         }
     }
 

@@ -326,6 +326,7 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             OptionsMenu.Create().ResetAfterStore = false;
             OptionsMenu.Create().StoreDateTime = false;
             Assert.Equal(TaskResult.Finished, RunGroups(() => ConfiguratorTasks.StoreSettings(Host, Entity.DeviceIdent).Start()).Single().Item2);
+            byte[] PasswordBlock = Controller.Eeprom.Skip(184).Take(36).ToArray();
 
             var Right = new Prompt("0000", "1234");
             var Read = RunGroups(() => ConfiguratorTasks.ReadSettingsAndView(null, Entity.DeviceIdent, new PasswordAuthenticator(Right))).Single();
@@ -339,6 +340,19 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             Assert.Equal((int)Err.ActionForcedByAuthentication, Wrong.Item1.ErrorCode);
             Assert.Equal(0, Wrong.Item1.CurrentTaskIndex);
             Assert.Equal(20, Controller.Eeprom[32]);
+
+            // Firmware that no configuration knows has no defaults to go back to: the wrong
+            // answers fail the read as a wrong password.
+            int Serial = Interlocked.Increment(ref _NextSerial);
+            var Unknown = SimulatedDevices.PlugHid(0x0001, Serial, 1, 0, 9, 0, 0);
+            _Plugged.Add(Unknown);
+            PasswordBlock.CopyTo(Unknown.Eeprom, 184);
+            DeviceEntity Bare = null;
+            WaitFor(() => (Bare = DeviceEntity.DeviceList.FirstOrDefault(d => d.SerialNumber == Serial.ToString())) != null
+                && Bare.Status == DeviceStatus.NoConfig);
+            var Refused = RunGroups(() => ConfiguratorTasks.ReadSettingsAndView(null, Bare.DeviceIdent, new PasswordAuthenticator(new Prompt("0000", "9999", "1111")))).Single();
+            Assert.Equal(TaskResult.Error, Refused.Item2);
+            Assert.Equal(TaskError.PASSWORD_INVALID, Refused.Item1.ErrorCode);
         }
 
         [Fact]

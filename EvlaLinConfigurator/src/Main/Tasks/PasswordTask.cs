@@ -107,7 +107,17 @@ namespace EvlaLinConfigurator.Main.Tasks
 				"PasswordTask>PasswordAuthenticationFinished. Authentication failed. Reset settings.");
 
 			//	IMP: Load default config
-			ConfigXmlInfo cfgInfo = DeviceEntity.GetDeviceEntity(_DeviceId).ConfigSrc.ConfigInfo;
+			ConfigSource cfgSrc = DeviceEntity.GetDeviceEntity(_DeviceId).ConfigSrc;
+			// A device without a configuration has no defaults to load: the wrong password
+			// still fails the task.
+			if (cfgSrc == null)
+			{
+				_Result = TaskResult.Fail;
+				_Error = TaskError.PASSWORD_INVALID;
+				OnUpdate(TaskUpdateType.Finished);
+				return;
+			}
+			ConfigXmlInfo cfgInfo = cfgSrc.ConfigInfo;
 
 			// Read, build defaults, then write back, in that order, so the write uses the freshly
 			// built default settings.
@@ -167,9 +177,9 @@ namespace EvlaLinConfigurator.Main.Tasks
 			_ReadTask.Update += PasswordTaskGroupFinished;
 			Log.Logger.LogEvent(LogEventType.Information, 0,
 				"PasswordTask>Start. Get password information from device.");
-			_ReadTask.Start(null, _Cancel);
-			// The read may finish before this line; the result is set after Start returns control.
+			// Set before the read starts, as the read may finish inside its Start.
 			_Result = TaskResult.InProcess;
+			_ReadTask.Start(null, _Cancel);
 		}
 	}
 
