@@ -1,3 +1,4 @@
+using System.IO;
 using System.Threading;
 using ZenteVel.FileAccess;
 using ZenteVel.Logging;
@@ -36,7 +37,19 @@ namespace ZenteVel.IntelHex
 
             // The package must be loaded before GetDataDump can return its dump.
             _Package.LoadPackage(_FileInfo.OpenSync());
-            _Data = _Package.GetDataDump();
+            try
+            {
+                _Data = _Package.GetDataDump();
+            }
+            catch (InvalidDataException)
+            {
+                // A damaged dump gives no data, so that none of it is written.
+                _Result = TaskResult.Error;
+                _Error = TaskError.SETTING_FILE_CORRUPT;
+                Log.Logger.LogEvent(LogEventType.Warning, 0, "ReadDumpFileTask>Start. Dump corrupt.");
+                OnUpdate(TaskUpdateType.Finished);
+                return;
+            }
             _Result = TaskResult.Finished;
 
             Log.Logger.LogEvent(LogEventType.Warning, 0, "ReadDumpFileTask>Start. Success.");

@@ -37,9 +37,9 @@ namespace ZenteVel.IntelHex
             {
                 List<DataSegment> strl = new List<DataSegment>();
                 DataSegment record;
-                // Reading stops at the first null record. That happens at the end of the stream,
-                // at an end-of-file record, at a line without ':', or at a checksum mismatch, so
-                // later lines are not read.
+                // Reading stops at the first null record: at the end of the stream or at an
+                // end-of-file record, so later lines are not read. A line without ':' or with a
+                // checksum mismatch throws InvalidDataException rather than give part of the data.
                 do
                 {
                     record = ExtractRecord(strr);
@@ -84,12 +84,12 @@ namespace ZenteVel.IntelHex
 
             string data = Str.ReadLine();
 
-            if (data[0] != ':') return null;
+            if (data[0] != ':') throw new InvalidDataException("Intel HEX line without ':'.");
 
             // The last two hex digits are the stored checksum. They must equal the value computed
             // over every byte pair between ':' and the checksum.
             byte checksum = Convert.ToByte(data.Substring(data.Length - 2, 2), 16);
-            if (Checksum(data) != checksum) return null;
+            if (Checksum(data) != checksum) throw new InvalidDataException("Intel HEX checksum mismatch.");
 
             // Characters 7–8 hold the record type.
             string recordType = data.Substring(7, 2);

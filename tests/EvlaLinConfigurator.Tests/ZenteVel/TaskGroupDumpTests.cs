@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using ZalnoRix.Main;
 using ZenteVel.Devices;
@@ -43,6 +44,15 @@ namespace EvlaLinConfigurator.Tests.ZenteVelTests
             var ReadBack = new ReadDumpFileTask(DumpFile, new HexPackage());
             ReadBack.Start(null, CancellationToken.None);
             Assert.Equal(Expected, ReadBack.GetOutputDs().ConvertToByteArray());
+
+            // A record in the middle whose data no longer fits its checksum fails the read whole.
+            string[] Lines = Encoding.UTF8.GetString(SourceFile.Bytes).Split('\n');
+            Lines[1] = Lines[1].Substring(0, 9) + (Lines[1][9] == '0' ? '1' : '0') + Lines[1].Substring(10);
+            var Damaged = new ReadDumpFileTask(new MemFile { Bytes = Encoding.UTF8.GetBytes(string.Join("\n", Lines)) }, new HexPackage());
+            Damaged.Start(null, CancellationToken.None);
+            Assert.Equal(TaskResult.Error, Damaged.TaskStatus());
+            Assert.Equal(TaskError.SETTING_FILE_CORRUPT, Damaged.GetError);
+            Assert.False(Damaged.IsDsAvailable());
         }
 
         [Fact]
