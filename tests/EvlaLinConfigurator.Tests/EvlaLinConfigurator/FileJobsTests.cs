@@ -145,6 +145,10 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             FileIO File = FileSavePickerView.GetFileIO(0);
             Assert.EndsWith("unit 7.settings", File.FilePath);
             Assert.Null(FileSavePickerView.GetFileIO(1));
+            // An empty stream saves as an empty file.
+            string Empty = Path.Combine(Root, "empty.settings");
+            Assert.Equal(FileIoErrorEnum.NoError, new FileIO(Empty).SaveSync(new MemoryStream()));
+            Assert.Equal(0, new FileInfo(Empty).Length);
         }
 
         [Fact]

@@ -197,9 +197,8 @@ namespace EvlaLinConfigurator.Library.IO
             {
                 FileStr = new FileStream(FilePath, FileMode.Create, FileAccess.Write);
                 // Copying starts from the source stream's current position, so callers must rewind
-                // it first; the buffer size equals the stream length, and a zero-length stream
-                // makes this call throw an argument exception.
-                Str.CopyTo(FileStr, (int) Str.Length);
+                // it first.
+                Str.CopyTo(FileStr);
             }
             catch (ArgumentException)
             {
