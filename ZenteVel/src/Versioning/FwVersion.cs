@@ -147,9 +147,9 @@ namespace ZenteVel.Versioning
         /// </summary>
         public override int GetHashCode()
         {
-            // The revision goes into the hash but equality can ignore it, so 1.02 and 1.02.03
-            // compare equal yet usually hash differently.
-            return unchecked(((((13 * 23) + _Major.GetHashCode()) * 23) + _Minor.GetHashCode()) * 23 + _Revision.GetHashCode());
+            // The revision stays out of the hash, because equality ignores a missing revision:
+            // 1.02 equals 1.02.03, so both must hash alike.
+            return unchecked((((13 * 23) + _Major.GetHashCode()) * 23) + _Minor.GetHashCode());
         }
 
         /// <summary>
@@ -355,16 +355,16 @@ namespace ZenteVel.Versioning
                 return 1;
             }
 
-            // Greater is tested first because equality ignores a missing revision; 1.02.05 against
-            // 1.02 returns 1 here before IsEqual can report 0.
-            if (IsGreaterThan(Obj))
-            {
-                return 1;
-            }
-
+            // Equality is tested first and ignores a missing revision, so 1.02.05 against 1.02
+            // returns 0 in both directions.
             if (IsEqual(Obj))
             {
                 return 0;
+            }
+
+            if (IsGreaterThan(Obj))
+            {
+                return 1;
             }
 
             return -1;

@@ -32,6 +32,10 @@ namespace EvlaLinConfigurator.Tests.ZenteVelTests
             // A missing revision counts as 0 when ordering, and is ignored when testing equality.
             Assert.True(new FwVersion("1.02.05") > new FwVersion("1.02"));
             Assert.True(new FwVersion("1.02").IsEqual(new FwVersion("1.02.05")));
+            // Equal versions hash alike, and CompareTo gives 0 in both directions.
+            Assert.Contains(new FwVersion("1.02.05"), new HashSet<FwVersion> { new FwVersion("1.02") });
+            Assert.Equal(0, new FwVersion("1.02").CompareTo(new FwVersion("1.02.05")));
+            Assert.Equal(0, new FwVersion("1.02.05").CompareTo(new FwVersion("1.02")));
             Assert.True(new FwVersion("2.00") > new FwVersion("1.255.255"));
             var Sorted = new List<FwVersion> { new FwVersion("3.1"), new FwVersion("1.10"), new FwVersion("1.9.1") };
             Sorted.Sort();
