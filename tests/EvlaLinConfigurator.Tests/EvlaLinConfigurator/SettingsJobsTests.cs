@@ -1,16 +1,20 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 using EvlaLinConfigurator.GUI.Manager;
 using EvlaLinConfigurator.Library.IO;
 using EvlaLinConfigurator.UiCore;
 using EvlaLinConfigurator.UiCore.ConfigMng;
+using EvlaLinConfigurator.UiCore.DataHandlers;
 using Xunit;
 using ZenteVel.ConfigSettings.Evaluation;
 using ZenteVel.ConfigSettings.Settings;
 using ZenteVel.ConfigSettings.Settings.Number.Errors;
 using ZenteVel.ConfigSettings.Settings.TimeZone;
+using ZenteVel.DataHandlers;
 using ZenteVel.Package.Manifest;
 using ZenteVel.FileAccess;
 using ZenteVel.Setting;
@@ -117,6 +121,15 @@ namespace EvlaLinConfigurator.Tests.EvlaLinConfigurator
             var Factory = new SettingsFactory();
             Assert.True(Factory.CreateSettingsFromXmlStream(new MemoryStream(Encoding.UTF8.GetBytes(Xml))));
             Assert.Null(Factory.Settings);
+        }
+
+        [Fact]
+        public void J1939SpnMarkedUncorrectableKeepsItsNumber()
+        {
+            // CmBit gives 2, neither correctable form: the SPN is read as it stands.
+            var Handler = new DataHandlerFactory(new List<XElement> { XElement.Parse(
+                "<J1939SpnHandler><CmBit><ValDataHandler><Val Gain='0' Offset='2'/></ValDataHandler></CmBit></J1939SpnHandler>") });
+            Assert.Equal(0x050815, ValConvert.ToInt(Handler.Convert(null, null, new ByteArrayVal(new byte[] { 0x15, 0x08, 0x05 }))));
         }
 
         [Fact]

@@ -97,11 +97,10 @@ namespace EvlaLinConfigurator.UiCore.DataHandlers
         private int ProcessSpn(byte[] RawSpn, int ConversionMethod)
         {
             // Check if the SPN has no shifting, if so the generation is easy.
-            if (ConversionMethod > 2)
+            if (ConversionMethod > 2 || ConversionMethod == 0)
             {
                 // Methods 3 and 4 read the bytes as one unsigned number with no bit shuffling.
-                // Method 0 (uncorrectable) falls through to the shifted path below, which matches
-                // neither branch and keeps only the low 3 bits of byte 2.
+                // Method 0 (uncorrectable) leaves the SPN unchanged, read the same way.
                 return (int)Numbers.BytesToUInt(RawSpn);
             }
 
